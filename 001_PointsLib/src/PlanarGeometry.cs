@@ -1,0 +1,1397 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using Microsoft.FSharp.Core;
+using Utilities;
+using static Utilities.Expressions;
+using static Utilities.Functions;
+using static Utilities.Operations;
+
+using MathsLib;
+using MSProv= Microsoft.FSharp.Core.ExtraTopLevelOperators;
+
+namespace PointsLib
+{
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static partial class PlanarGeometry
+    {
+        #region Line
+        /// <summary>
+        /// A line is either Vertical, holding its x position, or InterceptGradient, holding the
+        /// y-intercept in Item1 and the gradient in Item2. The two forms are never equal to each
+        /// other, even when they describe nearly the same line.
+        /// </summary>
+        [Serializable]
+        [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
+        [CompilationMapping(SourceConstructFlags.SumType)]
+        public abstract class Line :
+                               System.IEquatable<Line>,
+                               System.Collections.IStructuralEquatable,
+                               System.IComparable<Line>,
+                               System.IComparable,
+                               System.Collections.IStructuralComparable
+        {
+            #region PrimaryConstructors
+            [Serializable]
+            [System.Diagnostics.DebuggerTypeProxy(typeof(Line.VerticalDebugView))]
+            [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
+            public class Vertical: Line
+            {
+                [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal readonly double item;
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                internal Vertical(double item) {
+                    this.item = item;
+                }
+                [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public double Item { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                        get { return this.item; }
+                }
+            }
+            [Serializable]
+            [System.Diagnostics.DebuggerTypeProxy(typeof(Line.InterceptGradientDebugView))]
+            [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
+            public class InterceptGradient : Line
+            {
+                [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal readonly double item1;
+                [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal readonly double item2;
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                internal InterceptGradient(double item1, double item2) {
+                    this.item1 = item1;
+                    this.item2 = item2;
+                }
+                [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public double Item1 { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                        get { return this.item1; }
+                }
+                [CompilationMapping(SourceConstructFlags.Field, 1, 1)]
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public double Item2 { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                        get { return this.item2; }
+                }
+            }
+            internal class VerticalDebugView
+            {
+                [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal Line.Vertical _obj;
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public VerticalDebugView(Line.Vertical obj) {
+                    _obj = obj;
+                }
+                [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public double Item { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                        get { return _obj.item; }
+                }
+            }
+            internal class InterceptGradientDebugView
+            {
+                [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal Line.InterceptGradient _obj;
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public InterceptGradientDebugView(Line.InterceptGradient obj) {
+                    _obj = obj;
+                }
+                [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public double Item1 { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                        get { return _obj.item1; }
+                }
+                [CompilationMapping(SourceConstructFlags.Field, 1, 1)]
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                public double Item2 { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                        get { return _obj.item2; }
+                }
+            }
+            #endregion 
+            #region Constructors
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+            public static Line NewVertical(double item) { return new Line.Vertical(item); }
+            /// <summary>
+            /// Holds if the discriminated union value was constructed with the given discriminator. Calling this property may cause computation of a value associated with a lazily bound property.
+            /// </summary>
+            [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            [System.Diagnostics.DebuggerNonUserCodeAttribute]
+            public bool IsVertical { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+            get { return this is Line.Vertical; }
+            }
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
+            public static Line NewInterceptGradient(double item1, double item2) { return new Line.InterceptGradient(item1, item2); }
+            /// <summary>
+            /// Holds if the discriminated union value was constructed with the given discriminator. Calling this property may cause computation of a value associated with a lazily bound property.
+            /// </summary>
+            [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            [System.Diagnostics.DebuggerNonUserCodeAttribute]
+            public bool IsInterceptGradient { [System.Diagnostics.DebuggerNonUserCodeAttribute]
+            get { return this is Line.InterceptGradient; }
+            }
+            [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            [System.Diagnostics.DebuggerNonUserCodeAttribute]
+            public int Tag {
+                [System.Diagnostics.DebuggerNonUserCodeAttribute]
+                get { 
+                    int tag; 
+                    // Tag is 0 for Vertical and 1 for InterceptGradient. The comparisons below use
+                    // the same numbering, so every Vertical sorts before every InterceptGradient.
+                    if (this is Line.InterceptGradient) { tag = 1; }     
+                    else  { tag = 0; 
+                    }
+
+                    return tag; 
+                } 
+            }
+            #endregion
+            [System.Diagnostics.DebuggerNonUserCodeAttribute]
+            internal Line() { }
+            #region Object display
+            [System.Runtime.CompilerServices.SpecialName]
+            [System.Diagnostics.DebuggerNonUserCodeAttribute]
+            internal object __DebugDisplay()
+            {
+                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Line, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+            }
+            public override string ToString()
+            {
+                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Line, string>, Unit, string, string, Line>("%+A")).Invoke(this);
+            }
+            #endregion
+            #region Equality
+            #region Structural Comparison
+            public int CompareTo(Line obj)
+            {
+                if (this != null) {
+
+                    if (obj != null) 
+                    {
+                        int i1;
+                        if (this is Line.InterceptGradient) { i1 = 1; }
+                        else  { i1 = 0; }
+                     
+                        int i2;
+                        if (obj is Line.InterceptGradient) { i2 = 1; }
+                        else  { i2 = 0; }
+
+                        // CompareLines casts both sides to the same case, so it must only be
+                        // reached once the tags match.
+                        if (i1 == i2) 
+                        {
+                            return PlanarGeometry.CompareLines(this, obj, null);
+                        }
+
+                        // Different cases are ordered by tag alone: -1 or 1, never the field
+                        // values.
+                        return i1 - i2;
+                    }
+
+                    return 1;
+                }
+
+                if (obj != null) {
+                    return -1;
+                }
+
+                return 0;
+            }
+            public int CompareTo(object obj)
+            {
+                return CompareTo(((Line)obj)); 
+            }
+            public int CompareTo(object obj, System.Collections.IComparer comp)
+            {
+                var objTemp = ((Line)obj);
+                if (this != null) {
+
+                    if (objTemp != null) 
+                    {
+                        int i1;
+                        if (this is Line.InterceptGradient) { i1 = 1; }
+                        else  { i1 = 0; }
+                     
+                        int i2;
+                        if (objTemp is Line.InterceptGradient) { i2 = 1; }
+                        else  { i2 = 0; }
+
+                        if (i1 == i2) 
+                        {
+                            return PlanarGeometry.CompareLinesWithComparer(comp, this, objTemp, null);
+                        }
+
+                        return i1 - i2;
+                    }
+
+                    return 1;
+                }
+
+                if (objTemp != null) {
+                    return -1;
+                }
+
+                return 0;
+            }
+
+            #endregion 
+            #region Structural Equality
+
+            public bool Equals(Line obj)
+            {
+                if (this != null) 
+                {
+                    if (obj != null) 
+                    {return PlanarGeometry.LinesEqual(this, obj, null);}
+
+                    return false;
+                }
+
+                return obj == null;
+            }
+
+            public sealed override bool Equals(object obj)
+            {
+                var okObj = obj as Line;
+                if (okObj != null) {return this.Equals(okObj);}
+                return false;
+            }
+
+            /// <summary>
+            /// This overload compares fields with plain ==, so here a NaN field never equals
+            /// anything.
+            /// </summary>
+            public bool Equals(object obj, IEqualityComparer comp)
+            {
+                if (this != null) {
+                    Line okObj = obj as Line;
+                    if (okObj != null) 
+                    {
+                        int i1; 
+                        if (this is Line.InterceptGradient) { i1 = 1; }
+                        else  { i1 = 0; }  
+
+                        int i2; 
+                        if (okObj is Line.InterceptGradient) { i2 = 1; }
+                        else  { i2 = 0; }  
+
+                        if (i1 == i2)
+                        {
+                            if (this is Line.Vertical)
+                            {
+                                return (this as Line.Vertical).item 
+                                    == (okObj as Line.Vertical).item;
+                            }
+                            return (this as Line.InterceptGradient).item1 
+                                == (okObj as Line.InterceptGradient).item1
+                                && (this as Line.InterceptGradient).item2 
+                                == (okObj as Line.InterceptGradient).item2;
+                        }
+
+                        return false;
+                    }
+
+                    return false;
+                }
+
+                return obj == null;
+            }
+
+            /// <summary>
+            /// Equal lines hash equal because the same fields feed the hash. The case tag seeds the
+            /// value, so a Vertical and a gradient line with matching numbers usually hash
+            /// differently.
+            /// </summary>
+            public sealed override int GetHashCode()
+            {
+                return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+            }
+
+            public int GetHashCode(System.Collections.IEqualityComparer comp)
+            {
+                if (this != null)
+                {
+                    int num = 0;
+                    if (this is Line.Vertical)
+                    {
+                        num = 0;  
+                        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
+                            ((Vertical)this).item) 
+                            + ((num << 6)
+                            + (num >> 2)));
+                        return num;
+                    }
+
+                    // The gradient is mixed in before the intercept, so swapping the two values
+                    // changes the hash.
+                    num = 1;
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
+                        ((InterceptGradient)this).item2) 
+                        + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
+                        ((InterceptGradient)this).item1)
+                        + ((num << 6) + (num >> 2)));
+                    return num;
+                }
+
+                return 0;
+            }
+            #endregion
+            #endregion
+        }
+        #endregion
+        #region Point Factory
+        /// <summary>
+        /// An immutable-by-use x,y pair. Ordering is by X, then Y.
+        /// </summary>
+        [Serializable]
+        [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
+        internal sealed class Bare2DPoint : 
+            System.IEquatable<Bare2DPoint>, 
+            System.Collections.IStructuralEquatable, 
+            System.IComparable<Bare2DPoint>, 
+            System.IComparable, 
+            System.Collections.IStructuralComparable, 
+            I2DCoordinate
+        {
+            [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal double xCoordinate;
+            [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal double yCoordinate;
+            [CompilationMapping(SourceConstructFlags.Field, 0)]
+            internal double X{get { return this.xCoordinate; }}
+            [CompilationMapping(SourceConstructFlags.Field, 1)]
+            internal double Y { get { return this.yCoordinate; } }
+            internal Bare2DPoint(double x, double y)
+            {
+                this.xCoordinate = x;
+                this.yCoordinate = y;
+            }
+            public override string ToString()
+            {
+                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Bare2DPoint, string>, Unit, string, string, Bare2DPoint>("%+A")).Invoke(this);
+            }
+
+
+            #region Structural Comparison
+
+
+            public int CompareTo(Bare2DPoint obj)
+            {
+                if (this != null)
+                {
+                    if (obj != null)
+                    {
+                        System.Collections.IComparer comp = LanguagePrimitives.GenericComparer;
+                        int num;
+                        if (this.xCoordinate < obj.xCoordinate)
+                        {
+                            num = -1;
+                        }
+                        else if (this.xCoordinate > obj.xCoordinate)
+                        {
+                            num = 1;
+                        }
+                        else if (this.xCoordinate == obj.xCoordinate)
+                        {
+                            num = 0;
+                        }
+                        else
+                        {
+                            num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.xCoordinate, obj.xCoordinate);
+                        }
+                        if (num == 0)
+                        {
+                            comp = LanguagePrimitives.GenericComparer;
+                            if (this.yCoordinate < obj.yCoordinate)
+                            {
+                                return -1;
+                            }
+                            else if (this.yCoordinate > obj.yCoordinate)
+                            {
+                                return 1;
+                            }
+                            else if (this.yCoordinate == obj.yCoordinate)
+                            {
+                                return 0;
+                            }
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.yCoordinate, obj.yCoordinate);
+
+                        }
+                        return num;
+
+                    }
+                    return 1;
+                }
+
+                if (obj != null)
+                {
+                    return -1;
+                }
+
+                return 0;
+            }
+            public int CompareTo(object obj)
+            {
+                return CompareTo((Bare2DPoint)obj); 
+            }
+            public int CompareTo(object obj, System.Collections.IComparer comp)
+            {
+                Bare2DPoint okobj = (Bare2DPoint)obj;
+                if (this != null)
+                {
+                    if (okobj != null)
+                    {
+                        int num;
+                        if (this.xCoordinate < okobj.xCoordinate)
+                        {
+                            num = -1;
+                        }
+                        else if (this.xCoordinate > okobj.xCoordinate)
+                        {
+                            num = 1;
+                        }
+                        else if (this.xCoordinate == okobj.xCoordinate)
+                        {
+                            num = 0;
+                        }
+                        else
+                        {
+                            num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.xCoordinate, okobj.xCoordinate);
+                        }
+                        if (num == 0)
+                        {
+                            if (this.yCoordinate < okobj.yCoordinate)
+                            {
+                                return -1;
+                            }
+                            else if (this.yCoordinate > okobj.yCoordinate)
+                            {
+                                return 1;
+                            }
+                            else if (this.yCoordinate == okobj.yCoordinate)
+                            {
+                                return 0;
+                            }
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.yCoordinate, okobj.yCoordinate);
+                        }
+                        return num;
+                    }
+                    return 1;
+                }
+
+                if (okobj != null) {
+                    return -1;
+                }
+
+                return 0;
+            }
+            #endregion 
+            #region Structural Equality
+
+            /// <summary>
+            /// Y is mixed in before X, so the points (a,b) and (b,a) usually hash differently.
+            /// </summary>
+            public int GetHashCode(System.Collections.IEqualityComparer comp)
+            {
+                if (this != null)
+                {
+
+                    var num = 0;
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.yCoordinate) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.xCoordinate) + ((num << 6) + (num >> 2)));
+                    return num;
+                }
+                return 0;
+            }
+
+            public sealed override int GetHashCode()
+            {
+                return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+            }
+
+            /// <summary>
+            /// Plain == here, so a NaN coordinate makes points unequal. Equals(Bare2DPoint) below
+            /// instead treats NaN as equal to NaN.
+            /// </summary>
+            public bool Equals(object obj, System.Collections.IEqualityComparer comp)
+            {
+                if (this != null)
+                {
+                    var okObj = obj as Bare2DPoint;
+                    if (okObj != null)
+                    {
+                        var a = (this.xCoordinate == okObj.xCoordinate && this.yCoordinate == okObj.yCoordinate);
+                        return a;
+                    }
+
+                    return false;
+                }
+
+                return obj == null;
+            }
+
+            public bool Equals(PlanarGeometry.Bare2DPoint obj)
+            {
+                if (this != null)
+                {
+                    if (obj != null)
+                    {
+                        return (this.xCoordinate == obj.xCoordinate
+                            || (double.IsNaN(this.xCoordinate) && double.IsNaN(obj.xCoordinate)))
+                        && (this.yCoordinate == obj.yCoordinate
+                            || (double.IsNaN(this.yCoordinate) && double.IsNaN(obj.yCoordinate)));
+                    }
+                    return false;
+
+                }
+                return   obj == null;
+            }
+
+            public sealed override bool Equals(object obj)
+            {
+                var okObj = obj as Bare2DPoint;
+                if (okObj != null) { return this.Equals(okObj); }
+                return false;
+            }
+
+            #endregion
+            #region I2DCoordinate
+
+            double I2DCoordinate.X{get { return this.xCoordinate; }}
+            double I2DCoordinate.Y{get { return this.yCoordinate; }}
+            /// <summary>
+            /// R and Phi give the polar form about the origin. Atan2 returns Phi in (-π, π], and
+            /// the origin gives 0.
+            /// </summary>
+            double I2DCoordinate.R{get { return Math.Sqrt((this.xCoordinate * this.xCoordinate) + (this.yCoordinate * this.yCoordinate)); }}
+            Angle I2DCoordinate.Phi { get { return new Angle( Math.Atan2(this.yCoordinate, this.xCoordinate)); }}
+           
+
+            #endregion
+        }
+        #endregion
+        #region Planar Geometry  
+
+        #region Circles 
+        /// <summary>
+        /// A circle stored as its centre and the square of its radius. Radius takes the square root
+        /// on demand.
+        /// </summary>
+        [Serializable]
+        [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
+        internal sealed class Circle : 
+                                     System.IEquatable<Circle>,
+                                     System.Collections.IStructuralEquatable,
+                                     System.IComparable<Circle>,
+                                     System.IComparable,
+                                     System.Collections.IStructuralComparable,
+                                     I2DCircle
+        {
+            [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal Bare2DPoint centre2;
+            [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal double squareRadius2;
+            [CompilationMapping(SourceConstructFlags.Field, 0)]
+            internal Bare2DPoint Centre { get { return this.centre2; } }
+            [CompilationMapping(SourceConstructFlags.Field, 1)]
+            internal double SquareRadius{get { return this.squareRadius2; }}
+            internal Circle(Bare2DPoint centre, double squareRadius)
+            {
+                this.centre2 = centre;
+                this.squareRadius2 = squareRadius;
+            }
+            #region Object display
+            public override string ToString()
+            {
+                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Circle, string>, Unit, string, string, PlanarGeometry.Circle>("%+A")).Invoke(this);
+            }
+
+            #region Structural Comparison
+
+
+            /// <summary>
+            /// Orders by centre (X, then Y) and only then by squared radius, so concentric circles
+            /// sort by size.
+            /// </summary>
+            public int CompareTo(Circle obj)
+            {
+                if (this != null)
+                {
+                    if (obj != null)
+                    {
+                        System.Collections.IComparer comp = LanguagePrimitives.GenericComparer;
+                        int num;
+                        // Bare2DPoint.CompareTo with a comparer handles the centres. A null centre
+                        // on this side throws.
+                        num = this.centre2.CompareTo(obj.centre2, comp);
+                        if (num == 0)
+                        {
+                            comp = LanguagePrimitives.GenericComparer;
+                            if (this.squareRadius2 < obj.squareRadius2)
+                            {
+                                return -1;
+                            }
+                            else if (this.squareRadius2 > obj.squareRadius2)
+                            {
+                                return 1;
+                            }
+                            else if (this.squareRadius2 == obj.squareRadius2)
+                            {
+                                return 0;
+                            }
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.squareRadius2, obj.squareRadius2);
+                        }
+                        return num;
+                    }
+                    return 1;
+                }
+
+
+                if (obj != null)
+                {
+                    return -1;
+                }
+
+                return 0;
+            }
+            public int CompareTo(object obj)
+            {
+                 return CompareTo((Circle)obj); 
+            }
+            public int CompareTo(object obj, System.Collections.IComparer comp)
+            {
+                var okObj = (Circle)obj;
+                if (this != null)
+                {
+                    if (okObj != null)
+                    {
+                        int num;
+                        num = this.centre2.CompareTo(okObj.centre2, comp);
+                        if (num == 0)
+                        {
+                            if (this.squareRadius2 < okObj.squareRadius2)
+                            {
+                                return -1;
+                            }
+                            else if (this.squareRadius2 > okObj.squareRadius2)
+                            {
+                                return 1;
+                            }
+                            else if (this.squareRadius2 == okObj.squareRadius2)
+                            {
+                                return 0;
+                            }
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.squareRadius2, okObj.squareRadius2);
+                        }
+                        return num;
+                    }
+                    return 1;
+                }
+                if (okObj != null) {
+                    return -1;
+                }
+
+                return 0;
+            }
+            #endregion 
+            #region Structural Equality
+
+            /// <summary>
+            /// The squared radius is mixed in before the centre, in the same pattern as the point
+            /// hash.
+            /// </summary>
+            public int GetHashCode(System.Collections.IEqualityComparer comp)
+            {
+                if (this != null)
+                {
+                    int num = 0;
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.squareRadius2) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this.centre2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    return num;
+                }
+                return 0;
+            }
+
+            public sealed override int GetHashCode()
+            {
+                return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+            }
+
+            public bool Equals(object obj, System.Collections.IEqualityComparer comp)
+            {
+                if (this != null)
+                {
+                    var okObj = obj as Circle;
+                    if (okObj != null)
+                    {
+                        if (this.centre2.Equals(okObj.centre2, comp))
+                        {
+                            return this.squareRadius2 == okObj.squareRadius2;
+                        }
+                        return false;
+                    }
+
+                    return false;
+                }
+
+                return obj == null;
+            }
+
+            public bool Equals(Circle obj)
+            {
+                if (this != null)
+                {
+                    if (obj != null)
+                    {
+                        if (this.centre2.Equals(obj.centre2))
+                        {
+                            // NaN squared radii count as equal here, matching the NaN rule of the
+                            // typed point equality.
+                            return this.squareRadius2 == obj.squareRadius2
+                                || (double.IsNaN(this.squareRadius2) && double.IsNaN(obj.squareRadius2));
+                        }
+                        return false;
+                    }
+                    return false;
+                }
+                return obj == null;
+            }
+
+            public sealed override bool Equals(object obj)
+            {
+                var okObj = obj as Circle;
+                if (okObj != null) return Equals(okObj);
+                return false; 
+            }
+
+            #endregion
+            #endregion
+            #region I2DCoordinate
+
+            I2DCoordinate I2DCircle.Centre { get { return this.centre2; }}
+            double I2DCircle.SquareRadius{get { return this.squareRadius2; }}
+            double I2DCircle.Radius{ get { return Math.Sqrt(this.squareRadius2); } }
+
+            /// <summary>
+            /// Uses a strict &lt; on squared distances, so a point exactly on the circle is not
+            /// inside. Comparing squares avoids a square root.
+            /// </summary>
+            bool I2DCircle.Contains(I2DCoordinate point) 
+            {
+                return PlanarGeometry.sqDist(this.centre2, point) < this.squareRadius2; 
+            }
+            #endregion
+        }
+
+
+        #region functions needed to use I2DCoordinate as a value here
+
+        /// <summary>
+        /// Copies any coordinate into a Bare2DPoint so it can be stored and compared by value.
+        /// </summary>
+        internal static Bare2DPoint toBare<a>(a point) where a : I2DCoordinate { return new Bare2DPoint(point.X, point.Y); }
+        #endregion
+        #endregion
+        #region Monadic Expression Syntax
+
+        [CompilationMapping(SourceConstructFlags.Value)]
+        internal static MaybeBuilder maybe
+        {
+            get { return PointsLib.Closures.Builders.ado.bbu; }
+        }
+
+        #endregion
+
+        #region Line
+
+        /// <summary>
+        /// The caller guarantees both arguments are the same case. Vertical lines order by x.
+        /// Gradient lines order by intercept first and then by gradient.
+        /// </summary>
+        internal static int CompareLines(Line @this, Line obj, Unit unitVar)
+        {
+            System.Collections.IComparer comparer;
+            double num;
+            double num2;
+            if (@this is Line.Vertical)
+            {
+                Line.Vertical vertical = (Line.Vertical)@this;
+                Line.Vertical vertical2 = (Line.Vertical)obj;
+                comparer = LanguagePrimitives.GenericComparer;
+                num = vertical.item;
+                num2 = vertical2.item;
+                if (num < num2)
+                {
+                    return -1;
+                }
+                else if (num > num2)
+                {
+                    return 1;
+                }
+                else if (num == num2)
+                {
+                    return 0;
+                }
+                // Reached only when the < > and == tests on the doubles all fail, which happens
+                // when a NaN is involved. It falls back to the generic comparer so NaN still gets
+                // a consistent place in the order.
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, num, num2);
+            }
+            else
+            {
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)@this;
+                Line.InterceptGradient interceptGradient2 = (Line.InterceptGradient)obj;
+                comparer = LanguagePrimitives.GenericComparer;
+                num = interceptGradient.item1;
+                num2 = interceptGradient2.item1;
+                int num3;
+                if (num < num2)
+                {
+                    num3 = -1;
+                }
+                else if (num > num2)
+                {
+                    num3 = 1;
+                }
+                else if (num == num2)
+                {
+                    num3 = 0;
+                }
+                else
+                {
+                    num3 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, num, num2);
+                }
+                var num4 = num3;
+                if (num4 < 0)
+                {
+                    return num4;
+                }
+                else if (num4 > 0)
+                {
+                    return num4;
+                }
+                comparer = LanguagePrimitives.GenericComparer;
+                num = interceptGradient.item2;
+                num2 = interceptGradient2.item2;
+                if (num < num2)
+                {
+                    return -1;
+                }
+                else if (num > num2)
+                {
+                    return 1;
+                }
+                else if (num == num2)
+                {
+                    return 0;
+                }
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, num, num2);
+            }
+        }
+        /// <summary>
+        /// Same order as CompareLines, but any NaN fallback uses the comparer the caller passed in.
+        /// </summary>
+        internal static int CompareLinesWithComparer(IComparer comp, Line @this, Line objTemp,
+            Unit unitVar)
+        {
+            Line obj = objTemp;  
+            double num;
+            double num2;
+            if (@this is Line.Vertical)
+            {
+                Line.Vertical vertical = (Line.Vertical)@this;
+                Line.Vertical vertical2 = (Line.Vertical)obj;
+                num = vertical.item;
+                num2 = vertical2.item;
+                if (num < num2)
+                {
+                    return -1;
+                }
+                else if (num > num2)
+                {
+                    return 1;
+                }
+                else if (num == num2)
+                {
+                    return 0;
+                }
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, num, num2);
+            }
+            else
+            {
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)@this;
+                Line.InterceptGradient interceptGradient2 = (Line.InterceptGradient)obj;
+                num = interceptGradient.item1;
+                num2 = interceptGradient2.item1;
+                int num3;
+                if (num < num2)
+                {
+                    num3 = -1;
+                }
+                else if (num > num2)
+                {
+                    num3 = 1;
+                }
+                else if (num == num2)
+                {
+                    num3 = 0;
+                }
+                else
+                {
+                    num3 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, num, num2);
+                }
+                var num4 = num3;
+                if (num4 < 0)
+                {
+                    return num4;
+                }
+                else if (num4 > 0)
+                {
+                    return num4;
+                }
+                num = interceptGradient.item2;
+                num2 = interceptGradient2.item2;
+                if (num < num2)
+                {
+                    return -1;
+                }
+                else if (num > num2)
+                {
+                    return 1;
+                }
+                else if (num == num2)
+                {
+                    return 0;
+                }
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, num, num2);
+            }
+        }
+        /// <summary>
+        /// This equality treats two NaN fields as equal, so a value equals itself even when it
+        /// holds NaN. Mismatched cases are unequal.
+        /// </summary>
+        internal static bool LinesEqual(Line @this, Line obj, Unit unitVar)
+        {
+            int i1;
+            if (@this is Line.InterceptGradient) { i1 = 1; } 
+            else  { i1 = 0; }
+
+            int i2;
+            if (obj is Line.InterceptGradient) { i2 = 1; }
+            else  { i2 = 0; }
+            if (i1 == i2)
+            {
+                Line.Vertical vertical, vertical2;
+                if (@this is Line.Vertical)
+                {
+                    vertical =  (Line.Vertical)@this; 
+                    vertical2 = (Line.Vertical)obj;  
+                    return vertical.item == vertical2.item
+                        || (double.IsNaN(vertical.item) && double.IsNaN(vertical2.item));
+                }
+
+                var interceptGradient = (Line.InterceptGradient)@this;
+                var interceptGradient2 = (Line.InterceptGradient)obj;
+
+                return (interceptGradient.item1 == interceptGradient2.item1
+                        || (double.IsNaN(interceptGradient.item1) && double.IsNaN(interceptGradient2.item1)))
+                    && (interceptGradient.item2 == interceptGradient2.item2
+                        || (double.IsNaN(interceptGradient.item2) && double.IsNaN(interceptGradient2.item2)));
+            }
+
+            return false;
+
+        }
+        /// <summary>
+        /// Returns a unit vector. A gradient m gives (1, m) normalised, which always points towards
+        /// increasing x. A vertical line gives (0, 1).
+        /// </summary>
+        public static Vector2d directionAlong(Line line)
+        {
+            if (line is Line.InterceptGradient )
+            {
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient  ) line; 
+                               
+                return new Vector2d(1, interceptGradient.item2).Normalised;
+            }
+
+            return new Vector2d( 0d, 1d);
+        }
+
+        /// <summary>
+        /// return true if they both go in the same direction OR
+        /// if they are both the same as being vertical. 
+        /// </summary>
+        /// <param name="line1"></param>
+        /// <param name="line2"></param>
+        /// <returns></returns>
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static bool areParallel(Line line1, Line line2) 
+        {
+            // Gradients are compared with ==, with no tolerance. Two vertical lines are always
+            // parallel, whatever their x positions.
+            if( line1 is Line.InterceptGradient 
+                 )
+            {
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)line1; 
+                
+                if (line2 is Line.InterceptGradient)
+                {
+                    Line.InterceptGradient interceptGradient2 = (Line.InterceptGradient) line2;
+                    return interceptGradient.item2 == interceptGradient2.item2;
+                }
+
+                return false;
+            }    
+
+            // line1 is vertical here. It is parallel only to another vertical line.
+            return line2 is Line.Vertical ;
+        }
+
+        /// <summary>
+        /// Math.Atan keeps the result in (-π/2, π/2). A vertical line is given π/2, so lines are
+        /// not distinguished by which way they are traversed.
+        /// </summary>
+        public static Angle angle(Line _arg1)
+        {
+            if (_arg1 is Line.InterceptGradient)
+            {
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)_arg1;
+                return new Angle(Math.Atan(interceptGradient.item2));
+            }
+            return new Angle(Math.PI * 0.5); 
+
+        }
+
+        /// <summary>
+        /// A gradient line returns its y-intercept point (0, c). A vertical line returns where it
+        /// crosses the x-axis, (x, 0).
+        /// </summary>
+        public static I2DCoordinate pointOn(Line _arg1)
+        {
+            if( _arg1 is Line.InterceptGradient )
+            {
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient) _arg1;
+                return Point2D.Create(0, interceptGradient.item1);
+            }
+
+            Line.Vertical vertical = (Line.Vertical)_arg1;
+            return Point2D.Create(vertical.item, 0);
+        }
+        #endregion
+        #endregion
+        internal static double squareRadius<a >(a circle) where a : I2DCircle { return circle.SquareRadius; }
+        internal static I2DCoordinate centre<a >(a circle) where a : I2DCircle { return circle.Centre; }
+
+        #region F# compatible
+
+        #region alt methods for creation (as opposed to using images of standard object in the static class PointFactory2D
+        /// <summary>
+        /// one point that it definitely passes through
+        /// </summary>
+        /// <param name="line"></param>
+        /// <returns></returns>
+        public static I2DCoordinate aPointOn(Line line)
+        {
+            if (line is Line.InterceptGradient)
+            {
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)line;
+                return Point2D.Create(0d, interceptGradient.item1);
+            }
+            Line.Vertical vertical = (Line.Vertical)line;
+            return Point2D.Create(vertical.item, 0d);
+        }
+
+        #endregion
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static Line lineFrom<a>(a point, Vector2d direction) where a : I2DCoordinate
+        {
+            double x = direction.X, y = direction.Y;
+            // A zero x-component means a vertical line through the point's X. The zero vector has
+            // no direction, so it throws.
+            if (x == 0)
+            {
+                if (y == 0) { throw new System.ArgumentException("direction cannot be the zero vector "); }
+                else{ return Line.NewVertical(((I2DCoordinate)point).X);}
+            }
+
+            // direction.X is nonzero here. Gradient = dy/dx and intercept = y - m*x. For point
+            // (2,5) and direction (1,3): m = 3, c = 5 - 6 = -1.
+            var gradient = direction.Y / direction.X;
+            return Line.NewInterceptGradient(((I2DCoordinate)point).Y - (gradient * ((I2DCoordinate)point).X), gradient);
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static Line lineThrough<a, b>(a p1, b p2) where a : I2DCoordinate where b : I2DCoordinate
+        {
+            // Exact equality of both coordinates is what is rejected. Points that differ by any
+            // tiny amount still produce a line, with a possibly huge gradient.
+            if (!(p1.X == p2.X && p1.Y == p2.Y))
+            {
+                // The direction is p2 minus p1 as returned by displacement, and the line is
+                // anchored at p1.
+                return lineFrom(new Bare2DPoint(p1.X, p1.Y), displacement(p1, p2));
+            }
+            throw new System.ArgumentException(" the points are equal so we cannot calculate a unique line through them");
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static FSharpOption<I2DCoordinate> tryIntersection(Line line1, Line line2)
+        {
+            // Computed once up front. Every branch returns None when the lines are parallel, and
+            // that includes identical lines, which share every point.
+            bool areParallelistint = areParallel(line1, line2);
+
+            if (line1 is Line.InterceptGradient )
+            {
+                Line.InterceptGradient gradientLine1 = (Line.InterceptGradient) line1; 
+
+                if (line2 is Line.InterceptGradient)
+                {
+                    Line.InterceptGradient gradientLine2 = (Line.InterceptGradient)line2; 
+                    // The gradients differ here, so the divisor m2 - m1 below is nonzero.
+                    if (!areParallelistint)
+                    {
+                        // Solving m1*x + c1 = m2*x + c2 gives x = (c1 - c2) / (m2 - m1). For y =
+                        // 2x + 1 and y = -x + 4: x = (1 - 4) / (-1 - 2) = 1, and y = 2*1 + 1 = 3.
+                        var denominatorX = gradientLine1.item1 - gradientLine2.item1;
+                        var denominatorY = gradientLine2.item2 - gradientLine1.item2;
+                        var intersectXCoord = denominatorX / denominatorY;
+                        return 
+                            FSharpOption<I2DCoordinate>.Some(
+                                new Bare2DPoint(
+                                intersectXCoord,
+                                    (gradientLine1.item2 * intersectXCoord) + gradientLine1.item1
+                                    )
+                                );
+                    }
+
+                    return null;
+                }
+
+                Line.Vertical verticalLine2 = (Line.Vertical)line2; 
+                // line1 has a gradient and line2 is vertical, so they always meet, at x = the
+                // vertical's x.
+                if (!areParallelistint)
+                {
+                    return 
+                        FSharpOption<I2DCoordinate>.Some(
+                            new Bare2DPoint(
+                                verticalLine2.item,
+                                (gradientLine1.item2 * verticalLine2.item) + gradientLine1.item1
+                                )
+                            );
+                }
+                return null;
+            }
+            Line.Vertical verticalLine1 = (Line.Vertical)line1; 
+            // A vertical line1 meets line2 only when line2 has a gradient. Two verticals return
+            // None, even when they coincide.
+            if (line2 is Line.InterceptGradient && !areParallelistint )
+            {
+                Line.InterceptGradient gradientLine2 = (Line.InterceptGradient)line2;
+                return
+                    FSharpOption<I2DCoordinate>.Some(new Bare2DPoint
+                    (
+                        verticalLine1.item,
+                        (gradientLine2.item2 * verticalLine1.item) + gradientLine2.item1
+                    )
+                    );
+            }
+            else {return null; }
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static FSharpOption<Line> tryBisector<a, b>(a p1, b p2) where a : I2DCoordinate where b : I2DCoordinate
+        {
+            // Equal points have no unique bisector, so the result is None rather than an
+            // exception.
+            if (!(p1.X == p2.X && p1.Y == p2.Y))
+            {
+                // The midpoint is (p1 + p2) / 2. For (0,0) and (2,4) it is (1,2).
+                Vector2d vector = Coordinate2DExtensions.AsVector2d(p1) + Coordinate2DExtensions.AsVector2d(p2);
+                I2DCoordinate midPoint = CoordinateFactory2D.make2DCoordinateFromVector(vector * 0.5);
+                // The bisector runs through the midpoint along the perpendicular of p1 - p2. Its
+                // sign does not matter, because lineFrom only uses the ratio Y/X or a zero X.
+                Vector2d deltap1p2 = Coordinate2DExtensions.AsVector2d(p1) - Coordinate2DExtensions.AsVector2d(p2);
+                return FSharpOption<Line>.Some
+                    (
+                    lineFrom(midPoint, deltap1p2.Perp)
+                    );
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Passes straight through to the circle's own Contains, so boundary points follow that
+        /// rule.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1 })]
+        public static bool isIn<a>(a circle, I2DCoordinate point) where a : I2DCircle
+        {
+            return circle.Contains(point);
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static bool areColinear<a>(a p1, a p2, a p3) where a : I2DCoordinate
+        {
+            // Any repeated point makes the three points trivially collinear. These checks must run
+            // first, because lineThrough throws when its two points are equal.
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(p1, p2))
+            {
+                return true;
+            }
+
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(p1, p3))
+            {
+                return true;
+            }
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(p2, p3))
+            {
+                return true;
+            }
+            // Both lines pass through p1, so parallel here means the same line. The gradients are
+            // compared exactly, so rounding can make nearly collinear points report false.
+            return areParallel(lineThrough(p1, p2), lineThrough(p1, p3));
+        }
+
+        [Microsoft.FSharp.Core.CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static FSharpOption<I2DCircle> tryCircumcircle(I2DCoordinate p1, I2DCoordinate p2, I2DCoordinate p3)
+        {
+            // The circumcentre is the point equally far from all three points, so it lies on the
+            // bisector of p1,p2. A None from tryBisector (p1 equals p2) skips CircumcircleFunction
+            // and returns None.
+            FSharpOption<I2DCircle> op1 = OptionModule.Bind<Line, I2DCircle>
+                (
+                 new CircumcircleFunction(p1, p2, p3),
+                 tryBisector<I2DCoordinate, I2DCoordinate>(p1, p2)
+                 );
+            return op1; 
+        }
+
+        [Serializable]
+        internal sealed partial class LineDistanceFunction : Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double>
+        {
+            // Fields
+            public Line line;
+
+            // Methods
+            [DebuggerNonUserCode]
+            internal LineDistanceFunction(Line line)
+            {
+                this.line = line;
+            }
+        }
+
+        [Serializable]
+        internal sealed partial class ComposedDistanceFunction : Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double>
+        {
+            // Fields
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double> func1;
+
+            // Methods
+            [DebuggerNonUserCode]
+            internal ComposedDistanceFunction(Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double> func1)
+            {
+                this.func1 = func1;
+            }
+        }
+
+        /// <summary>
+        /// Captures p1, the point the circle must pass through. The argument passed in is used as
+        /// the centre.
+        /// </summary>
+        [Serializable]
+        internal sealed class CircleThroughPointFunction : Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, Microsoft.FSharp.Core.FSharpOption<I2DCircle>>
+        {
+            // Fields
+            public I2DCoordinate p1;
+
+            // Methods
+            [DebuggerNonUserCode]
+            internal CircleThroughPointFunction(I2DCoordinate p1)
+            {
+                this.p1 = p1;
+            }
+
+            /// <summary>
+            /// _arg3 is the circumcentre. The squared radius is its squared distance to p1, so the
+            /// circle passes through p1, and by the bisector property through p2 and p3 too.
+            /// </summary>
+            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(I2DCoordinate _arg3)
+            {
+                double a = PlanarGeometry.sqDist(_arg3, p1); 
+                return FSharpOption<I2DCircle>.Some((I2DCircle)new Circle(toBare(_arg3), a));
+            }
+        }
+
+        /// <summary>
+        /// Captures p1 and the first bisector. Invoke intersects that bisector with the second one.
+        /// </summary>
+        [Serializable]
+        internal sealed class IntersectionCircleFunction : Microsoft.FSharp.Core.FSharpFunc<Line,
+            Microsoft.FSharp.Core.FSharpOption<I2DCircle>>
+        {
+            // Fields
+            public I2DCoordinate p1;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public Line _arg1;
+
+            // Methods
+            [DebuggerNonUserCode]
+            internal IntersectionCircleFunction(I2DCoordinate p1, Line _arg1)
+            {
+                this.p1 = p1;
+                this._arg1 = _arg1;
+            }
+
+            /// <summary>
+            /// _arg2 is the second bisector. When the bisectors do not meet, tryIntersection gives
+            /// None and no circle is built.
+            /// </summary>
+            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(Line _arg2) 
+            {
+                return OptionModule.Bind<I2DCoordinate, I2DCircle>(
+                    new CircleThroughPointFunction(p1),
+                    tryIntersection(_arg1, _arg2)); 
+            }
+        }
+
+        [Serializable]
+        internal sealed class CircumcircleFunction : Microsoft.FSharp.Core.FSharpFunc<Line, Microsoft.FSharp.Core.FSharpOption<I2DCircle>>
+        {
+            // Fields
+            public I2DCoordinate p1;
+            public I2DCoordinate p2;
+            public I2DCoordinate p3;
+
+            // Methods
+            [DebuggerNonUserCode]
+            internal CircumcircleFunction(I2DCoordinate p1, I2DCoordinate p2, I2DCoordinate p3)
+            {
+                this.p1 = p1;
+                this.p2 = p2;
+                this.p3 = p3;
+            }
+
+            /// <summary>
+            /// Builds the circumcircle in three steps. The bisector of p1,p2 arrives as _arg1, the
+            /// bisector of p2,p3 is made here, and their intersection becomes the centre. Any step
+            /// that yields None makes the whole result None, so equal p2 and p3 or parallel
+            /// bisectors give no circle.
+            /// </summary>
+            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(Line _arg1) 
+            {
+                return OptionModule.Bind<Line, I2DCircle>(
+                    new IntersectionCircleFunction(p1, _arg1),
+                    tryBisector<I2DCoordinate, I2DCoordinate>(p2, p3)); 
+            }
+        }
+
+        #endregion
+
+    }
+}

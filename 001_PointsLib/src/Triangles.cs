@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+using MathsLib;
+using PointsLib.Triangulations;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+namespace PointsLib
+{
+    [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Module)]
+    internal static class Triangles
+    {
+        /// <summary>
+        /// <para>triangle *** The triangle of interest for the centrepoint. </para>
+        /// <para>Returns the coordinate indicating the centrepoint of the triangle (The three corners averaged). </para>
+        /// </summary>
+        internal static I3DCoordinate centrepoint(Triangle _arg1)
+        {
+            I3DCoordinate i3DCoordinate = _arg1.v1;
+            I3DCoordinate i3DCoordinate1 = _arg1.v2; 
+            I3DCoordinate i3DCoordinate2 = _arg1.v3;
+            // Cons builds the list in reverse, so corners holds v3, v2, v1. Order does not affect
+            // the average.
+            FSharpList<I3DCoordinate> corners = FSharpList<I3DCoordinate>.Cons(i3DCoordinate2, FSharpList<I3DCoordinate>.Cons(i3DCoordinate1, FSharpList<I3DCoordinate>.Cons(i3DCoordinate, FSharpList<I3DCoordinate>.Empty)));
+            Vector3d vector3d = Vector3d.Zero;
+            int length = 0;
+            foreach (I3DCoordinate corner in corners)
+            {
+                vector3d = vector3d + corner.AsVector3d();
+                length = length + 1;
+            }
+            // The count is always 3 here, so the result is the mean of the corners. For example,
+            // (0,0,0), (3,0,0) and (0,3,0) give (1,1,0).
+            return new Point3D(Vector3d.DivideByInt(vector3d, length));
+        }
+        /// <summary>
+        /// <para>triangle *** The triangle of interest. </para>
+        /// <para>Returns the minimum angle of the triangle given the changes in the angle between the sides of the triangle. </para>
+        /// </summary>
+        internal static Angle minimumAngle(Triangle _arg1)
+        {
+            I3DCoordinate vertex1 = _arg1.v1;
+            I3DCoordinate vertex2 = _arg1.v2;
+            I3DCoordinate vertex3 = _arg1.v3;
+
+            // Each triple is measured at its middle vertex, so the three triples cover the angles
+            // at v2, v1 and v2 again. The angle at v3 is never measured by this list.
+            var items = ListModule.Map(AngleMeasure.Shared,
+                FSharpList<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>>.Cons(
+                    new Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>(vertex3, vertex2, vertex1),
+                    FSharpList<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>>.Cons(
+                        new Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>(vertex2, vertex1, vertex3),
+                        FSharpList<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>>.Cons(
+                            new Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>(vertex1, vertex2, vertex3),
+                             FSharpList<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>>.Empty
+                        )
+                    )
+                )
+            );
+
+            // Min over absolute radian values; the smallest of these becomes the result.
+            var result = new Angle(ListModule.Min(items));
+
+            return result;
+        }
+        internal static Triangle fromITriangle<a>(a triangle) where a : ITriangle
+        {
+            return new Triangle(triangle.Vertex1, triangle.Vertex2, triangle.Vertex3);
+        }
+
+        [System.Serializable]
+        internal sealed class AngleMeasure : FSharpFunc<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>, double>
+        {
+            internal AngleMeasure() { }
+            public override double Invoke(Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate> tupledArg)
+            {
+                var start = tupledArg.Item1;
+                var end = tupledArg.Item2;
+                var item3 = tupledArg.Item3;
+                // This is the angle between the incoming and outgoing displacements at the middle
+                // point, which is the turn made there rather than the interior angle between the
+                // two sides meeting at that vertex.
+                Angle angle = CoordinateExtensionsFSharp.DisplacementToPoint(start, end).AngleBetween(CoordinateExtensionsFSharp.DisplacementToPoint(end, item3));
+                return Math.Abs(angle.InRadians);
+            }
+            /// <summary>
+            /// A single shared instance is used because the function keeps no state.
+            /// </summary>
+            internal static readonly AngleMeasure Shared = new AngleMeasure();
+        }
+    }
+}

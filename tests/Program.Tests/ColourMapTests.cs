@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Drawing;
+using PointsLib.ColourMaps;
+using PointsLib.Rendering;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ColourMapTests
+    {
+        /// <summary>The map as the colour-map window copies it: 0 to 0.1 m (midpoint 0.05), neutral zone 0.04 to 0.06.</summary>
+        private static ColourMap ThicknessMap(ColourMapType type)
+        {
+            ColourMap.MinimumNeutralZone = 0.005;
+            var saved = ColourMapFactory.CreateColourMap(type);
+            saved.ChangeLimits(0.0, 0.1);
+            saved.SetNeutralZone(0.02);
+            var copy = ColourMapFactory.CreateColourMap(saved.Type);
+            copy.ChangeLimits(saved.Minimum, saved.Maximum);
+            copy.SetNeutralZone(saved.NeutralZone);
+            return copy;
+        }
+
+        [Theory]
+        [InlineData(ColourMapType.RedGreenBlue, -1.0, 255, 0, 0)]
+        [InlineData(ColourMapType.RedGreenBlue, 0.02, 255, 128, 0)]
+        [InlineData(ColourMapType.RedGreenBlue, 0.0399, 255, 254, 0)]
+        [InlineData(ColourMapType.RedGreenBlue, 0.04, 0, 255, 0)]
+        [InlineData(ColourMapType.RedGreenBlue, 0.08, 0, 128, 255)]
+        [InlineData(ColourMapType.RedGreenBlue, 0.5, 0, 0, 255)]
+        [InlineData(ColourMapType.BlueGreenRed, 0.0, 0, 0, 255)]
+        [InlineData(ColourMapType.BlueGreenRed, 0.1, 255, 0, 0)]
+        public void ValuesUnderInAndOverTheNeutralZoneGetTheirColours(ColourMapType type, double value, int r, int g, int b)
+        {
+            var map = ThicknessMap(type);
+            Assert.Equal(0.05, map.Midpoint, 12);
+            Assert.Equal(Color.FromArgb(r, g, b).ToArgb(), map.GetColour(value).ToArgb());
+        }
+
+        [Fact]
+        public void LimitsGivenTheWrongWayRoundAreSwapped()
+        {
+            var map = ColourMapFactory.CreateColourMap(ColourMapType.RedGreenBlue);
+            map.ChangeLimits(0.2, 0.1);
+            Assert.Equal((0.1, 0.2), (map.Minimum, map.Maximum));
+        }
+
+        [Theory]
+        [InlineData(ColourMapType.RedGreenBlue, 0.001, 0.005)]
+        [InlineData(ColourMapType.RedGreenBlue, 0.01, 0.01)]
+        [InlineData(ColourMapType.Greyscale, 0.01, 0.0)]
+        public void NeutralZoneIsNoNarrowerThanTheMinimum(ColourMapType type, double asked, double expected)
+        {
+            ColourMap.MinimumNeutralZone = 0.005;
+            var map = ColourMapFactory.CreateColourMap(type);
+            map.SetNeutralZone(asked);
+            Assert.Equal(expected, map.NeutralZone);
+        }
+
+        [Fact]
+        public void IntensityMapSpansTheScanAndColoursItsPoints()
+        {
+            var points = new[] { 10.0, 20.0, 30.0 };
+            var map = ColourMapFactory.CreateIntensityColourMap(points);
+            var colours = new List<int>();
+            map.ColourPoints(points, p => p, (p, c) => colours.Add(c.ToArgb()));
+            Assert.Equal(new[] { Color.Black.ToArgb(), Color.FromArgb(128, 128, 128).ToArgb(), Color.White.ToArgb() }, colours);
+        }
+    }
+}

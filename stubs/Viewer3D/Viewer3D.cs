@@ -90,4 +90,15 @@ namespace UserInterfaceLibrary._3DViewer
 		public string Name { get; }
 		public object Points { get; }
 	}
+
+	/// <summary>
+	/// Makes the layers of a view.
+	/// </summary>
+	public static class ViewLayerFactory
+	{
+		/// <summary>
+		/// A layer showing the provider's points.
+		/// </summary>
+		public static ViewLayer CreateViewLayerForPoints<T>(string name, I3DViewerPointProvider<T> pointProvider) where T : I3DCoordinate => new ViewLayer(name, pointProvider);
+	}
 }

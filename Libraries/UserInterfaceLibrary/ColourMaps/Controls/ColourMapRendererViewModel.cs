@@ -63,9 +63,10 @@ namespace UserInterfaceLibrary.ColourMaps.Controls
                     values.Add(ColourMap.Midpoint - ColourMap.NeutralZone / 2);
                     values.Add(ColourMap.Midpoint + ColourMap.NeutralZone / 2);
                 }
-                return values.Where(v => v >= min && v <= max).Distinct().OrderByDescending(v => v)
+                // Values that show alike (a zone edge on a step) make one row.
+                return values.Where(v => v >= min && v <= max).OrderByDescending(v => v)
                              .Select(v => new ColourMapLegendEntry(v, ColourMap.GetColour(v), (v * Scale).ToString("F" + DecimalPlaces)))
-                             .ToList();
+                             .GroupBy(e => e.Label).Select(g => g.First()).ToList();
             }
         }
     }

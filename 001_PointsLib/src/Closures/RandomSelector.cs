@@ -6,7 +6,7 @@ namespace PointsLib.Closures
     using Microsoft.FSharp.Core;
     using PointsLib;
 
-    internal static class RandomSelector
+    internal static partial class RandomSelector
     {
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace MathsLib {
     /// loop. Callers only post messages.
     /// </summary>
     [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class DictionaryMailBox<a, b> {
+    public partial class DictionaryMailBox<a, b> {
         internal FSharpMailboxProcessor<DictionaryMessage<a, b>> processor;
 
         public void Die() {

@@ -28,8 +28,8 @@ namespace PointsLib.Triangulations
                     new PrintfFormat<FSharpFunc<int, FSharpFunc<int,
                         FSharpFunc<int, string>>>, Unit, string, string>(
                         "f %d %d %d"))
-                .Invoke(indexTriple.P1).Invoke(indexTriple.P2)
-                .Invoke(indexTriple.P3);
+                .Invoke(indexTriple.P1 + 1).Invoke(indexTriple.P2 + 1)
+                .Invoke(indexTriple.P3 + 1);
 
         internal static Microsoft.FSharp.Collections.FSharpList<string>
             makeOBJlines<a>(IndexTripleMesh<a> mesh)
@@ -125,8 +125,8 @@ namespace PointsLib.Triangulations
         }
 
         /// <summary>
-        /// Writes four MTL lines per colour. Kd and Ks receive the raw 0–255 byte values, e.g. red
-        /// (255,0,0) gives "Kd 255 0 0".
+        /// Writes four MTL lines per colour. Kd and Ks take each byte over 255, e.g. red
+        /// (255,0,0) gives "Kd 1.000000 0.000000 0.000000".
         /// </summary>
         internal static Microsoft.FSharp.Collections.FSharpList<string>
             colourString(int number, Color colour) =>
@@ -137,16 +137,16 @@ namespace PointsLib.Triangulations
                     .Invoke(number),
                 Microsoft.FSharp.Collections.FSharpList<string>.Cons(
                     PrintfModule.PrintFormatToStringThen(
-                            new PrintfFormat<FSharpFunc<byte, FSharpFunc<byte,
-                                    FSharpFunc<byte, string>>>, Unit, string,
-                                string>("Kd %d %d %d"))
-                        .Invoke(colour.R).Invoke(colour.G).Invoke(colour.B),
+                            new PrintfFormat<FSharpFunc<double, FSharpFunc<double,
+                                    FSharpFunc<double, string>>>, Unit, string,
+                                string>("Kd %f %f %f"))
+                        .Invoke(colour.R / 255.0).Invoke(colour.G / 255.0).Invoke(colour.B / 255.0),
                     Microsoft.FSharp.Collections.FSharpList<string>.Cons(
                         PrintfModule.PrintFormatToStringThen(
-                                new PrintfFormat<FSharpFunc<byte, FSharpFunc<byte,
-                                        FSharpFunc<byte, string>>>, Unit, string,
-                                    string>("Ks %d %d %d"))
-                            .Invoke(colour.R).Invoke(colour.G).Invoke(colour.B),
+                                new PrintfFormat<FSharpFunc<double, FSharpFunc<double,
+                                        FSharpFunc<double, string>>>, Unit, string,
+                                    string>("Ks %f %f %f"))
+                            .Invoke(colour.R / 255.0).Invoke(colour.G / 255.0).Invoke(colour.B / 255.0),
                         Microsoft.FSharp.Collections.FSharpList<string>.Cons(
                             "illum 0",
                             Microsoft.FSharp.Collections.FSharpList<string>

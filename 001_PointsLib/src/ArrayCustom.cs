@@ -2,6 +2,7 @@ namespace PointsLib
 {
     using System.Collections.Generic;
     using System;
+    using System.Linq;
     using Microsoft.FSharp.Collections;
     using Microsoft.FSharp.Core;
 
@@ -117,7 +118,7 @@ namespace PointsLib
             {
                 throw new InvalidOperationException("Cannot compute nth element for a container with fewer than n elements.");
             }
-            return leastNElements(compf, n, inArray)[0];
+            return leastNElements(compf, n + 1, inArray).Aggregate((x, y) => FSharpFunc<a, a>.InvokeFast(compf, x, y) ? y : x);
         }
 
         public static a[] keepMiddle<a>(FSharpFunc<a, FSharpFunc<a, bool>> compf, double fraction, a[] inArray)
@@ -145,9 +146,9 @@ namespace PointsLib
             {
                 return inArray[0];
             }
-            // fraction times Length is truncated toward zero; for 10 elements and 0.25 it selects
-            // the least 2.
-            return leastNElements(compf, (int)(inArray.Length * fraction), inArray)[0];
+            // The rank (from 0) is fraction times Length truncated toward zero, at most the last;
+            // for 10 elements and 0.25 it is the third least.
+            return nthElement(compf, Math.Min((int)(inArray.Length * fraction), inArray.Length - 1), inArray);
         }
 
         [Serializable]

@@ -9,8 +9,8 @@ namespace Shotcrete_Analysis.Views.Align
     public partial class AlignTargetDetectionParametersView : Window
     {
         /// <summary>
-        /// The XAML declares no content, so the window is built only from its root element and
-        /// name.
+        /// Builds the window declared in the XAML; its DataContext is an
+        /// AlignTargetDetectionParametersViewModel.
         /// </summary>
         public AlignTargetDetectionParametersView()
         {

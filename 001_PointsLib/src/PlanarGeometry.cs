@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Microsoft.FSharp.Core;
-using Utilities;
-using static Utilities.Expressions;
-using static Utilities.Functions;
-using static Utilities.Operations;
+using PointsLib.Expressions;
 
 using MathsLib;
 using MSProv= Microsoft.FSharp.Core.ExtraTopLevelOperators;

@@ -7,7 +7,7 @@ namespace PointsLib
     using System;
 
     [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class OrthographicCustomHelper
+    public partial class OrthographicCustomHelper
     {
         internal OrientedPlane plane;
         internal double[,] array;

@@ -1,0 +1,88 @@
+using System;
+using Geometry;
+using MathsLib;
+using Microsoft.FSharp.Core;
+using PointsLib;
+using PointsLib.Maths;
+using Xunit;
+using Line = PointsLib.PlanarGeometry.Line;
+
+namespace Program.Tests
+{
+    public class PlanarGeometryTests
+    {
+        static I2DCoordinate P(double x, double y) => Point2D.Create(x, y);
+
+        static I2DTriangle Tri(double x1, double y1, double x2, double y2, double x3, double y3) =>
+            new Triangle2DRecord(new(x1, y1), new(x2, y2), new(x3, y3));
+
+        static void Near(double expected, double actual) => Assert.Equal(expected, actual, 9);
+
+        [Fact]
+        public void LinesIntersectBisectAndMakeCircumcircles()
+        {
+            Line l1 = PlanarGeometry.lineThrough(P(0, 1), P(1, 3));
+            Assert.Equal(Line.NewInterceptGradient(1, 2), l1);
+            I2DCoordinate x = PlanarGeometry.tryIntersection(l1, PlanarGeometry.lineFrom(P(0, 4), new Vector2d(1, -1))).Value;
+            Assert.Equal((1.0, 3.0), (x.X, x.Y));
+            Assert.Null(PlanarGeometry.tryIntersection(l1, Line.NewInterceptGradient(5, 2)));
+            Assert.Equal(Line.NewVertical(1), PlanarGeometry.tryBisector(P(0, 0), P(2, 0)).Value);
+            I2DCircle c = PlanarGeometry.tryCircumcircle(P(0, 0), P(2, 0), P(0, 2)).Value;
+            Assert.Equal((1.0, 1.0, 2.0), (c.Centre.X, c.Centre.Y, c.SquareRadius));
+            Assert.True(PlanarGeometry.isIn(c, P(1.5, 1.5)));
+            Assert.False(PlanarGeometry.isIn(c, P(2, 0)));
+        }
+
+        [Fact]
+        public void DegenerateInputsGiveNoneOrThrow()
+        {
+            Assert.Throws<ArgumentException>(() => PlanarGeometry.lineThrough(P(1, 1), P(1, 1)));
+            Assert.Throws<ArgumentException>(() => PlanarGeometry.lineFrom(P(1, 1), new Vector2d(0, 0)));
+            Assert.Null(PlanarGeometry.tryBisector(P(1, 1), P(1, 1)));
+            Assert.Null(PlanarGeometry.tryCircumcircle(P(0, 0), P(1, 1), P(2, 2)));
+            Assert.Null(PlanarGeometry.tryIntersection(Line.NewVertical(1), Line.NewVertical(1)));
+            Assert.True(PlanarGeometry.areColinear(P(0, 0), P(1, 2), P(3, 6)));
+            Assert.False(PlanarGeometry.areColinear(P(0, 0), P(1, 2), P(3, 5)));
+        }
+
+        [Fact]
+        public void DistancesAndDisplacements()
+        {
+            Near(5, PlanarGeometry.dist(P(1, 1), P(4, 5)));
+            I2DCoordinate moved = PlanarGeometry.displaceByVector(PlanarGeometry.displacement(P(1, 1), P(4, 5)), P(1, 0));
+            Assert.Equal((4.0, 4.0), (moved.X, moved.Y));
+            var signed = new PlanarGeometry.LineDistanceFunction(Line.NewInterceptGradient(0, 1));
+            Near(-Math.Sqrt(2), signed.Invoke(P(2, 0)));
+            Near(Math.Sqrt(2), new PlanarGeometry.ComposedDistanceFunction(signed).Invoke(P(2, 0)));
+            Near(-3, new PlanarGeometry.LineDistanceFunction(Line.NewVertical(4)).Invoke(P(1, 9)));
+        }
+
+        [Theory]
+        [InlineData(1, 1, true, true)]
+        [InlineData(2, 0, false, true)]
+        [InlineData(0, 0, false, true)]
+        [InlineData(3, 3, false, false)]
+        public void TriangleContainsPointsEitherWinding(double x, double y, bool strictly, bool inclusive)
+        {
+            foreach (I2DTriangle t in new[] { Tri(0, 0, 4, 0, 0, 4), Tri(0, 0, 0, 4, 4, 0) })
+            {
+                Assert.Equal(strictly, Triangles2D.contains(t, P(x, y)));
+                Assert.Equal(inclusive, Triangles2D.containsInclusive(t, P(x, y)));
+            }
+            Assert.False(Triangles2D.containsInclusive(Tri(1, 1, 1, 1, 1, 1), P(1, 1)));
+        }
+
+        [Fact]
+        public void LineCrossesTriangleAlongASegment()
+        {
+            I2DTriangle t = Tri(0, 0, 4, 0, 0, 4);
+            var seg = Triangles2D.tryIntersectLine(t, Line.NewInterceptGradient(1, 0)).Value;
+            Assert.Equal(new[] { (3.0, 1.0), (0.0, 1.0) }, new[] { (seg.Item1.X, seg.Item1.Y), (seg.Item2.X, seg.Item2.Y) });
+            var edge = Triangles2D.tryIntersectLine(t, Line.NewInterceptGradient(4, -1)).Value;
+            Assert.Equal((4.0, 0.0, 0.0, 4.0), (edge.Item1.X, edge.Item1.Y, edge.Item2.X, edge.Item2.Y));
+            var corner = Triangles2D.tryIntersectLine(t, Line.NewInterceptGradient(4, 1)).Value;
+            Assert.Equal((0.0, 4.0), (corner.Item1.X, corner.Item2.Y));
+            Assert.Null(Triangles2D.tryIntersectLine(t, Line.NewVertical(5)));
+        }
+    }
+}

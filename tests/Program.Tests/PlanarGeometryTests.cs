@@ -84,5 +84,43 @@ namespace Program.Tests
             Assert.Equal((0.0, 4.0), (corner.Item1.X, corner.Item2.Y));
             Assert.Null(Triangles2D.tryIntersectLine(t, Line.NewVertical(5)));
         }
+
+        static I3DCoordinate Q(double x, double y, double z) => CoordinateFactory3D.createCartesian(x, y, z);
+
+        static void Same(I3DCoordinate expected, I3DCoordinate actual) =>
+            Assert.True(CoordinateExtensionsFSharp.DistanceToPoint(expected, actual) < 1e-9, $"{expected} != {actual}");
+
+        [Fact]
+        public void PlanesMeasureCrossAndFlip()
+        {
+            var plane = new Plane(Q(0, 0, 1), new Vector3d(0, 0, 2));
+            Near(-4, plane.SignedDistanceInDirectionToPlane(Q(3, 4, 5), new Vector3d(0, 0, 1)));
+            Same(Q(1, 4, 1), plane.CrossingPoint(Q(3, 4, 5), new Vector3d(1, 0, 2)));
+            Same(Q(3, 4, 1), plane.CrossingPoint(new PointsLib.Line(Q(3, 4, 5), new Vector3d(0, 0, -3))));
+            Same(Q(3, 4, 1), plane.NearestPointOnPlaneTo(Q(3, 4, 5)));
+            Assert.Equal(new Vector3d(0, 0, -1), Plane.CreateFlippedPlane(plane).Normal);
+            Assert.True(double.IsInfinity(plane.SignedDistanceInDirectionToPlane(Q(3, 4, 5), Vector3d.Xhat)));
+            var oriented = new OrientedPlane(Q(0, 0, 1), Vector3d.Zhat, new Vector3d(1, 0, 1));
+            Assert.Equal((Vector3d.Xhat, Vector3d.Yhat), (oriented.U_UnitVector, oriented.V_UnitVector));
+            var v = OrientedPlane.CreateFlippedPlane_VInvariant(oriented);
+            Assert.Equal((-Vector3d.Xhat, Vector3d.Yhat, -Vector3d.Zhat), (v.U_UnitVector, v.V_UnitVector, v.Normal));
+            var u = OrientedPlane.CreateFlippedPlane_UInvariant(oriented);
+            Assert.Equal((Vector3d.Xhat, -Vector3d.Yhat), (u.U_UnitVector, u.V_UnitVector));
+            Assert.Equal(new[] { 3.0, 4.0 }, new OrthographicCustomHelper(v).Solution(Q(-3, 4, 7)).Elements);
+        }
+
+        [Fact]
+        public void PolyhedraAreEqualWhenCutByTheSamePlanes()
+        {
+            var a = new Plane(Q(0, 0, 0), Vector3d.Zhat);
+            var b = new Plane(Q(0, 0, 0), Vector3d.Zhat);
+            Polyhedron pa = Polyhedron.NewConstrained(a, Polyhedron.Everything);
+            Assert.Equal(pa, Polyhedron.NewConstrained(a, Polyhedron.Everything));
+            Assert.Equal(pa.GetHashCode(), Polyhedron.NewConstrained(a, Polyhedron.Everything).GetHashCode());
+            Assert.NotEqual(pa, Polyhedron.NewConstrained(b, Polyhedron.Everything));
+            Assert.NotEqual(pa, Polyhedron.NewConstrained(a, pa));
+            Assert.NotEqual(Polyhedron.Everything, pa);
+            Assert.Equal(Polyhedron.Everything, Polyhedron.Everything);
+        }
     }
 }

@@ -43,10 +43,10 @@ namespace PointsLib
             I3DCoordinate vertex3 = _arg1.v3;
 
             // Each triple is measured at its middle vertex, so the three triples cover the angles
-            // at v2, v1 and v2 again. The angle at v3 is never measured by this list.
+            // at v3, v1 and v2.
             var items = ListModule.Map(AngleMeasure.Shared,
                 FSharpList<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>>.Cons(
-                    new Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>(vertex3, vertex2, vertex1),
+                    new Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>(vertex2, vertex3, vertex1),
                     FSharpList<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>>.Cons(
                         new Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>(vertex2, vertex1, vertex3),
                         FSharpList<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>>.Cons(
@@ -76,10 +76,8 @@ namespace PointsLib
                 var start = tupledArg.Item1;
                 var end = tupledArg.Item2;
                 var item3 = tupledArg.Item3;
-                // This is the angle between the incoming and outgoing displacements at the middle
-                // point, which is the turn made there rather than the interior angle between the
-                // two sides meeting at that vertex.
-                Angle angle = CoordinateExtensionsFSharp.DisplacementToPoint(start, end).AngleBetween(CoordinateExtensionsFSharp.DisplacementToPoint(end, item3));
+                // The interior angle at the middle point, between the two sides leaving it.
+                Angle angle = CoordinateExtensionsFSharp.DisplacementToPoint(end, start).AngleBetween(CoordinateExtensionsFSharp.DisplacementToPoint(end, item3));
                 return Math.Abs(angle.InRadians);
             }
             /// <summary>

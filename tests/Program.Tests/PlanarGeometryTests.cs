@@ -1,9 +1,13 @@
 using System;
+using System.Linq;
 using Geometry;
 using MathsLib;
 using Microsoft.FSharp.Core;
 using PointsLib;
+using PointsLib.Closures;
 using PointsLib.Maths;
+using PointsLib.Triangulations;
+using PointsLib.Volumes;
 using Xunit;
 using Line = PointsLib.PlanarGeometry.Line;
 
@@ -121,6 +125,56 @@ namespace Program.Tests
             Assert.NotEqual(pa, Polyhedron.NewConstrained(a, pa));
             Assert.NotEqual(Polyhedron.Everything, pa);
             Assert.Equal(Polyhedron.Everything, Polyhedron.Everything);
+        }
+
+        static ITriangle T3(params double[] c) => new Triangle(Q(c[0], c[1], c[2]), Q(c[3], c[4], c[5]), Q(c[6], c[7], c[8]));
+
+        [Fact]
+        public void VolumesOfTetrahedraAndOfTrianglesToAPlane()
+        {
+            ITriangle[] tetraFaces =
+            {
+                T3(1, 0, 0, 0, 1, 0, 0, 0, 1), T3(0, 0, 0, 0, 1, 0, 1, 0, 0),
+                T3(0, 0, 0, 1, 0, 0, 0, 0, 1), T3(0, 0, 0, 0, 0, 1, 0, 1, 0),
+            };
+            Near(1.0 / 6, new TertaheadralSegmentVolume(tetraFaces, Q(0.1, 0.1, 0.1)).Volume);
+            Near(1.0 / 6, new TertaheadralSegmentVolume(tetraFaces, Q(2, 2, 2)).Volume);
+            Near(-1.0 / 6, new Teteraheadron(Q(0, 1, 0), Q(1, 0, 0), Q(0, 0, 1), Q(0, 0, 0)).Volume);
+            var plane = new Plane(Q(0, 0, 0), Vector3d.Zhat);
+            var toPlane = new TrianglesToPlaneVolume(plane, new[] { T3(0, 0, 1, 2, 0, 1, 0, 2, 1), T3(0, 0, 1, 0, 2, 3, 2, 0, 2) });
+            Near(6, toPlane.Volume);
+            Near(-2, toPlane.triVolume(T3(0, 0, -1, 2, 0, -1, 0, 2, -1)));
+            PointAssco[] near = toPlane.pointAssociations(new[] { Q(0, 0, 3), Q(1, 1, -1) }).ToArray();
+            Same(Q(1, 1, 0), near[0].closest);
+            Assert.Equal(new Vector3d(0, 0, -3), near[1].distancevec);
+        }
+
+        sealed class DropZ : IProjection<I2DCoordinate, I3DCoordinate>
+        {
+            public I2DCoordinate Corresponding2DPoint(I3DCoordinate p) => P(p.X, p.Y);
+            public I3DCoordinate Corresponding3DPoint(I2DCoordinate p) => Q(p.X, p.Y, p.X + p.Y);
+        }
+
+        [Fact]
+        public void PlanarTrianglesMapToSpaceAndHoldProjectedPoints()
+        {
+            var triangulation = new DelauneyTriangulation(new[] { Q(0, 0, 0), Q(2, 0, 2), Q(0, 2, 2) }, new DropZ());
+            ITriangle t = triangulation.to3D(new Triangle2DRecord(new(0, 0), new(2, 0), new(0, 2)));
+            Same(Q(2, 0, 2), t.Vertex2);
+            Same(Q(0, 2, 2), t.Vertex3);
+            Assert.True(new ProjectionClosures.TriangleContainsPointTest<ITriangle>(triangulation, P(1, 1)).Invoke(t));
+            Assert.False(new ProjectionClosures.TriangleContainsPointTest<ITriangle>(triangulation, P(1.5, 1)).Invoke(t));
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => triangulation.to3D(new Triangle2DRecord(new(0, 0), new(2, 0), new(5, 5))));
+        }
+
+        [Theory]
+        [InlineData(0.5, 0.8660254037844386, 60)]
+        [InlineData(0, 3, 18.43494882292201)]
+        public void TriangleCentreAndSmallestAngle(double x3, double y3, double degrees)
+        {
+            var t = new Triangle(Q(0, 0, 0), Q(1, 0, 0), Q(x3, y3, 0));
+            Near(degrees * Math.PI / 180, Triangles.minimumAngle(Triangles.fromITriangle(t)).InRadians);
+            Same(Q((1 + x3) / 3, y3 / 3, 0), Triangles.centrepoint(t));
         }
     }
 }

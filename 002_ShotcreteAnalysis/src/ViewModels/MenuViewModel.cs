@@ -175,7 +175,7 @@ namespace Shotcrete_Analysis.ViewModels
       /// </summary>
       private void InitialiseCommands()
       {
-         var projectFilterText = Utilities.ProductTerminologies.ProjectFilterText;
+         var projectFilterText = Shotcrete.ProductTerminologies.ProjectFilterText;
          var dialogConfig = WindowServices.WindowsServiceConfigFactory.CreateFileDialogConfig(true, true, false, projectFilterText);
          var openProjectService = WindowServices.WindowsServiceFactory.CreateFileDialogService(dialogConfig, projectPath => this.ProjectChanged?.Invoke(this, projectPath));
          var recentOpenProjectCommand = new GenericCommand<String>(path => ProjectChanged?.Invoke(this, path));

@@ -1,4 +1,5 @@
 using System;
+using System.Text.Json.Serialization;
 using DataModel.Scans;
 
 namespace Shotcrete
@@ -26,6 +27,7 @@ namespace Shotcrete
 
         public string Name { get; set; }
 
+        [JsonIgnore]
         public string DisplayName => Name;
 
         public Guid UniqueID { get; set; }

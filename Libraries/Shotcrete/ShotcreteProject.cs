@@ -111,9 +111,8 @@ namespace Shotcrete
         /// and default settings. Refuses an invalid name, a missing directory or an existing
         /// project, giving the reason in message.
         /// </summary>
-        public static bool CreateProject(string directory, string name, string description, out string projectPath, out string message)
+        public static bool CreateProject(string directory, string name, string description, out string message)
         {
-            projectPath = null;
             if (string.IsNullOrWhiteSpace(name) || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 message = string.Format(ErrorStrings.PROJECT_NAME_IS_INVALID, name);
@@ -146,7 +145,6 @@ namespace Shotcrete
             }
 
             Logger.Log($"Project created: {path}", s_LogSource);
-            projectPath = path;
             message = string.Empty;
             return true;
         }

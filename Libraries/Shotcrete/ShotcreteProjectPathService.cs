@@ -74,7 +74,7 @@ namespace Shotcrete
         /// </summary>
         public bool CreateProject()
         {
-            if (ShotcreteProject.CreateProject(DirectoryString, Name, Description, out _, out string message))
+            if (ShotcreteProject.CreateProject(DirectoryString, Name, Description, out string message))
             {
                 FailureReason = null;
                 return true;

@@ -33,9 +33,9 @@ namespace UserInterfaceLibrary.ColourMaps.Controls
         private const int s_Steps = 10;
 
         /// <summary>
-        /// A legend with no title showing the map's values as they are, to three places (millimetres of a thickness map in metres).
+        /// The legend of a thickness map in metres, with no title: values shown in millimetres, to one place.
         /// </summary>
-        public ColourMapRendererViewModel(ColourMap colourMap) : this(colourMap, 1.0, string.Empty, 3)
+        public ColourMapRendererViewModel(ColourMap colourMap) : this(colourMap, 1000.0, string.Empty, 1)
         {
         }
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using PointsLib.ColourMaps;
+using PointsLib.Monitoring;
 using PointsLib.Rendering;
 using Xunit;
 
@@ -60,11 +62,11 @@ namespace Program.Tests
         [Fact]
         public void IntensityMapSpansTheScanAndColoursItsPoints()
         {
-            var points = new[] { 10.0, 20.0, 30.0 };
-            var map = ColourMapFactory.CreateIntensityColourMap(points);
-            var colours = new List<int>();
-            map.ColourPoints(points, p => p, (p, c) => colours.Add(c.ToArgb()));
-            Assert.Equal(new[] { Color.Black.ToArgb(), Color.FromArgb(128, 128, 128).ToArgb(), Color.White.ToArgb() }, colours);
+            var points = new[] { 10.0, 20.0, 30.0 }.Select(i => new MonitoredPoint(1, 2, 3, i, 9, 9, 9)).ToList();
+            var map = ColourMapFactory.CreateIntensityColourMap(points.Select(p => p.Intensity));
+            map.ColourPoints(points, p => p.Intensity);
+            Assert.Equal(new[] { 0, 128, 255 }, points.Select(p => (int)p.Red));
+            Assert.All(points, p => Assert.True(p.Red == p.Green && p.Green == p.Blue));
         }
     }
 }

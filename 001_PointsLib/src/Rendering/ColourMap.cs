@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using PointsLib.ColourMaps;
+using PointsLib.Monitoring;
 
 namespace PointsLib.Rendering
 {
@@ -95,6 +96,17 @@ namespace PointsLib.Rendering
             foreach (var point in points)
                 setColour(point, GetColour(value(point)));
         }
+
+        /// <summary>
+        /// Writes into Red, Green and Blue of each point the colour of value(point), e.g. p => p.Intensity.
+        /// </summary>
+        public void ColourPoints<T>(IEnumerable<T> points, Func<T, double> value) where T : IMonitorable =>
+            ColourPoints(points, value, (point, colour) =>
+            {
+                point.Red = colour.R;
+                point.Green = colour.G;
+                point.Blue = colour.B;
+            });
 
         /// <summary>Where value lies from 'from' (0) to 'to' (1), held to that span.</summary>
         private static double Fraction(double value, double from, double to) =>

@@ -39,8 +39,7 @@ namespace PointsLib.Rendering
             m_Neutral = neutral;
             m_Over = over;
             ChangeLimits(minimum, maximum);
-            if (neutral.HasValue)
-                SetNeutralZone(MinimumNeutralZone);
+            SetNeutralZone(MinimumNeutralZone);
         }
 
         /// <summary>The kind of map.</summary>

@@ -20,7 +20,7 @@ namespace Shotcrete
     /// points; and beside it the project directory (Name) holding its settings and the scans'
     /// point files.
     /// </summary>
-    public class ShotcreteProject : IProject
+    public partial class ShotcreteProject : IProject
     {
         private const string s_LogSource = "ShotcreteProject";
         private const int s_MinimumNumberOfControlPoints = 3;

@@ -193,6 +193,30 @@ namespace Program.Tests
             Assert.Null(loaded.GetSystemOffsetMatrix(1));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AnImportedScanIsStoredInTheProjectAndLoadsBackAfterReopening(bool isAlignData)
+        {
+            var project = Create();
+            string file = Write("wall.csv", "1,2,3,40,0,0,0\n4,5,6,50,0,0,0\n");
+            project.IsLocked = true;
+            Assert.False(project.ImportScan(file, isAlignData, out _, out string message));
+            Assert.Contains("locked", message);
+            project.IsLocked = false;
+            Assert.False(project.ImportScan(Write("broken.xyz", "1 2"), isAlignData, out _, out message));
+
+            Assert.True(project.ImportScan(file, isAlignData, out var scan, out message), message);
+
+            project = Reload(project);
+            var stored = (isAlignData ? project.AlignScans : project.RawData).Single();
+            Assert.Equal("wall", stored.DisplayName);
+            Assert.Equal(isAlignData, project.WasEverAGeoreferencedProject);
+            Assert.True(project.LoadScan(stored, out var points, out message), message);
+            Assert.Equal(new[] { 40.0, 50.0 }, points.Select(p => p.Intensity));
+            Assert.False(project.LoadScan(new ShotcreteScan("other", "other.xyz"), out _, out message));
+        }
+
         [Fact]
         public void RemovingARawScanRemovesItsEntryAndFileButNotWhileLocked()
         {

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DataModel.Scans;
+using PointsLib.Monitoring;
+using Shotcrete.Localisation;
+using UtilitiesLib.Logs;
+
+namespace Shotcrete
+{
+    public partial class ShotcreteProject
+    {
+        private const string s_CroppedScanName = "{0} (cropped)";
+
+        /// <summary>
+        /// Adds the points kept by a crop of one of the project's raw scans, change maps or align scans
+        /// as a new entry of the same list, named after the scan cropped, and raises that list's change.
+        /// Refused while the project is locked, for a scan not of the project, or when no point is kept.
+        /// </summary>
+        public bool AddCroppedScan(IScan cropped, IEnumerable<IMonitorable> points, out ShotcreteScan scan, out string message)
+        {
+            scan = null;
+            var source = cropped as ShotcreteScan;
+            var list = new[] { RawData, ChangeMaps, AlignScans }.FirstOrDefault(l => l.Contains(source));
+            var kept = points.ToList();
+            if (IsLocked)
+            {
+                message = ErrorStrings.PROJECT_IS_LOCKED;
+                return false;
+            }
+            if (list == null)
+            {
+                message = string.Format(ErrorStrings.SCAN_NOT_IN_PROJECT, cropped?.DisplayName);
+                return false;
+            }
+            if (kept.Count == 0)
+            {
+                message = string.Format(ErrorStrings.CROP_KEPT_NO_POINTS, source.DisplayName);
+                return false;
+            }
+            if (!TryAddScan(list, string.Format(s_CroppedScanName, source.Name), kept, out scan, out message))
+            {
+                return false;
+            }
+            Logger.Log($"Crop of {source.Name} ({kept.Count} points) added to project {Name} as {scan.Name}.", s_LogSource);
+            (list == RawData ? RawScanListChanged : list == ChangeMaps ? ChangeDataListChanged : AlignScanListChanged)?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+    }
+}

@@ -211,6 +211,7 @@ namespace Shotcrete
                 if (removed.UniqueID == Settings.Project.ActiveAlignScanUniqueID)
                 {
                     Settings.Project.ActiveAlignScanUniqueID = Guid.Empty;
+                    m_Data.LatestAlignResult = null;
                 }
             });
         }
@@ -328,7 +329,7 @@ namespace Shotcrete
         /// <summary>
         /// What the project file holds.
         /// </summary>
-        private class ProjectData
+        private partial class ProjectData
         {
             public string Description { get; set; }
 

@@ -4,7 +4,7 @@ namespace Shotcrete.Localisation
     /// The messages the Shotcrete library reports when a project, its settings or a file it reads
     /// can't be used.
     /// </summary>
-    public static class ErrorStrings
+    public static partial class ErrorStrings
     {
         public const string PROJECT_FILE_NOT_FOUND = "The project file {0} could not be found.";
         public const string PROJECT_FILE_COULD_NOT_BE_READ = "The project file {0} could not be read: {1}";

@@ -31,7 +31,7 @@ namespace PointsLib.Images.ImageProcessing
         /// <summary>
         /// The edge, in metres, of the voxels through which a target's points join.
         /// </summary>
-        public const double TargetVoxelSize = 0.05;
+        private const double TargetVoxelSize = 0.05;
 
         /// <summary>
         /// The centres of the targets among the points: the points whose intensity lies between

@@ -221,6 +221,7 @@ namespace Shotcrete_Analysis.ViewModels
                   App.RevalidateLicence();
                   Logger.Log($"Licence check finished.", source: s_LogSource);
                   UpdateMenuState();
+                  Application.Current.Dispatcher.Invoke(() => LicenceManagerUsed?.Invoke(this, EventArgs.Empty));
                }
             }
          });

@@ -87,6 +87,7 @@ namespace Shotcrete_Analysis.WindowFactories
 		public void ShowDialog()
 		{
 			var view = new CreateShotcreteProjectView();
+			ProjectPathDialogs.Connect();
 			var serv = new ShotcreteProjectPathService(m_DataProvider);
 			view.DataContext = new CreateShotcreteProjectViewModel(serv);
 			view.ShowDialog();

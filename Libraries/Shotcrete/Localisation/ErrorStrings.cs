@@ -19,5 +19,6 @@ namespace Shotcrete.Localisation
         public const string CONTROL_FILE_BAD_LINE = "Line {0} of the target control file is not a name followed by X, Y and Z: \"{1}\"";
         public const string CONTROL_FILE_TOO_FEW_POINTS = "A target control file needs at least {0} points; it has {1}.";
         public const string CONTROL_FILE_DUPLICATE_NAME = "The target name \"{0}\" is used more than once.";
+        public const string CROP_KEPT_NO_POINTS = "The crop of {0} kept no points.";
     }
 }

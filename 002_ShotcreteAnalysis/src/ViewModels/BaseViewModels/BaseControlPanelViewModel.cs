@@ -39,6 +39,12 @@ namespace Shotcrete_Analysis.ViewModels.BaseViewModels
         public ICommand ExportScanCommand => new GenericCommand<IScan>(ExportScan);
         protected readonly PointFileTypes[] s_ExportFileTypes;
 
+        protected BaseControlPanelViewModel(Shotcrete.ShotcreteDataProvider dataProvider) : base(false)
+        {
+            m_DataProvider = dataProvider;
+            s_ExportFileTypes = new[] { PointFileTypes.XYZ, PointFileTypes.CSV };
+        }
+
         protected void ExportScan<T>(Func<ExporterDTO<T>> points, string displayName) where T : I3DCoordinate
         {
             Exporter exporter = new Exporter();

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Linq;
+using PointsLib.Monitoring;
+using Shotcrete;
+using UserInterfaceLibrary._3DViewer;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ShotcreteCropTests : IDisposable
+    {
+        private readonly string m_Dir = Directory.CreateTempSubdirectory("crop").FullName;
+
+        public void Dispose() => Directory.Delete(m_Dir, true);
+
+        /// <summary>
+        /// As the app does: a scan imported and shown, two points selected and kept, the crop added to
+        /// the project as a new scan of the same list, which loads back after reopening.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ACropIsAddedAsANewScanOfTheSameKind(bool isAlignData)
+        {
+            var service = new ShotcreteProjectPathService(null) { Name = "Drive", Description = "" };
+            service.SetDirectory(m_Dir);
+            Assert.True(service.CreateProject(), service.FailureReason);
+            Assert.True(ShotcreteProject.LoadProject(service.FullPath, out var project, out string message), message);
+            string file = Path.Combine(m_Dir, "wall.xyz");
+            File.WriteAllText(file, "1 0 0 10 0 0 0\n2 0 0 20 0 0 0\n3 0 0 30 0 0 0\n");
+            Assert.True(project.ImportScan(file, isAlignData, out var scan, out message), message);
+            Assert.True(project.LoadScan(scan, out var points, out message), message);
+            var provider = new ViewerPointProvider<IMonitorable> { PointSource = points };
+            provider.SetSelection(points.Take(2));
+            var cropper = new PointProviderCropper<IMonitorable>(provider);
+            cropper.KeepOnlySelected();
+            cropper.StopCrop();
+            int changes = 0;
+            project.RawScanListChanged += (s, e) => changes += isAlignData ? 10 : 1;
+            project.AlignScanListChanged += (s, e) => changes += isAlignData ? 1 : 10;
+
+            project.IsLocked = true;
+            Assert.False(project.AddCroppedScan(scan, provider.PointSource, out _, out message));
+            project.IsLocked = false;
+            Assert.False(project.AddCroppedScan(new ShotcreteScan("other", "other.xyz"), provider.PointSource, out _, out message));
+            Assert.False(project.AddCroppedScan(scan, new IMonitorable[0], out _, out message));
+            Assert.Equal(0, changes);
+
+            Assert.True(project.AddCroppedScan(scan, provider.PointSource, out var cropped, out message), message);
+            Assert.Equal(1, changes);
+            Assert.True(ShotcreteProject.LoadProject(service.FullPath, out project, out message), message);
+            var list = isAlignData ? project.AlignScans : project.RawData;
+            Assert.Equal(new[] { "wall", "wall (cropped)" }, list.Select(s => s.Name));
+            Assert.True(project.LoadScan(list[1], out points, out message), message);
+            Assert.Equal(new[] { 10.0, 20.0 }, points.Select(p => p.Intensity));
+        }
+    }
+}

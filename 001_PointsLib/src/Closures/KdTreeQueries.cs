@@ -211,7 +211,7 @@ namespace PointsLib.Closures
                 Microsoft.FSharp.Collections.FSharpList<MathsLib.VectorNd> found = CollectWithinRadius(squareLength, point, sqRadius, near, neighbours);
                 // squareLength receives the difference vector and must return its squared length
                 // for this test to be a distance check.
-                if (node != null && (!node.Item1.IsEmpty || !node.Item3.IsEmpty) && squareLength.Invoke(point - node.Item2.Item1) < sqRadius)
+                if (node != null && squareLength.Invoke(point - node.Item2.Item1) < sqRadius)
                 {
                     found = Microsoft.FSharp.Collections.FSharpList<MathsLib.VectorNd>.Cons(node.Item2.Item1, found);
                 }

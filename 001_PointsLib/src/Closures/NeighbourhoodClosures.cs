@@ -480,11 +480,11 @@ namespace PointsLib.Closures
 
             public override FSharpOption<Tuple<TPoint, PointsLib.Monitoring.IDisplacedPoint>> Invoke(MathsLib.Vector3d normal)
             {
-                // A plane is built through the reference point with the stored normal. The
-                // crossing point along that normal gives the displacement vector. The result is
-                // crossing point minus reference point, so the vector points away from the
-                // reference position.
-                PointsLib.Maths.Plane plane = new PointsLib.Maths.Plane((PointsLib.I3DCoordinate)(object)refPt, normal);
+                // A plane is built through the nearest neighbour on the other surface with the
+                // stored normal. The crossing point of the line from the reference point along that
+                // normal gives the displacement vector. The result is crossing point minus reference
+                // point, so the vector leads from the reference point to the other surface.
+                PointsLib.Maths.Plane plane = new PointsLib.Maths.Plane(this.nearest, normal);
                 PointsLib.I3DCoordinate crossingPoint = plane.crossingPoint1<TPoint>(refPt, normal);
                 MathsLib.Vector3d displacement = crossingPoint.AsVector3d() - refPt.AsVector3d();
 
@@ -508,7 +508,7 @@ namespace PointsLib.Closures
 
             public override FSharpOption<Tuple<TPoint, PointsLib.Monitoring.IDisplacedPoint>> Invoke(TTreePoint _arg1)
             {
-                NeighbourhoodClosures.DisplacementPointFunc<TPoint> toDisplacedPoint = new NeighbourhoodClosures.DisplacementPointFunc<TPoint>(this.@this, refPt);
+                NeighbourhoodClosures.DisplacementPointFunc<TPoint> toDisplacedPoint = new NeighbourhoodClosures.DisplacementPointFunc<TPoint>(this.@this, refPt, _arg1);
                 FSharpFunc<TPoint, FSharpFunc<IDictionary<TPoint, MathsLib.Vector3d>, FSharpOption<MathsLib.Vector3d>>> lookup =
                     (FSharpFunc<TPoint, FSharpFunc<IDictionary<TPoint, MathsLib.Vector3d>, FSharpOption<MathsLib.Vector3d>>>)((Microsoft.FSharp.Core.FSharpTypeFunc)tryGetValue.Specialize<TPoint>()).Specialize<MathsLib.Vector3d>();
                 // A reference point with no entry in the normal dictionary yields None, for

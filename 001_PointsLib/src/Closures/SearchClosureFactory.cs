@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using MathsLib.DataStructures.BinaryTrees;
+using static MathsLib.DataStructures.BinaryTrees;
 using PointsLib;
 using MathsLib.DataStructures;
 using PointsLib.DataStructures;
@@ -217,12 +217,12 @@ namespace PointsLib.Closures
 
                         TPoint nodePoint = node.Item2.Item1;
 
-                        // The offset is the node's coordinate along the splitting axis, as
-                        // returned by direction.Coord. It is squared so it can be compared with a
-                        // squared distance without taking a root. For example, an offset of 3
-                        // gives 9, so the branch is visited only if the best squared distance is
-                        // above 9.
-                        double offset = direction.Coord(nodePoint);
+                        // The key is the displacement from the query to the splitting node, so
+                        // its coordinate along the splitting axis is the query's distance to the
+                        // splitting plane. It is squared so it can be compared with a squared
+                        // distance without taking a root. For example, an offset of 3 gives 9, so
+                        // the branch is visited only if the best squared distance is above 9.
+                        double offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
 
                         // The comparison is strict. A branch whose squared offset equals the best
                         // squared distance is skipped, because it cannot hold a strictly closer
@@ -335,8 +335,9 @@ namespace PointsLib.Closures
             }
 
             /// <summary>
-            /// A branch is entered only when its node point lies strictly inside the squared
-            /// radius. The search state is not consulted. Empty branches are never entered.
+            /// A branch is entered only when the splitting plane lies strictly inside the radius:
+            /// the key is the displacement from the query to the splitting node. The search state
+            /// is not consulted. Empty branches are never entered.
             /// </summary>
             public override bool Invoke(Tuple<TKey, CoordinateDirection> tupledArg, BinaryTree<Tuple<TPoint, TData>> branch, TState state)
             {
@@ -344,9 +345,9 @@ namespace PointsLib.Closures
                 {
                     BinaryTree<Tuple<TPoint, TData>>.Node node = (BinaryTree<Tuple<TPoint, TData>>.Node)branch;
 
-                    TPoint nodePoint = node.Item2.Item1;
+                    double offset = tupledArg.Item2.Coord((I3DCoordinate)(object)tupledArg.Item1);
 
-                    return CoordinateExtensionsFSharp.SqDistanceToPoint(point, nodePoint) < sqRadius;
+                    return offset * offset < sqRadius;
                 }
                 else
                 {
@@ -480,7 +481,7 @@ namespace PointsLib.Closures
 
                         TPoint nodePoint = node.Item2.Item1;
 
-                        double bestOffset = direction.Coord(nodePoint);
+                        double bestOffset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
 
                         return bestOffset * bestOffset < bestSqDistance;
                     }
@@ -488,7 +489,7 @@ namespace PointsLib.Closures
                     {
                         TPoint nodePoint = node.Item2.Item1;
 
-                        offset = direction.Coord(nodePoint);
+                        offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
 
                         return offset * offset < sqRadius;
                     }
@@ -613,7 +614,7 @@ namespace PointsLib.Closures
 
                     TNode nodePoint = node.Item2.Item1;
 
-                    double offset = direction.Coord(nodePoint);
+                    double offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
 
                     return this.containerForNeighbours.EntryCutoff() > offset * offset;
                 }
@@ -751,11 +752,11 @@ namespace PointsLib.Closures
 
                     TNode nodePoint = node.Item2.Item1;
 
-                    double offset = direction.Coord(nodePoint);
+                    double offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
 
                     // An offset equal to the radius already prunes the branch. An offset below the
                     // radius then has to pass the cutoff test as well.
-                    if (offset >= radius)
+                    if (Math.Abs(offset) >= radius)
                     {
                         return false;
                     }

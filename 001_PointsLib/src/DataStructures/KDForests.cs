@@ -10,9 +10,8 @@ namespace PointsLib.DataStructures {
   public static class KDForests {
 
     /// <summary>
-    /// Descends one tree from the root toward the query and queues each sibling subtree passed on
-    /// the way. This is the single-tree form of the first stage of approximateNN; approxNNFromPQ
-    /// can then run on the filled queue.
+    /// Queues the root of one tree at its box distance. This is the single-tree form of the first
+    /// stage of approximateNN; approxNNFromPQ can then run on the filled queue.
     /// </summary>
     internal static void trackDown(global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.VectorNd, double>> boxDist, global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>> boxTree, SharedPQImperative<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>> PQ, global::MathsLib.VectorNd point) {
       global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::Microsoft.FSharp.Core.Unit> descend = new PriorityQueueDescent(boxDist, PQ, point);
@@ -49,8 +48,8 @@ namespace PointsLib.DataStructures {
     }
 
     /// <summary>
-    /// Embeds the query, descends every tree of the forest in parallel to seed the shared queue,
-    /// then searches leaves and maps the nearest vectors back to stored items. box gives the
+    /// Embeds the query, queues the root of every tree of the forest in parallel to seed the shared
+    /// queue, then searches leaves and maps the nearest vectors back to stored items. box gives the
     /// distance from a cuboid to a vector; pointDist gives the distance between two vectors.
     /// </summary>
     public static global::System.Collections.Generic.IEnumerable<a> approximateNN<a>(global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.VectorNd, double>> box, global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.VectorNd, global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.VectorNd, double>> pointDist, int maxNumberOfLeaves, KDForest<a> searchForest, int numberOfNeighbours, a point) {
@@ -60,7 +59,7 @@ namespace PointsLib.DataStructures {
       var descents = global::Microsoft.FSharp.Collections.ArrayModule.Map<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>>(
         new DescentAsync(box, treeQueue, pointAsVectorNd), searchForest.Trees);
       // All descents push into the same treeQueue at the same time, so that queue must accept
-      // pushes from several threads. RunSynchronously blocks until every tree has been descended.
+      // pushes from several threads. RunSynchronously blocks until every root has been queued.
       // Only then does the single-threaded leaf search start popping.
       global::Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<global::Microsoft.FSharp.Core.Unit[]>(
         global::Microsoft.FSharp.Control.FSharpAsync.Parallel<global::Microsoft.FSharp.Core.Unit>(descents), null, null);
@@ -68,8 +67,7 @@ namespace PointsLib.DataStructures {
       // The query is embedded a second time here. pointAsVectorNd was used for the descents; this
       // result is used for distances during the leaf search.
       global::MathsLib.VectorNd queryPoint = searchForest.Embedding.Invoke(point);
-      // These checks run only after the parallel descent. A negative argument still costs a full
-      // descent of every tree before it throws.
+      // These checks run only after the parallel stage has queued the roots.
       if (numberOfNeighbours < 0) {
         global::PointsLib.Utility.ReflectionUtils.raiseReflectiveArgumentException<global::Microsoft.FSharp.Core.Unit>(
           global::Microsoft.FSharp.Quotations.FSharpExpr.Cast<int>(global::Microsoft.FSharp.Quotations.FSharpExpr.ValueWithName<int>(numberOfNeighbours, "numberOfNeighbours")),
@@ -91,8 +89,8 @@ namespace PointsLib.DataStructures {
     }
 
     /// <summary>
-    /// Walks from a subtree toward the query and pushes each branch not taken. Ties on the split
-    /// coordinate go right.
+    /// Queues a subtree at the negated distance from the query to its cuboid, so nearer boxes are
+    /// popped first. An empty subtree is not queued.
     /// </summary>
     [global::System.Serializable]
     internal sealed class PriorityQueueDescent
@@ -108,39 +106,12 @@ namespace PointsLib.DataStructures {
         this.point = point;
       }
 
-      /// <summary>
-      /// Iterative rather than recursive, so deep trees do not grow the stack. The loop ends on an
-      /// empty subtree. Points on the path are not collected here; they are reached only when
-      /// popped later.
-      /// </summary>
       public override global::Microsoft.FSharp.Core.Unit Invoke(global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>> tree) {
-        while ((object)tree is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node) {
-          var patternInput = (global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node)(object)tree;
-          var bound = patternInput.Item3;
-          var p1 = patternInput.Item2.Item1;
-          var tree1 = patternInput.Item1;
-          var i = patternInput.Item2.Item2;
-          // Item1 is the left subtree and Item3 the right one. Item1 of the result is followed,
-          // and Item2 is queued. Example: split index 1, query[1]=2.0, node point[1]=3.0 → go
-          // left, queue right. With query[1]=3.0 the query goes right instead.
-          global::System.Tuple<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>> patternInput1 = (
-            (point[i] < p1[i])
-              ? new global::System.Tuple<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>>(tree1, bound)
-              : new global::System.Tuple<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>>(bound, tree1)
-          );
-          var newCycle = patternInput1.Item1;
-          var parentTree = patternInput1.Item2;
-          // Empty siblings are never queued, which lets the leaf search treat an empty entry as an
-          // error.
-          if ((object)parentTree is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node) {
-            var pn = (global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node)(object)parentTree;
-            var parentBound = pn.Item2.Item3;
-            // Priority is the negated distance from the query to the sibling's own cuboid, so a
-            // nearer box gets a larger priority. Example: distances 0.5 and 2.0 become −0.5 and
-            // −2.0.
-            PQ.Push(parentTree, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(boxDist, parentBound, point));
-          }
-          tree = newCycle;
+        // The subtree itself is queued at its box distance. The leaf search offers the point of
+        // each node it pops and queues that node's children, so every node on the way down to
+        // the query is offered, the root and the leaf reached included.
+        if ((object)tree is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node root) {
+          PQ.Push(tree, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(boxDist, root.Item2.Item3, point));
         }
         return null;
       }
@@ -167,8 +138,8 @@ namespace PointsLib.DataStructures {
     }
 
     /// <summary>
-    /// Same walk as PriorityQueueDescent, used to re-descend from nodes popped during
-    /// approxNNFromPQ.
+    /// Queues both children of a node popped during approxNNFromPQ, each at its own box distance.
+    /// Ties on the split coordinate count the right child as the near one.
     /// </summary>
     [global::System.Serializable]
     internal sealed class TreeQueueDescent
@@ -203,7 +174,12 @@ namespace PointsLib.DataStructures {
             var parentBound = pn.Item2.Item3;
             treeQueue.Push(parentTree, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(boxdist, parentBound, point));
           }
-          tree = newCycle;
+          // The near child is queued too, at its own box distance, rather than walked into, so
+          // its point is offered when it is popped.
+          if ((object)newCycle is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node near) {
+            treeQueue.Push(newCycle, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(boxdist, near.Item2.Item3, point));
+          }
+          break;
         }
         return null;
       }
@@ -283,9 +259,8 @@ namespace PointsLib.DataStructures {
               SmallestNImperative<global::MathsLib.VectorNd>.ConditionalAdd(neighbourQ, nodePoint);
               set.Add(nodePoint);
             }
-            // Rebuilds a node equal to the popped one and descends from it. This queues the child
-            // away from the query and walks toward it, so the leaf on that side comes out of the
-            // queue later by distance.
+            // Rebuilds a node equal to the popped one and queues its two children, so each comes
+            // out of the queue later by distance.
             var newTree = global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.NewNode(
               node, new global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>(nodePoint, i, bound), pair);
             new TreeQueueDescent(boxdist, treeQueue, point).Invoke(newTree);
@@ -313,25 +288,11 @@ namespace PointsLib.DataStructures {
       }
 
       public override global::Microsoft.FSharp.Core.Unit Invoke(global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>> tree) {
-        while ((object)tree is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node) {
-          var patternInput = (global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node)(object)tree;
-          var bound = patternInput.Item3;
-          var p1 = patternInput.Item2.Item1;
-          var tree1 = patternInput.Item1;
-          var i = patternInput.Item2.Item2;
-          global::System.Tuple<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>> patternInput1 = (
-            (pointAsVectorNd[i] < p1[i])
-              ? new global::System.Tuple<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>>(tree1, bound)
-              : new global::System.Tuple<global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>, global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>>(bound, tree1)
-          );
-          var newCycle = patternInput1.Item1;
-          var parentTree = patternInput1.Item2;
-          if ((object)parentTree is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node) {
-            var pn = (global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node)(object)parentTree;
-            var parentBound = pn.Item2.Item3;
-            treeQueue.Push(parentTree, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(box, parentBound, pointAsVectorNd));
-          }
-          tree = newCycle;
+        // The subtree itself is queued at its box distance. The leaf search offers the point of
+        // each node it pops and queues that node's children, so every node on the way down to
+        // the query is offered, the root and the leaf reached included.
+        if ((object)tree is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node root) {
+          treeQueue.Push(tree, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(box, root.Item2.Item3, pointAsVectorNd));
         }
         return null;
       }
@@ -428,8 +389,8 @@ namespace PointsLib.DataStructures {
     }
 
     /// <summary>
-    /// Re-descent used by LeafSearchLoop, the same walk as the other descents. It runs on the
-    /// search thread after the parallel stage has finished.
+    /// Queues both children of a node popped by LeafSearchLoop, as TreeQueueDescent does. It runs on
+    /// the search thread after the parallel stage has finished.
     /// </summary>
     [global::System.Serializable]
     internal sealed class PointQueueDescent
@@ -465,7 +426,12 @@ namespace PointsLib.DataStructures {
             var parentBound = pn.Item2.Item3;
             treeQueue.Push(parentTree, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(box, parentBound, point));
           }
-          tree = newCycle;
+          // The near child is queued too, at its own box distance, rather than walked into, so
+          // its point is offered when it is popped.
+          if ((object)newCycle is global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.Node near) {
+            treeQueue.Push(newCycle, -global::Microsoft.FSharp.Core.FSharpFunc<global::MathsLib.Geometry.NDimensionalCuboid, global::MathsLib.VectorNd>.InvokeFast<double>(box, near.Item2.Item3, point));
+          }
+          break;
         }
         return null;
       }
@@ -551,8 +517,8 @@ namespace PointsLib.DataStructures {
               SmallestNImperative<global::MathsLib.VectorNd>.ConditionalAdd(neighbourQ, nodePoint);
               set.Add(nodePoint);
             }
-            // Descending from this rebuilt copy of the popped node queues the far child with its
-            // box distance and follows the near side.
+            // Queuing from this rebuilt copy of the popped node puts both children in the queue at
+            // their box distances.
             var newTree = global::MathsLib.DataStructures.BinaryTree<global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>>.NewNode(
               node, new global::System.Tuple<global::MathsLib.VectorNd, int, global::MathsLib.Geometry.NDimensionalCuboid>(nodePoint, i, bound), pair);
             new PointQueueDescent(box, treeQueue, point).Invoke(newTree);

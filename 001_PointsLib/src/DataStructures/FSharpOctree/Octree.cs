@@ -445,9 +445,9 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         /// <summary>
-        /// Widens the search radius until at least k candidates are found or the radius reaches
+        /// Widens the search radius until at least k candidates lie within it or the radius reaches
         /// maxRange. The candidates may include points outside the sphere, since the tree path
-        /// filters by box only.
+        /// filters by box only; counting only those inside makes the k nearest all candidates.
         /// </summary>
         internal static IEnumerable<b> recursiveFindKNearestNeighboursWithinRange<a, b>(a element, int k, double range, double maxRange, OctreeNode<b> tree) where a : I3DCoordinate where b : I3DCoordinate
         {
@@ -461,8 +461,8 @@ namespace PointsLib.DataStructures.FSharpOctree
                 NodeType<b>.Tree tree2 = aik as NodeType<b>.Tree;
                 result = (tree2 != null) ? FindRangeElements<a, b>(element, tree, min, tree2.item) : atl<a, b>(element, min, ((NodeType<b>.Leaf)aik).item);
                 // Truncate to k stops the count at k, so num is at most k and the full result is
-                // not enumerated.
-                int num = SeqModule.Length<b>(SeqModule.Truncate<b>(k, result));
+                // not enumerated. Only candidates within the radius count.
+                int num = SeqModule.Length<b>(SeqModule.Truncate<b>(k, SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, min), result)));
                 // The loop stops once min is no longer below maxRange, so it always ends when
                 // maxRange is finite.
                 if (num >= k || !Operators.op_LessThan(min, maxRange))

@@ -19,41 +19,49 @@ namespace Program.Tests
         /// the project as a new scan of the same list, which loads back after reopening.
         /// </summary>
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void ACropIsAddedAsANewScanOfTheSameKind(bool isAlignData)
+        [InlineData("raw")]
+        [InlineData("align")]
+        [InlineData("change")]
+        public void ACropIsAddedAsANewScanOfTheSameKind(string kind)
         {
             var service = new ShotcreteProjectPathService(null) { Name = "Drive", Description = "" };
             service.SetDirectory(m_Dir);
             Assert.True(service.CreateProject(), service.FailureReason);
             Assert.True(ShotcreteProject.LoadProject(service.FullPath, out var project, out string message), message);
             string file = Path.Combine(m_Dir, "wall.xyz");
-            File.WriteAllText(file, "1 0 0 10 0 0 0\n2 0 0 20 0 0 0\n3 0 0 30 0 0 0\n");
-            Assert.True(project.ImportScan(file, isAlignData, out var scan, out message), message);
+            File.WriteAllText(file, "1 0 0 10 0 0 0 0.1 0.1 0 0\n2 0 0 20 0 0 0 0.1 0.1 0 0\n3 0 0 30 0 0 0 0.1 0.1 0 0\n");
+            Assert.True(project.ImportScan(file, kind == "align", out var scan, out message), message);
+            if (kind == "change")
+            {
+                project.RawData.Remove(scan);
+                project.ChangeMaps.Add(scan);
+            }
             Assert.True(project.LoadScan(scan, out var points, out message), message);
             var provider = new ViewerPointProvider<IMonitorable> { PointSource = points };
             provider.SetSelection(points.Take(2));
             var cropper = new PointProviderCropper<IMonitorable>(provider);
             cropper.KeepOnlySelected();
             cropper.StopCrop();
-            int changes = 0;
-            project.RawScanListChanged += (s, e) => changes += isAlignData ? 10 : 1;
-            project.AlignScanListChanged += (s, e) => changes += isAlignData ? 1 : 10;
+            string changed = "";
+            project.RawScanListChanged += (s, e) => changed += "raw";
+            project.AlignScanListChanged += (s, e) => changed += "align";
+            project.ChangeDataListChanged += (s, e) => changed += "change";
 
             project.IsLocked = true;
             Assert.False(project.AddCroppedScan(scan, provider.PointSource, out _, out message));
             project.IsLocked = false;
             Assert.False(project.AddCroppedScan(new ShotcreteScan("other", "other.xyz"), provider.PointSource, out _, out message));
             Assert.False(project.AddCroppedScan(scan, new IMonitorable[0], out _, out message));
-            Assert.Equal(0, changes);
+            Assert.Empty(changed);
 
             Assert.True(project.AddCroppedScan(scan, provider.PointSource, out var cropped, out message), message);
-            Assert.Equal(1, changes);
+            Assert.Equal(kind, changed);
             Assert.True(ShotcreteProject.LoadProject(service.FullPath, out project, out message), message);
-            var list = isAlignData ? project.AlignScans : project.RawData;
+            var list = kind == "align" ? project.AlignScans : kind == "raw" ? project.RawData : project.ChangeMaps;
             Assert.Equal(new[] { "wall", "wall (cropped)" }, list.Select(s => s.Name));
             Assert.True(project.LoadScan(list[1], out points, out message), message);
             Assert.Equal(new[] { 10.0, 20.0 }, points.Select(p => p.Intensity));
+            Assert.All(points, p => Assert.Equal(0.1, ((IDisplacedPoint)p).GetThickness(), 6));
         }
     }
 }

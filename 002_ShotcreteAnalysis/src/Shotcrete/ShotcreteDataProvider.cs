@@ -60,10 +60,19 @@ namespace Shotcrete
         /// </summary>
         public event EventHandler AlignScanListChanged;
 
+        /// <summary>
+        /// Raised when another raw scan, or none, is shown in the Home viewer.
+        /// </summary>
         public event EventHandler RawDataSelectionChanged;
 
+        /// <summary>
+        /// Raised when another change map, or none, is shown in the Home viewer.
+        /// </summary>
         public event EventHandler ChangeDataSelectionChanged;
 
+        /// <summary>
+        /// Raised when another align scan, or none, is shown in the Align viewer.
+        /// </summary>
         public event EventHandler AlignScanSelectionChanged;
 
         /// <summary>
@@ -76,8 +85,14 @@ namespace Shotcrete
         /// </summary>
         public event EventHandler ColourMapChanged;
 
+        /// <summary>
+        /// Whether SetCurrentProject has given this provider its project.
+        /// </summary>
         public bool IsProjectSet => m_Project != null;
 
+        /// <summary>
+        /// The project whose data this provider gives.
+        /// </summary>
         public ShotcreteProject Project => m_Project;
 
         /// <summary>
@@ -134,6 +149,9 @@ namespace Shotcrete
             }
         }
 
+        /// <summary>
+        /// Whether raw data is shown by intensity rather than in RawColour.
+        /// </summary>
         public bool RawDataDisplaysUsingIntensity
         {
             get => m_RawDataDisplaysUsingIntensity;
@@ -152,8 +170,14 @@ namespace Shotcrete
         /// </summary>
         public IReadOnlyCollection<IComparableScan> RawDataScans => m_Project.RawData.ToList<IComparableScan>();
 
+        /// <summary>
+        /// The project's change maps, in a new list on each read.
+        /// </summary>
         public IReadOnlyList<IChangeMap> ChangeData => m_Project.ChangeMaps.ToList<IChangeMap>();
 
+        /// <summary>
+        /// The project's align scans, in a new list on each read.
+        /// </summary>
         public IEnumerable<ISelectableScan> AlignScans => m_Project.AlignScans.ToList<ISelectableScan>();
 
         /// <summary>
@@ -245,8 +269,14 @@ namespace Shotcrete
             }
         }
 
+        /// <summary>
+        /// Whether a change map can be computed (see ShotcreteProject.CanProcess).
+        /// </summary>
         public bool CanProcess => m_Project.CanProcess;
 
+        /// <summary>
+        /// Whether the project can be georeferenced (see ShotcreteProject.CanProcessAlign).
+        /// </summary>
         public bool CanProcessAlign => m_Project.CanProcessAlign;
 
         /// <summary>
@@ -339,6 +369,9 @@ namespace Shotcrete
             AlignScanSelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// A name no change map of the project has.
+        /// </summary>
         public string GetValidChangeMapName() => m_Project.GetValidChangeMapName();
 
         /// <summary>
@@ -355,6 +388,9 @@ namespace Shotcrete
             }
         }
 
+        /// <summary>
+        /// Georeferences the project from the targets of the align scan (ShotcreteProject.GeoreferenceAlignScan).
+        /// </summary>
         public bool GeoreferenceAlignScan(ISelectableScan scan, TargetDetectionOptions options, out AlignResult result, out string failureReason, out string detailedReason, CancellationToken cancellationToken)
         {
             Logger.Log($"Georeferencing the project from align scan {scan?.DisplayName}.", s_LogSource);
@@ -397,20 +433,38 @@ namespace Shotcrete
             }
         }
 
+        /// <summary>
+        /// Whether the scan is the align scan of the current georeferencing.
+        /// </summary>
         public bool IsActiveAlignScan(IScan scan) => m_Project.IsActiveAlignScan(scan);
 
+        /// <summary>
+        /// The points of a scan of the project.
+        /// </summary>
         public bool LoadScan(IScan scan, out I3DPointSet<IMonitorable> points, out string error) =>
             m_Project.LoadScan(scan, out points, out error);
 
+        /// <summary>
+        /// The displaced points of a change map of the project.
+        /// </summary>
         public bool LoadChangeData(IChangeMap changeMap, out IDisplacedPointSet<IDisplacedPoint> points, out string error) =>
             m_Project.LoadChangeData(changeMap, out points, out error);
 
+        /// <summary>
+        /// The points of the active align scan, georeferenced.
+        /// </summary>
         public bool ApplyLatestAlignMatrix(IScan scan, out I3DPointSet<IMonitorable> points, out string error) =>
             m_Project.ApplyLatestAlignMatrix(scan, out points, out error);
 
+        /// <summary>
+        /// The points of a scan, georeferenced by the latest matrix.
+        /// </summary>
         public bool ApplyLatestGeoreferenceMatrix(IScan scan, out I3DPointSet<IMonitorable> points, out string error) =>
             m_Project.ApplyLatestGeoreferenceMatrix(scan, out points, out error);
 
+        /// <summary>
+        /// The points of a change map, georeferenced by the latest matrix.
+        /// </summary>
         public bool ApplyLatestGeoreferenceMatrix(IChangeMap changeMap, out IDisplacedPointSet<IDisplacedPoint> points, out string error) =>
             m_Project.ApplyLatestGeoreferenceMatrix(changeMap, out points, out error);
 

@@ -4,6 +4,7 @@ namespace MathsLib
     using System.Collections.Generic;
     using System.Linq;
     using MathNet.Numerics.LinearAlgebra;
+    using MathNet.Numerics.LinearAlgebra.Factorization;
 
     /// <summary>
     /// A dense real matrix; decompositions are handed on to MathNet.Numerics.
@@ -36,8 +37,15 @@ namespace MathsLib
 
         public double[,] ToArray() => this.m.ToArray();
 
+        /// <summary>
+        /// The singular values and left singular vectors. A wide matrix (more columns than rows,
+        /// such as 3 x N point coordinates) takes them from the eigen decomposition of A A^T, so
+        /// that the N x N right singular vectors are never built.
+        /// </summary>
         public RealSingularValueDecomposition GetSingularValueDecomposition() =>
-            new RealSingularValueDecomposition(this.m.Svd(true));
+            this.m.ColumnCount > this.m.RowCount
+                ? new RealSingularValueDecomposition((this.m * this.m.Transpose()).Evd(Symmetricity.Symmetric))
+                : new RealSingularValueDecomposition(this.m.Svd(true));
 
         public RealEigenDecomposition SolveEigensystem() => new RealEigenDecomposition(this.m.Evd());
 
@@ -71,6 +79,13 @@ namespace MathsLib
         {
             this.SingularValues = new DiagonalMatrix(svd.S.ToArray());
             this.LeftSingularVectors = new RealMatrix(svd.U);
+        }
+
+        internal RealSingularValueDecomposition(MathNet.Numerics.LinearAlgebra.Factorization.Evd<double> gram)
+        {
+            int[] order = Enumerable.Range(0, gram.EigenValues.Count).OrderByDescending(i => gram.EigenValues[i].Real).ToArray();
+            this.SingularValues = new DiagonalMatrix(order.Select(i => Math.Sqrt(Math.Max(0.0, gram.EigenValues[i].Real))).ToArray());
+            this.LeftSingularVectors = new RealMatrix(Matrix<double>.Build.DenseOfColumnVectors(order.Select(i => gram.EigenVectors.Column(i))));
         }
 
         public DiagonalMatrix SingularValues { get; }

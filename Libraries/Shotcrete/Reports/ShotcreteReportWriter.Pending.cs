@@ -6,6 +6,5 @@ namespace Shotcrete.Reports.ShotcreteReport
     public sealed partial class ShotcreteReportWriter
     {
         internal static double ShotcreteVolume(IReadOnlyCollection<IDisplacedPoint> points) => double.NaN;
-        private void DrawAlignPage(PdfPage page, ShotcreteProject project) { }
     }
 }

@@ -275,6 +275,32 @@ namespace Shotcrete.Reports.ShotcreteReport
         }
 
         /// <summary>
+        /// The project's latest georeferencing: each target's residual, the MRSE and the matrix,
+        /// and the reason when the latest attempt failed.
+        /// </summary>
+        private static void DrawAlignPage(PdfPage page, ShotcreteProject project)
+        {
+            using XGraphics gfx = XGraphics.FromPdfPage(page);
+            gfx.DrawString("Align", TitleFont, XBrushes.Black, s_Margin, s_Margin + 20);
+            double y = s_Margin + 50;
+            if (!project.GeoreferencingWasSuccessful && !string.IsNullOrEmpty(project.Settings.Project.AlignFailureReason))
+            {
+                gfx.DrawString($"The latest georeferencing failed: {project.Settings.Project.AlignFailureReason}", TextFont, XBrushes.Black, s_Margin, y);
+                y += 24;
+            }
+            AlignResult result = project.LatestAlignResult;
+            if (result == null)
+            {
+                gfx.DrawString("The project has no georeferencing result.", TextFont, XBrushes.Black, s_Margin, y);
+                return;
+            }
+
+            y = DrawTable(gfx, "Target residuals (mm)", result.Targets.Select(t => (t.Name, t.Residual.ToString("F1", CultureInfo.CurrentCulture))), y);
+            y = DrawTable(gfx, "MRSE (mm)", new[] { ("MRSE", result.Mrse.ToString("F1", CultureInfo.CurrentCulture)) }, y + 30);
+            DrawTable(gfx, "Georeferencing matrix", result.Matrix.Select((row, i) => ($"Row {i + 1}", string.Join("   ", row.Select(v => v.ToString("F6", CultureInfo.CurrentCulture))))), y + 30);
+        }
+
+        /// <summary>
         /// How many points the plan draws at most: the higher the option, the more points are left out.
         /// </summary>
         private static int MaximumPointsDrawn(DownSamplingOptions option) => option switch

@@ -1,8 +1,8 @@
-using MathsLib.DataStructures.SignPostTrees;
+using static MathsLib.DataStructures.SignPostTrees;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using PointsLib.Expressions;
-using PointsLib.PlanarGeometry;
+using static PointsLib.PlanarGeometry;
 using System;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 using static Microsoft.FSharp.Core.LanguagePrimitives.HashCompare;

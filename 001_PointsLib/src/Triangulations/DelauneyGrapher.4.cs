@@ -5,9 +5,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
-using MathsLib.DataStructures.SignPostTrees;
+using static MathsLib.DataStructures.SignPostTrees;
 using PointsLib;
-using PointsLib.PlanarGeometry;
+using static PointsLib.PlanarGeometry;
 using static PointsLib.Circumcircles;
 
 namespace PointsLib.Triangulations
@@ -41,7 +41,7 @@ namespace PointsLib.Triangulations
         }
 
         [Serializable]
-        internal sealed class CornerOnEdgeSide : FSharpFunc<Bare2DPoint, bool>
+        internal sealed partial class CornerOnEdgeSide : FSharpFunc<Bare2DPoint, bool>
         {
             /// <summary>
             /// The edge is held for use by Invoke.

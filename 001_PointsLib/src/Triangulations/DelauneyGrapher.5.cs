@@ -1,9 +1,8 @@
 namespace PointsLib.Triangulations
 {
-    using PointsInterface;
-    using MathsLib.DataStructures.SignPostTrees;
+    using static MathsLib.DataStructures.SignPostTrees;
     using static PointsLib.Circumcircles;
-    using PointsLib.PlanarGeometry;
+    using static PointsLib.PlanarGeometry;
     using Microsoft.FSharp.Collections;
     using Microsoft.FSharp.Core;
     using System;

@@ -3,7 +3,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using PointsLib;
 using PointsLib.Expressions;
-using PointsLib.PlanarGeometry;
+using static PointsLib.PlanarGeometry;
 using PointsLib.Triangulations;
 using static MathsLib.DataStructures.SignPostTrees;
 using static PointsLib.Circumcircles;

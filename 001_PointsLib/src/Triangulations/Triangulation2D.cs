@@ -9,7 +9,7 @@ using PointsLib.Expressions;
 using MathsLib;
 
 namespace PointsLib.Triangulations{
-public static class Triangulation2D{
+public static partial class Triangulation2D{
 [Serializable()]
 internal sealed class PointToBareConverter<TPoint>: FSharpFunc<TPoint,PointsLib.PlanarGeometry.Bare2DPoint> where TPoint: PointsLib.I2DCoordinate {
 internal PointToBareConverter() { }

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.FSharp.Collections;
+using PointsLib;
+using PointsLib.Expressions;
+using PointsLib.Triangulations;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class DelaunayTests
+    {
+        static double Cross(I2DCoordinate a, I2DCoordinate b, I2DCoordinate c) => (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);
+
+        static List<I2DTriangle> Triangulate(IEnumerable<I2DCoordinate> points) =>
+            Assert.IsType<PassFail<IEnumerable<I2DTriangle>, FSharpList<TwoDEdge>>.Pass>(Triangulation2D.triangulate(points)).Item.ToList();
+
+        static int HullCount(List<I2DCoordinate> points)
+        {
+            List<I2DCoordinate> sorted = points.OrderBy(p => p.X).ThenBy(p => p.Y).ToList(), hull = new List<I2DCoordinate>();
+            for (int chain = 0; chain < 2; chain++, sorted.Reverse(), hull.RemoveAt(hull.Count - 1))
+            {
+                int start = hull.Count;
+                foreach (I2DCoordinate p in sorted)
+                {
+                    while (hull.Count >= start + 2 && Cross(hull[^2], hull[^1], p) <= 0) hull.RemoveAt(hull.Count - 1);
+                    hull.Add(p);
+                }
+            }
+            return hull.Count;
+        }
+
+        [Theory]
+        [InlineData(5, 60)]
+        [InlineData(200, 3)]
+        public void RandomSetsGiveEmptyCircumcirclesCoveringTheHull(int n, int sets)
+        {
+            for (int seed = 0; seed < sets; seed++)
+            {
+                Random random = new Random(seed * 1000 + n);
+                List<I2DCoordinate> points = Enumerable.Range(0, n).Select(_ => (I2DCoordinate)Point2D.Create(random.NextDouble() * 10, random.NextDouble() * 10)).ToList();
+                List<I2DTriangle> triangles = Triangulate(points);
+                Assert.Equal(2 * n - 2 - HullCount(points), triangles.Count);
+                foreach (I2DTriangle t in triangles)
+                {
+                    I2DCircle circle = PlanarGeometry.tryCircumcircle(t.Vertex1, t.Vertex2, t.Vertex3).Value;
+                    Assert.DoesNotContain(points, p => PlanarGeometry.sqDist(circle.Centre, p) < circle.SquareRadius * (1 - 1e-9));
+                }
+            }
+        }
+
+        [Fact]
+        public void FourCocircularCornersGiveTwoTriangles()
+        {
+            List<I2DTriangle> square = Triangulate(new[] { Point2D.Create(0, 0), Point2D.Create(1, 0), Point2D.Create(1, 1), Point2D.Create(0, 1) });
+            Assert.Equal(2, square.Count);
+            Assert.Equal(1.0, square.Sum(t => Math.Abs(Cross(t.Vertex1, t.Vertex2, t.Vertex3))) / 2, 9);
+        }
+
+        [Theory]
+        [InlineData(double.NaN, 2, 2, "NaN")]
+        [InlineData(0, double.NaN, 3, "NaN")]
+        [InlineData(0, 2, 2, "fewer than 3")]
+        public void NaNsOrFewerThanThreePointsAreRefused(double x, double y, int count, string message)
+        {
+            I2DCoordinate[] points = { Point2D.Create(x, y), Point2D.Create(1, 1), Point2D.Create(2, 0) };
+            Assert.Contains(message, Assert.Throws<ArgumentException>(() => Triangulation2D.triangulate(points.Take(count))).Message);
+        }
+    }
+}

@@ -4,9 +4,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using PdfSharp.Drawing;
+using Microsoft.FSharp.Collections;
 using PdfSharp.Pdf;
+using PointsLib;
+using PointsLib.Expressions;
 using PointsLib.Monitoring;
 using PointsLib.Rendering;
+using PointsLib.Triangulations;
 using Shotcrete.Settings;
 using UtilitiesLib.Extensions;
 using UtilitiesLib.Logs;
@@ -30,7 +34,8 @@ namespace Shotcrete.Reports.ShotcreteReport
         public double PercentageAboveRequired { get; init; }
 
         /// <summary>
-        /// The shotcrete volume, or null when it was not asked for.
+        /// The shotcrete volume, or null when it was not asked for or the points could not be
+        /// triangulated.
         /// </summary>
         public double? Volume { get; set; }
     }
@@ -156,12 +161,26 @@ namespace Shotcrete.Reports.ShotcreteReport
         }
 
         /// <summary>
-        /// The shotcrete over the plan triangle a, b, c: its area in plan times the mean thickness
-        /// of its corners.
+        /// The shotcrete volume over the Delaunay triangulation of the points in plan: each
+        /// triangle's area times the mean thickness of its corners (points sharing a plan position
+        /// count with their mean thickness). Null when the points can't be triangulated.
         /// </summary>
-        private static double TriangleVolume(IDisplacedPoint a, IDisplacedPoint b, IDisplacedPoint c) =>
-            Math.Abs((b.X - a.X) * (c.Y - a.Y) - (c.X - a.X) * (b.Y - a.Y)) / 2
-            * (a.GetThickness() + b.GetThickness() + c.GetThickness()) / 3;
+        private static double? ShotcreteVolume(IReadOnlyCollection<IDisplacedPoint> points)
+        {
+            var thickness = points.GroupBy(p => (p.X, p.Y)).ToDictionary(g => g.Key, g => g.Average(p => p.GetThickness()));
+            if (thickness.Count < 3)
+            {
+                return 0;
+            }
+            var triangulation = Triangulation2D.triangulate(thickness.Keys.Select(k => Point2D.Create(k.X, k.Y)));
+            if (triangulation is not PassFail<IEnumerable<I2DTriangle>, FSharpList<TwoDEdge>>.Pass triangles)
+            {
+                return null;
+            }
+            double Thickness(I2DCoordinate corner) => thickness[(corner.X, corner.Y)];
+            return triangles.Item.Sum(t => Math.Abs((t.Vertex2.X - t.Vertex1.X) * (t.Vertex3.Y - t.Vertex1.Y) - (t.Vertex3.X - t.Vertex1.X) * (t.Vertex2.Y - t.Vertex1.Y)) / 2
+                                           * (Thickness(t.Vertex1) + Thickness(t.Vertex2) + Thickness(t.Vertex3)) / 3);
+        }
 
         private void DrawSummaryPage(PdfPage page, ShotcreteProject project, string changeMapName, XImage logo)
         {
@@ -188,9 +207,9 @@ namespace Shotcrete.Reports.ShotcreteReport
                 ("Mean thickness (mm)", Millimetres(s.Mean)), ("Minimum thickness (mm)", Millimetres(s.Minimum)),
                 ("Maximum thickness (mm)", Millimetres(s.Maximum)), ("At or above required thickness (%)", s.PercentageAboveRequired.ToString("F1", CultureInfo.CurrentCulture)),
             };
-            if (s.Volume.HasValue)
+            if (IsCalculateVolume)
             {
-                rows.Add(("Shotcrete volume (m³)", s.Volume.Value.ToString("F3", CultureInfo.CurrentCulture)));
+                rows.Add(("Shotcrete volume (m³)", s.Volume?.ToString("F3", CultureInfo.CurrentCulture) ?? "not available: the change map could not be triangulated"));
             }
             DrawTable(gfx, "Thickness", rows, y + 20);
         }

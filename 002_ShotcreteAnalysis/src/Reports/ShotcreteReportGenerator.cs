@@ -144,11 +144,3 @@ namespace Shotcrete.Reports.ShotcreteReport
     }
 }
 
-// The program imports this namespace but uses no type of it; C# refuses a "using" of a namespace
-// that holds no type, so it holds this one.
-namespace Shotcrete_Analysis.Report
-{
-    internal static class NamespaceMarker
-    {
-    }
-}

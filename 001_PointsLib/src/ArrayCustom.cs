@@ -83,8 +83,7 @@ namespace PointsLib
                     // Takes stillToChoose - enact.Length equal elements, at most same.Length
                     // because the previous branch did not apply.
                     a[] neededFromHere = SeqModule.ToArray(SameElementsSequence(stillToChoose, enact, same));
-                    // Equal elements come first, so an index-0 read sees an element equal to the
-                    // boundary value only when some were taken.
+                    // Equal elements come first.
                     return ArrayModule.Concat(new[] { neededFromHere, enact, keepAccumulator });
                 }
             }

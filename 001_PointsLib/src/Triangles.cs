@@ -34,7 +34,7 @@ namespace PointsLib
         }
         /// <summary>
         /// <para>triangle *** The triangle of interest. </para>
-        /// <para>Returns the minimum angle of the triangle given the changes in the angle between the sides of the triangle. </para>
+        /// <para>Returns the smallest interior angle of the triangle. </para>
         /// </summary>
         internal static Angle minimumAngle(Triangle _arg1)
         {

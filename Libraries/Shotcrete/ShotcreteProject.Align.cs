@@ -93,7 +93,7 @@ namespace Shotcrete
             points = read.Select(p =>
             {
                 var v = Apply(m, p.AsVector3d(), 1.0);
-                return (IMonitorable)new MonitoredPoint(v.X, v.Y, v.Z, p.Intensity, p.Red, p.Green, p.Blue);
+                return (IMonitorable)new GeoreferencedPoint(v, p);
             }).AsI3DPointSet();
             return true;
         }
@@ -241,15 +241,31 @@ namespace Shotcrete
         }
 
         /// <summary>
+        /// A scanned point moved by a georeferencing matrix: it keeps its range from the scanner.
+        /// </summary>
+        private class GeoreferencedPoint : MonitoredPoint
+        {
+            private readonly double m_Range;
+
+            public GeoreferencedPoint(Vector3d position, IMonitorable point)
+                : base(position.X, position.Y, position.Z, point.Intensity, point.Red, point.Green, point.Blue)
+            {
+                m_Range = point.R;
+            }
+
+            public override double R => m_Range;
+        }
+
+        /// <summary>
         /// A point of a change map moved by a georeferencing matrix: its displacement turns with it
         /// and it keeps the thickness measured from the scanner.
         /// </summary>
-        private class GeoreferencedDisplacedPoint : MonitoredPoint, IDisplacedPoint
+        private class GeoreferencedDisplacedPoint : GeoreferencedPoint, IDisplacedPoint
         {
             private readonly double m_Thickness;
 
             private GeoreferencedDisplacedPoint(Vector3d position, IMonitorable point, Vector3d displacement, double thickness)
-                : base(position.X, position.Y, position.Z, point.Intensity, point.Red, point.Green, point.Blue)
+                : base(position, point)
             {
                 Displacement = displacement;
                 m_Thickness = thickness;

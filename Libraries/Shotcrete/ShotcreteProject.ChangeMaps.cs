@@ -96,7 +96,7 @@ namespace Shotcrete
                 for (int i = 0; i < compared.Length; i += s_MeasuringBatchSize)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    progress?.Invoke(string.Format(ChangeMapStrings.MEASURING_THICKNESS, 100 * i / compared.Length));
+                    progress?.Invoke(string.Format(ChangeMapStrings.MEASURING_THICKNESS, 100L * i / compared.Length));
                     displaced.AddRange(detection.DetectChanges(surface, compared.Skip(i).Take(s_MeasuringBatchSize)).Select(d => d.Item2));
                 }
                 if (displaced.Count == 0)

@@ -115,7 +115,7 @@ namespace Program.Tests
             Assert.True(project.ApplyLatestGeoreferenceMatrix(raw, out points, out error), error);
             var moved = Assert.Single(points);
             Assert.Equal(0.0, (moved.AsVector3d() - Survey(new Vector3d(1, 2, 3))).Magnitude, 6);
-            Assert.Equal(90, moved.Intensity);
+            Assert.Equal((90.0, Math.Sqrt(14)), (moved.Intensity, moved.R));
             Assert.False(moved is IDisplacedPoint);
 
             File.WriteAllText(Path.Combine(project.ProjectDirectory, "map.xyz"), "1 0 0 90 0 0 0 0.1 0.1 0 0");

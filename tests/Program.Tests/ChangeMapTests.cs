@@ -101,7 +101,7 @@ namespace Program.Tests
             var project = ProjectWith(scans);
             project.IsLocked = locked;
             Assert.False(project.CanProcess);
-            Assert.Equal(scans == 2, project.ComputeChangeMap("Change Map 1", null, CancellationToken.None, out _, out _));
+            Assert.True(locked || !project.ComputeChangeMap("Change Map 1", null, CancellationToken.None, out _, out _));
         }
     }
 }

@@ -22,8 +22,12 @@ namespace Program.Tests
         [Fact]
         public void SelectorSetsUpTheMapFromAPresetTheRequiredThicknessAndAType()
         {
-            var selector = new SelectConfigurableColourMapViewModel(Map(0.02), new[] { new ColourMapRangePreset("thin", 0.0, 0.06) }, true, true, false, false);
+            var given = Map(0.02);
+            var selector = new SelectConfigurableColourMapViewModel(given, new[] { new ColourMapRangePreset("thin", 0.0, 0.06) }, true, true, false, false);
             selector.SelectedPreset = selector.ColourRange[0];
+            selector.NeutralZone = 0.03;
+            Assert.Equal(0.02, given.NeutralZone);
+            selector.NeutralZone = 0.02;
             selector.RequiredThickness = 0.08;
             selector.SelectedType = ColourMapType.BlueGreenRed;
             var map = selector.ChangeColourMap;

@@ -60,10 +60,10 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void IntensityMapSpansTheScanAndColoursItsPoints()
+        public void IntensityMapColoursPointsAlongTheIntensityScale()
         {
-            var points = new[] { 10.0, 20.0, 30.0 }.Select(i => new MonitoredPoint(1, 2, 3, i, 9, 9, 9)).ToList();
-            var map = ColourMapFactory.CreateIntensityColourMap(points.Select(p => p.Intensity));
+            var points = new[] { 0.0, 127.5, 255.0 }.Select(i => new MonitoredPoint(1, 2, 3, i, 9, 9, 9)).ToList();
+            var map = ColourMapFactory.CreateColourMap(ColourMapType.Greyscale);
             map.ColourPoints(points, p => p.Intensity);
             Assert.Equal(new[] { 0, 128, 255 }, points.Select(p => (int)p.Red));
             Assert.All(points, p => Assert.True(p.Red == p.Green && p.Green == p.Blue));

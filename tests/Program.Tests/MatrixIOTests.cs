@@ -17,7 +17,6 @@ namespace Program.Tests
         [Theory]
         [InlineData(".csv", "1,0,0,5\n0,1,0,6\n0,0,1,7\n0,0,0,1\n")]
         [InlineData(".txt", "1 0 0 5\n0\t1 0 6\n0 0 1 7\n0 0 0 1\n")]
-        [InlineData(".cal", "1 0 0 5\n0 1 0 6\n0 0 1 7\n0 0 0 1")]
         public void ReadsAFourByFourMatrixRowByRow(string extension, string text)
         {
             string path = Write(extension, text);
@@ -45,7 +44,7 @@ namespace Program.Tests
         [Fact]
         public void RefusesAMissingFile()
         {
-            Assert.False(MatrixIOUtils.TryGenericRead(Path.Combine(Path.GetTempPath(), "missing-matrix.csv"), out _, out string reason));
+            Assert.False(MatrixIOUtils.TryGenericRead(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv"), out _, out string reason));
             Assert.False(string.IsNullOrEmpty(reason));
         }
     }

@@ -99,7 +99,6 @@ namespace Program.Tests
             var loaded = Reload(project).Settings;
             var back = loaded.Project.GetColourMap();
             Assert.Equal((ColourMapType.BlueGreenRed, 0.02, 0.1, 0.01), (back.Type, back.Minimum, back.Maximum, back.NeutralZone));
-            Assert.Equal(0.06, loaded.Project.ColourMapMidpoint, 9);
             Assert.Equal(150, loaded.Project.AlignTargetIntensityLowerLimit);
             Assert.Equal(ReportTypes.WithoutLabels, loaded.Scanner.ReportType);
         }

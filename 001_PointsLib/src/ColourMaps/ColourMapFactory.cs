@@ -33,18 +33,5 @@ namespace PointsLib.ColourMaps
                     return new ColourMap(type, s_ThicknessMinimum, s_ThicknessMaximum, under, Color.Lime, over);
             }
         }
-
-        /// <summary>
-        /// The greyscale map of raw and align scans, its limits spanning the given intensities (the default
-        /// limits when there are none).
-        /// </summary>
-        public static ColourMap CreateIntensityColourMap(IEnumerable<double> intensities)
-        {
-            var map = CreateColourMap(ColourMapType.Greyscale);
-            var values = intensities.ToArray();
-            if (values.Length > 0)
-                map.ChangeLimits(values.Min(), values.Max());
-            return map;
-        }
     }
 }

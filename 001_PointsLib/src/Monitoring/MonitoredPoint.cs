@@ -23,7 +23,7 @@ namespace PointsLib.Monitoring
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public double R => Math.Sqrt(this.X * this.X + this.Y * this.Y + this.Z * this.Z);
+        public virtual double R => Math.Sqrt(this.X * this.X + this.Y * this.Y + this.Z * this.Z);
         public double Intensity { get; }
         public byte Red { get; set; }
         public byte Green { get; set; }

@@ -30,8 +30,8 @@ namespace Shotcrete
 
         private readonly ViewerPointProvider<IMonitorable> m_PrimaryPointProvider = new ViewerPointProvider<IMonitorable>();
         private readonly ViewerPointProvider<IMonitorable> m_AlignScanPointProvider = new ViewerPointProvider<IMonitorable>();
-        private readonly ColourMap m_RawDataColourMap = ColourMapFactory.CreateIntensityColourMap(new double[0]);
-        private readonly ColourMap m_AlignDataColourMap = ColourMapFactory.CreateIntensityColourMap(new double[0]);
+        private readonly ColourMap m_RawDataColourMap = ColourMapFactory.CreateColourMap(ColourMapType.Greyscale);
+        private readonly ColourMap m_AlignDataColourMap = ColourMapFactory.CreateColourMap(ColourMapType.Greyscale);
         private ShotcreteProject m_Project;
         private ColourMap m_CurrentColourMap;
         private Color m_RawColour = Colors.White;
@@ -486,12 +486,11 @@ namespace Shotcrete
         }
 
         /// <summary>
-        /// Colours the points by intensity with the map, whose limits become those of their intensities.
+        /// Colours the points by intensity with the map; its limits stay those of the intensity scale,
+        /// as the one legend the viewer keeps for it shows them.
         /// </summary>
         private static I3DPointSet<IMonitorable> ColourByIntensity(ColourMap map, I3DPointSet<IMonitorable> points)
         {
-            var limits = ColourMapFactory.CreateIntensityColourMap(points.Select(p => p.Intensity));
-            map.ChangeLimits(limits.Minimum, limits.Maximum);
             map.ColourPoints(points, p => p.Intensity);
             return points;
         }

@@ -164,10 +164,10 @@ namespace Shotcrete_Analysis.ViewModels
         }
 
         /// <summary>
-        /// Shown in the file dialog as "&lt;localised all files&gt; (*.*)"; any file type can be
+        /// The localised "All Files|*.*" filter, a whole filter already; any file type can be
         /// picked, so an image that cannot be decoded fails in ChangeLogo.
         /// </summary>
-        private readonly string s_AllFilesFilter = $"{Localisation.UIStrings.ALL_FILES} (*.*)|*.*";
+        private readonly string s_AllFilesFilter = Localisation.UIStrings.ALL_FILES;
         private string m_NewLogoFilepath;
 
         public GenerateReportViewModel(Shotcrete.ShotcreteDataProvider dataProvider) : base(false)

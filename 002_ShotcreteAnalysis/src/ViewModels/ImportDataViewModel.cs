@@ -54,6 +54,11 @@ namespace Shotcrete_Analysis.ViewModels
 			}
 		}
 
+		/// <summary>
+		/// Align data makes the project an Align project, which opens only with the Align licence.
+		/// </summary>
+		public bool CanImportAlignData => App.IsAlignLicenceActive;
+
 		public ICommand BrowseCommand => new GenericCommand(Browse);
 
 		public ICommand ImportCommand => new GenericCommand<Window>(Import);
@@ -75,8 +80,8 @@ namespace Shotcrete_Analysis.ViewModels
 		/// </summary>
 		private void Import(Window window)
 		{
-			Logger.Log($"Importing {FilePath} as {(IsAlignData ? "align" : "raw")} data.", s_LogSource);
-			if (!m_DataProvider.Project.ImportScan(FilePath, IsAlignData, out ShotcreteScan scan, out string message))
+			Logger.Log($"Importing {FilePath} as {(IsAlignData && CanImportAlignData ? "align" : "raw")} data.", s_LogSource);
+			if (!m_DataProvider.Project.ImportScan(FilePath, IsAlignData && CanImportAlignData, out ShotcreteScan scan, out string message))
 			{
 				Logger.Log($"Import failed: {message}", s_LogSource, ApplicationLogType.Warning);
 				InformationDialogBox.Show(message, ErrorStrings.FAILED_TO_IMPORT_DATA, MessageType.Error);

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using PdfSharp.Drawing;
+using MathsLib;
 using Microsoft.FSharp.Collections;
 using PdfSharp.Pdf;
 using PointsLib;
@@ -161,25 +162,34 @@ namespace Shotcrete.Reports.ShotcreteReport
         }
 
         /// <summary>
-        /// The shotcrete volume over the Delaunay triangulation of the points in plan: each
-        /// triangle's area times the mean thickness of its corners (points sharing a plan position
-        /// count with their mean thickness). Null when the points can't be triangulated.
+        /// The shotcrete volume over the Delaunay triangulation of the points laid out on their
+        /// best-fit plane (a wall or roof as well as a floor): each triangle's area, between its
+        /// corners as they stand, times the mean thickness of its corners (points sharing a position
+        /// on the plane count with their mean). Null when the points can't be triangulated.
         /// </summary>
         private static double? ShotcreteVolume(IReadOnlyCollection<IDisplacedPoint> points)
         {
-            var thickness = points.GroupBy(p => (p.X, p.Y)).ToDictionary(g => g.Key, g => g.Average(p => p.GetThickness()));
-            if (thickness.Count < 3)
+            var centre = new Vector3d(points.Average(p => p.X), points.Average(p => p.Y), points.Average(p => p.Z));
+            RealMatrix axes = RealMatrix.FromColumnVectors(points.Select(p => (p.AsVector3d() - centre).Elements.ToArray())).GetSingularValueDecomposition().LeftSingularVectors;
+            var u = new Vector3d(axes[0, 0], axes[1, 0], axes[2, 0]);
+            var v = new Vector3d(axes[0, 1], axes[1, 1], axes[2, 1]);
+            var onPlane = points.GroupBy(p => (u.Dot(p.AsVector3d() - centre), v.Dot(p.AsVector3d() - centre)))
+                                .ToDictionary(g => g.Key, g => (Position: Vector3d.DivideByInt(g.Aggregate(Vector3d.Zero, (sum, p) => sum + p.AsVector3d()), g.Count()), Thickness: g.Average(p => p.GetThickness())));
+            if (onPlane.Count < 3)
             {
-                return 0;
+                return null;
             }
-            var triangulation = Triangulation2D.triangulate(thickness.Keys.Select(k => Point2D.Create(k.X, k.Y)));
+            var triangulation = Triangulation2D.triangulate(onPlane.Keys.Select(k => Point2D.Create(k.Item1, k.Item2)));
             if (triangulation is not PassFail<IEnumerable<I2DTriangle>, FSharpList<TwoDEdge>>.Pass triangles)
             {
                 return null;
             }
-            double Thickness(I2DCoordinate corner) => thickness[(corner.X, corner.Y)];
-            return triangles.Item.Sum(t => Math.Abs((t.Vertex2.X - t.Vertex1.X) * (t.Vertex3.Y - t.Vertex1.Y) - (t.Vertex3.X - t.Vertex1.X) * (t.Vertex2.Y - t.Vertex1.Y)) / 2
-                                           * (Thickness(t.Vertex1) + Thickness(t.Vertex2) + Thickness(t.Vertex3)) / 3);
+            (Vector3d Position, double Thickness) Corner(I2DCoordinate corner) => onPlane[(corner.X, corner.Y)];
+            return triangles.Item.Sum(t =>
+            {
+                var (a, b, c) = (Corner(t.Vertex1), Corner(t.Vertex2), Corner(t.Vertex3));
+                return (b.Position - a.Position).Cross(c.Position - a.Position).Magnitude / 2 * (a.Thickness + b.Thickness + c.Thickness) / 3;
+            });
         }
 
         private void DrawSummaryPage(PdfPage page, ShotcreteProject project, string changeMapName, XImage logo)

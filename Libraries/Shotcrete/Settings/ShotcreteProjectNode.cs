@@ -74,10 +74,8 @@ namespace Shotcrete.Settings
 
         public double ColourMapNeutralZone { get; set; }
 
-        public double ColourMapMidpoint { get; set; }
-
         /// <summary>
-        /// Stores the colour map's type, range, neutral zone and midpoint.
+        /// Stores the colour map's type, range and neutral zone.
         /// </summary>
         public void SetColourMap(ColourMap colourMap)
         {
@@ -85,7 +83,6 @@ namespace Shotcrete.Settings
             ColourMapMinimum = colourMap.Minimum;
             ColourMapMaximum = colourMap.Maximum;
             ColourMapNeutralZone = colourMap.NeutralZone;
-            ColourMapMidpoint = colourMap.Midpoint;
         }
 
         /// <summary>

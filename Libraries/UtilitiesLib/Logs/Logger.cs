@@ -45,7 +45,7 @@ namespace UtilitiesLib.Logs
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.AppendAllText(path, line);
                 }
-                catch (IOException)
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                 {
                     // A log file held by another process loses this line rather than stopping the program.
                 }

@@ -26,7 +26,8 @@ namespace UserInterfaceLibrary.ColourMaps.Controls
         public SelectConfigurableColourMapViewModel(ColourMap colourMap, IEnumerable<ColourMapRangePreset> rangePresets,
             bool canChangeType, bool canChangePresets, bool limitsReadOnly, bool neutralZoneReadOnly) : base(false)
         {
-            m_ColourMap = colourMap ?? throw new ArgumentNullException(nameof(colourMap));
+            // The map is set up on a copy, so a window that is cancelled leaves the given map as it was.
+            m_ColourMap = Copy(colourMap ?? throw new ArgumentNullException(nameof(colourMap)), colourMap.Type);
             ColourRange = new ObservableCollection<ColourMapRangePreset>(rangePresets ?? new ColourMapRangePreset[0]);
             CanChangeType = canChangeType;
             CanChangePresets = canChangePresets;
@@ -61,10 +62,7 @@ namespace UserInterfaceLibrary.ColourMaps.Controls
             get => m_ColourMap.Type;
             set
             {
-                var map = ColourMapFactory.CreateColourMap(value);
-                map.ChangeLimits(m_ColourMap.Minimum, m_ColourMap.Maximum);
-                map.SetNeutralZone(m_ColourMap.NeutralZone);
-                m_ColourMap = map;
+                m_ColourMap = Copy(m_ColourMap, value);
                 NotifyMapChanged();
             }
         }
@@ -142,6 +140,14 @@ namespace UserInterfaceLibrary.ColourMaps.Controls
         {
             ColourRange.Remove(SelectedPreset);
             SelectedPreset = null;
+        }
+
+        private static ColourMap Copy(ColourMap colourMap, ColourMapType type)
+        {
+            var map = ColourMapFactory.CreateColourMap(type);
+            map.ChangeLimits(colourMap.Minimum, colourMap.Maximum);
+            map.SetNeutralZone(colourMap.NeutralZone);
+            return map;
         }
 
         private void SetLimits(double minimum, double maximum)

@@ -140,8 +140,8 @@ namespace Shotcrete
                 return null;
             }
 
-            double[,] offset = GetSystemOffsetMatrix(0)?.ToArray() ?? new double[,] { { 1, 0, 0, 0 }, { 0, 1, 0, 0 }, { 0, 0, 1, 0 }, { 0, 0, 0, 1 } };
-            double[][] offsetRows = ToRows(offset);
+            RealMatrix offset = GetSystemOffsetMatrix(0) ?? new RealMatrix(new double[,] { { 1, 0, 0, 0 }, { 0, 1, 0, 0 }, { 0, 0, 1, 0 }, { 0, 0, 0, 1 } });
+            double[][] offsetRows = ToRows(offset.ToArray());
             var centres = TargetDetection.detectTargets(points, options, cancellationToken).Select(c => Apply(offsetRows, c.AsVector3d(), 1.0)).ToList();
             var control = TargetControlPoints.Select(p => new Vector3d(p.X, p.Y, p.Z)).ToList();
             var matches = MatchTargets(centres, control, cancellationToken);
@@ -166,7 +166,7 @@ namespace Shotcrete
             {
                 Targets = matches.Select((m, i) => new AlignTargetResult { Name = TargetControlPoints[m.Item2].Name, Residual = residuals[i] * s_MillimetresPerMetre }).ToList(),
                 Mrse = Math.Sqrt(residuals.Average(r => r * r)) * s_MillimetresPerMetre,
-                Matrix = ToRows((rigid * new RealMatrix(offset)).ToArray())
+                Matrix = ToRows((rigid * offset).ToArray())
             };
         }
 
@@ -227,9 +227,6 @@ namespace Shotcrete
             residuals = matches.Select(m => (fit.Apply(new Point3D(detected[m.Item1])).AsVector3d() - control[m.Item2]).Magnitude).ToArray();
             return fit;
         }
-
-        private static double[][] ToRows(double[,] m) =>
-            Enumerable.Range(0, m.GetLength(0)).Select(r => Enumerable.Range(0, m.GetLength(1)).Select(c => m[r, c]).ToArray()).ToArray();
 
         /// <summary>
         /// The 4x4 matrix applied to (v, w): w = 1 moves a point, w = 0 turns a direction.

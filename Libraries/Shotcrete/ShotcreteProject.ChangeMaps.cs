@@ -117,7 +117,6 @@ namespace Shotcrete
                 return false;
             }
             Logger.Log($"Change map {name} of {comparison.Name} against {reference.Name} added to project {Name}.", s_LogSource);
-            ChangeDataListChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
 

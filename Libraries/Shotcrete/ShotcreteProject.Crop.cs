@@ -14,7 +14,7 @@ namespace Shotcrete
 
         /// <summary>
         /// Adds the points kept by a crop of one of the project's raw scans, change maps or align scans
-        /// as a new entry of the same list, named after the scan cropped, and raises that list's change.
+        /// as a new entry of the same list, named after the scan cropped.
         /// Refused while the project is locked, for a scan not of the project, or when no point is kept.
         /// </summary>
         public bool AddCroppedScan(IScan cropped, IEnumerable<IMonitorable> points, out ShotcreteScan scan, out string message)
@@ -43,7 +43,6 @@ namespace Shotcrete
                 return false;
             }
             Logger.Log($"Crop of {source.Name} ({kept.Count} points) added to project {Name} as {scan.Name}.", s_LogSource);
-            (list == RawData ? RawScanListChanged : list == ChangeMaps ? ChangeDataListChanged : AlignScanListChanged)?.Invoke(this, EventArgs.Empty);
             return true;
         }
     }

@@ -37,7 +37,6 @@ namespace Shotcrete
                 return false;
             }
             Logger.Log($"{filePath} imported into project {Name} as {(isAlignData ? "align" : "raw")} scan {scan.Name}.", s_LogSource);
-            (isAlignData ? AlignScanListChanged : RawScanListChanged)?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
@@ -62,7 +61,8 @@ namespace Shotcrete
 
         /// <summary>
         /// Writes the points into a new file of the project directory and adds an entry for them
-        /// to the list, then saves the project; on failure nothing is added.
+        /// to the list, then saves the project and raises the list's change; on failure nothing is
+        /// added.
         /// </summary>
         internal bool TryAddScan<T>(List<ShotcreteScan> list, string name, IEnumerable<T> points, out ShotcreteScan scan, out string message) where T : I3DCoordinate
         {
@@ -86,7 +86,14 @@ namespace Shotcrete
                 return false;
             }
             message = null;
+            ListChanged(list)?.Invoke(this, EventArgs.Empty);
             return true;
         }
+
+        /// <summary>
+        /// The change event of one of the project's lists of scans.
+        /// </summary>
+        private EventHandler ListChanged(List<ShotcreteScan> list) =>
+            list == RawData ? RawScanListChanged : list == ChangeMaps ? ChangeDataListChanged : AlignScanListChanged;
     }
 }

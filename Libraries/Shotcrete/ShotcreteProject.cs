@@ -196,7 +196,7 @@ namespace Shotcrete
         /// </summary>
         public bool RemoveRawData(IComparableScan scan, out string error)
         {
-            return Remove(RawData, scan, RawScanListChanged, out error);
+            return Remove(RawData, scan, out error);
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace Shotcrete
         /// </summary>
         public bool RemoveAlignScan(IScan scan, out string error)
         {
-            return Remove(AlignScans, scan, AlignScanListChanged, out error, removed =>
+            return Remove(AlignScans, scan, out error, removed =>
             {
                 m_Data.WasEverAGeoreferencedProject = true;
                 if (removed.UniqueID == Settings.Project.ActiveAlignScanUniqueID)
@@ -238,9 +238,7 @@ namespace Shotcrete
         /// </summary>
         public void SetNewSystemOffsetMatrix(RealMatrix matrix, string fileName, int index)
         {
-            double[,] values = matrix.ToArray();
-            m_Data.SystemOffsetMatrices[index] = Enumerable.Range(0, values.GetLength(0))
-                .Select(r => Enumerable.Range(0, values.GetLength(1)).Select(c => values[r, c]).ToArray()).ToArray();
+            m_Data.SystemOffsetMatrices[index] = ToRows(matrix.ToArray());
             Settings.Project.AlignProjectCalibrationMatrixName = fileName;
             Save();
         }
@@ -268,6 +266,12 @@ namespace Shotcrete
         }
 
         /// <summary>
+        /// The rows of a matrix, as the project file stores matrices.
+        /// </summary>
+        private static double[][] ToRows(double[,] m) =>
+            Enumerable.Range(0, m.GetLength(0)).Select(r => Enumerable.Range(0, m.GetLength(1)).Select(c => m[r, c]).ToArray()).ToArray();
+
+        /// <summary>
         /// Replaces the target control points with the points of the named file and saves the
         /// project. Refuses fewer than three points or a target name used twice.
         /// </summary>
@@ -293,7 +297,7 @@ namespace Shotcrete
             return true;
         }
 
-        private bool Remove(List<ShotcreteScan> list, IScan scan, EventHandler listChanged, out string error, Action<ShotcreteScan> onRemoved = null)
+        private bool Remove(List<ShotcreteScan> list, IScan scan, out string error, Action<ShotcreteScan> onRemoved = null)
         {
             error = null;
             if (IsLocked)
@@ -322,7 +326,7 @@ namespace Shotcrete
             }
 
             Logger.Log($"Scan {entry.DisplayName} removed from project {Name}.", s_LogSource);
-            listChanged?.Invoke(this, EventArgs.Empty);
+            ListChanged(list)?.Invoke(this, EventArgs.Empty);
             return true;
         }
 

@@ -135,15 +135,11 @@ namespace PointsLib.FileTypes
                 }
                 string[] fields = lines[i].Split(new[] { separator, '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 double[] values = new double[fields.Length];
-                bool numbers = fields.All(f => double.TryParse(f, NumberStyles.Float, CultureInfo.InvariantCulture, out _));
+                bool numbers = Enumerable.Range(0, fields.Length).All(f => double.TryParse(fields[f], NumberStyles.Float, CultureInfo.InvariantCulture, out values[f]));
                 if (!numbers || !(fields.Length == 3 || fields.Length == 4 || fields.Length == 7 || fields.Length == 11))
                 {
                     message = $"Line {i + 1} of {filePath} is not a point: '{lines[i]}'.";
                     return false;
-                }
-                for (int f = 0; f < fields.Length; f++)
-                {
-                    values[f] = double.Parse(fields[f], NumberStyles.Float, CultureInfo.InvariantCulture);
                 }
                 double intensity = values.Length > 3 ? values[3] : 0.0;
                 byte red = values.Length > 4 ? (byte)values[4] : (byte)0;

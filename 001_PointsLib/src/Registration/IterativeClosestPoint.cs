@@ -50,7 +50,7 @@ namespace PointsLib.Registration
                         pairs.Add(Tuple.Create(moved, (I3DCoordinate)nearest.Value));
                     }
                 }
-                var kept = pairs.OrderBy(pair => (pair.Item2.AsVector3d() - pair.Item1.AsVector3d()).SqMagnitude)
+                var kept = pairs.OrderBy(pair => CoordinateExtensionsFSharp.SqDistanceToPoint(pair.Item1, pair.Item2))
                     .Take((int)Math.Ceiling(pairs.Count * overlapPercentage / 100.0)).ToList();
                 if (kept.Count < 3)
                 {

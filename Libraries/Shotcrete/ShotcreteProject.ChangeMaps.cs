@@ -37,10 +37,18 @@ namespace Shotcrete
         public event EventHandler ChangeDataListChanged;
 
         /// <summary>
-        /// Whether a change map can be computed: the project has at least two raw scans and is not
-        /// being processed.
+        /// Whether a change map can be computed: the raw scans hold two captures and the project is
+        /// not being processed.
         /// </summary>
-        public bool CanProcess => RawData.Count >= 2 && !IsLocked;
+        public bool CanProcess => LatestCaptures().Length == 2 && !IsLocked;
+
+        /// <summary>
+        /// The raw scans that stand for the two latest captures, newest first: the scans are
+        /// grouped by creation time (a scan and its crops are one capture), and the last one added
+        /// stands for its capture.
+        /// </summary>
+        private ShotcreteScan[] LatestCaptures() =>
+            RawData.GroupBy(s => s.Metadata.CreationTime).OrderByDescending(g => g.Key).Take(2).Select(g => g.Last()).ToArray();
 
         /// <summary>
         /// "Change Map n", with the smallest n no change map of the project is named with.
@@ -56,8 +64,8 @@ namespace Shotcrete
         }
 
         /// <summary>
-        /// Compares the newest raw scan (after spraying) with the one imported before it (the
-        /// reference): fine registers it to the reference when the settings ask for it, measures
+        /// Compares the newest capture (after spraying) with the one taken before it (the
+        /// reference), see LatestCaptures: fine registers it to the reference when the settings ask for it, measures
         /// each of its points' thickness along the local normal of the reference surface, stores
         /// the result as a new change map of the project and saves the project. False with the
         /// reason when cancelled or failing; the project is then left as it was.
@@ -65,12 +73,13 @@ namespace Shotcrete
         public bool ComputeChangeMap(string name, Action<string> progress, CancellationToken cancellationToken, out ShotcreteScan changeMap, out string message)
         {
             changeMap = null;
-            if (RawData.Count < 2)
+            ShotcreteScan[] captures = LatestCaptures();
+            if (captures.Length < 2)
             {
                 message = ChangeMapStrings.TOO_FEW_SCANS;
                 return false;
             }
-            ShotcreteScan reference = RawData[RawData.Count - 2], comparison = RawData[RawData.Count - 1];
+            ShotcreteScan reference = captures[1], comparison = captures[0];
             try
             {
                 progress?.Invoke(string.Format(ChangeMapStrings.LOADING_SCANS, reference.Name, comparison.Name));

@@ -61,12 +61,13 @@ namespace Shotcrete
 
         /// <summary>
         /// Writes the points into a new file of the project directory and adds an entry for them
-        /// to the list, then saves the project and raises the list's change; on failure nothing is
-        /// added.
+        /// to the list, created now or at the given time, then saves the project and raises the
+        /// list's change; on failure nothing is added.
         /// </summary>
-        internal bool TryAddScan<T>(List<ShotcreteScan> list, string name, IEnumerable<T> points, out ShotcreteScan scan, out string message) where T : I3DCoordinate
+        internal bool TryAddScan<T>(List<ShotcreteScan> list, string name, IEnumerable<T> points, out ShotcreteScan scan, out string message, DateTime? created = null) where T : I3DCoordinate
         {
             scan = new ShotcreteScan(name, Guid.NewGuid().ToString("N") + s_PointFileExtension);
+            scan.Metadata.CreationTime = created ?? scan.Metadata.CreationTime;
             if (!new PointFileWriter(ProjectDirectory).TryWrite(points.AsI3DPointSet(), scan.FileName, out message))
             {
                 scan = null;

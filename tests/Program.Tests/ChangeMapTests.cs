@@ -80,6 +80,25 @@ namespace Program.Tests
             Assert.False(project.LoadChangeData(project.RawData[0], out _, out _));
         }
 
+        /// <summary>
+        /// A crop of either scan is added as a new raw scan, yet the before and after captures are
+        /// still the ones compared.
+        /// </summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void ACropOfEitherScanKeepsTheCapturesCompared(int cropped)
+        {
+            var project = ProjectWith(2);
+            Assert.True(project.LoadScan(project.RawData[cropped], out var points, out string message), message);
+            Assert.True(project.AddCroppedScan(project.RawData[cropped], points.Where(p => p.Z > -0.95), out _, out message), message);
+
+            Assert.True(project.CanProcess);
+            Assert.True(project.ComputeChangeMap("Change Map 1", null, CancellationToken.None, out ShotcreteScan changeMap, out message), message);
+            Assert.True(project.LoadChangeData(changeMap, out IDisplacedPointSet<IDisplacedPoint> changes, out message), message);
+            Assert.Equal(s_Thickness, changes.Where(p => p.Z > 0.8).Average(p => p.GetThickness()), 3);
+        }
+
         [Fact]
         public void CancellingLeavesTheProjectAsItWas()
         {

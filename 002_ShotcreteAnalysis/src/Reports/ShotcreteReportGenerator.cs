@@ -43,6 +43,11 @@ namespace Shotcrete.Reports.ShotcreteReport
         public DownSamplingOptions DownsampleOption { get; set; } = DownSamplingOptions.Medium;
 
         /// <summary>
+        /// The required thickness in metres.
+        /// </summary>
+        public double RequiredThickness { get; set; }
+
+        /// <summary>
         /// The logo drawn on the report; null (no logo) until one is chosen.
         /// </summary>
         public Bitmap Logo { get; private set; }
@@ -101,7 +106,7 @@ namespace Shotcrete.Reports.ShotcreteReport
             var writer = new ShotcreteReportWriter
             {
                 MineSite = MineSite, Location = Location, LogoPath = m_LogoPath, ReportType = ReportType,
-                DownsampleOption = DownsampleOption, IsCalculateVolume = IsCalculateVolume, IncludeAlignPage = IncludeAlignPage
+                DownsampleOption = DownsampleOption, IsCalculateVolume = IsCalculateVolume, IncludeAlignPage = IncludeAlignPage, RequiredThickness = RequiredThickness
             };
             IProgress<string> progress = new Progress<string>(status => SetStatus(status, true));
             SetStatus("Loading the change map...", true);

@@ -179,6 +179,7 @@ namespace Shotcrete_Analysis.ViewModels
             m_ReportGenerator.IsSaveReportPathAutomatic = false;
             m_ReportGenerator.IsCalculateVolume = true;
             m_ReportGenerator.IncludeAlignPage = dataProvider.Project.WasEverAGeoreferencedProject;
+            m_ReportGenerator.RequiredThickness = dataProvider.CurrentColourMap.Midpoint;
             m_ReportGenerator.GenerationStatusChanged += OnGenerationStatusChanged;
             m_ReportGenerator.ReportCompleted += OnReportGenerationFinished;
 
@@ -270,6 +271,12 @@ namespace Shotcrete_Analysis.ViewModels
             Settings.DownSamplingOptions downsampleRate = Settings.DownSamplingOptions.Medium;
             m_SelectedDownsampleOption.EnumValueFromTranslatedDescription(ref downsampleRate);
             m_ReportGenerator.DownsampleOption = downsampleRate;
+
+            // Typed in millimetres, handed on in metres; text that is no number keeps the generator's value.
+            if (double.TryParse(RequiredThickness, out double requiredThickness))
+            {
+                m_ReportGenerator.RequiredThickness = requiredThickness / 1000;
+            }
 
             // The generator only gets the new logo path when one was chosen; otherwise it keeps
             // its own logo.

@@ -72,6 +72,11 @@ namespace Shotcrete.Reports.ShotcreteReport
         public bool IncludeAlignPage { get; set; }
 
         /// <summary>
+        /// The thickness, in metres, the statistics count the points at or above.
+        /// </summary>
+        public double RequiredThickness { get; set; }
+
+        /// <summary>
         /// The figures of the report written last.
         /// </summary>
         public ThicknessStatistics Statistics { get; private set; }
@@ -96,7 +101,7 @@ namespace Shotcrete.Reports.ShotcreteReport
             }
 
             progress("Computing the thickness statistics...");
-            Statistics = ComputeStatistics(points, colourMap.Midpoint);
+            Statistics = ComputeStatistics(points, RequiredThickness);
             if (IsCalculateVolume)
             {
                 progress("Calculating the shotcrete volume...");
@@ -162,19 +167,28 @@ namespace Shotcrete.Reports.ShotcreteReport
         }
 
         /// <summary>
-        /// The shotcrete volume over the Delaunay triangulation of the points laid out on their
-        /// best-fit plane (a wall or roof as well as a floor): each triangle's area, between its
-        /// corners as they stand, times the mean thickness of its corners (points sharing a position
-        /// on the plane count with their mean). Null when the points can't be triangulated.
+        /// Each point's coordinates on the best-fit plane of the points (a wall or roof as well as a floor).
         /// </summary>
-        private static double? ShotcreteVolume(IReadOnlyCollection<IDisplacedPoint> points)
+        private static Func<IDisplacedPoint, (double, double)> OnBestFitPlane(IReadOnlyCollection<IDisplacedPoint> points)
         {
             var centre = new Vector3d(points.Average(p => p.X), points.Average(p => p.Y), points.Average(p => p.Z));
             RealMatrix axes = RealMatrix.FromColumnVectors(points.Select(p => (p.AsVector3d() - centre).Elements.ToArray())).GetSingularValueDecomposition().LeftSingularVectors;
             var u = new Vector3d(axes[0, 0], axes[1, 0], axes[2, 0]);
             var v = new Vector3d(axes[0, 1], axes[1, 1], axes[2, 1]);
-            var onPlane = points.GroupBy(p => (u.Dot(p.AsVector3d() - centre), v.Dot(p.AsVector3d() - centre)))
-                                .ToDictionary(g => g.Key, g => (Position: Vector3d.DivideByInt(g.Aggregate(Vector3d.Zero, (sum, p) => sum + p.AsVector3d()), g.Count()), Thickness: g.Average(p => p.GetThickness())));
+            return p => (u.Dot(p.AsVector3d() - centre), v.Dot(p.AsVector3d() - centre));
+        }
+
+        /// <summary>
+        /// The shotcrete volume over the Delaunay triangulation of the points laid out on their
+        /// best-fit plane: each triangle's area, between its corners' positions on the reference
+        /// surface (each point plus its displacement, which leads to that surface), times the mean
+        /// thickness of its corners (points sharing a position on the plane count with their mean).
+        /// Null when the points can't be triangulated.
+        /// </summary>
+        private static double? ShotcreteVolume(IReadOnlyCollection<IDisplacedPoint> points)
+        {
+            var onPlane = points.GroupBy(OnBestFitPlane(points))
+                                .ToDictionary(g => g.Key, g => (Position: Vector3d.DivideByInt(g.Aggregate(Vector3d.Zero, (sum, p) => sum + p.AsVector3d() + p.Displacement), g.Count()), Thickness: g.Average(p => p.GetThickness())));
             if (onPlane.Count < 3)
             {
                 return null;
@@ -240,12 +254,14 @@ namespace Shotcrete.Reports.ShotcreteReport
         }
 
         /// <summary>
-        /// The change map seen from above, each kept point a square in its thickness colour, with
+        /// The change map on its best-fit plane, each kept point a square in its thickness colour, with
         /// the mean thickness of each cell of a grid written on it for reports with labels, and
         /// the colour scale below.
         /// </summary>
-        private void DrawPlanPage(PdfPage page, IReadOnlyCollection<IDisplacedPoint> points, ColourMap colourMap)
+        private void DrawPlanPage(PdfPage page, IReadOnlyCollection<IDisplacedPoint> changeMap, ColourMap colourMap)
         {
+            var plane = OnBestFitPlane(changeMap);
+            var points = changeMap.Select(p => { var (x, y) = plane(p); return (X: x, Y: y, Thickness: p.GetThickness()); }).ToList();
             using XGraphics gfx = XGraphics.FromPdfPage(page);
             gfx.DrawString("Change map (plan)", HeadingFont, XBrushes.Black, s_Margin, s_Margin + 12);
 
@@ -259,10 +275,10 @@ namespace Shotcrete.Reports.ShotcreteReport
             int stride = (int)Math.Ceiling(points.Count / (double)MaximumPointsDrawn(DownsampleOption));
             var drawn = points.Where((p, i) => i % stride == 0).ToList();
             double dot = Math.Clamp(Math.Sqrt(spanX * spanY / drawn.Count) * scale, 0.5, 6);
-            foreach (var colour in drawn.GroupBy(p => colourMap.GetColour(p.GetThickness()).ToArgb()))
+            foreach (var colour in drawn.GroupBy(p => colourMap.GetColour(p.Thickness).ToArgb()))
             {
                 var brush = new XSolidBrush(XColor.FromArgb(colour.Key));
-                foreach (IDisplacedPoint point in colour)
+                foreach (var point in colour)
                 {
                     XPoint at = ToPage(point.X, point.Y);
                     gfx.DrawRectangle(brush, at.X - dot / 2, at.Y - dot / 2, dot, dot);
@@ -276,11 +292,11 @@ namespace Shotcrete.Reports.ShotcreteReport
                 foreach (var cell in cells)
                 {
                     XPoint at = ToPage(cell.Average(p => p.X), cell.Average(p => p.Y));
-                    gfx.DrawString(Millimetres(cell.Average(p => p.GetThickness())), LabelFont, XBrushes.Black, at, XStringFormats.Center);
+                    gfx.DrawString(Millimetres(cell.Average(p => p.Thickness)), LabelFont, XBrushes.Black, at, XStringFormats.Center);
                 }
             }
 
-            gfx.DrawString($"X {minX:F2} to {minX + spanX:F2} m, Y {minY:F2} to {minY + spanY:F2} m; {drawn.Count} of {points.Count} points drawn",
+            gfx.DrawString($"{spanX:F2} x {spanY:F2} m on the best-fit plane; {drawn.Count} of {points.Count} points drawn",
                            LabelFont, XBrushes.Black, s_Margin, area.Bottom + 14);
             DrawLegend(gfx, colourMap, new XRect(s_Margin, area.Bottom + 40, area.Width, 14));
         }

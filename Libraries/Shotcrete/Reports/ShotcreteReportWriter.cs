@@ -302,8 +302,8 @@ namespace Shotcrete.Reports.ShotcreteReport
         }
 
         /// <summary>
-        /// The colour scale from the map's minimum to its maximum, marked at both ends and at the
-        /// required thickness.
+        /// The colour scale from the map's minimum to its maximum, marked at both ends and at its
+        /// midpoint.
         /// </summary>
         private static void DrawLegend(XGraphics gfx, ColourMap colourMap, XRect bar)
         {
@@ -315,7 +315,7 @@ namespace Shotcrete.Reports.ShotcreteReport
             }
             gfx.DrawString("Thickness (mm)", TextFont, XBrushes.Black, bar.Left, bar.Top - 6);
             gfx.DrawString(Millimetres(colourMap.Minimum), TextFont, XBrushes.Black, new XPoint(bar.Left, bar.Bottom + 12), XStringFormats.BaseLineLeft);
-            gfx.DrawString(Millimetres(colourMap.Midpoint) + " (required)", TextFont, XBrushes.Black, new XPoint(bar.Center.X, bar.Bottom + 12), XStringFormats.BaseLineCenter);
+            gfx.DrawString(Millimetres(colourMap.Midpoint), TextFont, XBrushes.Black, new XPoint(bar.Center.X, bar.Bottom + 12), XStringFormats.BaseLineCenter);
             gfx.DrawString(Millimetres(colourMap.Maximum), TextFont, XBrushes.Black, new XPoint(bar.Right, bar.Bottom + 12), XStringFormats.BaseLineRight);
         }
 

@@ -212,6 +212,7 @@ namespace Shotcrete
                 {
                     Settings.Project.ActiveAlignScanUniqueID = Guid.Empty;
                     m_Data.LatestAlignResult = null;
+                    Settings.Project.LatestAlignResult = false;
                 }
             });
         }

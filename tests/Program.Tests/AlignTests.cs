@@ -134,6 +134,7 @@ namespace Program.Tests
             Assert.Equal(s_Targets.Length * 25 + 200, points.Count);
 
             Assert.True(project.RemoveAlignScan(scan, out error), error);
+            Assert.False(project.GeoreferencingWasSuccessful);
             Assert.False(project.ApplyLatestGeoreferenceMatrix(raw, out points, out error));
             Assert.Equal(ErrorStrings.NO_GEOREFERENCING_MATRIX, error);
         }

@@ -115,9 +115,9 @@ namespace Shotcrete_Analysis.ViewModels
 
       private void Ok(System.Windows.Window window)
       {
-         // The colour is baked into every point only when raw data is selected. This happens even
-         // in intensity mode, in which case the stored RGB is overwritten with LocalColour.
-         if(m_DataProvider.SelectedRawData != null)
+         // The colour is baked into every point only when raw data is selected and shown in a
+         // single colour; in intensity mode the points keep their intensity colours.
+         if(m_IsSingleColour && m_DataProvider.SelectedRawData != null)
          {
             // The whole point source is replaced rather than changed in place, so that consumers
             // of PointSource see a new set.

@@ -724,8 +724,9 @@ namespace Shotcrete_Analysis.ViewModels
 							UpperIntensityThreshold = CastDataProvider.Project.Settings.Project.AlignTargetIntensityUpperLimit,
 							MinimumNumberOfPixelsPerTarget = CastDataProvider.Project.Settings.Project.AlignMinimumNumberOfPixelsPerTarget
 						};
+					var alignScan = CastDataProvider.Project.GetSelectedAlignScan();
 					if (CastDataProvider.GeoreferenceAlignScan(
-						CastDataProvider.Project.GetSelectedAlignScan(),
+						alignScan,
 						options,
 						out var result,
 						out var failureReason,
@@ -736,7 +737,7 @@ namespace Shotcrete_Analysis.ViewModels
 						// the project so it persists whether georeferencing succeeded or failed.
 						CastDataProvider.Project.Settings.Project.LatestAlignResult = true;
 
-						InformationDialogBox.Show(MessageStrings.ALIGN_PROCESSED_SUCCESSFULLY, 
+						InformationDialogBox.Show(string.Format(MessageStrings.ALIGN_PROCESSED_SUCCESSFULLY, alignScan.DisplayName), 
 							UIStrings.ALIGN_PROCESSING,
 							MessageType.Info);
 					}

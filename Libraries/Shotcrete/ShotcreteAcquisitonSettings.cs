@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 using PointsLib.ColourMaps;
-using UtilitiesLib.Logs;
 
 namespace Shotcrete
 {
@@ -14,7 +12,6 @@ namespace Shotcrete
     /// </summary>
     public class ShotcreteAcquisitonSettings
     {
-        private const string s_LogSource = "AcquisitonSettings";
         private const string s_DefaultLanguage = "en";
         private static ShotcreteAcquisitonSettings s_Current;
         private string m_FilePath;
@@ -60,24 +57,12 @@ namespace Shotcrete
         }
 
         /// <summary>
-        /// Reads the settings kept in the file; a missing or unreadable file gives the defaults,
-        /// which Save writes there.
+        /// Reads the settings kept in the file; a missing file gives the defaults, which Save
+        /// writes there.
         /// </summary>
         public static ShotcreteAcquisitonSettings Load(string filePath)
         {
-            var settings = new ShotcreteAcquisitonSettings();
-            if (File.Exists(filePath))
-            {
-                try
-                {
-                    settings = ShotcreteJson.Read<ShotcreteAcquisitonSettings>(filePath);
-                }
-                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is JsonException)
-                {
-                    Logger.Log($"Settings file {filePath} could not be read, the defaults are used: {e.Message}", s_LogSource, ApplicationLogType.Warning);
-                }
-            }
-
+            var settings = File.Exists(filePath) ? ShotcreteJson.Read<ShotcreteAcquisitonSettings>(filePath) : new ShotcreteAcquisitonSettings();
             settings.m_FilePath = filePath;
             return settings;
         }

@@ -25,8 +25,8 @@ namespace Shotcrete
         internal static void Write<T>(string path, T value) => File.WriteAllText(path, Serialize(value));
 
         /// <summary>
-        /// Reads the value from the file; a file holding "null" reads as a malformed file.
+        /// Reads the value from the file.
         /// </summary>
-        internal static T Read<T>(string path) => Deserialize<T>(File.ReadAllText(path)) ?? throw new JsonException("The file holds no value.");
+        internal static T Read<T>(string path) => Deserialize<T>(File.ReadAllText(path));
     }
 }

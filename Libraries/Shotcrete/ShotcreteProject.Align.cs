@@ -73,12 +73,8 @@ namespace Shotcrete
         /// <summary>
         /// The points of the active align scan, georeferenced by the latest matrix.
         /// </summary>
-        public bool ApplyLatestAlignMatrix(IScan scan, out I3DPointSet<IMonitorable> points, out string error)
-        {
-            points = null;
-            error = IsActiveAlignScan(scan) ? null : string.Format(ErrorStrings.NOT_THE_ACTIVE_ALIGN_SCAN, scan?.DisplayName);
-            return error == null && ApplyLatestGeoreferenceMatrix(scan, out points, out error);
-        }
+        public bool ApplyLatestAlignMatrix(IScan scan, out I3DPointSet<IMonitorable> points, out string error) =>
+            ApplyLatestGeoreferenceMatrix(scan, out points, out error);
 
         /// <summary>
         /// The points of the scan, georeferenced by the latest matrix; false when the project has none.
@@ -128,11 +124,6 @@ namespace Shotcrete
             if (TargetControlPoints.Count < s_MinimumNumberOfControlPoints)
             {
                 failureReason = ErrorStrings.TARGET_CONTROL_FILE_MISSING;
-                return null;
-            }
-            if (!AlignScans.Contains(scan as ShotcreteScan))
-            {
-                failureReason = string.Format(ErrorStrings.SCAN_NOT_IN_PROJECT, scan?.DisplayName);
                 return null;
             }
             if (!LoadScan(scan, out var points, out failureReason))

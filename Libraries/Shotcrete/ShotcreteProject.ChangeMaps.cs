@@ -135,11 +135,6 @@ namespace Shotcrete
         public bool LoadChangeData(IChangeMap changeMap, out IDisplacedPointSet<IDisplacedPoint> points, out string error)
         {
             points = null;
-            if (!ChangeMaps.Contains(changeMap as ShotcreteScan))
-            {
-                error = string.Format(ErrorStrings.SCAN_NOT_IN_PROJECT, changeMap?.DisplayName);
-                return false;
-            }
             if (!LoadScan(changeMap, out I3DPointSet<IMonitorable> read, out error))
             {
                 return false;

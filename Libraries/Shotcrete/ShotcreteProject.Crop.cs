@@ -15,7 +15,7 @@ namespace Shotcrete
         /// <summary>
         /// Adds the points kept by a crop of one of the project's raw scans, change maps or align scans
         /// as a new entry of the same list, named after the scan cropped and with its creation time.
-        /// Refused while the project is locked, for a scan not of the project, or when no point is kept.
+        /// Refused while the project is locked.
         /// </summary>
         public bool AddCroppedScan(IScan cropped, IEnumerable<IMonitorable> points, out ShotcreteScan scan, out string message)
         {
@@ -26,16 +26,6 @@ namespace Shotcrete
             if (IsLocked)
             {
                 message = ErrorStrings.PROJECT_IS_LOCKED;
-                return false;
-            }
-            if (list == null)
-            {
-                message = string.Format(ErrorStrings.SCAN_NOT_IN_PROJECT, cropped?.DisplayName);
-                return false;
-            }
-            if (kept.Count == 0)
-            {
-                message = string.Format(ErrorStrings.CROP_KEPT_NO_POINTS, source.DisplayName);
                 return false;
             }
             if (!TryAddScan(list, string.Format(s_CroppedScanName, source.Name), kept, out scan, out message, source.Metadata.CreationTime))

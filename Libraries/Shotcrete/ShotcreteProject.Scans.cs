@@ -46,12 +46,7 @@ namespace Shotcrete
         public bool LoadScan(IScan scan, out I3DPointSet<IMonitorable> points, out string error)
         {
             points = null;
-            if (!(scan is ShotcreteScan entry) || !RawData.Concat(ChangeMaps).Concat(AlignScans).Contains(entry))
-            {
-                error = string.Format(ErrorStrings.SCAN_NOT_IN_PROJECT, scan?.DisplayName);
-                return false;
-            }
-            if (!PointFileReader.TryRead(GetFilePath(entry), out List<IMonitorable> read, out error))
+            if (!PointFileReader.TryRead(GetFilePath((ShotcreteScan)scan), out List<IMonitorable> read, out error))
             {
                 return false;
             }
@@ -62,7 +57,7 @@ namespace Shotcrete
         /// <summary>
         /// Writes the points into a new file of the project directory and adds an entry for them
         /// to the list, created now or at the given time, then saves the project and raises the
-        /// list's change; on failure nothing is added.
+        /// list's change; when the points can't be written nothing is added.
         /// </summary>
         internal bool TryAddScan<T>(List<ShotcreteScan> list, string name, IEnumerable<T> points, out ShotcreteScan scan, out string message, DateTime? created = null) where T : I3DCoordinate
         {
@@ -74,19 +69,7 @@ namespace Shotcrete
                 return false;
             }
             list.Add(scan);
-            try
-            {
-                Save();
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-            {
-                list.Remove(scan);
-                File.Delete(GetFilePath(scan));
-                message = e.Message;
-                scan = null;
-                return false;
-            }
-            message = null;
+            Save();
             ListChanged(list)?.Invoke(this, EventArgs.Empty);
             return true;
         }

@@ -108,23 +108,10 @@ namespace Shotcrete
 
         /// <summary>
         /// Creates a project named name in the directory: its project file, its project directory
-        /// and default settings. Refuses an invalid name, a missing directory or an existing
-        /// project, giving the reason in message.
+        /// and default settings. Refuses an existing project, giving the reason in message.
         /// </summary>
         public static bool CreateProject(string directory, string name, string description, out string message)
         {
-            if (string.IsNullOrWhiteSpace(name) || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-            {
-                message = string.Format(ErrorStrings.PROJECT_NAME_IS_INVALID, name);
-                return false;
-            }
-
-            if (string.IsNullOrEmpty(directory) || !Directory.Exists(directory))
-            {
-                message = string.Format(ErrorStrings.PROJECT_DIRECTORY_NOT_FOUND, directory);
-                return false;
-            }
-
             string path = Path.Combine(directory, name + FileNameSuffix);
             var project = new ShotcreteProject(path, new ProjectData { Description = description, CreationTime = DateTime.Now }, new ShotcreteProjectSettings());
             if (File.Exists(path) || Directory.Exists(project.ProjectDirectory))
@@ -274,24 +261,11 @@ namespace Shotcrete
 
         /// <summary>
         /// Replaces the target control points with the points of the named file and saves the
-        /// project. Refuses fewer than three points or a target name used twice.
+        /// project.
         /// </summary>
         public bool SetNewTargetControlFile(string fileName, List<NamedPoint> points, out string failureReason)
         {
             failureReason = null;
-            if (points.Count < s_MinimumNumberOfControlPoints)
-            {
-                failureReason = string.Format(ErrorStrings.CONTROL_FILE_TOO_FEW_POINTS, s_MinimumNumberOfControlPoints, points.Count);
-                return false;
-            }
-
-            var duplicate = points.GroupBy(p => p.Name).FirstOrDefault(g => g.Count() > 1);
-            if (duplicate != null)
-            {
-                failureReason = string.Format(ErrorStrings.CONTROL_FILE_DUPLICATE_NAME, duplicate.Key);
-                return false;
-            }
-
             m_Data.TargetControlPoints = points.Select(p => new NamedPoint { Name = p.Name, X = p.X, Y = p.Y, Z = p.Z }).ToList();
             Settings.Project.TargetControlFileName = fileName;
             Save();
@@ -307,12 +281,7 @@ namespace Shotcrete
                 return false;
             }
 
-            if (!(scan is ShotcreteScan entry) || !list.Contains(entry))
-            {
-                error = string.Format(ErrorStrings.SCAN_NOT_IN_PROJECT, scan?.DisplayName);
-                return false;
-            }
-
+            var entry = (ShotcreteScan)scan;
             try
             {
                 File.Delete(GetFilePath(entry));

@@ -52,11 +52,11 @@ namespace AnalyticsLicensingExtensions
 	/// </summary>
 	public class SmartScanDesktopLicensingInfo
 	{
-		public string CompanyShortName => "GarviTor";
-		public string CompanyLongName => "GarviTor";
-		public string SoftwareName => "SmartScan Desktop";
-		public LicenceFeature SmartScanDesktopFeature { get; } = new LicenceFeature("SmartScanDesktop", "SmartScan Desktop");
-		public LicenceFeature SmartScanDesktopAlignFeature { get; } = new LicenceFeature("SmartScanDesktopAlign", "SmartScan Desktop - Align");
+		public string CompanyShortName => "Shotcrete Analysis";
+		public string CompanyLongName => "Shotcrete Analysis";
+		public string SoftwareName => "Shotcrete Analysis";
+		public LicenceFeature SmartScanDesktopFeature { get; } = new LicenceFeature("ShotcreteAnalysis", "Shotcrete Analysis");
+		public LicenceFeature SmartScanDesktopAlignFeature { get; } = new LicenceFeature("ShotcreteAnalysisAlign", "Shotcrete Analysis - Align");
 		public IEnumerable<LicenceFeature> LicensableFeatures => new[] { SmartScanDesktopFeature, SmartScanDesktopAlignFeature };
 
 		/// <summary>

@@ -77,7 +77,6 @@ namespace Program.Tests
             Assert.True(points.Count > 1000);
             Assert.Equal(s_Thickness, points.Where(p => p.Z > 0.8).Average(p => p.GetThickness()), 3);
             Assert.Equal(0.0, points.Where(p => p.Z < 0.6).Average(p => p.GetThickness()), 3);
-            Assert.False(project.LoadChangeData(project.RawData[0], out _, out _));
         }
 
         /// <summary>

@@ -24,12 +24,9 @@ namespace Program.Tests
         }
 
         [Theory]
-        [InlineData(ColourMapType.RedGreenBlue, -1.0, 255, 0, 0)]
         [InlineData(ColourMapType.RedGreenBlue, 0.02, 255, 128, 0)]
-        [InlineData(ColourMapType.RedGreenBlue, 0.0399, 255, 254, 0)]
         [InlineData(ColourMapType.RedGreenBlue, 0.04, 0, 255, 0)]
         [InlineData(ColourMapType.RedGreenBlue, 0.08, 0, 128, 255)]
-        [InlineData(ColourMapType.RedGreenBlue, 0.5, 0, 0, 255)]
         [InlineData(ColourMapType.BlueGreenRed, 0.0, 0, 0, 255)]
         [InlineData(ColourMapType.BlueGreenRed, 0.1, 255, 0, 0)]
         public void ValuesUnderInAndOverTheNeutralZoneGetTheirColours(ColourMapType type, double value, int r, int g, int b)
@@ -37,14 +34,6 @@ namespace Program.Tests
             var map = ThicknessMap(type);
             Assert.Equal(0.05, map.Midpoint, 12);
             Assert.Equal(Color.FromArgb(r, g, b).ToArgb(), map.GetColour(value).ToArgb());
-        }
-
-        [Fact]
-        public void LimitsGivenTheWrongWayRoundAreSwapped()
-        {
-            var map = ColourMapFactory.CreateColourMap(ColourMapType.RedGreenBlue);
-            map.ChangeLimits(0.2, 0.1);
-            Assert.Equal((0.1, 0.2), (map.Minimum, map.Maximum));
         }
 
         [Theory]

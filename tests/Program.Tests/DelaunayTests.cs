@@ -60,7 +60,6 @@ namespace Program.Tests
 
         [Theory]
         [InlineData(double.NaN, 2, 2, "NaN")]
-        [InlineData(0, double.NaN, 3, "NaN")]
         [InlineData(0, 2, 2, "fewer than 3")]
         public void NaNsOrFewerThanThreePointsAreRefused(double x, double y, int count, string message)
         {

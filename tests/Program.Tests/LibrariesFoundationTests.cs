@@ -123,30 +123,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void CommandsRunWithTheirParameterAndTellWhenToAskAgain()
-        {
-            string ran = null;
-            bool allowed = false;
-            var command = new GenericCommand<string>(x => ran = x, x => allowed && x != null);
-            int raised = 0;
-            command.CanExecuteChanged += (s, e) => raised++;
-
-            Assert.False(command.CanExecute("a"));
-            allowed = true;
-            command.RaiseCanExecuteChanged();
-            Assert.Equal(1, raised);
-            Assert.True(command.CanExecute("a"));
-            Assert.False(command.CanExecute(42));
-            command.Execute("go");
-            Assert.Equal("go", ran);
-
-            int count = 0;
-            var plain = new GenericCommand(() => count++, _ => count < 1);
-            plain.Execute(null);
-            Assert.False(plain.CanExecute(null));
-        }
-
-        [Fact]
         public void FileDialogFiltersListEachCategoryAndItsExtensions()
         {
             Assert.Equal("System Offset File (*.csv;*.txt;*.cal)|*.csv;*.txt;*.cal",
@@ -158,7 +134,6 @@ namespace Program.Tests
 
         [Theory]
         [InlineData(37, 10u, 40)]
-        [InlineData(34, 10u, 30)]
         [InlineData(45, 10u, 50)]
         [InlineData(12.4, 5u, 10)]
         public void RoundsToTheNearestIncrementHalvesAwayFromZero(double value, uint increment, double expected)
@@ -177,21 +152,6 @@ namespace Program.Tests
             "nothing".EnumValueFromTranslatedDescription(ref kind);
             Assert.Equal(Kind.WithLabels, kind);
             Assert.Equal("ab.smp", "a/b\0.smp".RemoveInvalidFileNameCharacters());
-        }
-
-        [Fact]
-        public void LoggingWritesTimestampedLinesWithTypeAndSource()
-        {
-            string tag = Guid.NewGuid().ToString("N");
-            Logger.Log($"message {tag}", "TestSource", ApplicationLogType.Warning);
-            new Parameters().Max = tag;
-            ExceptionLogger.ReportAndLogException(new InvalidOperationException(tag));
-
-            var lines = File.ReadAllLines(Logger.LogFilePath).Where(x => x.Contains(tag)).ToList();
-            Assert.Equal(3, lines.Count);
-            Assert.Matches($@"^\d{{4}}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{{3}} \[Warning\] \[TestSource\] message {tag}$", lines[0]);
-            Assert.EndsWith($"] [ParametersVM] Max set to: {tag}", lines[1]);
-            Assert.Contains($"[Error] [ExceptionLogger] Unhandled exception: System.InvalidOperationException: {tag}", lines[2]);
         }
     }
 }

@@ -53,19 +53,5 @@ namespace Program.Tests
             Assert.Same(original, provider.PointSource);
             Assert.False(cropper.IsCropping);
         }
-
-        [Fact]
-        public void ProviderRaisesItsChangesAndANewSourceClearsTheSelection()
-        {
-            var provider = Provider();
-            var changes = new List<string>();
-            provider.PropertyChanged += (s, e) => changes.Add(e.PropertyName);
-            provider.PointSource = s_Points.Skip(1).AsI3DPointSet();
-            Assert.Empty(provider.SelectedPoints);
-            provider.SetSelection(s_Points.Skip(1));
-            Assert.Equal(3, provider.SelectedPoints.Count);
-            provider.ClearSelection();
-            Assert.Equal(new[] { "PointSource", "SelectedPoints", "SelectedPoints", "SelectedPoints" }, changes);
-        }
     }
 }

@@ -183,14 +183,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TransformsRefuseMisshapenParametersAndEmptyCorrespondences()
-        {
-            Assert.Throws<ArgumentException>(() => RigidTransform.FromVectorN(new VectorNd(new double[6])));
-            Assert.Throws<ArgumentException>(() => RigidTimesScaling.FromVectorN(new VectorNd(new double[7])));
-            Assert.Throws<ArgumentException>(() => ScaleAndRotate.FromCors(new Tuple<I3DCoordinate, I3DCoordinate>[0]));
-        }
-
-        [Fact]
         public void PriorityQueuePopsHighestPriorityFirstAndDrainsLowestFirst()
         {
             var q = PriorityQ<string>.Empty;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using PointsLib.Monitoring;
 using Shotcrete;
-using UserInterfaceLibrary._3DViewer;
 using Xunit;
 
 namespace Program.Tests
@@ -15,8 +14,8 @@ namespace Program.Tests
         public void Dispose() => Directory.Delete(m_Dir, true);
 
         /// <summary>
-        /// As the app does: a scan imported and shown, two points selected and kept, the crop added to
-        /// the project as a new scan of the same list, which loads back after reopening.
+        /// A scan imported and two of its points kept: the crop is added to the project as a new
+        /// scan of the same list, which loads back after reopening.
         /// </summary>
         [Theory]
         [InlineData("raw")]
@@ -37,24 +36,18 @@ namespace Program.Tests
                 project.ChangeMaps.Add(scan);
             }
             Assert.True(project.LoadScan(scan, out var points, out message), message);
-            var provider = new ViewerPointProvider<IMonitorable> { PointSource = points };
-            provider.SetSelection(points.Take(2));
-            var cropper = new PointProviderCropper<IMonitorable>(provider);
-            cropper.KeepOnlySelected();
-            cropper.StopCrop();
+            var kept = points.Take(2).ToList();
             string changed = "";
             project.RawScanListChanged += (s, e) => changed += "raw";
             project.AlignScanListChanged += (s, e) => changed += "align";
             project.ChangeDataListChanged += (s, e) => changed += "change";
 
             project.IsLocked = true;
-            Assert.False(project.AddCroppedScan(scan, provider.PointSource, out _, out message));
+            Assert.False(project.AddCroppedScan(scan, kept, out _, out message));
             project.IsLocked = false;
-            Assert.False(project.AddCroppedScan(new ShotcreteScan("other", "other.xyz"), provider.PointSource, out _, out message));
-            Assert.False(project.AddCroppedScan(scan, new IMonitorable[0], out _, out message));
             Assert.Empty(changed);
 
-            Assert.True(project.AddCroppedScan(scan, provider.PointSource, out var cropped, out message), message);
+            Assert.True(project.AddCroppedScan(scan, kept, out var cropped, out message), message);
             Assert.Equal(kind, changed);
             Assert.True(ShotcreteProject.LoadProject(service.FullPath, out project, out message), message);
             var list = kind == "align" ? project.AlignScans : kind == "raw" ? project.RawData : project.ChangeMaps;

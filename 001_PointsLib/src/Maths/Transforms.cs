@@ -5,8 +5,6 @@ namespace PointsLib.Maths
     using System.Linq;
     using MathNet.Numerics.LinearAlgebra;
     using MathsLib;
-    using Microsoft.FSharp.Quotations;
-    using PointsLib.Utility;
 
     /// <summary>
     /// A rotation then a translation: p -> R p + t, R the rotation of the versor of rotation.
@@ -40,9 +38,7 @@ namespace PointsLib.Maths
             new VectorNd(new[] { t.rotation.W, t.rotation.X, t.rotation.Y, t.rotation.Z, t.translation.X, t.translation.Y, t.translation.Z });
 
         public static RigidTransform FromVectorN(VectorNd v) =>
-            v.Count == 7
-                ? new RigidTransform(new Quaternion(v[0], v[1], v[2], v[3]), new Vector3d(v[4], v[5], v[6]))
-                : ReflectionUtils.raiseReflectiveArgumentException<RigidTransform>(FSharpExpr.ValueWithName(v, "v"), "A rigid transform has 7 parameters");
+            new RigidTransform(new Quaternion(v[0], v[1], v[2], v[3]), new Vector3d(v[4], v[5], v[6]));
 
         /// <summary>
         /// The least-squares rigid transform taking each Item1 onto its Item2 (Kabsch).
@@ -90,9 +86,7 @@ namespace PointsLib.Maths
             new VectorNd(new[] { t.scaleFactor, t.rotation.W, t.rotation.X, t.rotation.Y, t.rotation.Z, t.translation.X, t.translation.Y, t.translation.Z });
 
         public static RigidTimesScaling FromVectorN(VectorNd v) =>
-            v.Count == 8
-                ? new RigidTimesScaling(v[0], new Quaternion(v[1], v[2], v[3], v[4]), new Vector3d(v[5], v[6], v[7]))
-                : ReflectionUtils.raiseReflectiveArgumentException<RigidTimesScaling>(FSharpExpr.ValueWithName(v, "v"), "A rigid transform with scaling has 8 parameters");
+            new RigidTimesScaling(v[0], new Quaternion(v[1], v[2], v[3], v[4]), new Vector3d(v[5], v[6], v[7]));
 
         /// <summary>
         /// The least-squares similarity taking each Item1 onto its Item2 (Umeyama).
@@ -126,9 +120,7 @@ namespace PointsLib.Maths
             new VectorNd(new[] { t.quaternion.W, t.quaternion.X, t.quaternion.Y, t.quaternion.Z });
 
         public static ScaleAndRotate FromVectorNd(VectorNd v) =>
-            v.Count == 4
-                ? new ScaleAndRotate(new Quaternion(v[0], v[1], v[2], v[3]))
-                : ReflectionUtils.raiseReflectiveArgumentException<ScaleAndRotate>(FSharpExpr.ValueWithName(v, "v"), "A scaled rotation has 4 parameters");
+            new ScaleAndRotate(new Quaternion(v[0], v[1], v[2], v[3]));
 
         /// <summary>
         /// The least-squares scaled rotation about the origin taking each Item1 onto its Item2.
@@ -151,10 +143,6 @@ namespace PointsLib.Maths
         internal static Tuple<Quaternion, double, Vector3d, Vector3d> Fit(IEnumerable<Tuple<I3DCoordinate, I3DCoordinate>> cors, bool centred)
         {
             var pairs = cors.Select(c => Tuple.Create(c.Item1.AsVector3d(), c.Item2.AsVector3d())).ToArray();
-            if (pairs.Length == 0)
-            {
-                return ReflectionUtils.raiseReflectiveArgumentException<Tuple<Quaternion, double, Vector3d, Vector3d>>(FSharpExpr.ValueWithName(cors, "cors"), "No correspondences to fit");
-            }
             Vector3d ca = centred ? Vector3d.DivideByInt(pairs.Aggregate(Vector3d.Zero, (s, p) => s + p.Item1), pairs.Length) : Vector3d.Zero;
             Vector3d cb = centred ? Vector3d.DivideByInt(pairs.Aggregate(Vector3d.Zero, (s, p) => s + p.Item2), pairs.Length) : Vector3d.Zero;
             Matrix<double> h = Matrix<double>.Build.Dense(3, 3);

@@ -159,11 +159,11 @@ namespace MathsLib
     /// <summary>
     /// A random number generator that may be shared between threads.
     /// </summary>
-    public sealed class MailBoxRandom
+    public sealed class MailBoxRandom : Random
     {
         private readonly Random random = new Random();
 
-        public int Next(int maxValue)
+        public override int Next(int maxValue)
         {
             lock (this.random)
             {

@@ -60,11 +60,11 @@ namespace PointsLib.Rendering
         /// <summary>Whether the map has a neutral colour.</summary>
         public bool HasNeutralZone => m_Neutral.HasValue;
 
-        /// <summary>Sets the limits; given the wrong way round they are swapped.</summary>
+        /// <summary>Sets the limits.</summary>
         public void ChangeLimits(double minimum, double maximum)
         {
-            Minimum = Math.Min(minimum, maximum);
-            Maximum = Math.Max(minimum, maximum);
+            Minimum = minimum;
+            Maximum = maximum;
         }
 
         /// <summary>Sets the neutral zone, no narrower than MinimumNeutralZone; a map without a neutral colour keeps 0.</summary>

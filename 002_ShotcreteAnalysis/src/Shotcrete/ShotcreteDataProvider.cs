@@ -111,12 +111,12 @@ namespace Shotcrete
         public I3DViewerPointProvider<IMonitorable> AlignScanPointProvider => m_AlignScanPointProvider;
 
         /// <summary>
-        /// The intensity map raw data is coloured with; its limits span the intensities of the scan shown.
+        /// The intensity map raw data is coloured with, over the fixed 0-255 intensity scale.
         /// </summary>
         public ColourMap RawDataColourMap => m_RawDataColourMap;
 
         /// <summary>
-        /// The intensity map align data is coloured with; its limits span the intensities of the scan shown.
+        /// The intensity map align data is coloured with, over the fixed 0-255 intensity scale.
         /// </summary>
         public ColourMap AlignDataColourMap => m_AlignDataColourMap;
 

@@ -7,6 +7,5 @@ namespace Shotcrete.Localisation
         public const string TARGETS_DETECTED = "{0} targets were detected in the align scan; the target control file holds {1} points.";
         public const string GEOREFERENCING_CANCELLED = "Georeferencing was cancelled.";
         public const string NO_GEOREFERENCING_MATRIX = "The project has no georeferencing matrix.";
-        public const string NOT_THE_ACTIVE_ALIGN_SCAN = "The scan {0} is not the align scan of the current georeferencing.";
     }
 }

@@ -8,17 +8,11 @@ namespace Shotcrete.Localisation
     {
         public const string PROJECT_FILE_NOT_FOUND = "The project file {0} could not be found.";
         public const string PROJECT_FILE_COULD_NOT_BE_READ = "The project file {0} could not be read: {1}";
-        public const string PROJECT_NAME_IS_INVALID = "The project name \"{0}\" is not a valid file name.";
-        public const string PROJECT_DIRECTORY_NOT_FOUND = "The directory \"{0}\" could not be found.";
         public const string PROJECT_ALREADY_EXISTS = "A project named \"{0}\" already exists in {1}.";
         public const string PROJECT_COULD_NOT_BE_CREATED = "The project could not be created: {0}";
         public const string PROJECT_IS_LOCKED = "The project is locked while it is being processed.";
-        public const string SCAN_NOT_IN_PROJECT = "The scan {0} is not part of this project.";
         public const string SCAN_FILE_COULD_NOT_BE_DELETED = "The file of the scan {0} could not be deleted: {1}";
         public const string CONTROL_FILE_COULD_NOT_BE_READ = "The target control file could not be read: {0}";
         public const string CONTROL_FILE_BAD_LINE = "Line {0} of the target control file is not a name followed by X, Y and Z: \"{1}\"";
-        public const string CONTROL_FILE_TOO_FEW_POINTS = "A target control file needs at least {0} points; it has {1}.";
-        public const string CONTROL_FILE_DUPLICATE_NAME = "The target name \"{0}\" is used more than once.";
-        public const string CROP_KEPT_NO_POINTS = "The crop of {0} kept no points.";
     }
 }

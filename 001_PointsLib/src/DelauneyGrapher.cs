@@ -443,9 +443,12 @@ namespace PointsLib
           {
             var x = current;
             var current1 = x.Value;
-            // The candidate is replaced only when the new angle is strictly larger. On equal
-            // angles, the first point found stays, so the result depends on fold order.
-            if (LanguagePrimitives.HashCompare.GenericGreaterOrEqualIntrinsic<global::MathsLib.Angle>(DelauneyGrapher.subtendedAngle(edge, current1), DelauneyGrapher.subtendedAngle(edge, leafpoint)))
+            // The candidate is replaced only when the new angle is larger. Angles equal within
+            // rounding (four cocircular points) go by the largest of the four in (x, y) order: the
+            // diagonal kept is the one not touching it, whichever edge of the four comes first.
+            var a = DelauneyGrapher.subtendedAngle(edge, current1).InRadians - DelauneyGrapher.subtendedAngle(edge, leafpoint).InRadians;
+            var top = SeqModule.Max(new[] { edge.StartPoint, edge.EndPoint, current1, leafpoint });
+            if (Math.Abs(a) > 1e-9 ? a > 0.0 : top.Equals(leafpoint) || top.Equals(DelauneyGrapher.unnormalisedSignedDistanceToLeft(new global::PointsLib.TwoDEdge(edge.EndPoint, current1), leafpoint) > 0.0 ? edge.EndPoint : edge.StartPoint))
             {
               return current;
             }
@@ -491,12 +494,12 @@ namespace PointsLib
         }
         /// <summary>
         /// A circle overlaps the box when the squared distance from its centre to the box is no
-        /// more than its squared radius. A circle tangent to the box counts as overlapping. The
-        /// result is always Some.
+        /// more than its squared radius, with a margin for rounding so that a point on the circle is
+        /// still met. A circle tangent to the box counts as overlapping. The result is always Some.
         /// </summary>
         public override global::Microsoft.FSharp.Core.FSharpOption<bool> Invoke(global::PointsLib.I2DCircle _arg2)
         {
-          return global::Microsoft.FSharp.Core.FSharpOption<bool>.Some((global::PointsLib.Circumcircles.squareDistancePointToBox(_arg2.Centre, box) <= _arg2.SquareRadius));
+          return global::Microsoft.FSharp.Core.FSharpOption<bool>.Some((global::PointsLib.Circumcircles.squareDistancePointToBox(_arg2.Centre, box) <= _arg2.SquareRadius * (1.0 + 1e-6)));
         }
       }
 

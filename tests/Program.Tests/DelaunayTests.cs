@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.FSharp.Collections;
 using PointsLib;
 using PointsLib.Expressions;
@@ -40,14 +41,30 @@ namespace Program.Tests
             {
                 Random random = new Random(seed * 1000 + n);
                 List<I2DCoordinate> points = Enumerable.Range(0, n).Select(_ => (I2DCoordinate)Point2D.Create(random.NextDouble() * 10, random.NextDouble() * 10)).ToList();
-                List<I2DTriangle> triangles = Triangulate(points);
-                Assert.Equal(2 * n - 2 - HullCount(points), triangles.Count);
-                foreach (I2DTriangle t in triangles)
-                {
-                    I2DCircle circle = PlanarGeometry.tryCircumcircle(t.Vertex1, t.Vertex2, t.Vertex3).Value;
-                    Assert.DoesNotContain(points, p => PlanarGeometry.sqDist(circle.Centre, p) < circle.SquareRadius * (1 - 1e-9));
-                }
+                AssertDelaunay(points, Triangulate(points), HullCount(points));
             }
+        }
+
+        static void AssertDelaunay(List<I2DCoordinate> points, List<I2DTriangle> triangles, int hull)
+        {
+            Assert.Equal(2 * points.Count - 2 - hull, triangles.Count);
+            foreach (I2DTriangle t in triangles)
+            {
+                I2DCircle circle = PlanarGeometry.tryCircumcircle(t.Vertex1, t.Vertex2, t.Vertex3).Value;
+                Assert.DoesNotContain(points, p => PlanarGeometry.sqDist(circle.Centre, p) < circle.SquareRadius * (1 - 1e-9));
+            }
+        }
+
+        [Theory]
+        [InlineData(0.0)]
+        [InlineData(0.3)]
+        public void GridsGiveEmptyCircumcirclesInBoundedTime(double angle)
+        {
+            // 60 x 6 points 0.02 apart: cocircular square corners and, once turned, collinear hull sides whose points all count in h.
+            List<I2DCoordinate> points = Enumerable.Range(0, 60).SelectMany(i => Enumerable.Range(0, 6).Select(j => (I2DCoordinate)Point2D.Create(0.02 * (i * Math.Cos(angle) - j * Math.Sin(angle)), 0.02 * (i * Math.Sin(angle) + j * Math.Cos(angle))))).ToList();
+            Task<List<I2DTriangle>> run = Task.Run(() => Triangulate(points));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(20)), "no result within 20 s");
+            AssertDelaunay(points, run.Result, 2 * 59 + 2 * 5);
         }
 
         [Fact]

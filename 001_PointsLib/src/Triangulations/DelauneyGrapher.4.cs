@@ -216,10 +216,10 @@ namespace PointsLib.Triangulations
                 {
                     FSharpOption<Bare2DPoint> fSharpOption = current;
                     Bare2DPoint value = fSharpOption.Value;
-                    // Tuples compare item by item, so the key's first component decides and the
-                    // second only breaks a tie. A leaf with a strictly greater key replaces the
-                    // current one outright. Otherwise ClosestDownwardPoint settles the result.
-                    if (LanguagePrimitives.HashCompare.GenericGreaterThanIntrinsic<Tuple<double, double>>(DelauneyGrapher.downwardsnessFrom(point, leafpoint), DelauneyGrapher.downwardsnessFrom(point, value)))
+                    // The key's first component decides and the second only breaks a tie, a tie
+                    // within rounding (collinear points) included. A leaf with a greater key
+                    // replaces the current one outright. Otherwise ClosestDownwardPoint settles it.
+                    if (DelauneyGrapher.moreDownward(DelauneyGrapher.downwardsnessFrom(point, leafpoint), DelauneyGrapher.downwardsnessFrom(point, value)))
                     {
                         return FSharpOption<Bare2DPoint>.Some(leafpoint);
                     }
@@ -313,9 +313,9 @@ namespace PointsLib.Triangulations
 
             public override bool Invoke(Tuple<double, double> y)
             {
-                // Argument order matters here: this tests cutoff < y, meaning the value lies
-                // strictly beyond the cutoff.
-                return LanguagePrimitives.HashCompare.GenericLessThanIntrinsic<Tuple<double, double>>(cutoff, y);
+                // Argument order matters here: this tests that y lies beyond the cutoff, a tie
+                // within rounding going by nearness as in ExtremePointAccumulator.
+                return DelauneyGrapher.moreDownward(y, cutoff);
             }
         }
 

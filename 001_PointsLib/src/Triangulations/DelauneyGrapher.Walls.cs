@@ -80,10 +80,13 @@ namespace PointsLib.Triangulations
 
         /// <summary>
         /// The cross product of the edge with start→point: positive when the point is on the left of
-        /// the edge, 0 on its line.
+        /// the edge, 0 on its line or within rounding of it.
         /// </summary>
-        internal static double unnormalisedSignedDistanceToLeft(TwoDEdge edge, Bare2DPoint point) =>
-            (edge.EndPoint.X - edge.StartPoint.X) * (point.Y - edge.StartPoint.Y) - (edge.EndPoint.Y - edge.StartPoint.Y) * (point.X - edge.StartPoint.X);
+        internal static double unnormalisedSignedDistanceToLeft(TwoDEdge edge, Bare2DPoint point)
+        {
+            double ax = edge.EndPoint.X - edge.StartPoint.X, ay = edge.EndPoint.Y - edge.StartPoint.Y, bx = point.X - edge.StartPoint.X, by = point.Y - edge.StartPoint.Y;
+            return Math.Abs(ax * by - ay * bx) <= 1e-12 * (ax * ax + ay * ay + bx * bx + by * by) ? 0.0 : ax * by - ay * bx;
+        }
 
         /// <summary>
         /// True when the point's foot on the edge's line lies on the edge, ends included.
@@ -115,6 +118,12 @@ namespace PointsLib.Triangulations
             double length = dist(point, other);
             return length == 0.0 ? Tuple.Create(double.PositiveInfinity, double.PositiveInfinity) : Tuple.Create((point.Y - other.Y) / length, -length);
         }
+
+        /// <summary>
+        /// True when the first downwardness is the greater: directions within rounding of each other
+        /// (collinear points) count as equal and go by nearness, so the nearer point is more downward.
+        /// </summary>
+        internal static bool moreDownward(Tuple<double, double> a, Tuple<double, double> b) => Math.Abs(a.Item1 - b.Item1) > 1e-12 ? a.Item1 > b.Item1 : a.Item2 > b.Item2;
 
         /// <summary>
         /// The triangle's edges, anticlockwise so the triangle lies on their left; Degenerate edges

@@ -447,8 +447,13 @@ namespace PointsLib
             // rounding (four cocircular points) go by the largest of the four in (x, y) order: the
             // diagonal kept is the one not touching it, whichever edge of the four comes first.
             var a = DelauneyGrapher.subtendedAngle(edge, current1).InRadians - DelauneyGrapher.subtendedAngle(edge, leafpoint).InRadians;
-            var top = SeqModule.Max(new[] { edge.StartPoint, edge.EndPoint, current1, leafpoint });
-            if (Math.Abs(a) > 1e-9 ? a > 0.0 : top.Equals(leafpoint) || top.Equals(DelauneyGrapher.unnormalisedSignedDistanceToLeft(new global::PointsLib.TwoDEdge(edge.EndPoint, current1), leafpoint) > 0.0 ? edge.EndPoint : edge.StartPoint))
+            bool keep = a > 0.0;
+            if (Math.Abs(a) <= 1e-9)
+            {
+              var top = SeqModule.Max(new[] { edge.StartPoint, edge.EndPoint, current1, leafpoint });
+              keep = top.Equals(leafpoint) || top.Equals(DelauneyGrapher.unnormalisedSignedDistanceToLeft(new global::PointsLib.TwoDEdge(edge.EndPoint, current1), leafpoint) > 0.0 ? edge.EndPoint : edge.StartPoint);
+            }
+            if (keep)
             {
               return current;
             }

@@ -65,8 +65,8 @@ namespace Shotcrete
 
         /// <summary>
         /// Compares the newest capture (after spraying) with the one taken before it (the
-        /// reference), see LatestCaptures: fine registers it to the reference when the settings ask for it, measures
-        /// each of its points' thickness along the local normal of the reference surface, stores
+        /// reference), see LatestCaptures: fine registers it to the reference when the settings
+        /// ask for it, measures each of its points' thickness along the local normal of the reference surface, stores
         /// the result as a new change map of the project and saves the project. False with the
         /// reason when cancelled or failing; the project is then left as it was.
         /// </summary>

@@ -102,10 +102,11 @@ namespace Shotcrete.Reports.ShotcreteReport
 
             progress("Computing the thickness statistics...");
             Statistics = ComputeStatistics(points, RequiredThickness);
+            var plane = OnBestFitPlane(points);
             if (IsCalculateVolume)
             {
                 progress("Calculating the shotcrete volume...");
-                Statistics.Volume = ShotcreteVolume(points);
+                Statistics.Volume = ShotcreteVolume(points, plane);
             }
 
             XImage logo = null;
@@ -123,7 +124,7 @@ namespace Shotcrete.Reports.ShotcreteReport
                 progress("Writing the summary page...");
                 DrawSummaryPage(document.AddPage(), project, changeMapName, logo);
                 progress("Drawing the change map...");
-                DrawPlanPage(document.AddPage(), points, colourMap);
+                DrawPlanPage(document.AddPage(), points, plane, colourMap);
                 if (IncludeAlignPage)
                 {
                     progress("Writing the Align page...");
@@ -185,9 +186,9 @@ namespace Shotcrete.Reports.ShotcreteReport
         /// thickness of its corners (points sharing a position on the plane count with their mean).
         /// Null when the points can't be triangulated.
         /// </summary>
-        private static double? ShotcreteVolume(IReadOnlyCollection<IDisplacedPoint> points)
+        private static double? ShotcreteVolume(IReadOnlyCollection<IDisplacedPoint> points, Func<IDisplacedPoint, (double, double)> plane)
         {
-            var onPlane = points.GroupBy(OnBestFitPlane(points))
+            var onPlane = points.GroupBy(plane)
                                 .ToDictionary(g => g.Key, g => (Position: Vector3d.DivideByInt(g.Aggregate(Vector3d.Zero, (sum, p) => sum + p.AsVector3d() + p.Displacement), g.Count()), Thickness: g.Average(p => p.GetThickness())));
             if (onPlane.Count < 3)
             {
@@ -258,9 +259,8 @@ namespace Shotcrete.Reports.ShotcreteReport
         /// the mean thickness of each cell of a grid written on it for reports with labels, and
         /// the colour scale below.
         /// </summary>
-        private void DrawPlanPage(PdfPage page, IReadOnlyCollection<IDisplacedPoint> changeMap, ColourMap colourMap)
+        private void DrawPlanPage(PdfPage page, IReadOnlyCollection<IDisplacedPoint> changeMap, Func<IDisplacedPoint, (double, double)> plane, ColourMap colourMap)
         {
-            var plane = OnBestFitPlane(changeMap);
             var points = changeMap.Select(p => { var (x, y) = plane(p); return (X: x, Y: y, Thickness: p.GetThickness()); }).ToList();
             using XGraphics gfx = XGraphics.FromPdfPage(page);
             gfx.DrawString("Change map (plan)", HeadingFont, XBrushes.Black, s_Margin, s_Margin + 12);

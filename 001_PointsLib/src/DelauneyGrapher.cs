@@ -444,14 +444,16 @@ namespace PointsLib
             var x = current;
             var current1 = x.Value;
             // The candidate is replaced only when the new angle is larger. Angles equal within
-            // rounding (four cocircular points) go by the largest of the four in (x, y) order: the
-            // diagonal kept is the one not touching it, whichever edge of the four comes first.
+            // rounding (four nearly cocircular points) go by the incircle determinant, the same
+            // whichever edge of the four asks; an exact tie by the largest of the four in (x, y)
+            // order: the diagonal kept is the one not touching it.
             var a = DelauneyGrapher.subtendedAngle(edge, current1).InRadians - DelauneyGrapher.subtendedAngle(edge, leafpoint).InRadians;
             bool keep = a > 0.0;
             if (Math.Abs(a) <= 1e-9)
             {
-              var top = SeqModule.Max(new[] { edge.StartPoint, edge.EndPoint, current1, leafpoint });
-              keep = top.Equals(leafpoint) || top.Equals(DelauneyGrapher.unnormalisedSignedDistanceToLeft(new global::PointsLib.TwoDEdge(edge.EndPoint, current1), leafpoint) > 0.0 ? edge.EndPoint : edge.StartPoint);
+              var inside = DelauneyGrapher.inCircle(edge.StartPoint, edge.EndPoint, current1, leafpoint);
+              var top = inside == 0.0 ? SeqModule.Max(new[] { edge.StartPoint, edge.EndPoint, current1, leafpoint }) : null;
+              keep = inside < 0.0 || inside == 0.0 && (top.Equals(leafpoint) || top.Equals(DelauneyGrapher.unnormalisedSignedDistanceToLeft(new global::PointsLib.TwoDEdge(edge.EndPoint, current1), leafpoint) > 0.0 ? edge.EndPoint : edge.StartPoint));
             }
             if (keep)
             {

@@ -1257,15 +1257,10 @@ namespace PointsLib
         [Microsoft.FSharp.Core.CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         public static FSharpOption<I2DCircle> tryCircumcircle(I2DCoordinate p1, I2DCoordinate p2, I2DCoordinate p3)
         {
-            // The circumcentre is the point equally far from all three points, so it lies on the
-            // bisector of p1,p2. A None from tryBisector (p1 equals p2) skips CircumcircleFunction
-            // and returns None.
-            FSharpOption<I2DCircle> op1 = OptionModule.Bind<Line, I2DCircle>
-                (
-                 new CircumcircleFunction(p1, p2, p3),
-                 tryBisector<I2DCoordinate, I2DCoordinate>(p1, p2)
-                 );
-            return op1; 
+            // The circumcentre from the determinant formula, relative to p1, which keeps it when a
+            // chord is nearly level. Collinear or repeated points (d = 0) have none.
+            double bx = p2.X - p1.X, by = p2.Y - p1.Y, cx = p3.X - p1.X, cy = p3.Y - p1.Y, d = 2.0 * (bx * cy - by * cx);
+            return d == 0.0 ? null : new CircleThroughPointFunction(p1).Invoke(new Bare2DPoint(p1.X + (cy * (bx * bx + by * by) - by * (cx * cx + cy * cy)) / d, p1.Y + (bx * (cx * cx + cy * cy) - cx * (bx * bx + by * by)) / d));
         }
 
         [Serializable]

@@ -32,6 +32,10 @@ namespace Program.Tests
             return hull.Count;
         }
 
+        static int BoundaryEdges(List<I2DTriangle> triangles) =>
+            triangles.SelectMany(t => new[] { (t.Vertex1, t.Vertex2), (t.Vertex2, t.Vertex3), (t.Vertex3, t.Vertex1) }).Select(e => ((e.Item1.X, e.Item1.Y), (e.Item2.X, e.Item2.Y)))
+                     .GroupBy(e => e.Item1.CompareTo(e.Item2) < 0 ? e : (e.Item2, e.Item1)).Count(g => g.Count() == 1);
+
         [Theory]
         [InlineData(5, 60)]
         [InlineData(200, 3)]
@@ -56,15 +60,20 @@ namespace Program.Tests
         }
 
         [Theory]
-        [InlineData(0.0)]
-        [InlineData(0.3)]
-        public void GridsGiveEmptyCircumcirclesInBoundedTime(double angle)
+        [InlineData(0.0, 0.0)]
+        [InlineData(0.3, 0.0)]
+        [InlineData(Math.PI / 4, 0.0)]
+        [InlineData(1.0, 1e-12)]
+        [InlineData(2.0, 1e-9)]
+        public void GridsGiveEmptyCircumcirclesInBoundedTime(double angle, double jitter)
         {
-            // 60 x 6 points 0.02 apart: cocircular square corners and, once turned, collinear hull sides whose points all count in h.
-            List<I2DCoordinate> points = Enumerable.Range(0, 60).SelectMany(i => Enumerable.Range(0, 6).Select(j => (I2DCoordinate)Point2D.Create(0.02 * (i * Math.Cos(angle) - j * Math.Sin(angle)), 0.02 * (i * Math.Sin(angle) + j * Math.Cos(angle))))).ToList();
+            // 60 x 6 points 0.02 apart, each coordinate jittered, then turned: (nearly) cocircular square corners and, unjittered, collinear hull sides whose points all count in h.
+            Random random = new Random(1);
+            List<I2DCoordinate> points = Enumerable.Range(0, 360).Select(k => (X: 0.02 * (k / 6) + (random.NextDouble() - 0.5) * jitter, Y: 0.02 * (k % 6) + (random.NextDouble() - 0.5) * jitter))
+                                                  .Select(p => (I2DCoordinate)Point2D.Create(p.X * Math.Cos(angle) - p.Y * Math.Sin(angle), p.X * Math.Sin(angle) + p.Y * Math.Cos(angle))).ToList();
             Task<List<I2DTriangle>> run = Task.Run(() => Triangulate(points));
             Assert.True(run.Wait(TimeSpan.FromSeconds(20)), "no result within 20 s");
-            AssertDelaunay(points, run.Result, 2 * 59 + 2 * 5);
+            AssertDelaunay(points, run.Result, jitter == 0 ? 2 * 59 + 2 * 5 : BoundaryEdges(run.Result));
         }
 
         [Fact]

@@ -216,10 +216,10 @@ namespace PointsLib.Triangulations
                 {
                     FSharpOption<Bare2DPoint> fSharpOption = current;
                     Bare2DPoint value = fSharpOption.Value;
-                    // The key's first component decides and the second only breaks a tie, a tie
-                    // within rounding (collinear points) included. A leaf with a greater key
-                    // replaces the current one outright. Otherwise ClosestDownwardPoint settles it.
-                    if (DelauneyGrapher.moreDownward(DelauneyGrapher.downwardsnessFrom(point, leafpoint), DelauneyGrapher.downwardsnessFrom(point, value)))
+                    // A more downward leaf, points in line with the side test's answer going by
+                    // nearness, replaces the current one outright. Otherwise ClosestDownwardPoint
+                    // settles it.
+                    if (DelauneyGrapher.moreDownward(point, leafpoint, value))
                     {
                         return FSharpOption<Bare2DPoint>.Some(leafpoint);
                     }
@@ -313,9 +313,9 @@ namespace PointsLib.Triangulations
 
             public override bool Invoke(Tuple<double, double> y)
             {
-                // Argument order matters here: this tests that y lies beyond the cutoff, a tie
-                // within rounding going by nearness as in ExtremePointAccumulator.
-                return DelauneyGrapher.moreDownward(y, cutoff);
+                // Argument order matters here: this tests that y lies beyond the cutoff or could tie
+                // with it, since a point in the box nearer than its corners may then win.
+                return y.Item1 > cutoff.Item1 - 1e-9;
             }
         }
 

@@ -80,12 +80,44 @@ namespace PointsLib.Triangulations
 
         /// <summary>
         /// The cross product of the edge with start→point: positive when the point is on the left of
-        /// the edge, 0 on its line or within rounding of it.
+        /// the edge, 0 on its line or within rounding of it. It is worked out on the three points
+        /// taken in (x, y) order from the least, so each of them gets the same answer.
         /// </summary>
         internal static double unnormalisedSignedDistanceToLeft(TwoDEdge edge, Bare2DPoint point)
         {
-            double ax = edge.EndPoint.X - edge.StartPoint.X, ay = edge.EndPoint.Y - edge.StartPoint.Y, bx = point.X - edge.StartPoint.X, by = point.Y - edge.StartPoint.Y;
-            return Math.Abs(ax * by - ay * bx) <= 1e-12 * (ax * ax + ay * ay + bx * bx + by * by) ? 0.0 : ax * by - ay * bx;
+            Bare2DPoint s = edge.StartPoint, e = edge.EndPoint, q = point;
+            if (before(e, s) && !before(q, e))
+            {
+                (s, e, q) = (e, q, s);
+            }
+            else if (before(q, s) && before(q, e))
+            {
+                (s, e, q) = (q, s, e);
+            }
+            bool swapped = before(q, e);
+            if (swapped)
+            {
+                (e, q) = (q, e);
+            }
+            double ax = e.X - s.X, ay = e.Y - s.Y, bx = q.X - s.X, by = q.Y - s.Y, cross = ax * by - ay * bx;
+            return Math.Abs(cross) <= 1e-15 * (Math.Abs(ax * by) + Math.Abs(ay * bx)) ? 0.0 : swapped ? -cross : cross;
+        }
+
+        private static bool before(Bare2DPoint a, Bare2DPoint b) => a.X < b.X || a.X == b.X && a.Y < b.Y;
+
+        /// <summary>
+        /// The incircle determinant of the four points, worked out on them in (x, y) order and signed
+        /// by that order's parity, so that it is the same whichever of them asks: positive when the
+        /// last is inside the circle through the first three taken anticlockwise.
+        /// </summary>
+        internal static double inCircle(Bare2DPoint a, Bare2DPoint b, Bare2DPoint c, Bare2DPoint d)
+        {
+            Bare2DPoint[] p = { a, b, c, d };
+            int[] order = { 0, 1, 2, 3 };
+            Array.Sort(p, order);
+            double ax = p[0].X - p[3].X, ay = p[0].Y - p[3].Y, bx = p[1].X - p[3].X, by = p[1].Y - p[3].Y, cx = p[2].X - p[3].X, cy = p[2].Y - p[3].Y;
+            double det = (ax * ax + ay * ay) * (bx * cy - by * cx) + (bx * bx + by * by) * (cx * ay - cy * ax) + (cx * cx + cy * cy) * (ax * by - ay * bx);
+            return Enumerable.Range(0, 4).Sum(i => order.Skip(i + 1).Count(j => j < order[i])) % 2 == 0 ? det : -det;
         }
 
         /// <summary>
@@ -120,10 +152,13 @@ namespace PointsLib.Triangulations
         }
 
         /// <summary>
-        /// True when the first downwardness is the greater: directions within rounding of each other
-        /// (collinear points) count as equal and go by nearness, so the nearer point is more downward.
+        /// True when a is more downward from the point than b: points the side test finds in line
+        /// with the point, on the same side of it, go by nearness, so the nearer is more downward.
         /// </summary>
-        internal static bool moreDownward(Tuple<double, double> a, Tuple<double, double> b) => Math.Abs(a.Item1 - b.Item1) > 1e-12 ? a.Item1 > b.Item1 : a.Item2 > b.Item2;
+        internal static bool moreDownward(Bare2DPoint point, Bare2DPoint a, Bare2DPoint b) =>
+            unnormalisedSignedDistanceToLeft(new TwoDEdge(point, b), a) == 0.0 && displacement(point, a).Dot(displacement(point, b)) > 0.0
+                ? sqDist(point, a) < sqDist(point, b)
+                : downwardsnessFrom(point, a).Item1 > downwardsnessFrom(point, b).Item1;
 
         /// <summary>
         /// The triangle's edges, anticlockwise so the triangle lies on their left; Degenerate edges
@@ -267,8 +302,8 @@ namespace PointsLib.Triangulations
 
             /// <summary>
             /// A branch of the point tree becomes a wall with its two halves as seeds; a leaf or an
-            /// empty tree ends the unfold. With no edge to stop at, the whole tree's front also holds
-            /// its hull edges, so each wall below meets the front wherever it crosses the hull.
+            /// empty tree ends the unfold. With no edge to stop at, the whole tree's front is its hull
+            /// edges, so each wall below meets the front wherever it crosses the hull.
             /// </summary>
             public override HowToSplit<WallSeed, PassFailTriangles> Invoke(WallSeed seed) =>
                 seed.Item1 is PointTree.Branch branch
@@ -277,8 +312,11 @@ namespace PointsLib.Triangulations
         }
 
         /// <summary>
-        /// The front edges with the tree's convex hull edges not among them added as Hull edges: points
-        /// on its sides included, running clockwise so the hull's inside is on their right.
+        /// The front for the whole tree: its convex hull edges, running clockwise so the hull's inside
+        /// is on their right, the starting edge among them kept Generic and the rest Hull. The hull
+        /// is built from its strict corners, with the points that lie on a side within the rounding
+        /// of their coordinates put back in their order along it. A starting edge that its own
+        /// search found off these edges is left out.
         /// </summary>
         internal static FSharpSet<TriangulationEdge> withHullEdges(FSharpSet<TriangulationEdge> edges, PointTree tree)
         {
@@ -291,7 +329,7 @@ namespace PointsLib.Triangulations
                 int start = ring.Count;
                 foreach (Bare2DPoint p in points)
                 {
-                    while (ring.Count >= start + 2 && unnormalisedSignedDistanceToLeft(new TwoDEdge(ring[ring.Count - 2], ring[ring.Count - 1]), p) < 0.0)
+                    while (ring.Count >= start + 2 && unnormalisedSignedDistanceToLeft(new TwoDEdge(ring[ring.Count - 2], ring[ring.Count - 1]), p) <= 0.0)
                     {
                         ring.RemoveAt(ring.Count - 1);
                     }
@@ -300,8 +338,11 @@ namespace PointsLib.Triangulations
                 ring.RemoveAt(ring.Count - 1);
                 points.Reverse();
             }
+            double rounding = 1e-15 * points.Max(p => Math.Max(Math.Abs(p.X), Math.Abs(p.Y)));
+            List<TwoDEdge> sides = ring.Select((c, i) => new TwoDEdge(c, ring[(i + 1) % ring.Count])).ToList();
+            ring = sides.SelectMany(side => points.Where(p => Math.Abs(unnormalisedSignedDistanceToLeft(side, p)) <= rounding * dist(side.StartPoint, side.EndPoint) && projectsOntoEdge(side, p) && !p.Equals(side.EndPoint)).OrderBy(p => sqDist(side.StartPoint, p))).ToList();
             IEnumerable<TwoDEdge> hull = ring.Select((p, i) => new TwoDEdge(ring[(i + 1) % ring.Count], p));
-            return edges + SetModule.OfSeq(hull.Where(e => !edges.Contains(TriangulationEdge.NewGeneric(e))).Select(TriangulationEdge.NewHull));
+            return SetModule.OfSeq(hull.Select(e => edges.Contains(TriangulationEdge.NewGeneric(e)) ? TriangulationEdge.NewGeneric(e) : TriangulationEdge.NewHull(e)));
         }
 
         private static void addLeaves(PointTree tree, List<Bare2DPoint> points)

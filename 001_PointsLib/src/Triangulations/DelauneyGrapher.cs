@@ -91,10 +91,10 @@ namespace PointsLib.Triangulations {
     }
     internal static Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>> processTriangle(RectilinearRectangle firstbox, Triangle2DRecord triangle, PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge> passfailEdgeColections, FSharpSet<Triangle2DRecord> triangles) {
       FSharpFunc<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpFunc<TriangulationEdge, PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>>> folder = new PassFailEdgeFolder(firstbox);
-      // The triangle's edges are classified with a tolerance of 1e-11 and folded into the
+      // The triangle's edges are classified by the side test alone and folded into the
       // collections in list order. Adding the triangle to a set that already holds it leaves the
       // set unchanged.
-      return new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>(ListModule.Fold(folder, passfailEdgeColections, classifiedEdges(1e-11, triangle)), triangles.Add(triangle));
+      return new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>(ListModule.Fold(folder, passfailEdgeColections, classifiedEdges(0.0, triangle)), triangles.Add(triangle));
     }
   }
 }

@@ -343,9 +343,9 @@ namespace PointsLib.Triangulations
                     RectilinearRectangle item3 = direction.IsRight ? signpost.Item3 : signpost.Item1;
                     FSharpList<Tuple<double, double>> source = ListModule.Map<Bare2DPoint, Tuple<double, double>>(new DownwardnessKey(point), PointsLib.Circumcircles.corners(item3));
                     Tuple<double, double> item = DelauneyGrapher.downwardsnessFrom(point, candidate);
-                    // The box is worth visiting if at least one corner's key is strictly greater
-                    // than the candidate's key, since only then could the box hold a better point.
-                    // Corners equal to the cutoff do not qualify.
+                    // The box is worth visiting if at least one corner's key is greater than the
+                    // candidate's key or could tie with it, since only then could the box hold a
+                    // better point.
                     return ListModule.Exists<Tuple<double, double>>(new CutoffComparer(item), source);
                 }
                 // With no candidate yet, every box has to be searched.

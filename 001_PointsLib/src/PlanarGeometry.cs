@@ -1260,7 +1260,8 @@ namespace PointsLib
             // The circumcentre from the determinant formula, relative to p1, which keeps it when a
             // chord is nearly level. Collinear or repeated points (d = 0) have none.
             double bx = p2.X - p1.X, by = p2.Y - p1.Y, cx = p3.X - p1.X, cy = p3.Y - p1.Y, d = 2.0 * (bx * cy - by * cx);
-            return d == 0.0 ? null : new CircleThroughPointFunction(p1).Invoke(new Bare2DPoint(p1.X + (cy * (bx * bx + by * by) - by * (cx * cx + cy * cy)) / d, p1.Y + (bx * (cx * cx + cy * cy) - cx * (bx * bx + by * by)) / d));
+            double b2 = bx * bx + by * by, c2 = cx * cx + cy * cy;
+            return d == 0.0 ? null : new CircleThroughPointFunction(p1).Invoke(new Bare2DPoint(p1.X + (cy * b2 - by * c2) / d, p1.Y + (bx * c2 - cx * b2) / d));
         }
 
         [Serializable]

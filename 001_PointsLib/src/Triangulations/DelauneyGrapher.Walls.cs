@@ -339,8 +339,8 @@ namespace PointsLib.Triangulations
                 points.Reverse();
             }
             double rounding = 1e-15 * points.Max(p => Math.Max(Math.Abs(p.X), Math.Abs(p.Y)));
-            List<TwoDEdge> sides = ring.Select((c, i) => new TwoDEdge(c, ring[(i + 1) % ring.Count])).ToList();
-            ring = sides.SelectMany(side => points.Where(p => Math.Abs(unnormalisedSignedDistanceToLeft(side, p)) <= rounding * dist(side.StartPoint, side.EndPoint) && projectsOntoEdge(side, p) && !p.Equals(side.EndPoint)).OrderBy(p => sqDist(side.StartPoint, p))).ToList();
+            var sides = ring.Select((c, i) => (Edge: new TwoDEdge(c, ring[(i + 1) % ring.Count]), Reach: rounding * dist(c, ring[(i + 1) % ring.Count]))).ToList();
+            ring = sides.SelectMany(side => points.Where(p => Math.Abs(unnormalisedSignedDistanceToLeft(side.Edge, p)) <= side.Reach && projectsOntoEdge(side.Edge, p) && !p.Equals(side.Edge.EndPoint)).OrderBy(p => sqDist(side.Edge.StartPoint, p))).ToList();
             IEnumerable<TwoDEdge> hull = ring.Select((p, i) => new TwoDEdge(ring[(i + 1) % ring.Count], p));
             return SetModule.OfSeq(hull.Select(e => edges.Contains(TriangulationEdge.NewGeneric(e)) ? TriangulationEdge.NewGeneric(e) : TriangulationEdge.NewHull(e)));
         }

@@ -49,6 +49,24 @@ namespace Program.Tests
                 Assert.Equal(Brute(q, 40, 1.5), tree.FindKNearestNeighboursWithinRange(q, 40, 1.5));
             }
             Assert.Empty(OctreeNode<Point3D>.Create(new Point3D[0].AsI3DPointSet()).FindKNearestNeighboursWithinRange(Queries[0], 3, 5.0));
+
+            // Points on the root's centre planes fill a leaf that splits, and one point repeats more
+            // often than a leaf holds.
+            var onPlanes = Enumerable.Range(0, 20).Select(i => new Point3D(new Vector3d(5, 5 + i * 0.1, 5 + i * 0.05)))
+                .Concat(Enumerable.Repeat(new Point3D(new Vector3d(2, 2, 2)), 20)).Append(new Point3D(new Vector3d(0, 0, 0))).Append(new Point3D(new Vector3d(10, 10, 10))).ToArray();
+            var planeTree = OctreeNode<Point3D>.Create(onPlanes.AsI3DPointSet());
+            Assert.Equal(onPlanes.Take(5), planeTree.FindKNearestNeighboursWithinRange(onPlanes[0], 5, 0.5));
+            Assert.Equal(20, planeTree.FindKNearestNeighboursWithinRange(onPlanes[20], 30, 1.0).Count());
+
+            // The depth-based insert takes a point on a node's centre planes into the upper child.
+            var root = new OctreeNode<Point3D>(new Point3D(new Vector3d(0, 0, 0)), new Size(8, 8, 8), null, NodeType<Point3D>.NewTree(new TreeNode<Point3D>(new FSharpOption<OctreeNode<Point3D>>[8])), null);
+            Octree.insertElement(new Point3D(new Vector3d(0, 0, 0)), 1.0, root);
+            Assert.Single(Octree.containedPoints(root));
+
+            // Bounds records differing only in x are not equal, and a lower xMin sorts first.
+            MinMax low = new MinMax(0, 2, 0, 1, 0, 1), high = new MinMax(1, 1, 0, 1, 0, 1);
+            Assert.False(PointsLib.Closures.OctreeFunctions.MinMaxEquals(low, high, null));
+            Assert.Equal(-1, PointsLib.Closures.OctreeFunctions.CompareMinMaxWithComparer(System.Collections.Comparer.Default, low, high, -1, null));
         }
 
         [Fact]

@@ -75,12 +75,12 @@ namespace PointsLib.Closures
         }
 
         /// <summary>
-        /// A positive n is returned as it is, before any field is read. Zero or a negative n falls
-        /// through to the field comparison.
+        /// n is the result of the xMin comparison: a non-zero n is returned as it is, before any
+        /// field is read. Zero falls through to the field comparison.
         /// </summary>
         internal static int CompareMinMaxWithComparer(IComparer comp, MinMax @this, MinMax objTemp, int n, Unit unitVar)
         {
-            if (n > 0) return n;
+            if (n != 0) return n;
             // Field order after this point is xMax, yMin, then the yMax, zMin, zMax tail. The
             // first non-zero result wins.
             int result = CompareDoubles(comp, @this.xMax, objTemp.xMax);
@@ -109,7 +109,9 @@ namespace PointsLib.Closures
         /// </summary>
         internal static bool MinMaxEquals(MinMax @this, MinMax obj, Unit unitVar)
         {
-            return EqualDoubles(@this.yMin, obj.yMin)
+            return EqualDoubles(@this.xMin, obj.xMin)
+                && EqualDoubles(@this.xMax, obj.xMax)
+                && EqualDoubles(@this.yMin, obj.yMin)
                 && EqualDoubles(@this.yMax, obj.yMax)
                 && EqualDoubles(@this.zMin, obj.zMin)
                 && EqualDoubles(@this.zMax, obj.zMax);

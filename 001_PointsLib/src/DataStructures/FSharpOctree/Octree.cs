@@ -199,8 +199,8 @@ namespace PointsLib.DataStructures.FSharpOctree
 
         /// <summary>
         /// Inserts by depth, creating children down to leaf size set by scale. The element must lie
-        /// strictly inside the root box, or an exception is thrown. A point exactly on the outer
-        /// boundary is rejected.
+        /// inside the root box, on or above its lower faces and below its upper ones, as the octant
+        /// rule puts a point on a split plane in the upper child; otherwise an exception is thrown.
         /// </summary>
         internal static void insertElement<a>(a element, double scale, OctreeNode<a> tree) where a : I3DCoordinate
         {
@@ -211,7 +211,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 object holder = InsertElementHolder.Instance;
                 FSharpOption<OctreeNode<a>> fsharpOption;
-                if (element.X > tree.getBounds().aib && element.X < tree.getBounds().aic && element.Y > tree.getBounds().aid && element.Y < tree.getBounds().aie && element.Z > tree.getBounds().aif && element.Z < tree.getBounds().aig)
+                if (element.X >= tree.getBounds().aib && element.X < tree.getBounds().aic && element.Y >= tree.getBounds().aid && element.Y < tree.getBounds().aie && element.Z >= tree.getBounds().aif && element.Z < tree.getBounds().aig)
                 {
                     fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertCurriedFunc<a>(holder), element, tree));
                 }
@@ -302,9 +302,10 @@ namespace PointsLib.DataStructures.FSharpOctree
         {
             object holder = ContainingLeafDescenderHolder.Instance;
             FSharpOption<OctreeNode<a>> fsharpOption;
-            // The bounds check is strict, so points on the outer faces of oNode are rejected with
-            // an exception.
-            if (element.X > oNode.getBounds().aib && element.X < oNode.getBounds().aic && element.Y > oNode.getBounds().aid && element.Y < oNode.getBounds().aie && element.Z > oNode.getBounds().aif && element.Z < oNode.getBounds().aig)
+            // Points on the lower faces of oNode are taken, as the octant rule puts a point on a
+            // split plane in the upper child; points on its upper faces are rejected with an
+            // exception.
+            if (element.X >= oNode.getBounds().aib && element.X < oNode.getBounds().aic && element.Y >= oNode.getBounds().aid && element.Y < oNode.getBounds().aie && element.Z >= oNode.getBounds().aif && element.Z < oNode.getBounds().aig)
             {
                 fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertAltCurriedFunc<a>(holder), element, oNode));
             }
@@ -322,8 +323,9 @@ namespace PointsLib.DataStructures.FSharpOctree
             if (leaf != null)
             {
                 // Note the <=. The comparison is against the count before the new element is
-                // added.
-                if (leaf.item.ain.Length <= num)
+                // added. A leaf holding only copies of element takes it too, as no split could
+                // part them.
+                if (leaf.item.ain.Length <= num || ListModule.ForAll(FSharpFunc<a, bool>.FromConverter(p => p.X == element.X && p.Y == element.Y && p.Z == element.Z), leaf.item.ain))
                 {
                     leaf.item.Elements = FSharpList<a>.Cons(element, leaf.item.ain);
                     return;
@@ -523,7 +525,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         internal static OctreeNode<b> createOctree<a, b>(a scale, I3DPointSet<b> pointSet) where b : I3DCoordinate
         {
             // The cube side is the largest extent plus 0.1, so the outermost points sit 0.05
-            // inside the cube on that axis. Insertion rejects points on the boundary, and this
+            // inside the cube on that axis. Insertion rejects points on the upper faces, and this
             // margin keeps them inside. Example: X from 0 to 10 gives side 10.1 and faces at -0.05
             // and 10.05. For a single point, or an empty extent, the side is 0.1.
             double value = ListModule.Max<double>(FSharpList<double>.Cons(pointSet.MaxX - pointSet.MinX + 0.1, FSharpList<double>.Cons(pointSet.MaxY - pointSet.MinY + 0.1, FSharpList<double>.Cons(pointSet.MaxZ - pointSet.MinZ + 0.1, FSharpList<double>.Empty))));

@@ -115,7 +115,10 @@ namespace Shotcrete_Analysis
 		public void ApplicationStartup()
 		{
 			Logger.LogApplicationVersion(s_LogSource);
-			ShutdownIfRunning();
+			if (ShutdownIfRunning())
+			{
+				return;
+			}
 
 			if (Licence.HasHubClash())
 			{
@@ -222,7 +225,10 @@ namespace Shotcrete_Analysis
 			InformationDialogBox.Show(string.Format(MessageStrings.INTERNAL_USE_ONLY, s_CompanyShortName), ProductTerminologies.SoftwareName, MessageType.Information);
 		}
 
-		private void ShutdownIfRunning()
+		/// <summary>
+		/// True when another instance is running and this one is shutting down.
+		/// </summary>
+		private bool ShutdownIfRunning()
 		{
 			var processRunning = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
 			if (processRunning.Length > 1)
@@ -230,7 +236,9 @@ namespace Shotcrete_Analysis
 				Logger.Log("The application is already running, this process will exit", s_LogSource, ApplicationLogType.Information);
 				InformationDialogBox.Show(string.Format(MessageStrings.AN_INSTANCE_IS_ALREADY_RUNNING, s_LicensingInfo.SoftwareName) + " " + MessageStrings.THE_SOFTWARE_WILL_CLOSE, ProductTerminologies.SoftwareName, MessageType.Warning);
 				Shutdown();
+				return true;
 			}
+			return false;
 		}
 
 		private LanguageDefinition LoadLanguage()

@@ -105,6 +105,8 @@ namespace Shotcrete_Analysis.ViewModels
             get { return m_Logo; }
             private set
             {
+                // The replaced bitmap is this view model's own, so it is released here.
+                m_Logo?.Dispose();
                 m_Logo = value;
                 notifyPropertyChanged(nameof(Logo));
             }
@@ -165,7 +167,7 @@ namespace Shotcrete_Analysis.ViewModels
 
         /// <summary>
         /// The localised "All Files|*.*" filter, a whole filter already; any file type can be
-        /// picked, so an image that cannot be decoded fails in ChangeLogo.
+        /// picked, so ChangeLogo refuses a file that cannot be decoded as an image.
         /// </summary>
         private readonly string s_AllFilesFilter = Localisation.UIStrings.ALL_FILES;
         private string m_NewLogoFilepath;
@@ -242,10 +244,19 @@ namespace Shotcrete_Analysis.ViewModels
 
             if (!string.IsNullOrEmpty(newLogoFilepath) && newLogoFilepath != m_NewLogoFilepath)
             {
-                m_NewLogoFilepath = newLogoFilepath;
                 // The file bytes are read up front, so the file is not held open while the bitmap
-                // is alive; the stream is left for the bitmap to use.
-                Logo = (Bitmap)Image.FromStream(new MemoryStream(File.ReadAllBytes(m_NewLogoFilepath)));
+                // is alive; the stream is left for the bitmap to use. A file that is no image
+                // leaves the logo and its path as they were.
+                try
+                {
+                    Logo = (Bitmap)Image.FromStream(new MemoryStream(File.ReadAllBytes(newLogoFilepath)));
+                }
+                catch (ArgumentException e)
+                {
+                    OnErrorTriggered(e.Message, Localisation.MessageStrings.ERROR);
+                    return;
+                }
+                m_NewLogoFilepath = newLogoFilepath;
                 Logger.Log($"New logo selected from path: {m_NewLogoFilepath}", s_LogSource);
             }
         }

@@ -28,7 +28,7 @@ namespace Shotcrete_Analysis.ViewModels
         /// <summary>
         /// Is a project currently loaded?
         /// </summary>
-        public bool IsProjectLoaded => m_DataProvider.IsProjectSet;
+        public bool IsProjectLoaded => m_ProjectTabs.OpenProjects.Count > 0;
 
         /// <summary>
         /// Define visibility for internal only message when displaying main splash message.
@@ -213,9 +213,9 @@ namespace Shotcrete_Analysis.ViewModels
 
             ProjectInfo projectInfo;
 
-            // This match is case-sensitive and only covers the ten most recent entries loaded, so
-            // a differently cased or older path is saved as a new record.
-            var existing = m_RecentProjects.FirstOrDefault(x => x.ProjectPath == path);
+            // Every record is searched, and paths are compared without regard to case, as in
+            // GetProjectName, so a project keeps one record.
+            var existing = ProjectInfo.LoadAll().FirstOrDefault(x => x.ProjectPath.ToLower() == path.ToLower());
             if (existing != null)
             {
                 existing.LastAccessed = System.DateTime.Now;

@@ -760,7 +760,9 @@ namespace Shotcrete_Analysis.ViewModels
 				{
 					CastDataProvider.LoadingText = "";
 					CastDataProvider.Project.IsLocked = false;
-					CastDataProvider.Project.Save();
+					// Saved through Save on the UI thread, so a project whose folder is gone is
+					// reported and closed, and the ribbon is still unlocked.
+					Application.Current.Dispatcher.Invoke(Save);
 					Application.Current.Dispatcher.Invoke(() => RibbonIsLocked = false);
 					CastDataProvider.CanUpdateSelectedAlignScan = true;
 					Logger.Log("Align Processing finished.", s_LogSource);

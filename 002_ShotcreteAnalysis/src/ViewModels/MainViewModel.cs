@@ -213,9 +213,9 @@ namespace Shotcrete_Analysis.ViewModels
 
             ProjectInfo projectInfo;
 
-            // Every record is searched, and paths are compared without regard to case, as in
+            // The list holds every record, and paths are compared without regard to case, as in
             // GetProjectName, so a project keeps one record.
-            var existing = ProjectInfo.LoadAll().FirstOrDefault(x => x.ProjectPath.ToLower() == path.ToLower());
+            var existing = m_RecentProjects.FirstOrDefault(x => x.ProjectPath.ToLower() == path.ToLower());
             if (existing != null)
             {
                 existing.LastAccessed = System.DateTime.Now;
@@ -227,8 +227,8 @@ namespace Shotcrete_Analysis.ViewModels
             }
 
             projectInfo.Save();
-            // The list is reloaded as the ten most recently accessed projects, newest first.
-            m_RecentProjects = DatabaseObject<ProjectInfo>.Load(x => true, x => x.LastAccessed, true, 10);
+            // The list is reloaded whole, as at start-up, so it keeps every record.
+            m_RecentProjects = ProjectInfo.LoadAll();
         }
 
         /// <summary>

@@ -796,7 +796,7 @@ namespace PointsLib
         [CompilationMapping(SourceConstructFlags.Value)]
         internal static MaybeBuilder maybe
         {
-            get { return PointsLib.Closures.Builders.ado.bbu; }
+            get { return PointsLib.Closures.Builders.ComputationBuilders.Maybe; }
         }
 
         #endregion

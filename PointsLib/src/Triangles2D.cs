@@ -174,13 +174,13 @@ namespace PointsLib
                             // A line lying along an edge is checked first, and that edge is
                             // returned whole as the segment. The crossing points of such a line
                             // with its own edge cannot bound the segment.
-                            if (!PlanarGeometry.lineThrough(edge.p1, edge.p2).Equals(line, LanguagePrimitives.GenericEqualityComparer))
+                            if (!PlanarGeometry.lineThrough(edge.StartPoint, edge.EndPoint).Equals(line, LanguagePrimitives.GenericEqualityComparer))
                             {
                                 edge = li2.HeadOrDefault;
-                                if (!PlanarGeometry.lineThrough(edge.p1, edge.p2).Equals(line, LanguagePrimitives.GenericEqualityComparer))
+                                if (!PlanarGeometry.lineThrough(edge.StartPoint, edge.EndPoint).Equals(line, LanguagePrimitives.GenericEqualityComparer))
                                 {
                                     edge = li3.HeadOrDefault;
-                                    if (!PlanarGeometry.lineThrough(edge.p1, edge.p2).Equals(line, LanguagePrimitives.GenericEqualityComparer))
+                                    if (!PlanarGeometry.lineThrough(edge.StartPoint, edge.EndPoint).Equals(line, LanguagePrimitives.GenericEqualityComparer))
                                     {
                                         // The line lies along none of the three edges, so the
                                         // segment comes only from the points where it crosses
@@ -189,17 +189,17 @@ namespace PointsLib
                                     }
                                     else
                                     {
-                                        return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(edge.p1, edge.p2));
+                                        return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(edge.StartPoint, edge.EndPoint));
                                     }
                                 }
                                 else
                                 {
-                                    return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(edge.p1, edge.p2));
+                                    return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(edge.StartPoint, edge.EndPoint));
                                 }
                             }
                             else
                             {
-                                return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(edge.p1, edge.p2));
+                                return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(edge.StartPoint, edge.EndPoint));
                             }
 
                         }

@@ -13,22 +13,17 @@ namespace PointsLib
     [Serializable, CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
     public sealed class TwoDEdge : IEquatable<TwoDEdge>, IStructuralEquatable, IComparable<TwoDEdge>, IComparable, IStructuralComparable
     {
-        internal readonly Bare2DPoint ajp;
-        internal readonly Bare2DPoint ajq;
+        internal readonly Bare2DPoint start;
+        internal readonly Bare2DPoint end;
 
         internal TwoDEdge(Bare2DPoint start, Bare2DPoint end)
         {
-            this.ajp = start;
-            this.ajq = end;
+            this.start = start;
+            this.end = end;
         }
 
-        internal Bare2DPoint p1 => this.ajp;
-        internal Bare2DPoint p2 => this.ajq;
-        internal Bare2DPoint StartPoint => this.ajp;
-        internal Bare2DPoint EndPoint => this.ajq;
-        internal Bare2DPoint PointA => this.ajp;
-        internal Bare2DPoint PointB => this.ajq;
-        internal Bare2DPoint Start => this.ajp;
+        internal Bare2DPoint StartPoint => this.start;
+        internal Bare2DPoint EndPoint => this.end;
 
         public int CompareTo(TwoDEdge o) => o == null ? 1 : this.CompareTo(o, LanguagePrimitives.GenericComparer);
 
@@ -37,22 +32,22 @@ namespace PointsLib
         public int CompareTo(object o, IComparer comp)
         {
             TwoDEdge e = (TwoDEdge)o;
-            int c = this.ajp.CompareTo(e.ajp, comp);
-            return c != 0 ? c : this.ajq.CompareTo(e.ajq, comp);
+            int c = this.start.CompareTo(e.start, comp);
+            return c != 0 ? c : this.end.CompareTo(e.end, comp);
         }
 
-        public bool Equals(TwoDEdge o) => o != null && this.ajp.Equals(o.ajp) && this.ajq.Equals(o.ajq);
+        public bool Equals(TwoDEdge o) => o != null && this.start.Equals(o.start) && this.end.Equals(o.end);
 
         public bool Equals(object o, IEqualityComparer comp) =>
-            o is TwoDEdge e && this.ajp.Equals(e.ajp, comp) && this.ajq.Equals(e.ajq, comp);
+            o is TwoDEdge e && this.start.Equals(e.start, comp) && this.end.Equals(e.end, comp);
 
         public override bool Equals(object o) => this.Equals(o as TwoDEdge);
 
-        public int GetHashCode(IEqualityComparer comp) => HashCode.Combine(this.ajp.GetHashCode(comp), this.ajq.GetHashCode(comp));
+        public int GetHashCode(IEqualityComparer comp) => HashCode.Combine(this.start.GetHashCode(comp), this.end.GetHashCode(comp));
 
         public override int GetHashCode() => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
-        public override string ToString() => $"{this.ajp} -> {this.ajq}";
+        public override string ToString() => $"{this.start} -> {this.end}";
     }
 
     /// <summary>
@@ -113,13 +108,13 @@ namespace PointsLib
         /// The point halfway along the edge.
         /// </summary>
         internal static Bare2DPoint midpoint(TwoDEdge edge) =>
-            new Bare2DPoint((edge.ajp.xCoordinate + edge.ajq.xCoordinate) * 0.5, (edge.ajp.yCoordinate + edge.ajq.yCoordinate) * 0.5);
+            new Bare2DPoint((edge.start.xCoordinate + edge.end.xCoordinate) * 0.5, (edge.start.yCoordinate + edge.end.yCoordinate) * 0.5);
 
         /// <summary>
         /// True when the edges join the same two points, in either direction.
         /// </summary>
         [CompilationArgumentCounts(new int[] { 1, 1 })]
-        public static bool setEqual(TwoDEdge edge1, TwoDEdge edge2) => edge1.Equals(edge2) || (edge1.ajp.Equals(edge2.ajq) && edge1.ajq.Equals(edge2.ajp));
+        public static bool setEqual(TwoDEdge edge1, TwoDEdge edge2) => edge1.Equals(edge2) || (edge1.start.Equals(edge2.end) && edge1.end.Equals(edge2.start));
 
         /// <summary>
         /// The point where the line crosses the edge, ends included; None when it misses the edge or
@@ -128,13 +123,13 @@ namespace PointsLib
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         public static FSharpOption<I2DCoordinate> tryIntersectLine(PlanarGeometry.Line line, TwoDEdge edge)
         {
-            FSharpOption<I2DCoordinate> crossing = PlanarGeometry.tryIntersection(line, PlanarGeometry.lineThrough(edge.ajp, edge.ajq));
+            FSharpOption<I2DCoordinate> crossing = PlanarGeometry.tryIntersection(line, PlanarGeometry.lineThrough(edge.start, edge.end));
             if (crossing == null)
             {
                 return null;
             }
-            Vector2d along = PlanarGeometry.displacement(edge.ajp, edge.ajq);
-            double t = PlanarGeometry.displacement(edge.ajp, crossing.Value).Dot(along) / along.Dot(along);
+            Vector2d along = PlanarGeometry.displacement(edge.start, edge.end);
+            double t = PlanarGeometry.displacement(edge.start, crossing.Value).Dot(along) / along.Dot(along);
             return t >= 0.0 && t <= 1.0 ? crossing : null;
         }
     }

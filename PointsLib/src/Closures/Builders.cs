@@ -4,7 +4,7 @@ namespace PointsLib.Closures
     using PointsLib.Expressions;
 
     /// <summary>
-    /// The shared computation-expression builders, under their readable and their obfuscated names.
+    /// The shared computation-expression builders.
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
     public static class Builders
@@ -15,11 +15,6 @@ namespace PointsLib.Closures
             public static MaybeBuilder Maybe { get; } = new MaybeBuilder();
 
             public static PassFailBuilder PassFail { get; } = new PassFailBuilder();
-        }
-
-        internal static class ado
-        {
-            internal static MaybeBuilder bbu => ComputationBuilders.Maybe;
         }
     }
 }

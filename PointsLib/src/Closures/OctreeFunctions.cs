@@ -123,7 +123,7 @@ namespace PointsLib.Closures
         /// </summary>
         internal static OctreeNode<TPoint> FindContainingNode<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode) where TPoint : I3DCoordinate
         {
-            NodeType<TPoint>.Tree tree = oNode.type as NodeType<TPoint>.Tree;
+            NodeType<TPoint>.Tree tree = oNode.nodeType as NodeType<TPoint>.Tree;
             if (tree != null)
             {
                 return FindContainingNodeInTree(pos, oNode, tree.item);
@@ -158,7 +158,7 @@ namespace PointsLib.Closures
         {
             if (func.Invoke(node))
             {
-                NodeType<TPoint>.Tree tree = node.type as NodeType<TPoint>.Tree;
+                NodeType<TPoint>.Tree tree = node.nodeType as NodeType<TPoint>.Tree;
                 if (tree != null)
                 {
                     return CollectNodesInTree(func, results, tree.item);
@@ -198,7 +198,7 @@ namespace PointsLib.Closures
         /// </summary>
         internal static OctreeNode<TPoint> FindContainingNodeAlt<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode) where TPoint : I3DCoordinate
         {
-            NodeType<TPoint>.Tree tree = oNode.type as NodeType<TPoint>.Tree;
+            NodeType<TPoint>.Tree tree = oNode.nodeType as NodeType<TPoint>.Tree;
             if (tree != null)
             {
                 return FindContainingNodeAltInTree(pos, oNode, tree.item);
@@ -223,7 +223,7 @@ namespace PointsLib.Closures
         /// </summary>
         internal static OctreeNode<TPoint> FindContainingNodeB<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode) where TPoint : I3DCoordinate
         {
-            NodeType<TPoint>.Tree tree = oNode.type as NodeType<TPoint>.Tree;
+            NodeType<TPoint>.Tree tree = oNode.nodeType as NodeType<TPoint>.Tree;
             if (tree != null)
             {
                 return FindContainingNodeBInTree(pos, oNode, tree.item);
@@ -248,7 +248,7 @@ namespace PointsLib.Closures
         /// </summary>
         internal static OctreeNode<TPoint> FindContainingNodeC<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode) where TPoint : I3DCoordinate
         {
-            NodeType<TPoint>.Tree tree = oNode.type as NodeType<TPoint>.Tree;
+            NodeType<TPoint>.Tree tree = oNode.nodeType as NodeType<TPoint>.Tree;
             if (tree != null)
             {
                 return FindContainingNodeCInTree(pos, oNode, tree.item);
@@ -281,7 +281,7 @@ namespace PointsLib.Closures
         {
             if (func.Invoke(node))
             {
-                NodeType<TPoint>.Tree tree = node.type as NodeType<TPoint>.Tree;
+                NodeType<TPoint>.Tree tree = node.nodeType as NodeType<TPoint>.Tree;
                 if (tree != null)
                 {
                     return CollectNodesInTreeAlt(func, results, tree.item);
@@ -336,7 +336,7 @@ namespace PointsLib.Closures
         {
             if (func.Invoke(node))
             {
-                NodeType<TPoint>.Tree tree = node.type as NodeType<TPoint>.Tree;
+                NodeType<TPoint>.Tree tree = node.nodeType as NodeType<TPoint>.Tree;
                 if (tree != null)
                 {
                     return CollectNodesInTreeB(func, results, tree.item);

@@ -108,7 +108,7 @@ namespace PointsLib.Filtering
         // Every failure ends here: a parse failure, an unknown type, no suitable method, or an
         // unsuitable return type. The quoted expression carries the data value into the argument
         // exception.
-        return Utility.ReflectionUtils.raiseReflectiveArgumentException<IPointFilter<a>>(Microsoft.FSharp.Quotations.FSharpExpr.Cast<string>(Microsoft.FSharp.Quotations.FSharpExpr.Deserialize40(typeof(PointsLib.Closures.yi), new Type[] { typeof(string), typeof(Tuple<,>), typeof(Tuple<,,,,>), typeof(int) }, new Type[] { }, new Microsoft.FSharp.Quotations.FSharpExpr[] { Microsoft.FSharp.Quotations.FSharpExpr.ValueWithName<string>(data, "data") }, new byte[] { 1, 1, 48, 1, 0, 1, 1, 49, 1, 1, 50, 1, 1, 51, 1, 10, 68, 101, 98, 117, 103, 82, 97, 110, 103, 101, 1, 60, 68, 58, 92, 65, 110, 97, 108, 121, 115, 105, 115, 92, 83, 111, 117, 114, 99, 101, 92, 70, 83, 104, 97, 114, 112, 76, 105, 98, 114, 97, 114, 105, 101, 115, 92, 80, 111, 105, 110, 116, 115, 70, 83, 104, 97, 114, 112, 92, 70, 105, 108, 116, 101, 114, 105, 110, 103, 46, 102, 115, 0, 128, 177, 5, 3, 1, 2, 0, 1, 0, 0, 1, 0, 8, 1, 1, 2, 2, 1, 1, 1, 2, 0, 1, 0, 1, 1, 2, 3, 1, 1, 1, 2, 0, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 0, 0, 0, 1, 0, 12, 5, 1, 1, 2, 0, 1, 0, 0, 0, 1, 0, 8, 1, 1, 2, 3, 1, 1, 1, 2, 0, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 12, 6, 1, 1, 2, 0, 1, 0, 0, 0, 1, 0, 20, 128, 238, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 20, 48, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 20, 128, 238, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 20, 52, 1, 1, 2, 4, 1, 0, 0, 0, 0, 0, 0 })), "Supplied string could not be parsed into a valid filter.");
+        return Utility.ReflectionUtils.raiseReflectiveArgumentException<IPointFilter<a>>(Microsoft.FSharp.Quotations.FSharpExpr.Cast<string>(Microsoft.FSharp.Quotations.FSharpExpr.Deserialize40(typeof(PointsLib.Closures.FilterParsers), new Type[] { typeof(string), typeof(Tuple<,>), typeof(Tuple<,,,,>), typeof(int) }, new Type[] { }, new Microsoft.FSharp.Quotations.FSharpExpr[] { Microsoft.FSharp.Quotations.FSharpExpr.ValueWithName<string>(data, "data") }, new byte[] { 1, 1, 48, 1, 0, 1, 1, 49, 1, 1, 50, 1, 1, 51, 1, 10, 68, 101, 98, 117, 103, 82, 97, 110, 103, 101, 1, 60, 68, 58, 92, 65, 110, 97, 108, 121, 115, 105, 115, 92, 83, 111, 117, 114, 99, 101, 92, 70, 83, 104, 97, 114, 112, 76, 105, 98, 114, 97, 114, 105, 101, 115, 92, 80, 111, 105, 110, 116, 115, 70, 83, 104, 97, 114, 112, 92, 70, 105, 108, 116, 101, 114, 105, 110, 103, 46, 102, 115, 0, 128, 177, 5, 3, 1, 2, 0, 1, 0, 0, 1, 0, 8, 1, 1, 2, 2, 1, 1, 1, 2, 0, 1, 0, 1, 1, 2, 3, 1, 1, 1, 2, 0, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 0, 0, 0, 1, 0, 12, 5, 1, 1, 2, 0, 1, 0, 0, 0, 1, 0, 8, 1, 1, 2, 3, 1, 1, 1, 2, 0, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 12, 6, 1, 1, 2, 0, 1, 0, 0, 0, 1, 0, 20, 128, 238, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 20, 48, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 20, 128, 238, 1, 1, 2, 4, 1, 0, 0, 0, 1, 0, 20, 52, 1, 1, 2, 4, 1, 0, 0, 0, 0, 0, 0 })), "Supplied string could not be parsed into a valid filter.");
       }
     }
 
@@ -116,10 +116,10 @@ namespace PointsLib.Filtering
     static class FilterParsing
     { [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Value)]
       internal static Microsoft.FSharp.Core.FSharpFunc<FParsec.CharStream<Microsoft.FSharp.Core.Unit>, FParsec.Reply<string>> charSnippet
-      { get { return PointsLib.Closures.yi.ayp; } }
+      { get { return PointsLib.Closures.FilterParsers.charSnippet; } }
       [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Value)]
       internal static Microsoft.FSharp.Core.FSharpFunc<FParsec.CharStream<Microsoft.FSharp.Core.Unit>, FParsec.Reply<FilterSelection>> parseFilterSelection
-      { get { return PointsLib.Closures.yi.ayq; } }
+      { get { return PointsLib.Closures.FilterParsers.parseFilterSelection; } }
       /// <summary>
       /// Maps FilterSelection tags to the names used in filter text: 1 is "Below" and 2 is
       /// "StandardDev". Tag 0 and any other tag fall to the default "Above".

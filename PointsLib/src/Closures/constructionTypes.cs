@@ -108,9 +108,9 @@ Maths.Plane plane=volume.plane;
 Vector3d normal=plane.normalisedNormal;
 // Finds where the line from the point along the plane's unit normal crosses the plane.
 I3DCoordinate mappedpointe=plane.crossingPoint1<I3DCoordinate>(pointore,normal);
-// The input point and its crossing point go to ald, which returns the triple that
+// The input point and its crossing point go to pointCrossingAndDisplacement, which returns the triple that
 // PointAssocoBuilder unpacks.
-return ald(mappedpointc,mappedpointe);
+return pointCrossingAndDisplacement(mappedpointc,mappedpointe);
 }}
 
 [Serializable()]

@@ -25,8 +25,8 @@ namespace PointsLib.Triangulations
                 if (triEdge is TriangulationEdge.Generic)
                 {
                     var generic = (TriangulationEdge.Generic)triEdge;
-                    Bare2DPoint p1 = generic.item.ajp;
-                    Bare2DPoint p2 = generic.item.ajq;
+                    Bare2DPoint p1 = generic.item.start;
+                    Bare2DPoint p2 = generic.item.end;
                     // Both endpoints must lie in the half-open first box for the edge to belong to
                     // that box. The half-open test keeps an edge on the shared boundary from
                     // counting as inside.

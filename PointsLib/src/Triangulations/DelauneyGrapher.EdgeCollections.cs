@@ -35,7 +35,7 @@ namespace PointsLib.Triangulations
             TwoDEdge minTwoDEdge = asEdge(minedge);
             // The edge is looked up with its endpoints swapped, so the search uses the reversed
             // orientation of the wall edge rather than the edge as stored.
-            FSharpOption<Triangle2DRecord> maybeTriangle = tryMakeTriangle<a>(tree1, new TwoDEdge(minTwoDEdge.ajq, minTwoDEdge.ajp));
+            FSharpOption<Triangle2DRecord> maybeTriangle = tryMakeTriangle<a>(tree1, new TwoDEdge(minTwoDEdge.end, minTwoDEdge.start));
             if (maybeTriangle == null)
             {
                 // No triangle was found on this edge. The edge is dropped from the wall set and

@@ -105,8 +105,8 @@ namespace PointsLib.Triangulations
       // Reading current.Value assumes a candidate already exists; this must only be called once
       // the search holds a point.
       Bare2DPoint currentPoint = current.Value;
-      FSharpOption<I2DCircle> currentCircle = PointsLib.PlanarGeometry.tryCircumcircle(edge.PointA, edge.PointB, currentPoint);
-      FSharpOption<I2DCircle> leafCircle = PointsLib.PlanarGeometry.tryCircumcircle(edge.PointA, edge.PointB, leafpoint);
+      FSharpOption<I2DCircle> currentCircle = PointsLib.PlanarGeometry.tryCircumcircle(edge.StartPoint, edge.EndPoint, currentPoint);
+      FSharpOption<I2DCircle> leafCircle = PointsLib.PlanarGeometry.tryCircumcircle(edge.StartPoint, edge.EndPoint, leafpoint);
       if (currentCircle != null)
       {
         // A degenerate leaf (no circumcircle) never displaces a current point that has one, and on
@@ -141,7 +141,7 @@ namespace PointsLib.Triangulations
       // The search starts toward a point one half-edge length from the midpoint along the
       // perpendicular of A->mid. For A=(0,0), B=(2,0), mid=(1,0) and A->mid=(1,0), so the target
       // is mid + Perp(1,0).
-      Bare2DPoint target = PointsLib.PlanarGeometry.toBare<I2DCoordinate>(PointsLib.PlanarGeometry.displaceByVector<Bare2DPoint>(PointsLib.PlanarGeometry.displacement<Bare2DPoint, Bare2DPoint>(edge.PointA, mid).Perp, mid));
+      Bare2DPoint target = PointsLib.PlanarGeometry.toBare<I2DCoordinate>(PointsLib.PlanarGeometry.displaceByVector<Bare2DPoint>(PointsLib.PlanarGeometry.displacement<Bare2DPoint, Bare2DPoint>(edge.StartPoint, mid).Perp, mid));
       return SignPostTrees.firstAttemptThenPrune<Tuple<RectilinearRectangle, TSplit, RectilinearRectangle>, FSharpOption<Bare2DPoint>, Bare2DPoint>(new DirectionToTarget<TSplit>(target), new EdgeCandidateSelector(edge, mid), EdgeBoxSideChooser<TSplit, Bare2DPoint>(edge), null, tree);
     }
 

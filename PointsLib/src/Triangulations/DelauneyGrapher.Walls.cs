@@ -179,7 +179,7 @@ namespace PointsLib.Triangulations
         /// </summary>
         internal static FSharpOption<FSharpSet<TriangulationEdge>> toggle(TriangulationEdge edge, FSharpSet<TriangulationEdge> edges)
         {
-            TwoDEdge reverse = new TwoDEdge(edge.item.ajq, edge.item.ajp);
+            TwoDEdge reverse = new TwoDEdge(edge.item.end, edge.item.start);
             foreach (TriangulationEdge twin in edge is TriangulationEdge.Degenerate ? new[] { TriangulationEdge.NewDegenerate(reverse) } : new[] { TriangulationEdge.NewGeneric(reverse), TriangulationEdge.NewHull(reverse) })
             {
                 if (edges.Contains(twin))
@@ -373,7 +373,7 @@ namespace PointsLib.Triangulations
             /// edge's line.
             /// </summary>
             public override FSharpOption<Triangle2DRecord> Invoke(Bare2DPoint point) =>
-                unnormalisedSignedDistanceToLeft(this.edge, point) > 0.0 ? FSharpOption<Triangle2DRecord>.Some(new Triangle2DRecord(this.edge.ajp, this.edge.ajq, point)) : null;
+                unnormalisedSignedDistanceToLeft(this.edge, point) > 0.0 ? FSharpOption<Triangle2DRecord>.Some(new Triangle2DRecord(this.edge.start, this.edge.end, point)) : null;
         }
 
         [Serializable]
@@ -391,7 +391,7 @@ namespace PointsLib.Triangulations
             /// BoxEdgePartitioner sorts it.
             /// </summary>
             public override bool Invoke(TriangulationEdge edge) =>
-                !(edge is TriangulationEdge.Degenerate) && isInHalfOpen(this.firstbox, edge.item.ajp) && isInHalfOpen(this.firstbox, edge.item.ajq);
+                !(edge is TriangulationEdge.Degenerate) && isInHalfOpen(this.firstbox, edge.item.start) && isInHalfOpen(this.firstbox, edge.item.end);
         }
 
         [Serializable]
@@ -410,7 +410,7 @@ namespace PointsLib.Triangulations
             /// sorts it.
             /// </summary>
             public override bool Invoke(TriangulationEdge edge) =>
-                edge is TriangulationEdge.Degenerate || isInBox(this.firstbox, edge.item.ajp) || isInBox(this.firstbox, edge.item.ajq);
+                edge is TriangulationEdge.Degenerate || isInBox(this.firstbox, edge.item.start) || isInBox(this.firstbox, edge.item.end);
         }
 
         [Serializable]

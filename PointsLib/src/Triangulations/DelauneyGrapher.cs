@@ -51,7 +51,7 @@ namespace PointsLib.Triangulations {
         // The first search runs in the Item1 subtree from the start of the current edge. The
         // second then runs in the Item3 subtree from the point just found, so the order of these
         // two calls matters.
-        Bare2DPoint pointDirectlyLeftish = pointMostSteeplyDownFrom(subtree2, it.Start);
+        Bare2DPoint pointDirectlyLeftish = pointMostSteeplyDownFrom(subtree2, it.StartPoint);
         Bare2DPoint suitableTreePoint = pointMostSteeplyDownFrom(suitableTreePoint2, pointDirectlyLeftish);
         // The edge runs from the Item3 point to the Item1 point, not the other way round.
         TwoDEdge edge = new TwoDEdge(suitableTreePoint, pointDirectlyLeftish);

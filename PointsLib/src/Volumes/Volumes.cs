@@ -128,7 +128,7 @@ namespace PointsLib.Closures
         /// <summary>
         /// The point, its crossing point, and the vector from the point to the crossing point.
         /// </summary>
-        internal static Tuple<I3DCoordinate, I3DCoordinate, Vector3d> ald(I3DCoordinate mapped, I3DCoordinate crossing) =>
+        internal static Tuple<I3DCoordinate, I3DCoordinate, Vector3d> pointCrossingAndDisplacement(I3DCoordinate mapped, I3DCoordinate crossing) =>
             Tuple.Create(mapped, crossing, CoordinateExtensionsFSharp.DisplacementToPoint(mapped, crossing));
     }
 }

@@ -9,7 +9,7 @@ namespace PointsLib.DataStructures.FSharpOctree
     internal static partial class Octree
     {
         /// <summary>
-        /// Returns the matching coordinate of node.aih for the axis; any tag other than Y or Z
+        /// Returns the matching coordinate of node.centre for the axis; any tag other than Y or Z
         /// falls through to X.
         /// </summary>
         internal static double positionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : PointsLib.I3DCoordinate
@@ -17,38 +17,38 @@ namespace PointsLib.DataStructures.FSharpOctree
             switch (axis.Tag)
             {
                 case Axis.Tags.Y:
-                    return node.aih.Y;
+                    return node.centre.Y;
                 case Axis.Tags.Z:
-                    return node.aih.Z;
+                    return node.centre.Z;
                 default:
-                    return node.aih.X;
+                    return node.centre.X;
             }
         }
 
         /// <summary>
-        /// Same axis dispatch as positionOfNodeAlongAxis, reading node.aii: Y gives ahz, Z gives
-        /// aia, anything else gives ahy.
+        /// Same axis dispatch as positionOfNodeAlongAxis, reading node.size: Y gives y, Z gives
+        /// z, anything else gives x.
         /// </summary>
         internal static double dimensionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : PointsLib.I3DCoordinate
         {
             switch (axis.Tag)
             {
                 case Axis.Tags.Y:
-                    return node.aii.ahz;
+                    return node.size.y;
                 case Axis.Tags.Z:
-                    return node.aii.aia;
+                    return node.size.z;
                 default:
-                    return node.aii.ahy;
+                    return node.size.x;
             }
         }
 
         /// <summary>
-        /// Each flag is true when pos is at or above node.aih on that axis, so a point exactly on
+        /// Each flag is true when pos is at or above node.centre on that axis, so a point exactly on
         /// the split plane counts as the upper side.
         /// </summary>
         internal static Tuple<bool, bool, bool> booleanTripleFromPosition<a, b>(a pos, OctreeNode<b> node) where a : I3DCoordinate where b : I3DCoordinate
         {
-            return new Tuple<bool, bool, bool>(Operators.op_GreaterThanOrEqual(pos.X, node.aih.X), Operators.op_GreaterThanOrEqual(pos.Y, node.aih.Y), Operators.op_GreaterThanOrEqual(pos.Z, node.aih.Z));
+            return new Tuple<bool, bool, bool>(Operators.op_GreaterThanOrEqual(pos.X, node.centre.X), Operators.op_GreaterThanOrEqual(pos.Y, node.centre.Y), Operators.op_GreaterThanOrEqual(pos.Z, node.centre.Z));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         internal static d applyToSubnode<a, b, c, d>(a pos, OctreeNode<b> oNode, TreeNode<c> tNode, FSharpFunc<FSharpOption<OctreeNode<c>>, d> func) where a : I3DCoordinate where b : I3DCoordinate where c : I3DCoordinate
         {
             // The subnode may be an empty option (null), so func has to handle the absent case.
-            return func.Invoke(tNode.aim[Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.X, oNode.aih.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Y, oNode.aih.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Z, oNode.aih.Z))]);
+            return func.Invoke(tNode.daughterNodes[Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.X, oNode.centre.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Y, oNode.centre.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Z, oNode.centre.Z))]);
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// </summary>
         internal static void setSubnode<a, b, c>(a pos, OctreeNode<b> oNode, TreeNode<c> tNode, FSharpOption<OctreeNode<c>> value) where a : I3DCoordinate where b : I3DCoordinate where c : I3DCoordinate
         {
-            tNode.aim[Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.X, oNode.aih.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Y, oNode.aih.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Z, oNode.aih.Z))] = value;
+            tNode.daughterNodes[Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.X, oNode.centre.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Y, oNode.centre.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(pos.Z, oNode.centre.Z))] = value;
         }
 
         /// <summary>
@@ -78,11 +78,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// </summary>
         internal static b applyToLeafOrTree<a, b>(FSharpFunc<LeafNode<a>, b> leafFunc, FSharpFunc<TreeNode<a>, b> treeFunc, OctreeNode<a> node) where a : I3DCoordinate
         {
-            NodeType<a> aik = node.aik;
-            NodeType<a>.Tree tree = aik as NodeType<a>.Tree;
+            NodeType<a> nodeType = node.nodeType;
+            NodeType<a>.Tree tree = nodeType as NodeType<a>.Tree;
             if (tree == null)
             {
-                return leafFunc.Invoke(((NodeType<a>.Leaf)aik).item);
+                return leafFunc.Invoke(((NodeType<a>.Leaf)nodeType).item);
             }
             return treeFunc.Invoke(tree.item);
         }
@@ -115,8 +115,8 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         /// <summary>
-        /// Gives the split coordinate for one child along the axis: node.aih plus or minus a
-        /// quarter of the node's extent on that axis. With aih.X = 0 and ahy = 8, the positive side
+        /// Gives the split coordinate for one child along the axis: node.centre plus or minus a
+        /// quarter of the node's extent on that axis. With centre.X = 0 and size.x = 8, the positive side
         /// gives 2 and the negative side gives -2.
         /// </summary>
         internal static double splitAlongAxis<a>(bool axisPositive, Axis axis, OctreeNode<a> node) where a : I3DCoordinate
@@ -124,37 +124,37 @@ namespace PointsLib.DataStructures.FSharpOctree
             switch (axis.Tag)
             {
                 case Axis.Tags.Y:
-                    return axisPositive ? node.aih.Y + node.aii.ahz / 4.0 : node.aih.Y - node.aii.ahz / 4.0;
+                    return axisPositive ? node.centre.Y + node.size.y / 4.0 : node.centre.Y - node.size.y / 4.0;
                 case Axis.Tags.Z:
-                    return axisPositive ? node.aih.Z + node.aii.aia / 4.0 : node.aih.Z - node.aii.aia / 4.0;
+                    return axisPositive ? node.centre.Z + node.size.z / 4.0 : node.centre.Z - node.size.z / 4.0;
                 default:
-                    return axisPositive ? node.aih.X + node.aii.ahy / 4.0 : node.aih.X - node.aii.ahy / 4.0;
+                    return axisPositive ? node.centre.X + node.size.x / 4.0 : node.centre.X - node.size.x / 4.0;
             }
         }
 
         /// <summary>
-        /// Builds one child of node. It sits a quarter of the extent away from node.aih on each
-        /// axis and is half the size. Example: parent aih = (0,0,0) with size 8 and flags
+        /// Builds one child of node. It sits a quarter of the extent away from node.centre on each
+        /// axis and is half the size. Example: parent centre = (0,0,0) with size 8 and flags
         /// (true,false,true) gives a child at (2,-2,2) with size 4.
         /// </summary>
         internal static OctreeNode<a> generateSplitNode<a>(bool xaxis, bool yaxis, bool zaxis, double scale, OctreeNode<a> node) where a : I3DCoordinate
         {
-            double pX = node.aih.X;
-            double length = node.aii.ahy / 4.0;
+            double pX = node.centre.X;
+            double length = node.size.x / 4.0;
             double x = FSharpFunc<double, double>.InvokeFast<double>(xaxis ? (FSharpFunc<double, FSharpFunc<double, double>>)AddAxisXCenter.Instance : SubtractAxisXCenter.Instance, pX, length);
-            double pY = node.aih.Y;
-            double height = node.aii.ahz / 4.0;
+            double pY = node.centre.Y;
+            double height = node.size.y / 4.0;
             double y = FSharpFunc<double, double>.InvokeFast<double>(yaxis ? (FSharpFunc<double, FSharpFunc<double, double>>)AddAxisYCenter.Instance : SubtractAxisYCenter.Instance, pY, height);
-            double pZ = node.aih.Z;
-            double width = node.aii.aia / 4.0;
+            double pZ = node.centre.Z;
+            double width = node.size.z / 4.0;
             double z = FSharpFunc<double, double>.InvokeFast<double>(zaxis ? (FSharpFunc<double, FSharpFunc<double, double>>)AddAxisZCenter.Instance : SubtractAxisZCenter.Instance, pZ, width);
             I3DCoordinate pos = CoordinateFactory3D.createCartesian(x, y, z);
-            Size sz = new Size(node.aii.ahy / 2.0, node.aii.ahz / 2.0, node.aii.aia / 2.0);
+            Size sz = new Size(node.size.x / 2.0, node.size.y / 2.0, node.size.z / 2.0);
             NodeType<a> node2;
             // The child becomes a leaf only when all three half sizes are at most scale; if any is
             // larger, it is a tree with eight empty slots. So scale is the largest leaf size per
             // axis.
-            if (!Operators.op_GreaterThan(sz.ahy, scale) && !Operators.op_GreaterThan(sz.ahz, scale) && !Operators.op_GreaterThan(sz.aia, scale))
+            if (!Operators.op_GreaterThan(sz.x, scale) && !Operators.op_GreaterThan(sz.y, scale) && !Operators.op_GreaterThan(sz.z, scale))
             {
                 node2 = NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
             }
@@ -169,32 +169,32 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         /// <summary>
-        /// For a leaf, this is its own element list. For a tree, it is gathered through atc from
+        /// For a leaf, this is its own element list. For a tree, it is gathered through treeContainedPoints from
         /// the tree item.
         /// </summary>
         internal static IEnumerable<a> containedPoints<a>(OctreeNode<a> oNode) where a : I3DCoordinate
         {
-            NodeType<a> aik = oNode.aik;
-            NodeType<a>.Tree tree = aik as NodeType<a>.Tree;
+            NodeType<a> nodeType = oNode.nodeType;
+            NodeType<a>.Tree tree = nodeType as NodeType<a>.Tree;
             if (tree == null)
             {
-                return ((NodeType<a>.Leaf)aik).item.ain;
+                return ((NodeType<a>.Leaf)nodeType).item.contents;
             }
-            return atc<a>(tree.item);
+            return treeContainedPoints<a>(tree.item);
         }
 
         /// <summary>
-        /// Returns oNode itself when it is already a leaf; otherwise descent continues through ate.
+        /// Returns oNode itself when it is already a leaf; otherwise descent continues through DescendToLeafInTree.
         /// </summary>
         internal static OctreeNode<c> DescendToLeaf<c>(I3DCoordinate pos, OctreeNode<c> oNode) where c : I3DCoordinate
         {
-            NodeType<c> aik = oNode.aik;
-            NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+            NodeType<c> nodeType = oNode.nodeType;
+            NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
             if (tree == null)
             {
                 return oNode;
             }
-            return ate<c>(pos, oNode, tree.item);
+            return DescendToLeafInTree<c>(pos, oNode, tree.item);
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 object holder = InsertElementHolder.Instance;
                 FSharpOption<OctreeNode<a>> fsharpOption;
-                if (element.X >= tree.getBounds().aib && element.X < tree.getBounds().aic && element.Y >= tree.getBounds().aid && element.Y < tree.getBounds().aie && element.Z >= tree.getBounds().aif && element.Z < tree.getBounds().aig)
+                if (element.X >= tree.getBounds().xMin && element.X < tree.getBounds().xMax && element.Y >= tree.getBounds().yMin && element.Y < tree.getBounds().yMax && element.Z >= tree.getBounds().zMin && element.Z < tree.getBounds().zMax)
                 {
                     fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertCurriedFunc<a>(holder), element, tree));
                 }
@@ -224,35 +224,35 @@ namespace PointsLib.DataStructures.FSharpOctree
                     throw new Exception("Outside bounds of root");
                 }
                 OctreeNode<a> value = fsharpOption.Value;
-                NodeType<a> aik = value.aik;
-                NodeType<a>.Leaf leaf = aik as NodeType<a>.Leaf;
+                NodeType<a> nodeType = value.nodeType;
+                NodeType<a>.Leaf leaf = nodeType as NodeType<a>.Leaf;
                 // Leaf elements form an F# list, and the new element is put in front, so the
                 // newest point comes first.
                 if (leaf != null)
                 {
-                    leaf.item.Elements = FSharpList<a>.Cons(element, leaf.item.ain);
+                    leaf.item.contents = FSharpList<a>.Cons(element, leaf.item.contents);
                     return;
                 }
-                TreeNode<a> item = ((NodeType<a>.Tree)aik).item;
+                TreeNode<a> item = ((NodeType<a>.Tree)nodeType).item;
                 // The child's coordinates use the same >= test as the octant index below, so a
                 // point on the split plane goes to the upper child on both counts.
-                double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= value.aih.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertX.Instance : SubtractInsertX.Instance, value.aih.X, value.aii.ahy / 4.0);
-                double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= value.aih.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertY.Instance : SubtractInsertY.Instance, value.aih.Y, value.aii.ahz / 4.0);
-                double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= value.aih.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertZ.Instance : SubtractInsertZ.Instance, value.aih.Z, value.aii.aia / 4.0);
-                Size sz = new Size(value.aii.ahy / 2.0, value.aii.ahz / 2.0, value.aii.aia / 2.0);
+                double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= value.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertX.Instance : SubtractInsertX.Instance, value.centre.X, value.size.x / 4.0);
+                double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= value.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertY.Instance : SubtractInsertY.Instance, value.centre.Y, value.size.y / 4.0);
+                double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= value.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertZ.Instance : SubtractInsertZ.Instance, value.centre.Z, value.size.z / 4.0);
+                Size sz = new Size(value.size.x / 2.0, value.size.y / 2.0, value.size.z / 2.0);
                 // A child whose half sizes still exceed scale on any axis is made a tree with
                 // eight empty slots (the default null options), so descent can carry on.
-                NodeType<a> nodeType = sz.ahy > scale || sz.ahz > scale || sz.aia > scale
+                NodeType<a> childType = sz.x > scale || sz.y > scale || sz.z > scale
                     ? NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]))
                     : NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
-                OctreeNode<a> value2 = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), sz, FSharpOption<OctreeNode<a>>.Some(value), nodeType, null);
+                OctreeNode<a> value2 = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), sz, FSharpOption<OctreeNode<a>>.Some(value), childType, null);
                 // The created child is stored in the slot given by the X bit 2, Y bit 1, Z bit 0
                 // layout.
-                item.aim[Convert.ToInt32(element.X >= value.aih.X) << 2 | Convert.ToInt32(element.Y >= value.aih.Y) << 1 | Convert.ToInt32(element.Z >= value.aih.Z)] = FSharpOption<OctreeNode<a>>.Some(value2);
-                NodeType<a>.Leaf leaf2 = value2.aik as NodeType<a>.Leaf;
+                item.daughterNodes[Convert.ToInt32(element.X >= value.centre.X) << 2 | Convert.ToInt32(element.Y >= value.centre.Y) << 1 | Convert.ToInt32(element.Z >= value.centre.Z)] = FSharpOption<OctreeNode<a>>.Some(value2);
+                NodeType<a>.Leaf leaf2 = value2.nodeType as NodeType<a>.Leaf;
                 if (leaf2 != null)
                 {
-                    leaf2.item.Elements = FSharpList<a>.Cons(element, leaf2.item.ain);
+                    leaf2.item.contents = FSharpList<a>.Cons(element, leaf2.item.contents);
                     return;
                 }
                 // The new child is a tree, so the loop restarts from it; the bounds check is
@@ -262,18 +262,18 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         /// <summary>
-        /// Same as DescendToLeaf, but the tree case goes through ati. insertElementAlt uses this
+        /// Same as DescendToLeaf, but the tree case goes through DescendToLeafAltInTree. insertElementAlt uses this
         /// one.
         /// </summary>
         internal static OctreeNode<c> DescendToLeafAlt<c>(I3DCoordinate pos, OctreeNode<c> oNode) where c : I3DCoordinate
         {
-            NodeType<c> aik = oNode.aik;
-            NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+            NodeType<c> nodeType = oNode.nodeType;
+            NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
             if (tree == null)
             {
                 return oNode;
             }
-            return ati<c>(pos, oNode, tree.item);
+            return DescendToLeafAltInTree<c>(pos, oNode, tree.item);
         }
 
         /// <summary>
@@ -284,12 +284,12 @@ namespace PointsLib.DataStructures.FSharpOctree
         internal static void InsertIntoTreeOctant<a>(a element, OctreeNode<a> parentNode, NodeType<a> matchValue, Unit unitVar) where a : I3DCoordinate
         {
             TreeNode<a> item = ((NodeType<a>.Tree)matchValue).item;
-            double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= parentNode.aih.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushX.Instance : SubtractPushX.Instance, parentNode.aih.X, parentNode.aii.ahy / 4.0);
-            double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= parentNode.aih.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushY.Instance : SubtractPushY.Instance, parentNode.aih.Y, parentNode.aii.ahz / 4.0);
-            double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= parentNode.aih.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushZ.Instance : SubtractPushZ.Instance, parentNode.aih.Z, parentNode.aii.aia / 4.0);
-            OctreeNode<a> value = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), new Size(parentNode.aii.ahy / 2.0, parentNode.aii.ahz / 2.0, parentNode.aii.aia / 2.0), FSharpOption<OctreeNode<a>>.Some(parentNode), NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Cons(element, FSharpList<a>.Empty))), null);
+            double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= parentNode.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushX.Instance : SubtractPushX.Instance, parentNode.centre.X, parentNode.size.x / 4.0);
+            double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= parentNode.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushY.Instance : SubtractPushY.Instance, parentNode.centre.Y, parentNode.size.y / 4.0);
+            double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= parentNode.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushZ.Instance : SubtractPushZ.Instance, parentNode.centre.Z, parentNode.size.z / 4.0);
+            OctreeNode<a> value = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), new Size(parentNode.size.x / 2.0, parentNode.size.y / 2.0, parentNode.size.z / 2.0), FSharpOption<OctreeNode<a>>.Some(parentNode), NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Cons(element, FSharpList<a>.Empty))), null);
             FSharpOption<OctreeNode<a>> fsharpOption = FSharpOption<OctreeNode<a>>.Some(value);
-            item.aim[Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.X, parentNode.aih.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Y, parentNode.aih.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Z, parentNode.aih.Z))] = fsharpOption;
+            item.daughterNodes[Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.X, parentNode.centre.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Y, parentNode.centre.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Z, parentNode.centre.Z))] = fsharpOption;
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             // Points on the lower faces of oNode are taken, as the octant rule puts a point on a
             // split plane in the upper child; points on its upper faces are rejected with an
             // exception.
-            if (element.X >= oNode.getBounds().aib && element.X < oNode.getBounds().aic && element.Y >= oNode.getBounds().aid && element.Y < oNode.getBounds().aie && element.Z >= oNode.getBounds().aif && element.Z < oNode.getBounds().aig)
+            if (element.X >= oNode.getBounds().xMin && element.X < oNode.getBounds().xMax && element.Y >= oNode.getBounds().yMin && element.Y < oNode.getBounds().yMax && element.Z >= oNode.getBounds().zMin && element.Z < oNode.getBounds().zMax)
             {
                 fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertAltCurriedFunc<a>(holder), element, oNode));
             }
@@ -318,32 +318,32 @@ namespace PointsLib.DataStructures.FSharpOctree
                 throw new Exception("Cannot insert element which is outside the bounds of root");
             }
             OctreeNode<a> value = fsharpOption.Value;
-            NodeType<a> aik = value.aik;
-            NodeType<a>.Leaf leaf = aik as NodeType<a>.Leaf;
+            NodeType<a> nodeType = value.nodeType;
+            NodeType<a>.Leaf leaf = nodeType as NodeType<a>.Leaf;
             if (leaf != null)
             {
                 // Note the <=. The comparison is against the count before the new element is
                 // added. A leaf holding only copies of element takes it too, as no split could
                 // part them.
-                if (leaf.item.ain.Length <= num || ListModule.ForAll(FSharpFunc<a, bool>.FromConverter(p => p.X == element.X && p.Y == element.Y && p.Z == element.Z), leaf.item.ain))
+                if (leaf.item.contents.Length <= num || ListModule.ForAll(FSharpFunc<a, bool>.FromConverter(p => p.X == element.X && p.Y == element.Y && p.Z == element.Z), leaf.item.contents))
                 {
-                    leaf.item.Elements = FSharpList<a>.Cons(element, leaf.item.ain);
+                    leaf.item.contents = FSharpList<a>.Cons(element, leaf.item.contents);
                     return;
                 }
-                // The old elements are read before NodeType is replaced. After the replacement,
+                // The old elements are read before nodeType is replaced. After the replacement,
                 // value no longer exposes them.
-                FSharpList<a> ain = leaf.item.ain;
-                value.NodeType = NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]));
+                FSharpList<a> contents = leaf.item.contents;
+                value.nodeType = NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]));
                 // The new element is reinserted first, then the old ones in list order. Each goes
                 // through insertElementAlt again, starting at the node that has just become a
                 // tree.
-                ListModule.Iterate<a>(new InsertAltElementFunc<a>(num, value), FSharpList<a>.Cons(element, ain));
+                ListModule.Iterate<a>(new InsertAltElementFunc<a>(num, value), FSharpList<a>.Cons(element, contents));
             }
             else
             {
                 // When descent ends on a tree node, the element is placed directly into a new leaf
                 // in its octant.
-                InsertIntoTreeOctant<a>(element, value, aik, null);
+                InsertIntoTreeOctant<a>(element, value, nodeType, null);
             }
         }
 
@@ -363,7 +363,7 @@ namespace PointsLib.DataStructures.FSharpOctree
                 {
                     return enumerable;
                 }
-                FSharpOption<OctreeNode<a>> parent = oNode.aij;
+                FSharpOption<OctreeNode<a>> parent = oNode.parent;
                 if (parent == null)
                 {
                     return enumerable;
@@ -382,11 +382,11 @@ namespace PointsLib.DataStructures.FSharpOctree
             object overlapsNode = BoundsPredicateHolder.Instance;
             FSharpFunc<LeafNode<b>, IEnumerable<b>> leafFunc = new LeafRangeFilter<a, b>(element, range);
             FSharpFunc<TreeNode<b>, IEnumerable<b>> treeFunc = new RangeSearchTreeFunc<a, b>(element, range, oNode, overlapsNode);
-            NodeType<b> aik = oNode.aik;
-            NodeType<b>.Tree tree = aik as NodeType<b>.Tree;
+            NodeType<b> nodeType = oNode.nodeType;
+            NodeType<b>.Tree tree = nodeType as NodeType<b>.Tree;
             if (tree == null)
             {
-                return leafFunc.Invoke(((NodeType<b>.Leaf)aik).item);
+                return leafFunc.Invoke(((NodeType<b>.Leaf)nodeType).item);
             }
             return treeFunc.Invoke(tree.item);
         }
@@ -430,8 +430,8 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 return results;
             }
-            NodeType<b> aik = node.aik;
-            NodeType<b>.Tree tree = aik as NodeType<b>.Tree;
+            NodeType<b> nodeType = node.nodeType;
+            NodeType<b>.Tree tree = nodeType as NodeType<b>.Tree;
             if (tree == null)
             {
                 return FSharpList<OctreeNode<b>>.Cons(node, results);
@@ -443,7 +443,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         {
             // Empty slots are dropped by Choose before the fold, so only existing children are
             // visited, in slot order 0 to 7.
-            return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new NodeAccumulator<b>(func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionPassThroughFunc2<b>.Instance, tNode.aim));
+            return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new NodeAccumulator<b>(func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionPassThroughFunc2<b>.Instance, tNode.daughterNodes));
         }
 
         /// <summary>
@@ -459,9 +459,9 @@ namespace PointsLib.DataStructures.FSharpOctree
                 // The radius used is capped at maxRange, so the final pass searches exactly
                 // maxRange rather than going beyond it.
                 double min = Math.Min(range, maxRange);
-                NodeType<b> aik = tree.aik;
-                NodeType<b>.Tree tree2 = aik as NodeType<b>.Tree;
-                result = (tree2 != null) ? FindRangeElements<a, b>(element, tree, min, tree2.item) : atl<a, b>(element, min, ((NodeType<b>.Leaf)aik).item);
+                NodeType<b> nodeType = tree.nodeType;
+                NodeType<b>.Tree tree2 = nodeType as NodeType<b>.Tree;
+                result = (tree2 != null) ? FindRangeElements<a, b>(element, tree, min, tree2.item) : LeafRangeElements<a, b>(element, min, ((NodeType<b>.Leaf)nodeType).item);
                 // Truncate to k stops the count at k, so num is at most k and the full result is
                 // not enumerated. Only candidates within the radius count.
                 int num = SeqModule.Length<b>(SeqModule.Truncate<b>(k, SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, min), result)));
@@ -510,7 +510,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             }
             else
             {
-                range = fsharpOption.Value.aii.ahy * num;
+                range = fsharpOption.Value.size.x * num;
             }
             // The exact maxRange filter runs before sorting, so box-only candidates beyond
             // maxRange never reach the sort. SortBy is stable, so equal distances keep candidate
@@ -626,7 +626,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override FSharpList<OctreeNode<a>> Invoke(TreeNode<a> tNode)
             {
-                return ArrayModule.Fold<OctreeNode<a>, FSharpList<OctreeNode<a>>>(new RecursiveSubnodeFilter<a>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<a>>, OctreeNode<a>>(OptionIdentityFunc<a>.Instance, tNode.aim));
+                return ArrayModule.Fold<OctreeNode<a>, FSharpList<OctreeNode<a>>>(new RecursiveSubnodeFilter<a>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<a>>, OctreeNode<a>>(OptionIdentityFunc<a>.Instance, tNode.daughterNodes));
             }
         }
 
@@ -653,11 +653,11 @@ namespace PointsLib.DataStructures.FSharpOctree
                 // Passes this instance as the recursive function, so the children are filtered by
                 // the same predicate.
                 FSharpFunc<TreeNode<a>, FSharpList<OctreeNode<a>>> treeFunc = new TreeNodeFilterFunc<a>(this, func, results);
-                NodeType<a> aik = node.aik;
-                NodeType<a>.Tree tree = aik as NodeType<a>.Tree;
+                NodeType<a> nodeType = node.nodeType;
+                NodeType<a>.Tree tree = nodeType as NodeType<a>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<a>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<a>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -744,11 +744,11 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc<c>(oNode);
                 FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker<c>(internalFindNodeContaining, pos, oNode);
-                NodeType<c> aik = oNode.aik;
-                NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+                NodeType<c> nodeType = oNode.nodeType;
+                NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<c>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<c>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -1482,8 +1482,8 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> ain = lNode.ain;
-                return SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, range), ain);
+                FSharpList<b> contents = lNode.contents;
+                return SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, range), contents);
             }
         }
 
@@ -1558,7 +1558,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override FSharpList<OctreeNode<b>> Invoke(TreeNode<b> tNode)
             {
-                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter2<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc2<b>.Instance, tNode.aim));
+                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter2<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc2<b>.Instance, tNode.daughterNodes));
             }
         }
 
@@ -1579,11 +1579,11 @@ namespace PointsLib.DataStructures.FSharpOctree
                 }
                 FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> leafFunc = new LeafNodeCollector2<b>(results, node);
                 FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> treeFunc = new TreeNodeFilterFunc2<b>(this, func, results);
-                NodeType<b> aik = node.aik;
-                NodeType<b>.Tree tree = aik as NodeType<b>.Tree;
+                NodeType<b> nodeType = node.nodeType;
+                NodeType<b>.Tree tree = nodeType as NodeType<b>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<b>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<b>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -1719,11 +1719,11 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc2<c>(oNode);
                 FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker2<c>(internalFindNodeContaining, pos, oNode);
-                NodeType<c> aik = oNode.aik;
-                NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+                NodeType<c> nodeType = oNode.nodeType;
+                NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<c>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<c>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -1807,7 +1807,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 // Same strict overlap as BoundsPredicate, but read through getBounds; node extents
                 // equal to the query edge do not count.
-                return node.getBounds().aib < maxX && node.getBounds().aic > minX && node.getBounds().aid < maxY && node.getBounds().aie > minY && node.getBounds().aif < maxZ && node.getBounds().aig > minZ;
+                return node.getBounds().xMin < maxX && node.getBounds().xMax > minX && node.getBounds().yMin < maxY && node.getBounds().yMax > minY && node.getBounds().zMin < maxZ && node.getBounds().zMax > minZ;
             }
         }
 
@@ -1948,11 +1948,11 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc3<c>(oNode);
                 FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker3<c>(internalFindNodeContaining, pos, oNode);
-                NodeType<c> aik = oNode.aik;
-                NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+                NodeType<c> nodeType = oNode.nodeType;
+                NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<c>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<c>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -2117,11 +2117,11 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc4<c>(oNode);
                 FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker4<c>(internalFindNodeContaining, pos, oNode);
-                NodeType<c> aik = oNode.aik;
-                NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+                NodeType<c> nodeType = oNode.nodeType;
+                NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<c>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<c>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -2318,8 +2318,8 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> ain = lNode.ain;
-                return SeqModule.Filter<b>(new WithinDistanceFilter2<a, b>(element, dist), ain);
+                FSharpList<b> contents = lNode.contents;
+                return SeqModule.Filter<b>(new WithinDistanceFilter2<a, b>(element, dist), contents);
             }
         }
 
@@ -2409,7 +2409,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override FSharpList<OctreeNode<b>> Invoke(TreeNode<b> tNode)
             {
-                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter3<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc3<b>.Instance, tNode.aim));
+                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter3<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc3<b>.Instance, tNode.daughterNodes));
             }
         }
 
@@ -2430,11 +2430,11 @@ namespace PointsLib.DataStructures.FSharpOctree
                 }
                 FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> leafFunc = new LeafNodeCollector3<b>(results, node);
                 FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> treeFunc = new TreeNodeFilterFunc3<b>(this, func, results);
-                NodeType<b> aik = node.aik;
-                NodeType<b>.Tree tree = aik as NodeType<b>.Tree;
+                NodeType<b> nodeType = node.nodeType;
+                NodeType<b>.Tree tree = nodeType as NodeType<b>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<b>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<b>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -2551,11 +2551,11 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc5<c>(oNode);
                 FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker5<c>(internalFindNodeContaining, pos, oNode);
-                NodeType<c> aik = oNode.aik;
-                NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+                NodeType<c> nodeType = oNode.nodeType;
+                NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<c>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<c>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -2718,11 +2718,11 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc6<c>(oNode);
                 FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker6<c>(internalFindNodeContaining, pos, oNode);
-                NodeType<c> aik = oNode.aik;
-                NodeType<c>.Tree tree = aik as NodeType<c>.Tree;
+                NodeType<c> nodeType = oNode.nodeType;
+                NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<c>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<c>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }
@@ -2887,8 +2887,8 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> ain = lNode.ain;
-                return SeqModule.Filter<b>(new WithinDistanceFilter4<a, b>(element, dist), ain);
+                FSharpList<b> contents = lNode.contents;
+                return SeqModule.Filter<b>(new WithinDistanceFilter4<a, b>(element, dist), contents);
             }
         }
 
@@ -2978,7 +2978,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override FSharpList<OctreeNode<b>> Invoke(TreeNode<b> tNode)
             {
-                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter4<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc4<b>.Instance, tNode.aim));
+                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter4<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc4<b>.Instance, tNode.daughterNodes));
             }
         }
 
@@ -2999,11 +2999,11 @@ namespace PointsLib.DataStructures.FSharpOctree
                 }
                 FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> leafFunc = new LeafNodeCollector4<b>(results, node);
                 FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> treeFunc = new TreeNodeFilterFunc4<b>(this, func, results);
-                NodeType<b> aik = node.aik;
-                NodeType<b>.Tree tree = aik as NodeType<b>.Tree;
+                NodeType<b> nodeType = node.nodeType;
+                NodeType<b>.Tree tree = nodeType as NodeType<b>.Tree;
                 if (tree == null)
                 {
-                    return leafFunc.Invoke(((NodeType<b>.Leaf)aik).item);
+                    return leafFunc.Invoke(((NodeType<b>.Leaf)nodeType).item);
                 }
                 return treeFunc.Invoke(tree.item);
             }

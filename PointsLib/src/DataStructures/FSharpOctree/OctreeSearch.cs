@@ -9,26 +9,26 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// <summary>
         /// Every point held in the leaves under a tree node.
         /// </summary>
-        internal static IEnumerable<a> atc<a>(TreeNode<a> tNode) where a : I3DCoordinate =>
-            SeqModule.Collect<OctreeNode<a>, IEnumerable<a>, a>(ContainedPointsFunc<a>.Instance, ArrayModule.Choose(OptionPassThroughFunc<a>.Instance, tNode.aim));
+        internal static IEnumerable<a> treeContainedPoints<a>(TreeNode<a> tNode) where a : I3DCoordinate =>
+            SeqModule.Collect<OctreeNode<a>, IEnumerable<a>, a>(ContainedPointsFunc<a>.Instance, ArrayModule.Choose(OptionPassThroughFunc<a>.Instance, tNode.daughterNodes));
 
         /// <summary>
         /// Follows the octant of pos below oNode; an empty octant ends the descent at oNode.
         /// </summary>
-        internal static OctreeNode<c> ate<c>(I3DCoordinate pos, OctreeNode<c> oNode, TreeNode<c> tNode) where c : I3DCoordinate =>
+        internal static OctreeNode<c> DescendToLeafInTree<c>(I3DCoordinate pos, OctreeNode<c> oNode, TreeNode<c> tNode) where c : I3DCoordinate =>
             applyToSubnode(pos, oNode, tNode, FSharpFunc<FSharpOption<OctreeNode<c>>, OctreeNode<c>>.FromConverter(child => child == null ? oNode : DescendToLeaf(pos, child.Value)));
 
         /// <summary>
-        /// As ate, continuing through DescendToLeafAlt.
+        /// As DescendToLeafInTree, continuing through DescendToLeafAlt.
         /// </summary>
-        internal static OctreeNode<c> ati<c>(I3DCoordinate pos, OctreeNode<c> oNode, TreeNode<c> tNode) where c : I3DCoordinate =>
+        internal static OctreeNode<c> DescendToLeafAltInTree<c>(I3DCoordinate pos, OctreeNode<c> oNode, TreeNode<c> tNode) where c : I3DCoordinate =>
             applyToSubnode(pos, oNode, tNode, FSharpFunc<FSharpOption<OctreeNode<c>>, OctreeNode<c>>.FromConverter(child => child == null ? oNode : DescendToLeafAlt(pos, child.Value)));
 
         /// <summary>
         /// The leaf's points strictly within range of element.
         /// </summary>
-        internal static IEnumerable<b> atl<a, b>(a element, double range, LeafNode<b> lNode) where a : I3DCoordinate where b : I3DCoordinate =>
-            SeqModule.Filter(new RangeFilterBase<a, b>(element, range), lNode.ain);
+        internal static IEnumerable<b> LeafRangeElements<a, b>(a element, double range, LeafNode<b> lNode) where a : I3DCoordinate where b : I3DCoordinate =>
+            SeqModule.Filter(new RangeFilterBase<a, b>(element, range), lNode.contents);
 
         internal sealed partial class RangeFilterBase<a, b>
         {

@@ -33,85 +33,59 @@ namespace PointsLib.DataStructures.FSharpOctree
     }
 
     /// <summary>
-    /// Extent of a node along x, y and z; ahy, ahz and aia are the record's backing fields.
+    /// Extent of a node along x, y and z.
     /// </summary>
     [Serializable]
     internal sealed class Size
     {
-        internal readonly double ahy;
-        internal readonly double ahz;
-        internal readonly double aia;
+        internal readonly double x;
+        internal readonly double y;
+        internal readonly double z;
 
         public Size(double x, double y, double z)
         {
-            this.ahy = x;
-            this.ahz = y;
-            this.aia = z;
+            this.x = x;
+            this.y = y;
+            this.z = z;
         }
-
-        public double x => this.ahy;
-
-        public double y => this.ahz;
-
-        public double z => this.aia;
     }
 
     /// <summary>
-    /// Axis-aligned bounds of a node; aib..aig are xMin, xMax, yMin, yMax, zMin, zMax.
+    /// Axis-aligned bounds of a node.
     /// </summary>
     [Serializable]
     internal sealed class MinMax
     {
-        internal readonly double aib;
-        internal readonly double aic;
-        internal readonly double aid;
-        internal readonly double aie;
-        internal readonly double aif;
-        internal readonly double aig;
+        internal readonly double xMin;
+        internal readonly double xMax;
+        internal readonly double yMin;
+        internal readonly double yMax;
+        internal readonly double zMin;
+        internal readonly double zMax;
 
         public MinMax(double xMin, double xMax, double yMin, double yMax, double zMin, double zMax)
         {
-            this.aib = xMin;
-            this.aic = xMax;
-            this.aid = yMin;
-            this.aie = yMax;
-            this.aif = zMin;
-            this.aig = zMax;
+            this.xMin = xMin;
+            this.xMax = xMax;
+            this.yMin = yMin;
+            this.yMax = yMax;
+            this.zMin = zMin;
+            this.zMax = zMax;
         }
-
-        public double xMin => this.aib;
-
-        public double xMax => this.aic;
-
-        public double yMin => this.aid;
-
-        public double yMax => this.aie;
-
-        public double zMin => this.aif;
-
-        public double zMax => this.aig;
     }
 
     /// <summary>
-    /// A leaf's points (mutable record field ain).
+    /// A leaf's points (a mutable record field).
     /// </summary>
     [Serializable]
     internal sealed class LeafNode<T>
     {
-        internal FSharpList<T> ain;
+        internal FSharpList<T> contents;
 
-        public LeafNode(FSharpList<T> elements)
+        public LeafNode(FSharpList<T> contents)
         {
-            this.ain = elements;
+            this.contents = contents;
         }
-
-        public FSharpList<T> Elements
-        {
-            get => this.ain;
-            set => this.ain = value;
-        }
-
-        public FSharpList<T> contents => this.ain;
     }
 
     /// <summary>
@@ -120,14 +94,12 @@ namespace PointsLib.DataStructures.FSharpOctree
     [Serializable]
     internal sealed class TreeNode<T> where T : I3DCoordinate
     {
-        internal readonly FSharpOption<OctreeNode<T>>[] aim;
+        internal readonly FSharpOption<OctreeNode<T>>[] daughterNodes;
 
         public TreeNode(FSharpOption<OctreeNode<T>>[] daughterNodes)
         {
-            this.aim = daughterNodes;
+            this.daughterNodes = daughterNodes;
         }
-
-        public FSharpOption<OctreeNode<T>>[] daughterNodes => this.aim;
     }
 
     /// <summary>
@@ -174,48 +146,40 @@ namespace PointsLib.DataStructures.FSharpOctree
     }
 
     /// <summary>
-    /// A cubic cell of an octree: centre aih, size aii, parent aij and contents aik; ail caches the bounds.
+    /// A cubic cell of an octree: its centre, size, parent and contents (nodeType); bounds caches its bounds.
     /// </summary>
     [Serializable]
     public sealed class OctreeNode<T> where T : I3DCoordinate
     {
-        internal readonly I3DCoordinate aih;
-        internal readonly Size aii;
-        internal readonly FSharpOption<OctreeNode<T>> aij;
-        internal NodeType<T> aik;
-        internal MinMax ail;
+        internal readonly I3DCoordinate centre;
+        internal readonly Size size;
+        internal readonly FSharpOption<OctreeNode<T>> parent;
+        internal NodeType<T> nodeType;
+        internal MinMax bounds;
 
         internal OctreeNode(I3DCoordinate centre, Size size, FSharpOption<OctreeNode<T>> parent, NodeType<T> type, MinMax bounds)
         {
-            this.aih = centre;
-            this.aii = size;
-            this.aij = parent;
-            this.aik = type;
-            this.ail = bounds;
+            this.centre = centre;
+            this.size = size;
+            this.parent = parent;
+            this.nodeType = type;
+            this.bounds = bounds;
         }
 
-        internal NodeType<T> NodeType
-        {
-            get => this.aik;
-            set => this.aik = value;
-        }
+        internal double MinX => this.centre.X - this.size.x / 2.0;
 
-        internal NodeType<T> type => this.aik;
+        internal double MaxX => this.centre.X + this.size.x / 2.0;
 
-        internal double MinX => this.aih.X - this.aii.ahy / 2.0;
+        internal double MinY => this.centre.Y - this.size.y / 2.0;
 
-        internal double MaxX => this.aih.X + this.aii.ahy / 2.0;
+        internal double MaxY => this.centre.Y + this.size.y / 2.0;
 
-        internal double MinY => this.aih.Y - this.aii.ahz / 2.0;
+        internal double MinZ => this.centre.Z - this.size.z / 2.0;
 
-        internal double MaxY => this.aih.Y + this.aii.ahz / 2.0;
-
-        internal double MinZ => this.aih.Z - this.aii.aia / 2.0;
-
-        internal double MaxZ => this.aih.Z + this.aii.aia / 2.0;
+        internal double MaxZ => this.centre.Z + this.size.z / 2.0;
 
         internal MinMax getBounds() =>
-            this.ail ?? (this.ail = new MinMax(this.MinX, this.MaxX, this.MinY, this.MaxY, this.MinZ, this.MaxZ));
+            this.bounds ?? (this.bounds = new MinMax(this.MinX, this.MaxX, this.MinY, this.MaxY, this.MinZ, this.MaxZ));
 
         /// <summary>
         /// Builds an octree over the points, with leaves of up to 16 points.

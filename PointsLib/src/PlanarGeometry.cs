@@ -7,7 +7,6 @@ using Microsoft.FSharp.Core;
 using PointsLib.Expressions;
 
 using MathsLib;
-using MSProv= Microsoft.FSharp.Core.ExtraTopLevelOperators;
 
 namespace PointsLib
 {
@@ -151,11 +150,11 @@ namespace PointsLib
             [System.Diagnostics.DebuggerNonUserCodeAttribute]
             internal object __DebugDisplay()
             {
-                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Line, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+                return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<Line, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
             }
             public override string ToString()
             {
-                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Line, string>, Unit, string, string, Line>("%+A")).Invoke(this);
+                return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<Line, string>, Unit, string, string, Line>("%+A")).Invoke(this);
             }
             #endregion
             #region Equality
@@ -166,24 +165,24 @@ namespace PointsLib
 
                     if (obj != null) 
                     {
-                        int i1;
-                        if (this is Line.InterceptGradient) { i1 = 1; }
-                        else  { i1 = 0; }
+                        int thisTag;
+                        if (this is Line.InterceptGradient) { thisTag = 1; }
+                        else  { thisTag = 0; }
                      
-                        int i2;
-                        if (obj is Line.InterceptGradient) { i2 = 1; }
-                        else  { i2 = 0; }
+                        int otherTag;
+                        if (obj is Line.InterceptGradient) { otherTag = 1; }
+                        else  { otherTag = 0; }
 
                         // CompareLines casts both sides to the same case, so it must only be
                         // reached once the tags match.
-                        if (i1 == i2) 
+                        if (thisTag == otherTag) 
                         {
                             return PlanarGeometry.CompareLines(this, obj, null);
                         }
 
                         // Different cases are ordered by tag alone: -1 or 1, never the field
                         // values.
-                        return i1 - i2;
+                        return thisTag - otherTag;
                     }
 
                     return 1;
@@ -201,31 +200,31 @@ namespace PointsLib
             }
             public int CompareTo(object obj, System.Collections.IComparer comp)
             {
-                var objTemp = ((Line)obj);
+                var other = ((Line)obj);
                 if (this != null) {
 
-                    if (objTemp != null) 
+                    if (other != null) 
                     {
-                        int i1;
-                        if (this is Line.InterceptGradient) { i1 = 1; }
-                        else  { i1 = 0; }
+                        int thisTag;
+                        if (this is Line.InterceptGradient) { thisTag = 1; }
+                        else  { thisTag = 0; }
                      
-                        int i2;
-                        if (objTemp is Line.InterceptGradient) { i2 = 1; }
-                        else  { i2 = 0; }
+                        int otherTag;
+                        if (other is Line.InterceptGradient) { otherTag = 1; }
+                        else  { otherTag = 0; }
 
-                        if (i1 == i2) 
+                        if (thisTag == otherTag) 
                         {
-                            return PlanarGeometry.CompareLinesWithComparer(comp, this, objTemp, null);
+                            return PlanarGeometry.CompareLinesWithComparer(comp, this, other, null);
                         }
 
-                        return i1 - i2;
+                        return thisTag - otherTag;
                     }
 
                     return 1;
                 }
 
-                if (objTemp != null) {
+                if (other != null) {
                     return -1;
                 }
 
@@ -250,8 +249,8 @@ namespace PointsLib
 
             public sealed override bool Equals(object obj)
             {
-                var okObj = obj as Line;
-                if (okObj != null) {return this.Equals(okObj);}
+                var other = obj as Line;
+                if (other != null) {return this.Equals(other);}
                 return false;
             }
 
@@ -262,28 +261,28 @@ namespace PointsLib
             public bool Equals(object obj, IEqualityComparer comp)
             {
                 if (this != null) {
-                    Line okObj = obj as Line;
-                    if (okObj != null) 
+                    Line other = obj as Line;
+                    if (other != null) 
                     {
-                        int i1; 
-                        if (this is Line.InterceptGradient) { i1 = 1; }
-                        else  { i1 = 0; }  
+                        int thisTag; 
+                        if (this is Line.InterceptGradient) { thisTag = 1; }
+                        else  { thisTag = 0; }  
 
-                        int i2; 
-                        if (okObj is Line.InterceptGradient) { i2 = 1; }
-                        else  { i2 = 0; }  
+                        int otherTag; 
+                        if (other is Line.InterceptGradient) { otherTag = 1; }
+                        else  { otherTag = 0; }  
 
-                        if (i1 == i2)
+                        if (thisTag == otherTag)
                         {
                             if (this is Line.Vertical)
                             {
                                 return (this as Line.Vertical).item 
-                                    == (okObj as Line.Vertical).item;
+                                    == (other as Line.Vertical).item;
                             }
                             return (this as Line.InterceptGradient).item1 
-                                == (okObj as Line.InterceptGradient).item1
+                                == (other as Line.InterceptGradient).item1
                                 && (this as Line.InterceptGradient).item2 
-                                == (okObj as Line.InterceptGradient).item2;
+                                == (other as Line.InterceptGradient).item2;
                         }
 
                         return false;
@@ -309,27 +308,27 @@ namespace PointsLib
             {
                 if (this != null)
                 {
-                    int num = 0;
+                    int hash = 0;
                     if (this is Line.Vertical)
                     {
-                        num = 0;  
-                        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
+                        hash = 0;  
+                        hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
                             ((Vertical)this).item) 
-                            + ((num << 6)
-                            + (num >> 2)));
-                        return num;
+                            + ((hash << 6)
+                            + (hash >> 2)));
+                        return hash;
                     }
 
                     // The gradient is mixed in before the intercept, so swapping the two values
                     // changes the hash.
-                    num = 1;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
+                    hash = 1;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
                         ((InterceptGradient)this).item2) 
-                        + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
+                        + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,
                         ((InterceptGradient)this).item1)
-                        + ((num << 6) + (num >> 2)));
-                    return num;
+                        + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
 
                 return 0;
@@ -367,7 +366,7 @@ namespace PointsLib
             }
             public override string ToString()
             {
-                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Bare2DPoint, string>, Unit, string, string, Bare2DPoint>("%+A")).Invoke(this);
+                return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<Bare2DPoint, string>, Unit, string, string, Bare2DPoint>("%+A")).Invoke(this);
             }
 
 
@@ -381,24 +380,24 @@ namespace PointsLib
                     if (obj != null)
                     {
                         System.Collections.IComparer comp = LanguagePrimitives.GenericComparer;
-                        int num;
+                        int xComparison;
                         if (this.xCoordinate < obj.xCoordinate)
                         {
-                            num = -1;
+                            xComparison = -1;
                         }
                         else if (this.xCoordinate > obj.xCoordinate)
                         {
-                            num = 1;
+                            xComparison = 1;
                         }
                         else if (this.xCoordinate == obj.xCoordinate)
                         {
-                            num = 0;
+                            xComparison = 0;
                         }
                         else
                         {
-                            num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.xCoordinate, obj.xCoordinate);
+                            xComparison = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.xCoordinate, obj.xCoordinate);
                         }
-                        if (num == 0)
+                        if (xComparison == 0)
                         {
                             comp = LanguagePrimitives.GenericComparer;
                             if (this.yCoordinate < obj.yCoordinate)
@@ -416,7 +415,7 @@ namespace PointsLib
                             return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.yCoordinate, obj.yCoordinate);
 
                         }
-                        return num;
+                        return xComparison;
 
                     }
                     return 1;
@@ -435,50 +434,50 @@ namespace PointsLib
             }
             public int CompareTo(object obj, System.Collections.IComparer comp)
             {
-                Bare2DPoint okobj = (Bare2DPoint)obj;
+                Bare2DPoint other = (Bare2DPoint)obj;
                 if (this != null)
                 {
-                    if (okobj != null)
+                    if (other != null)
                     {
-                        int num;
-                        if (this.xCoordinate < okobj.xCoordinate)
+                        int xComparison;
+                        if (this.xCoordinate < other.xCoordinate)
                         {
-                            num = -1;
+                            xComparison = -1;
                         }
-                        else if (this.xCoordinate > okobj.xCoordinate)
+                        else if (this.xCoordinate > other.xCoordinate)
                         {
-                            num = 1;
+                            xComparison = 1;
                         }
-                        else if (this.xCoordinate == okobj.xCoordinate)
+                        else if (this.xCoordinate == other.xCoordinate)
                         {
-                            num = 0;
+                            xComparison = 0;
                         }
                         else
                         {
-                            num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.xCoordinate, okobj.xCoordinate);
+                            xComparison = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.xCoordinate, other.xCoordinate);
                         }
-                        if (num == 0)
+                        if (xComparison == 0)
                         {
-                            if (this.yCoordinate < okobj.yCoordinate)
+                            if (this.yCoordinate < other.yCoordinate)
                             {
                                 return -1;
                             }
-                            else if (this.yCoordinate > okobj.yCoordinate)
+                            else if (this.yCoordinate > other.yCoordinate)
                             {
                                 return 1;
                             }
-                            else if (this.yCoordinate == okobj.yCoordinate)
+                            else if (this.yCoordinate == other.yCoordinate)
                             {
                                 return 0;
                             }
-                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.yCoordinate, okobj.yCoordinate);
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.yCoordinate, other.yCoordinate);
                         }
-                        return num;
+                        return xComparison;
                     }
                     return 1;
                 }
 
-                if (okobj != null) {
+                if (other != null) {
                     return -1;
                 }
 
@@ -495,10 +494,10 @@ namespace PointsLib
                 if (this != null)
                 {
 
-                    var num = 0;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.yCoordinate) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.xCoordinate) + ((num << 6) + (num >> 2)));
-                    return num;
+                    var hash = 0;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.yCoordinate) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.xCoordinate) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 return 0;
             }
@@ -516,11 +515,10 @@ namespace PointsLib
             {
                 if (this != null)
                 {
-                    var okObj = obj as Bare2DPoint;
-                    if (okObj != null)
+                    var other = obj as Bare2DPoint;
+                    if (other != null)
                     {
-                        var a = (this.xCoordinate == okObj.xCoordinate && this.yCoordinate == okObj.yCoordinate);
-                        return a;
+                        return (this.xCoordinate == other.xCoordinate && this.yCoordinate == other.yCoordinate);
                     }
 
                     return false;
@@ -548,8 +546,8 @@ namespace PointsLib
 
             public sealed override bool Equals(object obj)
             {
-                var okObj = obj as Bare2DPoint;
-                if (okObj != null) { return this.Equals(okObj); }
+                var other = obj as Bare2DPoint;
+                if (other != null) { return this.Equals(other); }
                 return false;
             }
 
@@ -587,22 +585,22 @@ namespace PointsLib
                                      I2DCircle
         {
             [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal Bare2DPoint centre2;
+            internal Bare2DPoint centre;
             [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal double squareRadius2;
+            internal double squareRadius;
             [CompilationMapping(SourceConstructFlags.Field, 0)]
-            internal Bare2DPoint Centre { get { return this.centre2; } }
+            internal Bare2DPoint Centre { get { return this.centre; } }
             [CompilationMapping(SourceConstructFlags.Field, 1)]
-            internal double SquareRadius{get { return this.squareRadius2; }}
+            internal double SquareRadius{get { return this.squareRadius; }}
             internal Circle(Bare2DPoint centre, double squareRadius)
             {
-                this.centre2 = centre;
-                this.squareRadius2 = squareRadius;
+                this.centre = centre;
+                this.squareRadius = squareRadius;
             }
             #region Object display
             public override string ToString()
             {
-                return MSProv.PrintFormatToString(new PrintfFormat<FSharpFunc<Circle, string>, Unit, string, string, PlanarGeometry.Circle>("%+A")).Invoke(this);
+                return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<Circle, string>, Unit, string, string, PlanarGeometry.Circle>("%+A")).Invoke(this);
             }
 
             #region Structural Comparison
@@ -619,28 +617,28 @@ namespace PointsLib
                     if (obj != null)
                     {
                         System.Collections.IComparer comp = LanguagePrimitives.GenericComparer;
-                        int num;
+                        int centreComparison;
                         // Bare2DPoint.CompareTo with a comparer handles the centres. A null centre
                         // on this side throws.
-                        num = this.centre2.CompareTo(obj.centre2, comp);
-                        if (num == 0)
+                        centreComparison = this.centre.CompareTo(obj.centre, comp);
+                        if (centreComparison == 0)
                         {
                             comp = LanguagePrimitives.GenericComparer;
-                            if (this.squareRadius2 < obj.squareRadius2)
+                            if (this.squareRadius < obj.squareRadius)
                             {
                                 return -1;
                             }
-                            else if (this.squareRadius2 > obj.squareRadius2)
+                            else if (this.squareRadius > obj.squareRadius)
                             {
                                 return 1;
                             }
-                            else if (this.squareRadius2 == obj.squareRadius2)
+                            else if (this.squareRadius == obj.squareRadius)
                             {
                                 return 0;
                             }
-                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.squareRadius2, obj.squareRadius2);
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.squareRadius, obj.squareRadius);
                         }
-                        return num;
+                        return centreComparison;
                     }
                     return 1;
                 }
@@ -659,34 +657,34 @@ namespace PointsLib
             }
             public int CompareTo(object obj, System.Collections.IComparer comp)
             {
-                var okObj = (Circle)obj;
+                var other = (Circle)obj;
                 if (this != null)
                 {
-                    if (okObj != null)
+                    if (other != null)
                     {
-                        int num;
-                        num = this.centre2.CompareTo(okObj.centre2, comp);
-                        if (num == 0)
+                        int centreComparison;
+                        centreComparison = this.centre.CompareTo(other.centre, comp);
+                        if (centreComparison == 0)
                         {
-                            if (this.squareRadius2 < okObj.squareRadius2)
+                            if (this.squareRadius < other.squareRadius)
                             {
                                 return -1;
                             }
-                            else if (this.squareRadius2 > okObj.squareRadius2)
+                            else if (this.squareRadius > other.squareRadius)
                             {
                                 return 1;
                             }
-                            else if (this.squareRadius2 == okObj.squareRadius2)
+                            else if (this.squareRadius == other.squareRadius)
                             {
                                 return 0;
                             }
-                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.squareRadius2, okObj.squareRadius2);
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, this.squareRadius, other.squareRadius);
                         }
-                        return num;
+                        return centreComparison;
                     }
                     return 1;
                 }
-                if (okObj != null) {
+                if (other != null) {
                     return -1;
                 }
 
@@ -703,10 +701,10 @@ namespace PointsLib
             {
                 if (this != null)
                 {
-                    int num = 0;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.squareRadius2) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.centre2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    return num;
+                    int hash = 0;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, this.squareRadius) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (this.centre.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 return 0;
             }
@@ -720,12 +718,12 @@ namespace PointsLib
             {
                 if (this != null)
                 {
-                    var okObj = obj as Circle;
-                    if (okObj != null)
+                    var other = obj as Circle;
+                    if (other != null)
                     {
-                        if (this.centre2.Equals(okObj.centre2, comp))
+                        if (this.centre.Equals(other.centre, comp))
                         {
-                            return this.squareRadius2 == okObj.squareRadius2;
+                            return this.squareRadius == other.squareRadius;
                         }
                         return false;
                     }
@@ -742,12 +740,12 @@ namespace PointsLib
                 {
                     if (obj != null)
                     {
-                        if (this.centre2.Equals(obj.centre2))
+                        if (this.centre.Equals(obj.centre))
                         {
                             // NaN squared radii count as equal here, matching the NaN rule of the
                             // typed point equality.
-                            return this.squareRadius2 == obj.squareRadius2
-                                || (double.IsNaN(this.squareRadius2) && double.IsNaN(obj.squareRadius2));
+                            return this.squareRadius == obj.squareRadius
+                                || (double.IsNaN(this.squareRadius) && double.IsNaN(obj.squareRadius));
                         }
                         return false;
                     }
@@ -758,8 +756,8 @@ namespace PointsLib
 
             public sealed override bool Equals(object obj)
             {
-                var okObj = obj as Circle;
-                if (okObj != null) return Equals(okObj);
+                var other = obj as Circle;
+                if (other != null) return Equals(other);
                 return false; 
             }
 
@@ -767,9 +765,9 @@ namespace PointsLib
             #endregion
             #region I2DCoordinate
 
-            I2DCoordinate I2DCircle.Centre { get { return this.centre2; }}
-            double I2DCircle.SquareRadius{get { return this.squareRadius2; }}
-            double I2DCircle.Radius{ get { return Math.Sqrt(this.squareRadius2); } }
+            I2DCoordinate I2DCircle.Centre { get { return this.centre; }}
+            double I2DCircle.SquareRadius{get { return this.squareRadius; }}
+            double I2DCircle.Radius{ get { return Math.Sqrt(this.squareRadius); } }
 
             /// <summary>
             /// Uses a strict &lt; on squared distances, so a point exactly on the circle is not
@@ -777,7 +775,7 @@ namespace PointsLib
             /// </summary>
             bool I2DCircle.Contains(I2DCoordinate point) 
             {
-                return PlanarGeometry.sqDist(this.centre2, point) < this.squareRadius2; 
+                return PlanarGeometry.sqDist(this.centre, point) < this.squareRadius; 
             }
             #endregion
         }

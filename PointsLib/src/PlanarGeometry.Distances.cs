@@ -53,7 +53,7 @@ namespace PointsLib
             /// <summary>
             /// The size of the inner signed distance.
             /// </summary>
-            public override double Invoke(I2DCoordinate point) => Math.Abs(this.func1.Invoke(point));
+            public override double Invoke(I2DCoordinate point) => Math.Abs(this.signedDistance.Invoke(point));
         }
     }
 }

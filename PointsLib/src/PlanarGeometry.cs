@@ -808,159 +808,156 @@ namespace PointsLib
         internal static int CompareLines(Line @this, Line obj, Unit unitVar)
         {
             System.Collections.IComparer comparer;
-            double num;
-            double num2;
+            double thisValue;
+            double otherValue;
             if (@this is Line.Vertical)
             {
-                Line.Vertical vertical = (Line.Vertical)@this;
-                Line.Vertical vertical2 = (Line.Vertical)obj;
+                Line.Vertical thisVertical = (Line.Vertical)@this;
+                Line.Vertical otherVertical = (Line.Vertical)obj;
                 comparer = LanguagePrimitives.GenericComparer;
-                num = vertical.item;
-                num2 = vertical2.item;
-                if (num < num2)
+                thisValue = thisVertical.item;
+                otherValue = otherVertical.item;
+                if (thisValue < otherValue)
                 {
                     return -1;
                 }
-                else if (num > num2)
+                else if (thisValue > otherValue)
                 {
                     return 1;
                 }
-                else if (num == num2)
+                else if (thisValue == otherValue)
                 {
                     return 0;
                 }
                 // Reached only when the < > and == tests on the doubles all fail, which happens
                 // when a NaN is involved. It falls back to the generic comparer so NaN still gets
                 // a consistent place in the order.
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, num, num2);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, thisValue, otherValue);
             }
             else
             {
-                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)@this;
-                Line.InterceptGradient interceptGradient2 = (Line.InterceptGradient)obj;
+                Line.InterceptGradient thisInterceptGradient = (Line.InterceptGradient)@this;
+                Line.InterceptGradient otherInterceptGradient = (Line.InterceptGradient)obj;
                 comparer = LanguagePrimitives.GenericComparer;
-                num = interceptGradient.item1;
-                num2 = interceptGradient2.item1;
-                int num3;
-                if (num < num2)
+                thisValue = thisInterceptGradient.item1;
+                otherValue = otherInterceptGradient.item1;
+                int interceptComparison;
+                if (thisValue < otherValue)
                 {
-                    num3 = -1;
+                    interceptComparison = -1;
                 }
-                else if (num > num2)
+                else if (thisValue > otherValue)
                 {
-                    num3 = 1;
+                    interceptComparison = 1;
                 }
-                else if (num == num2)
+                else if (thisValue == otherValue)
                 {
-                    num3 = 0;
+                    interceptComparison = 0;
                 }
                 else
                 {
-                    num3 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, num, num2);
+                    interceptComparison = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, thisValue, otherValue);
                 }
-                var num4 = num3;
-                if (num4 < 0)
+                if (interceptComparison < 0)
                 {
-                    return num4;
+                    return interceptComparison;
                 }
-                else if (num4 > 0)
+                else if (interceptComparison > 0)
                 {
-                    return num4;
+                    return interceptComparison;
                 }
                 comparer = LanguagePrimitives.GenericComparer;
-                num = interceptGradient.item2;
-                num2 = interceptGradient2.item2;
-                if (num < num2)
+                thisValue = thisInterceptGradient.item2;
+                otherValue = otherInterceptGradient.item2;
+                if (thisValue < otherValue)
                 {
                     return -1;
                 }
-                else if (num > num2)
+                else if (thisValue > otherValue)
                 {
                     return 1;
                 }
-                else if (num == num2)
+                else if (thisValue == otherValue)
                 {
                     return 0;
                 }
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, num, num2);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comparer, thisValue, otherValue);
             }
         }
         /// <summary>
         /// Same order as CompareLines, but any NaN fallback uses the comparer the caller passed in.
         /// </summary>
-        internal static int CompareLinesWithComparer(IComparer comp, Line @this, Line objTemp,
+        internal static int CompareLinesWithComparer(IComparer comp, Line @this, Line obj,
             Unit unitVar)
         {
-            Line obj = objTemp;  
-            double num;
-            double num2;
+            double thisValue;
+            double otherValue;
             if (@this is Line.Vertical)
             {
-                Line.Vertical vertical = (Line.Vertical)@this;
-                Line.Vertical vertical2 = (Line.Vertical)obj;
-                num = vertical.item;
-                num2 = vertical2.item;
-                if (num < num2)
+                Line.Vertical thisVertical = (Line.Vertical)@this;
+                Line.Vertical otherVertical = (Line.Vertical)obj;
+                thisValue = thisVertical.item;
+                otherValue = otherVertical.item;
+                if (thisValue < otherValue)
                 {
                     return -1;
                 }
-                else if (num > num2)
+                else if (thisValue > otherValue)
                 {
                     return 1;
                 }
-                else if (num == num2)
+                else if (thisValue == otherValue)
                 {
                     return 0;
                 }
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, num, num2);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, thisValue, otherValue);
             }
             else
             {
-                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)@this;
-                Line.InterceptGradient interceptGradient2 = (Line.InterceptGradient)obj;
-                num = interceptGradient.item1;
-                num2 = interceptGradient2.item1;
-                int num3;
-                if (num < num2)
+                Line.InterceptGradient thisInterceptGradient = (Line.InterceptGradient)@this;
+                Line.InterceptGradient otherInterceptGradient = (Line.InterceptGradient)obj;
+                thisValue = thisInterceptGradient.item1;
+                otherValue = otherInterceptGradient.item1;
+                int interceptComparison;
+                if (thisValue < otherValue)
                 {
-                    num3 = -1;
+                    interceptComparison = -1;
                 }
-                else if (num > num2)
+                else if (thisValue > otherValue)
                 {
-                    num3 = 1;
+                    interceptComparison = 1;
                 }
-                else if (num == num2)
+                else if (thisValue == otherValue)
                 {
-                    num3 = 0;
+                    interceptComparison = 0;
                 }
                 else
                 {
-                    num3 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, num, num2);
+                    interceptComparison = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, thisValue, otherValue);
                 }
-                var num4 = num3;
-                if (num4 < 0)
+                if (interceptComparison < 0)
                 {
-                    return num4;
+                    return interceptComparison;
                 }
-                else if (num4 > 0)
+                else if (interceptComparison > 0)
                 {
-                    return num4;
+                    return interceptComparison;
                 }
-                num = interceptGradient.item2;
-                num2 = interceptGradient2.item2;
-                if (num < num2)
+                thisValue = thisInterceptGradient.item2;
+                otherValue = otherInterceptGradient.item2;
+                if (thisValue < otherValue)
                 {
                     return -1;
                 }
-                else if (num > num2)
+                else if (thisValue > otherValue)
                 {
                     return 1;
                 }
-                else if (num == num2)
+                else if (thisValue == otherValue)
                 {
                     return 0;
                 }
-                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, num, num2);
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<double>(comp, thisValue, otherValue);
             }
         }
         /// <summary>
@@ -969,31 +966,31 @@ namespace PointsLib
         /// </summary>
         internal static bool LinesEqual(Line @this, Line obj, Unit unitVar)
         {
-            int i1;
-            if (@this is Line.InterceptGradient) { i1 = 1; } 
-            else  { i1 = 0; }
+            int thisTag;
+            if (@this is Line.InterceptGradient) { thisTag = 1; } 
+            else  { thisTag = 0; }
 
-            int i2;
-            if (obj is Line.InterceptGradient) { i2 = 1; }
-            else  { i2 = 0; }
-            if (i1 == i2)
+            int otherTag;
+            if (obj is Line.InterceptGradient) { otherTag = 1; }
+            else  { otherTag = 0; }
+            if (thisTag == otherTag)
             {
-                Line.Vertical vertical, vertical2;
+                Line.Vertical thisVertical, otherVertical;
                 if (@this is Line.Vertical)
                 {
-                    vertical =  (Line.Vertical)@this; 
-                    vertical2 = (Line.Vertical)obj;  
-                    return vertical.item == vertical2.item
-                        || (double.IsNaN(vertical.item) && double.IsNaN(vertical2.item));
+                    thisVertical =  (Line.Vertical)@this; 
+                    otherVertical = (Line.Vertical)obj;  
+                    return thisVertical.item == otherVertical.item
+                        || (double.IsNaN(thisVertical.item) && double.IsNaN(otherVertical.item));
                 }
 
-                var interceptGradient = (Line.InterceptGradient)@this;
-                var interceptGradient2 = (Line.InterceptGradient)obj;
+                var thisInterceptGradient = (Line.InterceptGradient)@this;
+                var otherInterceptGradient = (Line.InterceptGradient)obj;
 
-                return (interceptGradient.item1 == interceptGradient2.item1
-                        || (double.IsNaN(interceptGradient.item1) && double.IsNaN(interceptGradient2.item1)))
-                    && (interceptGradient.item2 == interceptGradient2.item2
-                        || (double.IsNaN(interceptGradient.item2) && double.IsNaN(interceptGradient2.item2)));
+                return (thisInterceptGradient.item1 == otherInterceptGradient.item1
+                        || (double.IsNaN(thisInterceptGradient.item1) && double.IsNaN(otherInterceptGradient.item1)))
+                    && (thisInterceptGradient.item2 == otherInterceptGradient.item2
+                        || (double.IsNaN(thisInterceptGradient.item2) && double.IsNaN(otherInterceptGradient.item2)));
             }
 
             return false;
@@ -1049,11 +1046,11 @@ namespace PointsLib
         /// Math.Atan keeps the result in (-π/2, π/2). A vertical line is given π/2, so lines are
         /// not distinguished by which way they are traversed.
         /// </summary>
-        public static Angle angle(Line _arg1)
+        public static Angle angle(Line line)
         {
-            if (_arg1 is Line.InterceptGradient)
+            if (line is Line.InterceptGradient)
             {
-                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)_arg1;
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient)line;
                 return new Angle(Math.Atan(interceptGradient.item2));
             }
             return new Angle(Math.PI * 0.5); 
@@ -1064,15 +1061,15 @@ namespace PointsLib
         /// A gradient line returns its y-intercept point (0, c). A vertical line returns where it
         /// crosses the x-axis, (x, 0).
         /// </summary>
-        public static I2DCoordinate pointOn(Line _arg1)
+        public static I2DCoordinate pointOn(Line line)
         {
-            if( _arg1 is Line.InterceptGradient )
+            if( line is Line.InterceptGradient )
             {
-                Line.InterceptGradient interceptGradient = (Line.InterceptGradient) _arg1;
+                Line.InterceptGradient interceptGradient = (Line.InterceptGradient) line;
                 return Point2D.Create(0, interceptGradient.item1);
             }
 
-            Line.Vertical vertical = (Line.Vertical)_arg1;
+            Line.Vertical vertical = (Line.Vertical)line;
             return Point2D.Create(vertical.item, 0);
         }
         #endregion
@@ -1109,13 +1106,13 @@ namespace PointsLib
             if (x == 0)
             {
                 if (y == 0) { throw new System.ArgumentException("direction cannot be the zero vector "); }
-                else{ return Line.NewVertical(((I2DCoordinate)point).X);}
+                else{ return Line.NewVertical(point.X);}
             }
 
             // direction.X is nonzero here. Gradient = dy/dx and intercept = y - m*x. For point
             // (2,5) and direction (1,3): m = 3, c = 5 - 6 = -1.
             var gradient = direction.Y / direction.X;
-            return Line.NewInterceptGradient(((I2DCoordinate)point).Y - (gradient * ((I2DCoordinate)point).X), gradient);
+            return Line.NewInterceptGradient(point.Y - (gradient * point.X), gradient);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1 })]
@@ -1137,7 +1134,7 @@ namespace PointsLib
         {
             // Computed once up front. Every branch returns None when the lines are parallel, and
             // that includes identical lines, which share every point.
-            bool areParallelistint = areParallel(line1, line2);
+            bool parallel = areParallel(line1, line2);
 
             if (line1 is Line.InterceptGradient )
             {
@@ -1147,13 +1144,13 @@ namespace PointsLib
                 {
                     Line.InterceptGradient gradientLine2 = (Line.InterceptGradient)line2; 
                     // The gradients differ here, so the divisor m2 - m1 below is nonzero.
-                    if (!areParallelistint)
+                    if (!parallel)
                     {
                         // Solving m1*x + c1 = m2*x + c2 gives x = (c1 - c2) / (m2 - m1). For y =
                         // 2x + 1 and y = -x + 4: x = (1 - 4) / (-1 - 2) = 1, and y = 2*1 + 1 = 3.
-                        var denominatorX = gradientLine1.item1 - gradientLine2.item1;
-                        var denominatorY = gradientLine2.item2 - gradientLine1.item2;
-                        var intersectXCoord = denominatorX / denominatorY;
+                        var interceptDifference = gradientLine1.item1 - gradientLine2.item1;
+                        var gradientDifference = gradientLine2.item2 - gradientLine1.item2;
+                        var intersectXCoord = interceptDifference / gradientDifference;
                         return 
                             FSharpOption<I2DCoordinate>.Some(
                                 new Bare2DPoint(
@@ -1169,7 +1166,7 @@ namespace PointsLib
                 Line.Vertical verticalLine2 = (Line.Vertical)line2; 
                 // line1 has a gradient and line2 is vertical, so they always meet, at x = the
                 // vertical's x.
-                if (!areParallelistint)
+                if (!parallel)
                 {
                     return 
                         FSharpOption<I2DCoordinate>.Some(
@@ -1184,7 +1181,7 @@ namespace PointsLib
             Line.Vertical verticalLine1 = (Line.Vertical)line1; 
             // A vertical line1 meets line2 only when line2 has a gradient. Two verticals return
             // None, even when they coincide.
-            if (line2 is Line.InterceptGradient && !areParallelistint )
+            if (line2 is Line.InterceptGradient && !parallel )
             {
                 Line.InterceptGradient gradientLine2 = (Line.InterceptGradient)line2;
                 return
@@ -1281,13 +1278,13 @@ namespace PointsLib
         {
             // Fields
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double> func1;
+            public Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double> signedDistance;
 
             // Methods
             [DebuggerNonUserCode]
-            internal ComposedDistanceFunction(Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double> func1)
+            internal ComposedDistanceFunction(Microsoft.FSharp.Core.FSharpFunc<I2DCoordinate, double> signedDistance)
             {
-                this.func1 = func1;
+                this.signedDistance = signedDistance;
             }
         }
 
@@ -1309,13 +1306,14 @@ namespace PointsLib
             }
 
             /// <summary>
-            /// _arg3 is the circumcentre. The squared radius is its squared distance to p1, so the
-            /// circle passes through p1, and by the bisector property through p2 and p3 too.
+            /// The centre passed in is the circumcentre. The squared radius is its squared distance
+            /// to p1, so the circle passes through p1, and by the bisector property through p2 and
+            /// p3 too.
             /// </summary>
-            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(I2DCoordinate _arg3)
+            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(I2DCoordinate centre)
             {
-                double a = PlanarGeometry.sqDist(_arg3, p1); 
-                return FSharpOption<I2DCircle>.Some((I2DCircle)new Circle(toBare(_arg3), a));
+                double squareRadius = PlanarGeometry.sqDist(centre, p1); 
+                return FSharpOption<I2DCircle>.Some(new Circle(toBare(centre), squareRadius));
             }
         }
 
@@ -1329,25 +1327,25 @@ namespace PointsLib
             // Fields
             public I2DCoordinate p1;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public Line _arg1;
+            public Line firstBisector;
 
             // Methods
             [DebuggerNonUserCode]
-            internal IntersectionCircleFunction(I2DCoordinate p1, Line _arg1)
+            internal IntersectionCircleFunction(I2DCoordinate p1, Line firstBisector)
             {
                 this.p1 = p1;
-                this._arg1 = _arg1;
+                this.firstBisector = firstBisector;
             }
 
             /// <summary>
-            /// _arg2 is the second bisector. When the bisectors do not meet, tryIntersection gives
-            /// None and no circle is built.
+            /// When the two bisectors do not meet, tryIntersection gives None and no circle is
+            /// built.
             /// </summary>
-            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(Line _arg2) 
+            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(Line secondBisector) 
             {
                 return OptionModule.Bind<I2DCoordinate, I2DCircle>(
                     new CircleThroughPointFunction(p1),
-                    tryIntersection(_arg1, _arg2)); 
+                    tryIntersection(firstBisector, secondBisector)); 
             }
         }
 
@@ -1369,15 +1367,15 @@ namespace PointsLib
             }
 
             /// <summary>
-            /// Builds the circumcircle in three steps. The bisector of p1,p2 arrives as _arg1, the
-            /// bisector of p2,p3 is made here, and their intersection becomes the centre. Any step
+            /// Builds the circumcircle in three steps. The bisector of p1,p2 arrives as firstBisector,
+            /// the bisector of p2,p3 is made here, and their intersection becomes the centre. Any step
             /// that yields None makes the whole result None, so equal p2 and p3 or parallel
             /// bisectors give no circle.
             /// </summary>
-            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(Line _arg1) 
+            public override Microsoft.FSharp.Core.FSharpOption<I2DCircle> Invoke(Line firstBisector) 
             {
                 return OptionModule.Bind<Line, I2DCircle>(
-                    new IntersectionCircleFunction(p1, _arg1),
+                    new IntersectionCircleFunction(p1, firstBisector),
                     tryBisector<I2DCoordinate, I2DCoordinate>(p2, p3)); 
             }
         }

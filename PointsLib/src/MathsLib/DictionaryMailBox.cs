@@ -19,16 +19,16 @@ namespace MathsLib {
             processor.Post(DictionaryMessage<a, b>.Die);
         }
 
-        public FSharpOption<b> AskValue(a voxel) {
+        public FSharpOption<b> AskValue(a key) {
             // This call blocks until the agent replies. A null timeout means it waits with no time
             // limit.
-            return (FSharpOption<b>)this.processor.PostAndReply<FSharpOption<b>>(FSharpFunc<FSharpAsyncReplyChannel<FSharpOption<b>>, DictionaryMessage<a, b>>.FromConverter(channel => DictionaryMessage<a, b>.NewAskValue(voxel, channel)), (FSharpOption<int>) null);
+            return this.processor.PostAndReply<FSharpOption<b>>(FSharpFunc<FSharpAsyncReplyChannel<FSharpOption<b>>, DictionaryMessage<a, b>>.FromConverter(channel => DictionaryMessage<a, b>.NewAskValue(key, channel)), null);
 
         }
 
-        public void SetValue(a voxel, b value) {
+        public void SetValue(a key, b value) {
             // Fire and forget: an AskValue that is queued later is handled after this set.
-            processor.Post(DictionaryMessage<a, b>.NewSetValue(voxel, value));
+            processor.Post(DictionaryMessage<a, b>.NewSetValue(key, value));
         }
     }
 }

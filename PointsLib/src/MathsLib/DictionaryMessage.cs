@@ -219,38 +219,35 @@ namespace MathsLib {
         /// starts at 2, and the value's hash is folded in before the key's.
         /// </summary>
         public int GetHashCode(System.Collections.IEqualityComparer comp) {
-            MathsLib.DictionaryMessage<a, b> dictionaryMessage;
-            int i;
+            int result;
             if (this != null)
             {
-                int i2 = 0;
-                dictionaryMessage = this;
+                int hash = 0;
 
-                if (dictionaryMessage is MathsLib.DictionaryMessage<a, b>.AskValue)
+                if (this is MathsLib.DictionaryMessage<a, b>.AskValue)
                 {
                     MathsLib.DictionaryMessage<a, b>.AskValue askValue = (MathsLib.DictionaryMessage<a, b>.AskValue)this;
-                    i2 = 1;
+                    hash = 1;
                     // The reply channel is part of the hash, so two asks for the same key from
                     // different callers usually hash apart.
-                    i2 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpAsyncReplyChannel<FSharpOption<b>>>(comp, ((MathsLib.DictionaryMessage<a, b>.AskValue)askValue).item2) + (i2 << 6) + (i2 >> 2));
-                    i2 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, ((MathsLib.DictionaryMessage<a, b>.AskValue)askValue).item1) + (i2 << 6) + (i2 >> 2));
-                    i = i2;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpAsyncReplyChannel<FSharpOption<b>>>(comp, askValue.item2) + (hash << 6) + (hash >> 2));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, askValue.item1) + (hash << 6) + (hash >> 2));
+                    result = hash;
 
                 }
-                else if (dictionaryMessage is MathsLib.DictionaryMessage<a, b>.SetValue)
+                else if (this is MathsLib.DictionaryMessage<a, b>.SetValue)
                 {
                     MathsLib.DictionaryMessage<a, b>.SetValue setValue = (MathsLib.DictionaryMessage<a, b>.SetValue)this;
-                    i2 = 2;
-                    i2 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<b>(comp, ((MathsLib.DictionaryMessage<a, b>.SetValue)setValue).item2) + (i2 << 6) + (i2 >> 2));
-                    i2 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, ((MathsLib.DictionaryMessage<a, b>.SetValue)setValue).item1) + (i2 << 6) + (i2 >> 2));
-                    i = i2;
+                    hash = 2;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<b>(comp, setValue.item2) + (hash << 6) + (hash >> 2));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, setValue.item1) + (hash << 6) + (hash >> 2));
+                    result = hash;
 
                 }
                 else
                 {
-                    MathsLib.DictionaryMessage<a, b> dictionaryMessage2 = this;
                     // Only Die reaches this branch, so the result is 0, the same as its Tag.
-                    i = ((dictionaryMessage2 is MathsLib.DictionaryMessage<a, b>.SetValue) ? 2 : ((dictionaryMessage2 is MathsLib.DictionaryMessage<a, b>.AskValue) ? 1 : 0));
+                    result = ((this is MathsLib.DictionaryMessage<a, b>.SetValue) ? 2 : ((this is MathsLib.DictionaryMessage<a, b>.AskValue) ? 1 : 0));
 
                 }
             }
@@ -258,9 +255,9 @@ namespace MathsLib {
             {
                 // Inside an instance method this is never null in C#, so this branch only mirrors
                 // the null case of the Equals overloads.
-                i = 0;
+                result = 0;
             }
-            return i;
+            return result;
         }
 
         /// <summary>

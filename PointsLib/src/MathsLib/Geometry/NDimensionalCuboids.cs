@@ -15,8 +15,7 @@ namespace MathsLib.Geometry
         /// </summary>
         public static bool contains(NDimensionalCuboid @this, VectorNd vec)
         {
-            int arg = vec.Count;
-            if (arg == @this.Dimension)
+            if (vec.Count == @this.Dimension)
             {
                 // Each coordinate is paired with the interval at the same index; the dimension
                 // check above keeps Zip from failing on unequal lengths.
@@ -32,8 +31,7 @@ namespace MathsLib.Geometry
         /// </summary>
         public static NDimensionalCuboid intersect(NDimensionalCuboid @this, NDimensionalCuboid other)
         {
-            int arg = other.Dimension;
-            if (arg == @this.Dimension)
+            if (other.Dimension == @this.Dimension)
             {
                 return new NDimensionalCuboid(ArrayModule.Map2<Interval, Interval, Interval>(NDimensionalCuboids.IntervalIntersector.Instance, @this.Intervals, other.Intervals));
             }
@@ -46,8 +44,7 @@ namespace MathsLib.Geometry
         /// </summary>
         public static NDimensionalCuboid boxedUnion(NDimensionalCuboid @this, NDimensionalCuboid other)
         {
-            int arg = other.Dimension;
-            if (arg == @this.Dimension)
+            if (other.Dimension == @this.Dimension)
             {
                 return new NDimensionalCuboid(ArrayModule.Map2<Interval, Interval, Interval>(NDimensionalCuboids.IntervalHull.Instance, @this.Intervals, other.Intervals));
             }
@@ -61,26 +58,24 @@ namespace MathsLib.Geometry
         /// </summary>
         public static double manhattenDistance(NDimensionalCuboid @this, VectorNd vec)
         {
-            int arg = vec.Count;
-            if (arg == @this.Dimension)
+            if (vec.Count == @this.Dimension)
             {
                 // The interval and coordinate arrays have equal length here because of the
                 // dimension check above, which Zip requires.
                 Tuple<Interval, double>[] arr = ArrayModule.Zip<Interval, double>(@this.Intervals, SeqModule.ToArray<double>(vec.Elements));
                 FSharpFunc<Interval, FSharpFunc<double, double>> func = NDimensionalCuboids.IntervalManhattanDistance.Instance;
-                int num;
+                int index;
                 if (arr != null)
                 {
-                    double num2 = 0.0;
-                    num = 0;
-                    while (num < arr.Length)
+                    double total = 0.0;
+                    index = 0;
+                    while (index < arr.Length)
                     {
-                        double num3 = num2;
-                        Tuple<Interval, double> tuple = arr[num];
-                        num2 = num3 + FSharpFunc<Interval, double>.InvokeFast<double>(func, tuple.Item1, tuple.Item2);
-                        num++;
+                        Tuple<Interval, double> pair = arr[index];
+                        total = total + FSharpFunc<Interval, double>.InvokeFast<double>(func, pair.Item1, pair.Item2);
+                        index++;
                     }
-                    return num2;
+                    return total;
                 }
                 throw new ArgumentNullException("array");
             }
@@ -94,24 +89,22 @@ namespace MathsLib.Geometry
         /// </summary>
         public static double manhattanBoundaryDistance(NDimensionalCuboid @this, VectorNd vec)
         {
-            int arg = vec.Count;
-            if (arg == @this.Dimension)
+            if (vec.Count == @this.Dimension)
             {
                 Tuple<Interval, double>[] arr = ArrayModule.Zip<Interval, double>(@this.Intervals, SeqModule.ToArray<double>(vec.Elements));
                 FSharpFunc<Interval, FSharpFunc<double, double>> func = NDimensionalCuboids.IntervalManhattanBoundaryDistance.Instance;
-                int num;
+                int index;
                 if (arr != null)
                 {
-                    double num2 = 0.0;
-                    num = 0;
-                    while (num < arr.Length)
+                    double total = 0.0;
+                    index = 0;
+                    while (index < arr.Length)
                     {
-                        double num3 = num2;
-                        Tuple<Interval, double> tuple = arr[num];
-                        num2 = num3 + FSharpFunc<Interval, double>.InvokeFast<double>(func, tuple.Item1, tuple.Item2);
-                        num++;
+                        Tuple<Interval, double> pair = arr[index];
+                        total = total + FSharpFunc<Interval, double>.InvokeFast<double>(func, pair.Item1, pair.Item2);
+                        index++;
                     }
-                    return num2;
+                    return total;
                 }
                 throw new ArgumentNullException("array");
             }
@@ -126,12 +119,11 @@ namespace MathsLib.Geometry
         /// </summary>
         public static Tuple<Interval, double> infinityDistance(NDimensionalCuboid @this, VectorNd vec)
         {
-            int arg = vec.Count;
-            if (arg == @this.Dimension)
+            if (vec.Count == @this.Dimension)
             {
                 Tuple<Interval, double>[] arr = ArrayModule.Zip<Interval, double>(@this.Intervals, SeqModule.ToArray<double>(vec.Elements));
                 FSharpFunc<Interval, FSharpFunc<double, double>> func = NDimensionalCuboids.IntervalInfinityDistance.Instance;
-                int num;
+                int index;
                 if (arr != null)
                 {
                     // A zero-dimensional box passes the dimension check with an empty vector but
@@ -141,21 +133,21 @@ namespace MathsLib.Geometry
                     {
                         throw new ArgumentException(LanguagePrimitives.ErrorStrings.InputArrayEmptyString, "array");
                     }
-                    Tuple<Interval, double> tuple = arr[0];
-                    double num2 = FSharpFunc<Interval, double>.InvokeFast<double>(func, tuple.Item1, tuple.Item2);
-                    num = 1;
-                    while (num < arr.Length)
+                    Tuple<Interval, double> farthest = arr[0];
+                    double largest = FSharpFunc<Interval, double>.InvokeFast<double>(func, farthest.Item1, farthest.Item2);
+                    index = 1;
+                    while (index < arr.Length)
                     {
-                        Tuple<Interval, double> tuple2 = arr[num];
-                        double num3 = FSharpFunc<Interval, double>.InvokeFast<double>(func, tuple2.Item1, tuple2.Item2);
-                        if (num3 > num2)
+                        Tuple<Interval, double> pair = arr[index];
+                        double distance = FSharpFunc<Interval, double>.InvokeFast<double>(func, pair.Item1, pair.Item2);
+                        if (distance > largest)
                         {
-                            num2 = num3;
-                            tuple = tuple2;
+                            largest = distance;
+                            farthest = pair;
                         }
-                        num++;
+                        index++;
                     }
-                    return tuple;
+                    return farthest;
                 }
                 throw new ArgumentNullException("array");
             }
@@ -169,12 +161,11 @@ namespace MathsLib.Geometry
         /// </summary>
         public static Tuple<Interval, double> infinityBoundaryDistance(NDimensionalCuboid @this, VectorNd vec)
         {
-            int arg = vec.Count;
-            if (arg == @this.Dimension)
+            if (vec.Count == @this.Dimension)
             {
                 Tuple<Interval, double>[] arr = ArrayModule.Zip<Interval, double>(@this.Intervals, SeqModule.ToArray<double>(vec.Elements));
                 FSharpFunc<Interval, FSharpFunc<double, double>> func = NDimensionalCuboids.IntervalInfinityBoundaryDistance.Instance;
-                int num;
+                int index;
                 if (arr != null)
                 {
                     // A zero-dimensional box has no axis to return, so this throws instead of
@@ -183,21 +174,21 @@ namespace MathsLib.Geometry
                     {
                         throw new ArgumentException(LanguagePrimitives.ErrorStrings.InputArrayEmptyString, "array");
                     }
-                    Tuple<Interval, double> tuple = arr[0];
-                    double num2 = FSharpFunc<Interval, double>.InvokeFast<double>(func, tuple.Item1, tuple.Item2);
-                    num = 1;
-                    while (num < arr.Length)
+                    Tuple<Interval, double> farthest = arr[0];
+                    double largest = FSharpFunc<Interval, double>.InvokeFast<double>(func, farthest.Item1, farthest.Item2);
+                    index = 1;
+                    while (index < arr.Length)
                     {
-                        Tuple<Interval, double> tuple2 = arr[num];
-                        double num3 = FSharpFunc<Interval, double>.InvokeFast<double>(func, tuple2.Item1, tuple2.Item2);
-                        if (num3 > num2)
+                        Tuple<Interval, double> pair = arr[index];
+                        double distance = FSharpFunc<Interval, double>.InvokeFast<double>(func, pair.Item1, pair.Item2);
+                        if (distance > largest)
                         {
-                            num2 = num3;
-                            tuple = tuple2;
+                            largest = distance;
+                            farthest = pair;
                         }
-                        num++;
+                        index++;
                     }
-                    return tuple;
+                    return farthest;
                 }
                 throw new ArgumentNullException("array");
             }
@@ -217,17 +208,15 @@ namespace MathsLib.Geometry
         [Serializable]
         internal sealed class PointInIntervalTest : FSharpFunc<Tuple<double, Interval>, bool>
         {
-            public override bool Invoke(Tuple<double, Interval> tupledArg)
+            public override bool Invoke(Tuple<double, Interval> pair)
             {
-                double item = tupledArg.Item1;
-                Interval item2 = tupledArg.Item2;
-                Interval interval = item2;
+                double coordinate = pair.Item1;
+                Interval interval = pair.Item2;
                 bool result;
                 // A NaN coordinate fails this comparison, so such a point is never contained.
-                if (interval.Min <= item)
+                if (interval.Min <= coordinate)
                 {
-                    Interval interval2 = item2;
-                    result = (interval2.Max >= item);
+                    result = (interval.Max >= coordinate);
                 }
                 else
                 {
@@ -264,10 +253,10 @@ namespace MathsLib.Geometry
         [Serializable]
         internal sealed class IntervalManhattanDistance : OptimizedClosures.FSharpFunc<Interval, double, double>
         {
-            public override double Invoke(Interval tupledArg0, double tupledArg1)
+            public override double Invoke(Interval interval, double coordinate)
             {
                 double result;
-                if (tupledArg0.Min <= tupledArg1 && tupledArg0.Max >= tupledArg1)
+                if (interval.Min <= coordinate && interval.Max >= coordinate)
                 {
                     result = 0;
                 }
@@ -275,7 +264,7 @@ namespace MathsLib.Geometry
                 {
                     // Outside the interval exactly one of the two differences is positive.
                     // Example: [2,5] and 7 give max(-5, 2) = 2.
-                    result = Math.Max(tupledArg0.Min - tupledArg1, tupledArg1 - tupledArg0.Max);
+                    result = Math.Max(interval.Min - coordinate, coordinate - interval.Max);
                 }
                 return result;
             }
@@ -286,19 +275,19 @@ namespace MathsLib.Geometry
         [Serializable]
         internal sealed class IntervalManhattanBoundaryDistance : OptimizedClosures.FSharpFunc<Interval, double, double>
         {
-            public override double Invoke(Interval tupledArg0, double tupledArg1)
+            public override double Invoke(Interval interval, double coordinate)
             {
                 double result;
                 // An interval with Min > Max, as intersect can produce, has no face, so it reports
                 // infinite distance.
-                if (tupledArg0.Min > tupledArg0.Max)
+                if (interval.Min > interval.Max)
                 {
                     result = double.PositiveInfinity;
                 }
                 else
                 {
                     // Example: interval [0,10] and coordinate 3 give min(3, 7) = 3.
-                    result = Math.Min(Math.Abs(tupledArg0.Min - tupledArg1), Math.Abs(tupledArg0.Max - tupledArg1));
+                    result = Math.Min(Math.Abs(interval.Min - coordinate), Math.Abs(interval.Max - coordinate));
                 }
                 return result;
             }
@@ -309,10 +298,10 @@ namespace MathsLib.Geometry
         [Serializable]
         internal sealed class IntervalInfinityDistance : OptimizedClosures.FSharpFunc<Interval, double, double>
         {
-            public override double Invoke(Interval tupledArg0, double tupledArg1)
+            public override double Invoke(Interval interval, double coordinate)
             {
                 double result;
-                if (tupledArg0.Min <= tupledArg1 && tupledArg0.Max >= tupledArg1)
+                if (interval.Min <= coordinate && interval.Max >= coordinate)
                 {
                     result = 0;
                 }
@@ -320,7 +309,7 @@ namespace MathsLib.Geometry
                 {
                     // Same gap rule as IntervalManhattanDistance; only the combining step differs,
                     // taking the maximum instead of the sum.
-                    result = Math.Max(tupledArg0.Min - tupledArg1, tupledArg1 - tupledArg0.Max);
+                    result = Math.Max(interval.Min - coordinate, coordinate - interval.Max);
                 }
                 return result;
             }
@@ -331,16 +320,16 @@ namespace MathsLib.Geometry
         [Serializable]
         internal sealed class IntervalInfinityBoundaryDistance : OptimizedClosures.FSharpFunc<Interval, double, double>
         {
-            public override double Invoke(Interval tupledArg0, double tupledArg1)
+            public override double Invoke(Interval interval, double coordinate)
             {
                 double result;
-                if (tupledArg0.Min > tupledArg0.Max)
+                if (interval.Min > interval.Max)
                 {
                     result = double.PositiveInfinity;
                 }
                 else
                 {
-                    result = Math.Min(Math.Abs(tupledArg0.Min - tupledArg1), Math.Abs(tupledArg0.Max - tupledArg1));
+                    result = Math.Min(Math.Abs(interval.Min - coordinate), Math.Abs(interval.Max - coordinate));
                 }
                 return result;
             }

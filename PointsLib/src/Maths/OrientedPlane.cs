@@ -18,19 +18,15 @@ namespace PointsLib.Maths
 
         public static OrientedPlane CreateFlippedPlane_VInvariant(OrientedPlane plane)
         {
-            Vector3d normalisedNormal = plane.normalisedNormal;
-            Vector3d u = plane.u;
             // Negating both the normal and u keeps v unchanged and keeps the basis handedness
             // consistent.
-            return new OrientedPlane(plane.planePoint, -normalisedNormal, -u);
+            return new OrientedPlane(plane.planePoint, -plane.normalisedNormal, -plane.u);
         }
 
         public static OrientedPlane CreateFlippedPlane_UInvariant(OrientedPlane plane)
         {
-            Vector3d normalisedNormal = plane.normalisedNormal;
-            Vector3d u = plane.u;
             // Keeps u and negates only the normal. v is not touched here.
-            return new OrientedPlane(plane.planePoint, -normalisedNormal, u);
+            return new OrientedPlane(plane.planePoint, -plane.normalisedNormal, plane.u);
         }
     }
 }

@@ -39,9 +39,8 @@ namespace PointsLib.Maths
 
         public static Plane CreateFlippedPlane(Plane plane)
         {
-            Vector3d normalisedNormal = plane.normalisedNormal;
             // Same point with the normal reversed, so signed distances change sign.
-            return new Plane(plane.planePoint, -normalisedNormal);
+            return new Plane(plane.planePoint, -plane.normalisedNormal);
         }
 
         internal double signedDistanceInDirectionTo<T>(T point, Vector3d direction) where T: I3DCoordinate =>
@@ -55,7 +54,7 @@ namespace PointsLib.Maths
             return new Point3D(point.AsVector3d() + direction * distance);
         }
 
-        internal I3DCoordinate crossingPoint2<T>(T point) where T: I3DCoordinate
+        internal I3DCoordinate crossingPointFromOrigin<T>(T point) where T: I3DCoordinate
         {
             // Scales the point's position vector so that it reaches the plane along a ray from the
             // origin. This fails when that ray is parallel to the plane.

@@ -76,14 +76,12 @@ namespace Geometry
         internal object __DebugDisplay()
         {
             // Debugger text uses the %+0.8A format; ToString uses %+A.
-            PrintfFormat<FSharpFunc<Polyhedron, string>, Unit, string, string, string> fmt = new PrintfFormat<FSharpFunc<Polyhedron, string>, Unit, string, string, string>("%+0.8A");
-            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Polyhedron, string>>(fmt).Invoke(this);
+            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Polyhedron, string>>(new PrintfFormat<FSharpFunc<Polyhedron, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
         }
 
         public override string ToString()
         {
-            PrintfFormat<FSharpFunc<Polyhedron, string>, Unit, string, string, Polyhedron> fmt = new PrintfFormat<FSharpFunc<Polyhedron, string>, Unit, string, string, Polyhedron>("%+A");
-            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Polyhedron, string>>(fmt).Invoke(this);
+            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<Polyhedron, string>>(new PrintfFormat<FSharpFunc<Polyhedron, string>, Unit, string, string, Polyhedron>("%+A")).Invoke(this);
         }
 
         public int GetHashCode(IEqualityComparer comp)
@@ -93,17 +91,17 @@ namespace Geometry
             {
                 return 0;
             }
-            int num = 0;
+            int hash = 0;
             Constrained constrained = this as Constrained;
             if (constrained != null)
             {
-                num = 1;
+                hash = 1;
                 // Hash mixing starts from the case tag 1, folds in the inner polyhedron's hash and
-                // then the plane's; -1640531527 is the mixing constant, and each step adds (num <<
-                // 6) + (num >> 2) of the running value.
-                num = -1640531527 + (constrained.item2.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<PointsLib.Maths.Plane>(comp, constrained.item1) + ((num << 6) + (num >> 2)));
-                return num;
+                // then the plane's; -1640531527 is the mixing constant, and each step adds (hash <<
+                // 6) + (hash >> 2) of the running value.
+                hash = -1640531527 + (constrained.item2.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<PointsLib.Maths.Plane>(comp, constrained.item1) + ((hash << 6) + (hash >> 2)));
+                return hash;
             }
             // Reached only by Everything, because Constrained has already returned, so in practice
             // this returns 0.

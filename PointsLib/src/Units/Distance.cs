@@ -62,31 +62,31 @@ namespace PointsLib.Units
         }
         public int CompareTo(object obj, System.Collections.IComparer comp)
         {
-            Distance objTyped = ((Distance) obj);
+            Distance other = ((Distance) obj);
             // Ordering is delegated to UnionComparers with the caller's comparer, so the rule for
             // mixed units lives there.
-            return this==null? ((Distance)obj == null? 0:-1 ):PointsLib.Closures.UnionComparers.CompareDistanceWith(comp, this, obj, objTyped, null);
+            return this==null? (other == null? 0:-1 ):PointsLib.Closures.UnionComparers.CompareDistanceWith(comp, this, obj, other, null);
         }
         public int GetHashCode(System.Collections.IEqualityComparer comp)
         {
             if(this == null) return 0;
-            int num=0;
+            int hash=0;
             if(this is Distance.Metres)
             {
-                var tmp=((Distance.Metres)this);
-                num=0;
-                // The tag is mixed in as (num << 6) + (num >> 2), which adds 0 for Metres and 64
+                var metres=((Distance.Metres)this);
+                hash=0;
+                // The tag is mixed in as (hash << 6) + (hash >> 2), which adds 0 for Metres and 64
                 // for Millimetres. This keeps equal numbers in different units from always sharing
                 // a hash.
-                return -1640531527+(LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,tmp.item)+((num<<6)+(num>>2)));
+                return -1640531527+(LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,metres.item)+((hash<<6)+(hash>>2)));
             }
             else
             {
-                var tmp=((Distance.Millimetres)this);
-                num=1;
-                // Must stay in step with the Metres branch apart from num; otherwise equal values
-                // could hash differently.
-                return -1640531527+(LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,tmp.item)+((num << 6)+(num >> 2)));
+                var millimetres=((Distance.Millimetres)this);
+                hash=1;
+                // Must stay in step with the Metres branch apart from the starting hash; otherwise
+                // equal values could hash differently.
+                return -1640531527+(LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp,millimetres.item)+((hash << 6)+(hash >> 2)));
             }
         }
         /// <summary>
@@ -120,12 +120,12 @@ namespace PointsLib.Units
         {
             // Always returns a new Metres value, even when this is already in metres. For example,
             // 2500 mm gives 2.5 m.
-            get { return this is Millimetres ? (Distance) Distance.NewMetres((double) ((Millimetres) (object) this).item / 1000.0) : (Distance) Distance.NewMetres((double) ((Metres) (object) this).item); }
+            get { return this is Millimetres ? Distance.NewMetres(((Millimetres) this).item / 1000.0) : Distance.NewMetres(((Metres) this).item); }
         }
         public Distance InMillimetres
         {
             // 1.2 m gives 1200 mm. Values above about 1.8e305 m overflow to infinity.
-            get { return this is Millimetres ? (Distance) Distance.NewMillimetres((double)((Millimetres) (object) this).item) : (Distance) Distance.NewMillimetres((double) ((Metres) (object) this).item*1000.0); }
+            get { return this is Millimetres ? Distance.NewMillimetres(((Millimetres) this).item) : Distance.NewMillimetres(((Metres) this).item*1000.0); }
         }
         public string UnitSymbol{get { return this is Millimetres ? "mm" : "m"; }}
         public string UnitName { get { return this is Millimetres ? "Millimetres" : "Metre"; } }
@@ -156,7 +156,7 @@ namespace PointsLib.Units
 
         double IDimensionalUnit.UnitValue
         {
-            get { var tmp = (Distance)this; return tmp.UnitValue; }
+            get { return this.UnitValue; }
         }
         #endregion
 
@@ -178,7 +178,7 @@ namespace PointsLib.Units
         {
             switch(obj)
             {
-                case Distance order: return Equals(order);
+                case Distance other: return Equals(other);
                 default: return false;
             }
         }

@@ -15,8 +15,7 @@ namespace PointsLib
         public static int folder<a>(int accumulator, a thing)
         {
             // For accumulator 1 and an element hashing to 5 this gives 104734.
-            int prev = accumulator * 104729;
-            return prev + thing.GetHashCode();
+            return accumulator * 104729 + thing.GetHashCode();
         }
 
         public static int fromSeq<a, T1>(a sequence) where a : IEnumerable<T1>

@@ -18,8 +18,8 @@ public VoxelSet voxelSet;
 public int offsetX;
 public int offsetY;
 public int offsetZ;
-public override FSharpOption<Tuple<int,int,int>> Invoke(Tuple<int,int,int> tupledArg){
-int dx=tupledArg.Item1;int dy=tupledArg.Item2;int dz=tupledArg.Item3;
+public override FSharpOption<Tuple<int,int,int>> Invoke(Tuple<int,int,int> offset){
+int dx=offset.Item1;int dy=offset.Item2;int dz=offset.Item3;
 // The candidate cell is the base cell plus the given offset; it is returned only when that cell is
 // present in the set.
 if(voxelSet.@set.Contains(new Tuple<int,int,int>(offsetX+dx,offsetY+dy,offsetZ+dz))){

@@ -805,7 +805,7 @@ namespace PointsLib
         /// The caller guarantees both arguments are the same case. Vertical lines order by x.
         /// Gradient lines order by intercept first and then by gradient.
         /// </summary>
-        internal static int CompareLines(Line @this, Line obj, Unit unitVar)
+        internal static int CompareLines(Line @this, Line obj, Unit unit)
         {
             System.Collections.IComparer comparer;
             double thisValue;
@@ -888,7 +888,7 @@ namespace PointsLib
         /// Same order as CompareLines, but any NaN fallback uses the comparer the caller passed in.
         /// </summary>
         internal static int CompareLinesWithComparer(IComparer comp, Line @this, Line obj,
-            Unit unitVar)
+            Unit unit)
         {
             double thisValue;
             double otherValue;
@@ -964,7 +964,7 @@ namespace PointsLib
         /// This equality treats two NaN fields as equal, so a value equals itself even when it
         /// holds NaN. Mismatched cases are unequal.
         /// </summary>
-        internal static bool LinesEqual(Line @this, Line obj, Unit unitVar)
+        internal static bool LinesEqual(Line @this, Line obj, Unit unit)
         {
             int thisTag;
             if (@this is Line.InterceptGradient) { thisTag = 1; } 

@@ -55,36 +55,36 @@ namespace PointsLib
                 // Item1 holds elements strictly below the pivot, Item2 the rest in their original
                 // order.
                 var partitioned = ArrayModule.Parallel.Partition(new LessThanPivot<a>(compf, piv), possible);
-                a[] enact = partitioned.Item1;
-                a[] possibles = partitioned.Item2;
+                a[] less = partitioned.Item1;
+                a[] notLess = partitioned.Item2;
                 // Of the rest, Item1 is strictly above the pivot and Item2 is equal to it, so same
                 // is never empty because it holds the pivot itself.
-                var split = ArrayModule.Parallel.Partition(new PivotLessThan<a>(compf, piv), possibles);
-                a[] ruled = split.Item1;
+                var split = ArrayModule.Parallel.Partition(new PivotLessThan<a>(compf, piv), notLess);
+                a[] greater = split.Item1;
                 a[] same = split.Item2;
 
                 // More smaller elements than needed: the answer lies wholly among them, so recurse
                 // on that side only.
-                if (enact.Length > stillToChoose)
+                if (less.Length > stillToChoose)
                 {
-                    possible = enact;
+                    possible = less;
                 }
-                else if (enact.Length + same.Length < stillToChoose)
+                else if (less.Length + same.Length < stillToChoose)
                 {
                     // All smaller and equal elements are kept; only the larger side can supply the
                     // remainder.
-                    a[] newAccumulate = ArrayModule.Concat(new[] { keepAccumulator, enact, same });
-                    stillToChoose = stillToChoose - same.Length - enact.Length;
+                    a[] newAccumulate = ArrayModule.Concat(new[] { keepAccumulator, less, same });
+                    stillToChoose = stillToChoose - same.Length - less.Length;
                     keepAccumulator = newAccumulate;
-                    possible = ruled;
+                    possible = greater;
                 }
                 else
                 {
-                    // Takes stillToChoose - enact.Length equal elements, at most same.Length
+                    // Takes stillToChoose - less.Length equal elements, at most same.Length
                     // because the previous branch did not apply.
-                    a[] neededFromHere = SeqModule.ToArray(SameElementsSequence(stillToChoose, enact, same));
+                    a[] neededFromHere = SeqModule.ToArray(SameElementsSequence(stillToChoose, less, same));
                     // Equal elements come first.
-                    return ArrayModule.Concat(new[] { neededFromHere, enact, keepAccumulator });
+                    return ArrayModule.Concat(new[] { neededFromHere, less, keepAccumulator });
                 }
             }
         }
@@ -127,11 +127,11 @@ namespace PointsLib
             double proportionToRemove = 1.0 - ((1.0 - fraction) / 2.0);
             // Reversed order: x precedes y when x is neither less than nor equal to y.
             FSharpFunc<a, FSharpFunc<a, bool>> revComp = new StrictGreaterComparer<a>(compf);
-            a[] magic = leastNElements(compf, (int)(inArray.Length * proportionToRemove), inArray);
+            a[] lowest = leastNElements(compf, (int)(inArray.Length * proportionToRemove), inArray);
 
             // For 100 elements and fraction 0.5: 75 kept, then (int)(75 * 0.6667) = 50 taken from
             // the top.
-            return leastNElements(revComp, (int)(magic.Length * (fraction / proportionToRemove)), magic);
+            return leastNElements(revComp, (int)(lowest.Length * (fraction / proportionToRemove)), lowest);
         }
 
         public static a fractionile<a>(FSharpFunc<a, FSharpFunc<a, bool>> compf, double fraction, a[] inArray)

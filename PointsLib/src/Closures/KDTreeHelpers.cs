@@ -24,24 +24,24 @@ namespace PointsLib.Closures
                 throw new System.ArgumentException("Sequence can't be empty");
             }
             var pointArray = Microsoft.FSharp.Collections.SeqModule.ToArray(points);
-            VectorNd[] accumulator;
+            VectorNd[] sample;
             // Sampling only runs when there are more than 3 points, so the sampler is never asked
             // for more than it has.
             if (3 < pointArray.Length)
             {
-                accumulator = SampleRandomSubset(rand, pointArray, new VectorNd[0], 3);
+                sample = SampleRandomSubset(rand, pointArray, new VectorNd[0], 3);
             }
-            else { accumulator = pointArray; }
+            else { sample = pointArray; }
 
-            var arrayToSeq = Microsoft.FSharp.Collections.SeqModule.ToArray(Microsoft.FSharp.Collections.ArrayModule.ToSeq(accumulator));
+            var candidates = Microsoft.FSharp.Collections.SeqModule.ToArray(Microsoft.FSharp.Collections.ArrayModule.ToSeq(sample));
             // With 1 or 2 points there is no median of three, so the first point is the pivot.
-            if (3 == arrayToSeq.Length)
+            if (3 == candidates.Length)
             {
-                return MedianOfThree<VectorNd>(new CoordinateComparer(axis), arrayToSeq[0], arrayToSeq[1], arrayToSeq[2]);
+                return MedianOfThree<VectorNd>(new CoordinateComparer(axis), candidates[0], candidates[1], candidates[2]);
             }
             else
             {
-                return arrayToSeq[0];
+                return candidates[0];
             }
         }
 
@@ -85,26 +85,14 @@ namespace PointsLib.Closures
                 {
                     // The loop plays the part of a tail call: these reassignments set the
                     // arguments for the next pass.
-                    var rand1 = rand;
-                    T[] possible1 = choose;
-                    T[] keepAccumulator1 = keepAccumulator;
-
-                    keepAccumulator = keepAccumulator1;
-                    possible = possible1;
-                    rand = rand1;
+                    possible = choose;
                 }
                 else
                 {
-                    var rand1 = rand;
-                    var possible1 = leftOver;
-                    var keepAccumulator1 = Microsoft.FSharp.Collections.ArrayModule.Concat(new[] { keepAccumulator, choose }.AsEnumerable());
+                    keepAccumulator = Microsoft.FSharp.Collections.ArrayModule.Concat(new[] { keepAccumulator, choose }.AsEnumerable());
 
-                    var stillToChoose1 = stillToChoose - choose.Length;
-
-                    stillToChoose = stillToChoose1;
-                    keepAccumulator = keepAccumulator1;
-                    possible = possible1;
-                    rand = rand1;
+                    stillToChoose = stillToChoose - choose.Length;
+                    possible = leftOver;
                 }
             }
         }
@@ -143,7 +131,7 @@ namespace PointsLib.Closures
                 this.rand = rand;
             }
 
-            public override int Invoke(int _arg1)
+            public override int Invoke(int depth)
             {
                 // The argument is ignored, and the axis is uniform in 0 to dimension - 1.
                 return rand.Next(dimension);
@@ -205,11 +193,11 @@ namespace PointsLib.Closures
             /// The argument is ignored. Each call builds a new tree over the current keys, and the
             /// keys are distinct because they come from a dictionary.
             /// </summary>
-            public override BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>> Invoke(TArg _arg2)
+            public override BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>> Invoke(TArg index)
             {
                 // Both the axis choice and the pivot sampling draw from the same random source, so
                 // tree shapes depend on the order of calls on it.
-                return KDTrees.makeBoxedKDTree(dimension, new RandomDimensionPicker(dimension, rand), new MedianPointPickerFactory(rand), (IEnumerable<VectorNd>)pointsByEmbedding.Keys);
+                return KDTrees.makeBoxedKDTree(dimension, new RandomDimensionPicker(dimension, rand), new MedianPointPickerFactory(rand), pointsByEmbedding.Keys);
             }
         }
 
@@ -247,7 +235,7 @@ namespace PointsLib.Closures
                 this.stillToChoose = stillToChoose;
             }
 
-            public override bool Invoke(T _arg1)
+            public override bool Invoke(T element)
             {
                 // Next(n) is below stillToChoose with probability stillToChoose / n.
                 return rand.Next(possible.Length) < stillToChoose;

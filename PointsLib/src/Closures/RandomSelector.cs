@@ -17,36 +17,36 @@ namespace PointsLib.Closures
             while (true)
             {
             // Item1 is kept, Item2 is dropped for now but becomes the pool if too few are kept.
-            var another = ArrayModule.Partition(new RandomFilter<A>(ran, possible, stillToChoose), possible);
-            var enact = another.Item2;
-            var possibles = another.Item1;
-            if (possibles.Length == stillToChoose){
+            var parts = ArrayModule.Partition(new RandomFilter<A>(ran, possible, stillToChoose), possible);
+            var dropped = parts.Item2;
+            var kept = parts.Item1;
+            if (kept.Length == stillToChoose){
                 return ArrayModule.Concat(
                     FSharpList<A[]>.Cons(
                         keepAccumulator, 
                         FSharpList<A[]>.Cons(
-                            possibles, 
+                            kept, 
                             FSharpList<A[]>.Empty)
                         )
                     );
             }
             // Too many kept: shrink the pool to them and draw again with the same target.
-            if (possibles.Length > stillToChoose){
-                possible = possibles;
+            if (kept.Length > stillToChoose){
+                possible = kept;
                 }
             else {
                 A[] newAccumulate = ArrayModule.Concat(
                     FSharpList<A[]>.Cons(
                         keepAccumulator, 
                         FSharpList<A[]>.Cons(
-                                possibles, 
+                                kept, 
                                 FSharpList<A[]>.Empty)
                                 )
                             );
                 // Too few kept: keep them all and draw the shortfall from the dropped elements.
-                stillToChoose = stillToChoose - possibles.Length;
+                stillToChoose = stillToChoose - kept.Length;
                 keepAccumulator = newAccumulate;
-                possible = enact;
+                possible = dropped;
                 }
             }
         }
@@ -65,7 +65,7 @@ namespace PointsLib.Closures
                 this.stillToChoose = stillToChoose;
             }
 
-            public override bool Invoke(A _arg1)
+            public override bool Invoke(A element)
             {
                 // possible and stillToChoose are fixed at construction, so the ratio reflects the
                 // pool at the start of this pass.

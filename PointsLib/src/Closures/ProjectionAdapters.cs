@@ -16,9 +16,9 @@ namespace PointsLib.Closures
             {
                 this.projection = projection;
             }
-            public override PointsLib.I2DCoordinate Invoke(PointsLib.I3DCoordinate arg00)
+            public override PointsLib.I2DCoordinate Invoke(PointsLib.I3DCoordinate point)
             {
-                return projection.Corresponding2DPoint(arg00);
+                return projection.Corresponding2DPoint(point);
             }
         }
     }

@@ -13,13 +13,12 @@ namespace PointsLib.Closures
     {
       // Scale is the length ratio of vec1 to vec0, e.g. |vec0| = 2 and |vec1| = 6 give 3.0. A
       // zero-length vec0 divides by zero and gives infinity or NaN, not an exception.
-      double Oscale = Convert.ToDouble((vec1.Magnitude / vec0.Magnitude));
+      double scale = vec1.Magnitude / vec0.Magnitude;
       // The rotation maps the X and Y axes onto the directions of vec0 and vec1, so the two
       // vectors should not be parallel.
-      Quaternion Orotation = Quaternion.FromVectors(Vector3d.Xhat, Vector3d.Yhat, vec0, vec1);
+      Quaternion rotation = Quaternion.FromVectors(Vector3d.Xhat, Vector3d.Yhat, vec0, vec1);
       // The point p becomes the translation, so the frame origin lands on p.
-      I3DCoordinate Otranslation = p;
-      return (new PointsLib.Maths.RigidTimesScaling(Oscale, Orotation, Otranslation.AsVector3d()));
+      return (new PointsLib.Maths.RigidTimesScaling(scale, rotation, p.AsVector3d()));
     }
 
     /// <summary>
@@ -36,7 +35,7 @@ namespace PointsLib.Closures
 
       public override double [] Invoke (Vector3d vec)
       {
-        double s = Convert.ToDouble(@this.scaleFactor);
+        double s = @this.scaleFactor;
         Vector3d dr = @this.rotation.Versor().Rotate(vec);
         // For a unit vec rotated onto itself and scaleFactor 2, the result is {2*x, 2*y, 2*z, 0}.
         Vector3d drs = (dr * s);
@@ -50,9 +49,9 @@ namespace PointsLib.Closures
       internal RigidApplyFunc ()
       {
       }
-      public override I3DCoordinate Invoke (PointsLib.Maths.RigidTimesScaling i, I3DCoordinate arg00)
+      public override I3DCoordinate Invoke (PointsLib.Maths.RigidTimesScaling transform, I3DCoordinate point)
       {
-        return i.Apply(arg00);
+        return transform.Apply(point);
       }
       internal static readonly RigidApplyFunc Instance = new RigidApplyFunc();
     }
@@ -77,9 +76,9 @@ namespace PointsLib.Closures
       internal RigidToVectorNdFunc ()
       {
       }
-      public override VectorNd Invoke (PointsLib.Maths.RigidTimesScaling arg00)
+      public override VectorNd Invoke (PointsLib.Maths.RigidTimesScaling transform)
       {
-        return PointsLib.Maths.RigidTimesScaling.ToVectorN(arg00);
+        return PointsLib.Maths.RigidTimesScaling.ToVectorN(transform);
       }
       internal static readonly RigidToVectorNdFunc Instance = new RigidToVectorNdFunc();
     }
@@ -90,9 +89,9 @@ namespace PointsLib.Closures
       internal RigidFromVectorNdFunc ()
       {
       }
-      public override PointsLib.Maths.RigidTimesScaling Invoke (VectorNd arg00)
+      public override PointsLib.Maths.RigidTimesScaling Invoke (VectorNd vector)
       {
-        return PointsLib.Maths.RigidTimesScaling.FromVectorN(arg00);
+        return PointsLib.Maths.RigidTimesScaling.FromVectorN(vector);
       }
       internal static readonly RigidFromVectorNdFunc Instance = new RigidFromVectorNdFunc();
     }
@@ -103,9 +102,9 @@ namespace PointsLib.Closures
       internal RigidFromCorrespondencesFunc ()
       {
       }
-      public override PointsLib.Maths.RigidTimesScaling Invoke (IEnumerable<Tuple<I3DCoordinate, I3DCoordinate>> arg00)
+      public override PointsLib.Maths.RigidTimesScaling Invoke (IEnumerable<Tuple<I3DCoordinate, I3DCoordinate>> correspondences)
       {
-        return PointsLib.Maths.RigidTimesScaling.FromCors(arg00);
+        return PointsLib.Maths.RigidTimesScaling.FromCors(correspondences);
       }
       internal static readonly RigidFromCorrespondencesFunc Instance = new RigidFromCorrespondencesFunc();
     }
@@ -116,11 +115,11 @@ namespace PointsLib.Closures
       internal FromVectorFunc ()
       {
       }
-      public override PointsLib.Maths.RigidTimesScaling Invoke (Vector3d arg00)
+      public override PointsLib.Maths.RigidTimesScaling Invoke (Vector3d translation)
       {
         // A pure translation: scale 1.0 and the identity quaternion (w = 1, x = y = z = 0), so
-        // points only shift by arg00.
-        return new PointsLib.Maths.RigidTimesScaling(1.0, new Quaternion(1.0, 0.0, 0.0, 0.0), arg00);
+        // points only shift by translation.
+        return new PointsLib.Maths.RigidTimesScaling(1.0, new Quaternion(1.0, 0.0, 0.0, 0.0), translation);
       }
       internal static readonly FromVectorFunc Instance = new FromVectorFunc();
     }

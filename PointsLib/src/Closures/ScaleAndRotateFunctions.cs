@@ -30,9 +30,9 @@ namespace PointsLib.Closures
       internal ApplyCoordinateFunc ()
       {
       }
-      public override I3DCoordinate Invoke (PointsLib.Maths.ScaleAndRotate i, I3DCoordinate arg00)
+      public override I3DCoordinate Invoke (PointsLib.Maths.ScaleAndRotate transform, I3DCoordinate point)
       {
-        return i.Apply(arg00);
+        return transform.Apply(point);
       }
       internal static readonly ApplyCoordinateFunc Instance = new ApplyCoordinateFunc();
     }
@@ -58,9 +58,9 @@ namespace PointsLib.Closures
       internal ToVectorNdFunc ()
       {
       }
-      public override VectorNd Invoke (PointsLib.Maths.ScaleAndRotate arg00)
+      public override VectorNd Invoke (PointsLib.Maths.ScaleAndRotate transform)
       {
-        return PointsLib.Maths.ScaleAndRotate.ToVectorNd(arg00);
+        return PointsLib.Maths.ScaleAndRotate.ToVectorNd(transform);
       }
       internal static readonly ToVectorNdFunc Instance = new ToVectorNdFunc();
     }
@@ -71,9 +71,9 @@ namespace PointsLib.Closures
       internal FromVectorNdFunc ()
       {
       }
-      public override PointsLib.Maths.ScaleAndRotate Invoke (VectorNd arg00)
+      public override PointsLib.Maths.ScaleAndRotate Invoke (VectorNd vector)
       {
-        return PointsLib.Maths.ScaleAndRotate.FromVectorNd(arg00);
+        return PointsLib.Maths.ScaleAndRotate.FromVectorNd(vector);
       }
       internal static readonly FromVectorNdFunc Instance = new FromVectorNdFunc();
     }
@@ -84,11 +84,11 @@ namespace PointsLib.Closures
       internal FromCorrespondencesFunc ()
       {
       }
-      public override PointsLib.Maths.ScaleAndRotate Invoke (IEnumerable<Tuple<I3DCoordinate, I3DCoordinate>> arg00)
+      public override PointsLib.Maths.ScaleAndRotate Invoke (IEnumerable<Tuple<I3DCoordinate, I3DCoordinate>> correspondences)
       {
         // Fits the transform from (source, target) point pairs; what an empty sequence yields is
         // left to FromCors.
-        return PointsLib.Maths.ScaleAndRotate.FromCors(arg00);
+        return PointsLib.Maths.ScaleAndRotate.FromCors(correspondences);
       }
       internal static readonly FromCorrespondencesFunc Instance = new FromCorrespondencesFunc();
     }

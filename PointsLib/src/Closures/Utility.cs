@@ -21,8 +21,8 @@ namespace PointsLib.Closures
       internal sealed class ApplyTransformFunc : Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<PointsLib.Maths.RigidTransform, PointsLib.I3DCoordinate, PointsLib.I3DCoordinate>
       { [System.Diagnostics.DebuggerNonUserCode()]
         internal ApplyTransformFunc() { }
-        public override PointsLib.I3DCoordinate Invoke(PointsLib.Maths.RigidTransform i, PointsLib.I3DCoordinate arg00)
-        { return i.Apply(arg00); }
+        public override PointsLib.I3DCoordinate Invoke(PointsLib.Maths.RigidTransform transform, PointsLib.I3DCoordinate point)
+        { return transform.Apply(point); }
         /// <summary>
         /// Each stateless function is held in one shared instance instead of being allocated per
         /// use.
@@ -34,35 +34,35 @@ namespace PointsLib.Closures
       { [System.Diagnostics.DebuggerNonUserCode()]
         internal ComposeTransformFunc() { }
         /// <summary>
-        /// Composes a with arg00 in that order. Swapping the arguments changes the result, since
+        /// Composes a with b in that order. Swapping the arguments changes the result, since
         /// rigid transforms do not commute in general.
         /// </summary>
-        public override PointsLib.Maths.RigidTransform Invoke(PointsLib.Maths.RigidTransform a, PointsLib.Maths.RigidTransform arg00)
-        { return a.Compose(arg00); }
+        public override PointsLib.Maths.RigidTransform Invoke(PointsLib.Maths.RigidTransform a, PointsLib.Maths.RigidTransform b)
+        { return a.Compose(b); }
         internal static readonly ComposeTransformFunc Instance = new ComposeTransformFunc(); }
 
       [Serializable()]
       internal sealed class ToVectorNFunc : Microsoft.FSharp.Core.FSharpFunc<PointsLib.Maths.RigidTransform, MathsLib.VectorNd>
       { [System.Diagnostics.DebuggerNonUserCode()]
         internal ToVectorNFunc() { }
-        public override MathsLib.VectorNd Invoke(PointsLib.Maths.RigidTransform arg00)
-        { return PointsLib.Maths.RigidTransform.ToVectorN(arg00); }
+        public override MathsLib.VectorNd Invoke(PointsLib.Maths.RigidTransform transform)
+        { return PointsLib.Maths.RigidTransform.ToVectorN(transform); }
         internal static readonly ToVectorNFunc Instance = new ToVectorNFunc(); }
 
       [Serializable()]
       internal sealed class FromVectorNFunc : Microsoft.FSharp.Core.FSharpFunc<MathsLib.VectorNd, PointsLib.Maths.RigidTransform>
       { [System.Diagnostics.DebuggerNonUserCode()]
         internal FromVectorNFunc() { }
-        public override PointsLib.Maths.RigidTransform Invoke(MathsLib.VectorNd arg00)
-        { return PointsLib.Maths.RigidTransform.FromVectorN(arg00); }
+        public override PointsLib.Maths.RigidTransform Invoke(MathsLib.VectorNd vector)
+        { return PointsLib.Maths.RigidTransform.FromVectorN(vector); }
         internal static readonly FromVectorNFunc Instance = new FromVectorNFunc(); }
 
       [Serializable()]
       internal sealed class FromCorrespondencesFunc : Microsoft.FSharp.Core.FSharpFunc<System.Collections.Generic.IEnumerable<Tuple<PointsLib.I3DCoordinate, PointsLib.I3DCoordinate>>, PointsLib.Maths.RigidTransform>
       { [System.Diagnostics.DebuggerNonUserCode()]
         internal FromCorrespondencesFunc() { }
-        public override PointsLib.Maths.RigidTransform Invoke(System.Collections.Generic.IEnumerable<Tuple<PointsLib.I3DCoordinate, PointsLib.I3DCoordinate>> arg00)
-        { return PointsLib.Maths.RigidTransform.FromCors(arg00); }
+        public override PointsLib.Maths.RigidTransform Invoke(System.Collections.Generic.IEnumerable<Tuple<PointsLib.I3DCoordinate, PointsLib.I3DCoordinate>> correspondences)
+        { return PointsLib.Maths.RigidTransform.FromCors(correspondences); }
         internal static readonly FromCorrespondencesFunc Instance = new FromCorrespondencesFunc(); }
 
       [Serializable()]
@@ -70,10 +70,10 @@ namespace PointsLib.Closures
       { [System.Diagnostics.DebuggerNonUserCode()]
         internal FromTranslationFunc() { }
         /// <summary>
-        /// (1, 0, 0, 0) is the identity quaternion, so the result only translates by arg00.
+        /// (1, 0, 0, 0) is the identity quaternion, so the result only moves points by translation.
         /// </summary>
-        public override PointsLib.Maths.RigidTransform Invoke(MathsLib.Vector3d arg00)
-        { return new PointsLib.Maths.RigidTransform(new MathsLib.Quaternion(1.0, 0.0, 0.0, 0.0), arg00); }
+        public override PointsLib.Maths.RigidTransform Invoke(MathsLib.Vector3d translation)
+        { return new PointsLib.Maths.RigidTransform(new MathsLib.Quaternion(1.0, 0.0, 0.0, 0.0), translation); }
         internal static readonly FromTranslationFunc Instance = new FromTranslationFunc(); }
     }
 }
@@ -90,11 +90,11 @@ namespace PointsLib.Filtering
         // rest of the line as that type's own argument string. Only the pair from the two parsers
         // is kept; the "#" is consumed and dropped.
         if (parserResult is FParsec.CharParsers.ParserResult<Tuple<string, string>, Microsoft.FSharp.Core.Unit>.Success)
-        { Tuple<string, string> item = ((FParsec.CharParsers.ParserResult<Tuple<string, string>, Microsoft.FSharp.Core.Unit>.Success)parserResult).Item1;
+        { Tuple<string, string> typeNameAndArgument = ((FParsec.CharParsers.ParserResult<Tuple<string, string>, Microsoft.FSharp.Core.Unit>.Success)parserResult).Item1;
           // Type.GetType returns null for a name it cannot resolve, for example one missing its
           // assembly qualification. That case falls through to the exception below instead of
           // throwing here.
-          Type type = Type.GetType(item.Item1);
+          Type type = Type.GetType(typeNameAndArgument.Item1);
           // The target type must expose a public static method named exactly CreateFromString. If
           // the name matches more than one overload, GetMethod throws AmbiguousMatchException
           // instead of returning null.
@@ -104,7 +104,7 @@ namespace PointsLib.Filtering
           // The return type must also be assignable to IPointFilter<a> for the requested
           // coordinate type, so the cast on the next line cannot fail.
           if (mi != null && !mi.ContainsGenericParameters && typeof(IPointFilter<a>).IsAssignableFrom(mi.ReturnType))
-          { return (IPointFilter<a>)mi.Invoke(null, new object[] { item.Item2 }); } }
+          { return (IPointFilter<a>)mi.Invoke(null, new object[] { typeNameAndArgument.Item2 }); } }
         // Every failure ends here: a parse failure, an unknown type, no suitable method, or an
         // unsuitable return type. The quoted expression carries the data value into the argument
         // exception.
@@ -124,11 +124,11 @@ namespace PointsLib.Filtering
       /// Maps FilterSelection tags to the names used in filter text: 1 is "Below" and 2 is
       /// "StandardDev". Tag 0 and any other tag fall to the default "Above".
       /// </summary>
-      internal static string createFilterSelectionString(FilterSelection _arg1)
-      { switch (_arg1.Tag)
-        { case 1:
+      internal static string createFilterSelectionString(FilterSelection selection)
+      { switch (selection.Tag)
+        { case FilterSelection.Tags.Below:
             return "Below";
-          case 2:
+          case FilterSelection.Tags.StandardDev:
             return "StandardDev";
           default:
             return "Above"; } }
@@ -147,25 +147,25 @@ namespace PointsLib.Filtering
 
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.Module)]
     public static class Filtering
-    { public static Microsoft.FSharp.Core.FSharpFunc<a, Microsoft.FSharp.Core.FSharpFunc<a, bool>> filterOperator<a>(FilterSelection _arg1)
-      { switch (_arg1.Tag)
-        { case 0:
+    { public static Microsoft.FSharp.Core.FSharpFunc<a, Microsoft.FSharp.Core.FSharpFunc<a, bool>> filterOperator<a>(FilterSelection selection)
+      { switch (selection.Tag)
+        { case FilterSelection.Tags.Above:
             return GreaterThanFunc<a>.Instance;
-          case 1:
+          case FilterSelection.Tags.Below:
             return LessThanFunc<a>.Instance;
-          case 2:
+          case FilterSelection.Tags.StandardDev:
             break; } throw new Microsoft.FSharp.Core.MatchFailureException("D:\\Analysis\\Source\\FSharpLibraries\\PointsFSharp\\Filtering.fs", 21, 8); }
       /// <summary>
       /// Labels come from LocalisationLib, so the text follows the current localisation. Tag 2 gets
       /// an empty string.
       /// </summary>
-      public static string filterSelectionDisplayString(FilterSelection _arg1)
-      { switch (_arg1.Tag)
-        { case 0:
+      public static string filterSelectionDisplayString(FilterSelection selection)
+      { switch (selection.Tag)
+        { case FilterSelection.Tags.Above:
             return LocalisationLib.Filtering.THRESHOLD_GREATER_THAN;
-          case 1:
+          case FilterSelection.Tags.Below:
             return LocalisationLib.Filtering.THRESHOLD_LESS_THAN;
-          case 2:
+          case FilterSelection.Tags.StandardDev:
             break; } return ""; }
 
       [Serializable()]

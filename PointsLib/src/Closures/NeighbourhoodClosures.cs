@@ -121,9 +121,9 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override PointsLib.I3DPointSet<TPoint> Invoke(PointsLib.DataStructures.ISpatialTree<TPoint> arg10)
+            public override PointsLib.I3DPointSet<TPoint> Invoke(PointsLib.DataStructures.ISpatialTree<TPoint> tree)
             {
-                return Inner.Invoke(arg10);
+                return Inner.Invoke(tree);
             }
         }
 
@@ -137,13 +137,13 @@ namespace PointsLib.Closures
                 this.findPointNeighbourhood = findPointNeighbourhood;
             }
 
-            public override Microsoft.FSharp.Core.FSharpFunc<PointsLib.DataStructures.ISpatialTree<TTreePoint>, PointsLib.I3DPointSet<TTreePoint>> Invoke(TPoint arg00)
+            public override Microsoft.FSharp.Core.FSharpFunc<PointsLib.DataStructures.ISpatialTree<TTreePoint>, PointsLib.I3DPointSet<TTreePoint>> Invoke(TPoint point)
             {
                 // The stored factory is held as object and cast back here. It must be a
                 // FindPointNeighbourhoodFactory, otherwise the cast throws InvalidCastException.
-                // The query point is re-cast to the coordinate interface that the search expects.
+                // The query point is passed as the coordinate interface that the search expects.
                 FSharpFunc<PointsLib.DataStructures.ISpatialTree<TTreePoint>, PointsLib.I3DPointSet<TTreePoint>> neighbourhoodOf =
-                    ((NeighbourhoodClosures.FindPointNeighbourhoodFactory)findPointNeighbourhood).DirectInvoke<TTreePoint>().Invoke((PointsLib.I3DCoordinate)(object)arg00);
+                    ((NeighbourhoodClosures.FindPointNeighbourhoodFactory)findPointNeighbourhood).DirectInvoke<TTreePoint>().Invoke(point);
                 return new NeighbourhoodClosures.SpatialTreeNeighbourhoodFunc<TTreePoint>(neighbourhoodOf);
             }
         }
@@ -270,9 +270,9 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override MathsLib.VectorNd Invoke(MathsLib.RealMatrix arg10)
+            public override MathsLib.VectorNd Invoke(MathsLib.RealMatrix vectors)
             {
-                return Inner.Invoke(arg10);
+                return Inner.Invoke(vectors);
             }
         }
 
@@ -287,13 +287,11 @@ namespace PointsLib.Closures
                 this.minColVec = minColVec;
             }
 
-            public override Microsoft.FSharp.Core.FSharpFunc<MathsLib.RealMatrix, MathsLib.VectorNd> Invoke(double[] arg00)
+            public override Microsoft.FSharp.Core.FSharpFunc<MathsLib.RealMatrix, MathsLib.VectorNd> Invoke(double[] values)
             {
-                Microsoft.FSharp.Core.FSharpTypeFunc fSharpTypeFunc = minColVec;
-                IReadOnlyList<double> values = (IReadOnlyList<double>)arg00;
                 // The generic column picker is specialised to double and partially applied to the
                 // values. The matrix argument is supplied later.
-                FSharpFunc<MathsLib.RealMatrix, MathsLib.VectorNd> solver = ((FSharpFunc<IReadOnlyList<double>, FSharpFunc<MathsLib.RealMatrix, MathsLib.VectorNd>>)fSharpTypeFunc.Specialize<double>()).Invoke(values);
+                FSharpFunc<MathsLib.RealMatrix, MathsLib.VectorNd> solver = ((FSharpFunc<IReadOnlyList<double>, FSharpFunc<MathsLib.RealMatrix, MathsLib.VectorNd>>)minColVec.Specialize<double>()).Invoke(values);
                 return new NeighbourhoodClosures.SolverResultFunc(solver);
             }
         }
@@ -308,7 +306,7 @@ namespace PointsLib.Closures
                 this.pointNeighbourhood = pointNeighbourhood;
             }
 
-            public override MathsLib.Vector3d Invoke(Microsoft.FSharp.Core.Unit unitVar)
+            public override MathsLib.Vector3d Invoke(Microsoft.FSharp.Core.Unit unit)
             {
                 Microsoft.FSharp.Core.FSharpTypeFunc minColVec = NeighbourhoodClosures.ColumnVectorTypeFunc.Instance;
                 MathsLib.VectorNd normal;
@@ -325,7 +323,7 @@ namespace PointsLib.Closures
                     // An empty set has no centroid and no decomposition, so it raises an argument
                     // exception naming the point set. The assignment only satisfies the
                     // definite-assignment rule, because the call never returns.
-                    if (SeqModule.IsEmpty<TPoint>((IEnumerable<TPoint>)this.pointNeighbourhood))
+                    if (SeqModule.IsEmpty<TPoint>(this.pointNeighbourhood))
                     {
                         singularValueDecomposition = ReflectionUtils.raiseReflectiveArgumentException<MathsLib.RealSingularValueDecomposition>(FSharpExpr.Cast<PointsLib.I3DPointSet<TPoint>>(FSharpExpr.Deserialize40(typeof(NeighbourhoodClosures), new Type[] { typeof(PointsLib.I3DPointSet<>), typeof(Tuple<,>), typeof(string), typeof(Tuple<,,,,>), typeof(int) }, new Type[] { typeof(TPoint) }, new FSharpExpr[] { FSharpExpr.ValueWithName<PointsLib.I3DPointSet<TPoint>>(this.pointNeighbourhood, "pointset") }, new byte[] { 1, 1, 48, 1, 0, 1, 1, 49, 1, 1, 50, 1, 1, 51, 1, 1, 52, 1, 10, 68, 101, 98, 117, 103, 82, 97, 110, 103, 101, 1, 77, 68, 58, 92, 65, 110, 97, 108, 121, 115, 105, 115, 92, 83, 111, 117, 114, 99, 101, 92, 70, 83, 104, 97, 114, 112, 76, 105, 98, 114, 97, 114, 105, 101, 115, 92, 80, 111, 105, 110, 116, 115, 70, 83, 104, 97, 114, 112, 92, 80, 114, 105, 110, 99, 105, 112, 108, 101, 67, 111, 109, 112, 111, 110, 101, 110, 116, 65, 110, 97, 108, 121, 115, 105, 115, 46, 102, 115, 0, 128, 178, 5, 3, 1, 2, 0, 1, 1, 0, 0, 0, 0, 1, 0, 8, 1, 1, 2, 2, 1, 1, 1, 2, 3, 1, 0, 1, 1, 2, 4, 1, 1, 1, 2, 3, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 0, 0, 0, 1, 0, 12, 6, 1, 1, 2, 3, 1, 0, 0, 0, 1, 0, 8, 1, 1, 2, 4, 1, 1, 1, 2, 3, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 12, 7, 1, 1, 2, 3, 1, 0, 0, 0, 1, 0, 20, 10, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 20, 52, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 20, 10, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 20, 60, 1, 1, 2, 5, 1, 0, 0, 0, 0, 0, 0 })), "Cannot calculate PCA of empty set");
                     }
@@ -336,10 +334,10 @@ namespace PointsLib.Closures
                         // the centroid from the origin instead of along the point spread. For
                         // example, with mean (10, 0, 0), a point (11, 2, 0) becomes the column (1,
                         // 2, 0).
-                        IEnumerable<double[]> source = Microsoft.FSharp.Collections.SeqModule.Map<TPoint, double[]>(new NeighbourhoodClosures.SvdOffsetMapper<TPoint>(this.pointNeighbourhood), (IEnumerable<TPoint>)this.pointNeighbourhood);
+                        IEnumerable<double[]> centredPoints = Microsoft.FSharp.Collections.SeqModule.Map<TPoint, double[]>(new NeighbourhoodClosures.SvdOffsetMapper<TPoint>(this.pointNeighbourhood), this.pointNeighbourhood);
                         // The columns are the centred points, so the matrix is 3×N with one column
                         // per neighbour.
-                        singularValueDecomposition = MathsLib.RealMatrix.FromColumnVectors(source).GetSingularValueDecomposition();
+                        singularValueDecomposition = MathsLib.RealMatrix.FromColumnVectors(centredPoints).GetSingularValueDecomposition();
                     }
 
                     IReadOnlyList<double> singularValues = singularValueDecomposition.SingularValues.DiagonalElements;
@@ -353,14 +351,14 @@ namespace PointsLib.Closures
                 {
                     MathsLib.RealEigenDecomposition realEigenDecomposition;
 
-                    if (SeqModule.IsEmpty<TPoint>((IEnumerable<TPoint>)this.pointNeighbourhood))
+                    if (SeqModule.IsEmpty<TPoint>(this.pointNeighbourhood))
                     {
                         realEigenDecomposition = ReflectionUtils.raiseReflectiveArgumentException<MathsLib.RealEigenDecomposition>(FSharpExpr.Cast<PointsLib.I3DPointSet<TPoint>>(FSharpExpr.Deserialize40(typeof(NeighbourhoodClosures), new Type[] { typeof(PointsLib.I3DPointSet<>), typeof(Tuple<,>), typeof(string), typeof(Tuple<,,,,>), typeof(int) }, new Type[] { typeof(TPoint) }, new FSharpExpr[] { FSharpExpr.ValueWithName<PointsLib.I3DPointSet<TPoint>>(this.pointNeighbourhood, "pointset") }, new byte[] { 1, 1, 48, 1, 0, 1, 1, 49, 1, 1, 50, 1, 1, 51, 1, 1, 52, 1, 10, 68, 101, 98, 117, 103, 82, 97, 110, 103, 101, 1, 77, 68, 58, 92, 65, 110, 97, 108, 121, 115, 105, 115, 92, 83, 111, 117, 114, 99, 101, 92, 70, 83, 104, 97, 114, 112, 76, 105, 98, 114, 97, 114, 105, 101, 115, 92, 80, 111, 105, 110, 116, 115, 70, 83, 104, 97, 114, 112, 92, 80, 114, 105, 110, 99, 105, 112, 108, 101, 67, 111, 109, 112, 111, 110, 101, 110, 116, 65, 110, 97, 108, 121, 115, 105, 115, 46, 102, 115, 0, 128, 178, 5, 3, 1, 2, 0, 1, 1, 0, 0, 0, 0, 1, 0, 8, 1, 1, 2, 2, 1, 1, 1, 2, 3, 1, 0, 1, 1, 2, 4, 1, 1, 1, 2, 3, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 0, 0, 0, 1, 0, 12, 6, 1, 1, 2, 3, 1, 0, 0, 0, 1, 0, 8, 1, 1, 2, 4, 1, 1, 1, 2, 3, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 12, 7, 1, 1, 2, 3, 1, 0, 0, 0, 1, 0, 20, 18, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 20, 52, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 20, 18, 1, 1, 2, 5, 1, 0, 0, 0, 1, 0, 20, 60, 1, 1, 2, 5, 1, 0, 0, 0, 0, 0, 0 })), "Cannot calculate PCA of empty set");
                     }
                     else
                     {
-                        IEnumerable<double[]> source2 = Microsoft.FSharp.Collections.SeqModule.Map<TPoint, double[]>(new NeighbourhoodClosures.EigenOffsetMapper<TPoint>(this.pointNeighbourhood), (IEnumerable<TPoint>)this.pointNeighbourhood);
-                        MathsLib.RealMatrix realMatrix = MathsLib.RealMatrix.FromColumnVectors(source2);
+                        IEnumerable<double[]> centredPoints = Microsoft.FSharp.Collections.SeqModule.Map<TPoint, double[]>(new NeighbourhoodClosures.EigenOffsetMapper<TPoint>(this.pointNeighbourhood), this.pointNeighbourhood);
+                        MathsLib.RealMatrix realMatrix = MathsLib.RealMatrix.FromColumnVectors(centredPoints);
                         MathsLib.RealMatrix transposed = realMatrix.Transpose;
                         // M·Mᵀ is the 3×3 scatter (unnormalised covariance) matrix of the
                         // neighbourhood.
@@ -395,9 +393,6 @@ namespace PointsLib.Closures
                 else
                 {
                     MathsLib.Vector3d normalVec = new MathsLib.Vector3d(normal[0], normal[1], normal[2]);
-                    double x = this.pointNeighbourhood.MeanX;
-                    double y = this.pointNeighbourhood.MeanY;
-                    double z = this.pointNeighbourhood.MeanZ;
 
 
                     // The SVD and eigen routes can return the normal with either sign. Flipping it
@@ -405,7 +400,7 @@ namespace PointsLib.Closures
                     // displacements measured along it keep a meaningful sign across points.
                     return PointsLib.Maths.Vector3dFunctions.flipTowards0WhenPointingFrom<PointsLib.I3DCoordinate>(
                     new PointsLib.Point3D(
-                        new MathsLib.Vector3d(x, y, z)),
+                        new MathsLib.Vector3d(this.pointNeighbourhood.MeanX, this.pointNeighbourhood.MeanY, this.pointNeighbourhood.MeanZ)),
                     normalVec);
                 }
             }
@@ -506,9 +501,9 @@ namespace PointsLib.Closures
 
             public TPoint refPt;
 
-            public override FSharpOption<Tuple<TPoint, PointsLib.Monitoring.IDisplacedPoint>> Invoke(TTreePoint _arg1)
+            public override FSharpOption<Tuple<TPoint, PointsLib.Monitoring.IDisplacedPoint>> Invoke(TTreePoint nearest)
             {
-                NeighbourhoodClosures.DisplacementPointFunc<TPoint> toDisplacedPoint = new NeighbourhoodClosures.DisplacementPointFunc<TPoint>(this.@this, refPt, _arg1);
+                NeighbourhoodClosures.DisplacementPointFunc<TPoint> toDisplacedPoint = new NeighbourhoodClosures.DisplacementPointFunc<TPoint>(this.@this, refPt, nearest);
                 FSharpFunc<TPoint, FSharpFunc<IDictionary<TPoint, MathsLib.Vector3d>, FSharpOption<MathsLib.Vector3d>>> lookup =
                     (FSharpFunc<TPoint, FSharpFunc<IDictionary<TPoint, MathsLib.Vector3d>, FSharpOption<MathsLib.Vector3d>>>)((Microsoft.FSharp.Core.FSharpTypeFunc)tryGetValue.Specialize<TPoint>()).Specialize<MathsLib.Vector3d>();
                 // A reference point with no entry in the normal dictionary yields None, for
@@ -531,9 +526,9 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override FSharpOption<TTreePoint> Invoke(PointsLib.DataStructures.ISpatialTree<TTreePoint> arg10)
+            public override FSharpOption<TTreePoint> Invoke(PointsLib.DataStructures.ISpatialTree<TTreePoint> tree)
             {
-                return Inner.Invoke(arg10);
+                return Inner.Invoke(tree);
             }
         }
 
@@ -547,12 +542,12 @@ namespace PointsLib.Closures
                 this.findNearestNeighbour = findNearestNeighbour;
             }
 
-            public override FSharpFunc<PointsLib.DataStructures.ISpatialTree<TTreePoint>, FSharpOption<TTreePoint>> Invoke(TPoint arg00)
+            public override FSharpFunc<PointsLib.DataStructures.ISpatialTree<TTreePoint>, FSharpOption<TTreePoint>> Invoke(TPoint refPt)
             {
                 // The stored value must be a FindNearestNeighbourFactory, or the cast throws. The
                 // reference point is passed to the search as a plain coordinate.
                 FSharpFunc<PointsLib.DataStructures.ISpatialTree<TTreePoint>, FSharpOption<TTreePoint>> nearestOf =
-                    ((NeighbourhoodClosures.FindNearestNeighbourFactory)findNearestNeighbour).DirectInvoke<TTreePoint>().Invoke((PointsLib.I3DCoordinate)(object)arg00);
+                    ((NeighbourhoodClosures.FindNearestNeighbourFactory)findNearestNeighbour).DirectInvoke<TTreePoint>().Invoke(refPt);
                 return new NeighbourhoodClosures.NearestNeighbourFunc<TTreePoint>(nearestOf);
             }
         }

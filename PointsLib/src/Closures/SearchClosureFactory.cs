@@ -134,13 +134,13 @@ namespace PointsLib.Closures
             /// Turns a concrete point type into I3DCoordinate so the shared direction rule can
             /// accept it.
             /// </summary>
-            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> nodeValue)
             {
-                TPoint item = tupledArg.Item1;
+                TPoint nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(item, direction));
+                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(nodePoint, direction));
             }
         }
 
@@ -160,17 +160,15 @@ namespace PointsLib.Closures
             /// Fold step for the nearest-point search. It keeps the best (point, squared distance)
             /// pair seen so far. With no best yet, the first candidate always becomes the best.
             /// </summary>
-            public override FSharpOption<Tuple<TPoint, double>> Invoke(FSharpOption<Tuple<TPoint, double>> current, Tuple<TPoint, TData> tupledArg)
+            public override FSharpOption<Tuple<TPoint, double>> Invoke(FSharpOption<Tuple<TPoint, double>> current, Tuple<TPoint, TData> nodeValue)
             {
-                TPoint candidate = tupledArg.Item1;
+                TPoint candidate = nodeValue.Item1;
 
                 double sqDistance = CoordinateExtensionsFSharp.SqDistanceToPoint(point, candidate);
 
                 if (current != null)
                 {
-                    FSharpOption<Tuple<TPoint, double>> value = current;
-
-                    double bestSqDistance = value.Value.Item2;
+                    double bestSqDistance = current.Value.Item2;
 
                     // A candidate only replaces the best when it is strictly closer. When two
                     // points are at the same distance, the one folded first is kept.
@@ -201,28 +199,22 @@ namespace PointsLib.Closures
             /// branch is never visited. Before any best is found, every non-empty branch is
             /// visited.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> tupledArg, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
             {
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = key.Item2;
 
                 if (branch is BinaryTree<Tuple<TPoint, TData>>.Node)
                 {
-                    BinaryTree<Tuple<TPoint, TData>>.Node node = (BinaryTree<Tuple<TPoint, TData>>.Node)branch;
-
                     if (current != null)
                     {
-                        FSharpOption<Tuple<TResult, double>> value = current;
-
-                        double bestSqDistance = value.Value.Item2;
-
-                        TPoint nodePoint = node.Item2.Item1;
+                        double bestSqDistance = current.Value.Item2;
 
                         // The key is the displacement from the query to the splitting node, so
                         // its coordinate along the splitting axis is the query's distance to the
                         // splitting plane. It is squared so it can be compared with a squared
                         // distance without taking a root. For example, an offset of 3 gives 9, so
                         // the branch is visited only if the best squared distance is above 9.
-                        double offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
+                        double offset = direction.Coord((I3DCoordinate)(object)key.Item1);
 
                         // The comparison is strict. A branch whose squared offset equals the best
                         // squared distance is skipped, because it cannot hold a strictly closer
@@ -252,13 +244,13 @@ namespace PointsLib.Closures
             /// Passes the search point and the node with its axis to the tree's downruleTo, which
             /// chooses the side to go down first.
             /// </summary>
-            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> nodeValue)
             {
-                I3DCoordinate item = tupledArg.Item1;
+                I3DCoordinate nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.@this.downruleTo(point, item, direction);
+                return this.@this.downruleTo(point, nodePoint, direction);
             }
         }
 
@@ -274,13 +266,13 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> nodeValue)
             {
-                TPoint item = tupledArg.Item1;
+                TPoint nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(item, direction));
+                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(nodePoint, direction));
             }
         }
 
@@ -305,9 +297,9 @@ namespace PointsLib.Closures
             /// therefore comes out in reverse fold order. A point exactly on the boundary is left
             /// out.
             /// </summary>
-            public override FSharpList<TPoint> Invoke(FSharpList<TPoint> list, Tuple<TPoint, TData> tupledArg)
+            public override FSharpList<TPoint> Invoke(FSharpList<TPoint> list, Tuple<TPoint, TData> nodeValue)
             {
-                TPoint candidate = tupledArg.Item1;
+                TPoint candidate = nodeValue.Item1;
 
                 if (CoordinateExtensionsFSharp.SqDistanceToPoint(point, candidate) < sqRadius)
                 {
@@ -339,13 +331,11 @@ namespace PointsLib.Closures
             /// the key is the displacement from the query to the splitting node. The search state
             /// is not consulted. Empty branches are never entered.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> tupledArg, BinaryTree<Tuple<TPoint, TData>> branch, TState state)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TPoint, TData>> branch, TState state)
             {
                 if (branch is BinaryTree<Tuple<TPoint, TData>>.Node)
                 {
-                    BinaryTree<Tuple<TPoint, TData>>.Node node = (BinaryTree<Tuple<TPoint, TData>>.Node)branch;
-
-                    double offset = tupledArg.Item2.Coord((I3DCoordinate)(object)tupledArg.Item1);
+                    double offset = key.Item2.Coord((I3DCoordinate)(object)key.Item1);
 
                     return offset * offset < sqRadius;
                 }
@@ -365,13 +355,13 @@ namespace PointsLib.Closures
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public I3DCoordinate point;
 
-            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> nodeValue)
             {
-                I3DCoordinate item = tupledArg.Item1;
+                I3DCoordinate nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.@this.downruleTo(point, item, direction);
+                return this.@this.downruleTo(point, nodePoint, direction);
             }
         }
 
@@ -387,13 +377,13 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> nodeValue)
             {
-                TPoint item = tupledArg.Item1;
+                TPoint nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(item, direction));
+                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(nodePoint, direction));
             }
         }
 
@@ -417,17 +407,15 @@ namespace PointsLib.Closures
             /// Nearest point that also lies strictly inside the radius. The result stays None when
             /// no candidate qualifies.
             /// </summary>
-            public override FSharpOption<Tuple<TPoint, double>> Invoke(FSharpOption<Tuple<TPoint, double>> current, Tuple<TPoint, TData> tupledArg)
+            public override FSharpOption<Tuple<TPoint, double>> Invoke(FSharpOption<Tuple<TPoint, double>> current, Tuple<TPoint, TData> nodeValue)
             {
-                TPoint candidate = tupledArg.Item1;
+                TPoint candidate = nodeValue.Item1;
 
                 double sqDistance = CoordinateExtensionsFSharp.SqDistanceToPoint(point, candidate);
 
                 if (current != null)
                 {
-                    FSharpOption<Tuple<TPoint, double>> value = current;
-
-                    double bestSqDistance = value.Value.Item2;
+                    double bestSqDistance = current.Value.Item2;
 
                     // The nearest check runs before the radius check. A candidate that is no
                     // closer than the current best is dropped without testing the radius.
@@ -465,31 +453,25 @@ namespace PointsLib.Closures
             /// Before that, it compares against the squared radius. In both cases the squared axis
             /// offset is tested with a strict less-than.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> tupledArg, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
             {
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = key.Item2;
 
                 double offset;
 
-                if (branch is BinaryTree<Tuple<TPoint, TData>>.Node node)
+                if (branch is BinaryTree<Tuple<TPoint, TData>>.Node)
                 {
                     if (current != null)
                     {
-                        FSharpOption<Tuple<TResult, double>> value = current;
+                        double bestSqDistance = current.Value.Item2;
 
-                        double bestSqDistance = value.Value.Item2;
-
-                        TPoint nodePoint = node.Item2.Item1;
-
-                        double bestOffset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
+                        double bestOffset = direction.Coord((I3DCoordinate)(object)key.Item1);
 
                         return bestOffset * bestOffset < bestSqDistance;
                     }
                     else
                     {
-                        TPoint nodePoint = node.Item2.Item1;
-
-                        offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
+                        offset = direction.Coord((I3DCoordinate)(object)key.Item1);
 
                         return offset * offset < sqRadius;
                     }
@@ -510,13 +492,13 @@ namespace PointsLib.Closures
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public I3DCoordinate point;
 
-            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> nodeValue)
             {
-                I3DCoordinate item = tupledArg.Item1;
+                I3DCoordinate nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.@this.downruleTo(point, item, direction);
+                return this.@this.downruleTo(point, nodePoint, direction);
             }
         }
 
@@ -552,13 +534,13 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> nodeValue)
             {
-                TPoint item = tupledArg.Item1;
+                TPoint nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(item, direction));
+                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(nodePoint, direction));
             }
         }
 
@@ -579,9 +561,9 @@ namespace PointsLib.Closures
             /// the point is kept, so this closure holds no state of its own. The Unit result is
             /// null, as F# represents unit.
             /// </summary>
-            public override Unit Invoke(TState state, Tuple<TPoint, TData> tupledArg)
+            public override Unit Invoke(TState state, Tuple<TPoint, TData> nodeValue)
             {
-                this.containerForNeighbours.AddConditional(tupledArg.Item1);
+                this.containerForNeighbours.AddConditional(nodeValue.Item1);
 
                 return null;
             }
@@ -604,17 +586,13 @@ namespace PointsLib.Closures
             /// squared axis offset. Because the container is shared and changes as points are
             /// added, the same branch can pass this test early in a search and fail it later.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> tupledArg, BinaryTree<Tuple<TNode, TData>> branch, TState state)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TNode, TData>> branch, TState state)
             {
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = key.Item2;
 
                 if (branch is BinaryTree<Tuple<TNode, TData>>.Node)
                 {
-                    BinaryTree<Tuple<TNode, TData>>.Node node = (BinaryTree<Tuple<TNode, TData>>.Node)branch;
-
-                    TNode nodePoint = node.Item2.Item1;
-
-                    double offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
+                    double offset = direction.Coord((I3DCoordinate)(object)key.Item1);
 
                     return this.containerForNeighbours.EntryCutoff() > offset * offset;
                 }
@@ -634,13 +612,13 @@ namespace PointsLib.Closures
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public I3DCoordinate point;
 
-            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> nodeValue)
             {
-                I3DCoordinate item = tupledArg.Item1;
+                I3DCoordinate nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.@this.downruleTo(point, item, direction);
+                return this.@this.downruleTo(point, nodePoint, direction);
             }
         }
 
@@ -673,13 +651,13 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<TPoint, CoordinateDirection> nodeValue)
             {
-                TPoint item = tupledArg.Item1;
+                TPoint nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(item, direction));
+                return this.Inner.Invoke(new Tuple<I3DCoordinate, CoordinateDirection>(nodePoint, direction));
             }
         }
 
@@ -707,9 +685,9 @@ namespace PointsLib.Closures
             /// Only points strictly inside the squared radius reach the container. Those points are
             /// then subject to the container's own AddConditional test.
             /// </summary>
-            public override Unit Invoke(TState state, Tuple<TPoint, TData> tupledArg)
+            public override Unit Invoke(TState state, Tuple<TPoint, TData> nodeValue)
             {
-                TPoint candidate = tupledArg.Item1;
+                TPoint candidate = nodeValue.Item1;
 
                 if (CoordinateExtensionsFSharp.SqDistanceToPoint(point, candidate) < sqRadius)
                 {
@@ -742,17 +720,13 @@ namespace PointsLib.Closures
             /// A plain radius is compared with the unsquared offset here. The squared offset is
             /// compared with the container cutoff. The branch must pass both tests.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> tupledArg, BinaryTree<Tuple<TNode, TData>> branch, TState state)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TNode, TData>> branch, TState state)
             {
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = key.Item2;
 
                 if (branch is BinaryTree<Tuple<TNode, TData>>.Node)
                 {
-                    BinaryTree<Tuple<TNode, TData>>.Node node = (BinaryTree<Tuple<TNode, TData>>.Node)branch;
-
-                    TNode nodePoint = node.Item2.Item1;
-
-                    double offset = direction.Coord((I3DCoordinate)(object)tupledArg.Item1);
+                    double offset = direction.Coord((I3DCoordinate)(object)key.Item1);
 
                     // An offset equal to the radius already prunes the branch. An offset below the
                     // radius then has to pass the cutoff test as well.
@@ -779,13 +753,13 @@ namespace PointsLib.Closures
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public I3DCoordinate point;
 
-            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> tupledArg)
+            public override DirectionChoice Invoke(Tuple<I3DCoordinate, CoordinateDirection> nodeValue)
             {
-                I3DCoordinate item = tupledArg.Item1;
+                I3DCoordinate nodePoint = nodeValue.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = nodeValue.Item2;
 
-                return this.@this.downruleTo(point, item, direction);
+                return this.@this.downruleTo(point, nodePoint, direction);
             }
         }
 
@@ -823,13 +797,13 @@ namespace PointsLib.Closures
             /// One step of building the tree. It sorts the points along the current axis and splits
             /// them at the median. The two halves recurse on the next axis with depth plus one.
             /// </summary>
-            public override HowToSplit<Tuple<IEnumerable<TPoint>, CoordinateDirection, int>, Tuple<TPoint, CoordinateDirection>> Invoke(Tuple<IEnumerable<TPoint>, CoordinateDirection, int> tupledArg)
+            public override HowToSplit<Tuple<IEnumerable<TPoint>, CoordinateDirection, int>, Tuple<TPoint, CoordinateDirection>> Invoke(Tuple<IEnumerable<TPoint>, CoordinateDirection, int> seed)
             {
-                IEnumerable<TPoint> points = tupledArg.Item1;
+                IEnumerable<TPoint> points = seed.Item1;
 
-                CoordinateDirection direction = tupledArg.Item2;
+                CoordinateDirection direction = seed.Item2;
 
-                int depth = tupledArg.Item3;
+                int depth = seed.Item3;
 
                 // An empty point set ends the branch. This means the Head call further down is
                 // never made on an empty sequence here.
@@ -879,11 +853,9 @@ namespace PointsLib.Closures
                     else
                         halves = new Tuple<IEnumerable<TPoint>, IEnumerable<TPoint>>(SeqModule.Empty<TPoint>(), SeqModule.Empty<TPoint>());
 
-                    Tuple<IEnumerable<TPoint>, IEnumerable<TPoint>> split = halves;
+                    IEnumerable<TPoint> upper = halves.Item2;
 
-                    IEnumerable<TPoint> upper = split.Item2;
-
-                    IEnumerable<TPoint> lower = split.Item1;
+                    IEnumerable<TPoint> lower = halves.Item1;
 
                     // The median is the first point of the upper chunk, and the rest of that chunk
                     // forms the right side. For 5 sorted points: the lower side is p0..p2, the

@@ -291,9 +291,9 @@ namespace PointsLib.Closures
         internal sealed class PointToValueMapper<T> : Microsoft.FSharp.Core.FSharpFunc<MathsLib.VectorNd, T>
         {
             public PointsLib.DataStructures.KDTree<T> @this;
-            public override T Invoke(MathsLib.VectorNd fsv)
+            public override T Invoke(MathsLib.VectorNd v)
             {
-                return this.@this.dic[fsv];
+                return this.@this.dic[v];
             }
         }
         [System.Serializable]
@@ -315,9 +315,9 @@ namespace PointsLib.Closures
         internal sealed class PointToValueResolver<T> : Microsoft.FSharp.Core.FSharpFunc<MathsLib.VectorNd, T>
         {
             public PointsLib.DataStructures.KDTree<T> @this;
-            public override T Invoke(MathsLib.VectorNd fsv)
+            public override T Invoke(MathsLib.VectorNd v)
             {
-                return this.@this.dic[fsv];
+                return this.@this.dic[v];
             }
         }
         [System.Serializable]
@@ -341,9 +341,9 @@ namespace PointsLib.Closures
         internal sealed class PointToValueFinder<T> : Microsoft.FSharp.Core.FSharpFunc<MathsLib.VectorNd, T>
         {
             public PointsLib.DataStructures.KDTree<T> @this;
-            public override T Invoke(MathsLib.VectorNd fsv)
+            public override T Invoke(MathsLib.VectorNd v)
             {
-                return this.@this.dic[fsv];
+                return this.@this.dic[v];
             }
         }
         [System.Serializable]

@@ -27,36 +27,32 @@ namespace PointsLib.DataStructures
         /// </summary>
         public FSharpOption<a> Peek()
         {
-            PriorityQ<a> q = this;
-            if (q.count() != 0)
+            if (this.count() != 0)
             {
-                return FSharpOption<a>.Some(q.value(0));
+                return FSharpOption<a>.Some(this.value(0));
             }
             return null;
         }
 
         public FSharpOption<double> TopPriority()
         {
-            PriorityQ<a> q = this;
-            if (q.count() != 0)
+            if (this.count() != 0)
             {
-                return FSharpOption<double>.Some(q.priority(0));
+                return FSharpOption<double>.Some(this.priority(0));
             }
             return null;
         }
 
         public void Add(Tuple<a, double> newVAndP)
         {
-            PriorityQ<a> q = this;
             this.inVector.Add(newVAndP);
             // The new entry starts at the last slot and must swim up, or the heap order breaks for
             // every later Peek or Pop.
-            q.swim(q.count() - 1);
+            this.swim(this.count() - 1);
         }
 
         public void Pop()
         {
-            PriorityQ<a> q = this;
             // Switches on the raw list count, so an empty queue throws here rather than in an
             // index check.
             switch (this.inVector.Count)
@@ -71,9 +67,9 @@ namespace PointsLib.DataStructures
                 default:
                     // Moves the last leaf into the root, drops the now duplicate tail slot, then
                     // sinks it; removing first would shift indices and lose the entry.
-                    this.inVector[0] = this.inVector[q.count() - 1];
-                    this.inVector.RemoveAt(q.count() - 1);
-                    q.sink(0);
+                    this.inVector[0] = this.inVector[this.count() - 1];
+                    this.inVector.RemoveAt(this.count() - 1);
+                    this.sink(0);
                     break;
             }
         }
@@ -84,14 +80,12 @@ namespace PointsLib.DataStructures
         /// </summary>
         public void ReplaceRoot(Tuple<a, double> newVAndP)
         {
-            PriorityQ<a> q = this;
             this.inVector[0] = newVAndP;
-            q.sink(0);
+            this.sink(0);
         }
 
         public IEnumerable<a> Drain()
         {
-            PriorityQ<a> q = this;
             // Drain is given this queue itself, so the heap may be emptied as it yields items.
             return QueueOperations.Drain<a>(this, FSharpList<a>.Empty);
         }
@@ -108,10 +102,9 @@ namespace PointsLib.DataStructures
 
         internal Tuple<a, double> valueAndPriority(int index)
         {
-            PriorityQ<a> q = this;
             // Range checks raise an argument exception that names the failing index, rather than
             // letting the list indexer throw.
-            if ((index < 0) || (index >= q.count()))
+            if ((index < 0) || (index >= this.count()))
             {
                 return ReflectionUtils.raiseReflectiveArgumentException<Tuple<a, double>>(FSharpExpr.Cast<int>(FSharpExpr.ValueWithName<int>(index, "index")), "Index out of range");
             }
@@ -120,22 +113,20 @@ namespace PointsLib.DataStructures
 
         internal a value(int index)
         {
-            PriorityQ<a> q = this;
-            if ((index < 0) || (index >= q.count()))
+            if ((index < 0) || (index >= this.count()))
             {
                 return ReflectionUtils.raiseReflectiveArgumentException<a>(FSharpExpr.Cast<int>(FSharpExpr.ValueWithName<int>(index, "index")), "Index out of range");
             }
-            return q.valueAndPriority(index).Item1;
+            return this.valueAndPriority(index).Item1;
         }
 
         internal double priority(int index)
         {
-            PriorityQ<a> q = this;
-            if ((index < 0) || (index >= q.count()))
+            if ((index < 0) || (index >= this.count()))
             {
                 return ReflectionUtils.raiseReflectiveArgumentException<double>(FSharpExpr.Cast<int>(FSharpExpr.ValueWithName<int>(index, "index")), "Index out of range");
             }
-            return q.valueAndPriority(index).Item2;
+            return this.valueAndPriority(index).Item2;
         }
 
         internal int leftChildIndex(int index) => 
@@ -146,14 +137,12 @@ namespace PointsLib.DataStructures
 
         internal bool hasLeftChild(int index)
         {
-            PriorityQ<a> q = this;
-            return (q.leftChildIndex(index) < q.count());
+            return (this.leftChildIndex(index) < this.count());
         }
 
         internal bool hasRightChild(int index)
         {
-            PriorityQ<a> q = this;
-            return (q.rightChildIndex(index) < q.count());
+            return (this.rightChildIndex(index) < this.count());
         }
 
         /// <summary>
@@ -169,20 +158,19 @@ namespace PointsLib.DataStructures
         [CompilationArgumentCounts(new int[] { 1, 1 })]
         internal void Swap(int firstIndex, int secondIndex)
         {
-            PriorityQ<a> q = this;
             // Both indices are checked before anything is written, so a bad index leaves the heap
             // unchanged.
-            if ((firstIndex < 0) || (firstIndex >= q.count()))
+            if ((firstIndex < 0) || (firstIndex >= this.count()))
             {
                 ReflectionUtils.raiseReflectiveArgumentException<Unit>(FSharpExpr.Cast<int>(FSharpExpr.ValueWithName<int>(firstIndex, "firstIndex")), "firstIndex out of range in swap");
             }
-            if ((secondIndex < 0) || (secondIndex >= q.count()))
+            if ((secondIndex < 0) || (secondIndex >= this.count()))
             {
                 ReflectionUtils.raiseReflectiveArgumentException<Unit>(FSharpExpr.Cast<int>(FSharpExpr.ValueWithName<int>(secondIndex, "secondIndex")), "secondIndex out of range in swap");
             }
-            Tuple<a, double> tuple = this.inVector[firstIndex];
+            Tuple<a, double> first = this.inVector[firstIndex];
             this.inVector[firstIndex] = this.inVector[secondIndex];
-            this.inVector[secondIndex] = tuple;
+            this.inVector[secondIndex] = first;
         }
     }
 }

@@ -18,18 +18,17 @@ namespace PointsLib.DataStructures
         /// </summary>
         public void AddConditional(a inValue)
         {
-            SmallestNImperative<a> ni = this;
             double inValSize = this.sizeFunc.Invoke(inValue);
             // Both conditions are computed before branching, so EntryCutoff is always evaluated,
             // even while the queue is still filling.
-            bool cond1 = this.queue.count() >= this.maxCount;
-            bool cond2 = inValSize < this.EntryCutoff();
-            if (cond1)
+            bool isFull = this.queue.count() >= this.maxCount;
+            bool beatsCutoff = inValSize < this.EntryCutoff();
+            if (isFull)
             {
-                if (cond2)
+                if (beatsCutoff)
                 {
                     Tuple<a, double> keyAndScore = new Tuple<a, double>(inValue, inValSize);
-                    PriorityQ<a> queue = ni.queue;
+                    PriorityQ<a> queue = this.queue;
                     // Writes straight into the backing list and sinks, the same as ReplaceRoot;
                     // the count stays at maxCount.
                     queue.inVector[0] = keyAndScore;  // replace the root with new value directly

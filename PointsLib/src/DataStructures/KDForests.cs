@@ -120,7 +120,7 @@ namespace PointsLib.DataStructures {
         // The subtree itself is queued at its box distance. The leaf search offers the point of
         // each node it pops and queues that node's children, so every node on the way down to
         // the query is offered, the root and the leaf reached included.
-        if ((object)tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node root) {
+        if (tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node root) {
           PQ.Push(tree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(boxDist, root.Item2.Item3, point));
         }
         return null;
@@ -166,28 +166,28 @@ namespace PointsLib.DataStructures {
       }
 
       public override Unit Invoke(BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>> tree) {
-        while ((object)tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
-          var patternInput = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)(object)tree;
-          var bound = patternInput.Item3;
-          var p1 = patternInput.Item2.Item1;
-          var tree1 = patternInput.Item1;
-          var i = patternInput.Item2.Item2;
-          Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>> patternInput1 = (
-            (point[i] < p1[i])
-              ? new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(tree1, bound)
-              : new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(bound, tree1)
+        while (tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
+          var node = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)tree;
+          var right = node.Item3;
+          var splitPoint = node.Item2.Item1;
+          var left = node.Item1;
+          var axis = node.Item2.Item2;
+          Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>> nearAndFar = (
+            (point[axis] < splitPoint[axis])
+              ? new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(left, right)
+              : new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(right, left)
           );
-          var newCycle = patternInput1.Item1;
-          var parentTree = patternInput1.Item2;
-          if ((object)parentTree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
-            var pn = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)(object)parentTree;
-            var parentBound = pn.Item2.Item3;
-            treeQueue.Push(parentTree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(boxdist, parentBound, point));
+          var nearTree = nearAndFar.Item1;
+          var farTree = nearAndFar.Item2;
+          if (farTree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
+            var farNode = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)farTree;
+            var farBound = farNode.Item2.Item3;
+            treeQueue.Push(farTree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(boxdist, farBound, point));
           }
           // The near child is queued too, at its own box distance, rather than walked into, so
           // its point is offered when it is popped.
-          if ((object)newCycle is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node near) {
-            treeQueue.Push(newCycle, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(boxdist, near.Item2.Item3, point));
+          if (nearTree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node nearNode) {
+            treeQueue.Push(nearTree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(boxdist, nearNode.Item2.Item3, point));
           }
           break;
         }
@@ -220,40 +220,40 @@ namespace PointsLib.DataStructures {
         while (true) {
           // The pop comes before the budget check. When the budget is already spent, the popped
           // entry is dropped.
-          var outMatch = treeQueue.Pop();
+          var top = treeQueue.Pop();
           if (remainingLeaves < 1) {
             return null;
           }
-          if (outMatch == null) {
+          if (top == null) {
             return null;
           }
           // Descents push only Node values, so an empty entry means the queue was filled by
           // something else.
-          if (!((object)outMatch.Value is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)) {
+          if (!(top.Value is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)) {
             return ReflectionUtils.raiseReflectiveArgumentException<Unit>(
               FSharpExpr.Cast<SharedPQImperative<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>>(
                 FSharpExpr.ValueWithName<SharedPQImperative<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>>(treeQueue, "treeQueue")),
               "There should not be empty nodes in the priority queue");
           }
-          var popped = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)(object)outMatch.Value;
+          var popped = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)top.Value;
 
-          // Item3 is the right subtree and Item1 the left one, despite the names pair and node.
-          var pair = popped.Item3;
-          var node = popped.Item1;
-          var tuple = popped.Item2;
-          var nodePoint = tuple.Item1;
-          var i = tuple.Item2;
-          var bound = tuple.Item3;
+          // Item3 is the right subtree and Item1 the left one.
+          var right = popped.Item3;
+          var left = popped.Item1;
+          var nodeValue = popped.Item2;
+          var nodePoint = nodeValue.Item1;
+          var axis = nodeValue.Item2;
+          var bound = nodeValue.Item3;
           BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>> empty = BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Empty;
-          bool flag;
+          bool isLeaf;
           // A leaf is a node whose two children are both Empty. Only leaves use up the budget.
-          if (node.Equals((object)empty, LanguagePrimitives.GenericEqualityComparer)) {
-            flag = pair.Equals((object)empty, LanguagePrimitives.GenericEqualityComparer);
+          if (left.Equals(empty, LanguagePrimitives.GenericEqualityComparer)) {
+            isLeaf = right.Equals(empty, LanguagePrimitives.GenericEqualityComparer);
           }
           else {
-            flag = false;
+            isLeaf = false;
           }
-          if (flag) {
+          if (isLeaf) {
             // The check against set comes before ConditionalAdd, so a repeated point never enters
             // neighbourQ twice.
             if (!set.Contains(nodePoint)) {
@@ -272,7 +272,7 @@ namespace PointsLib.DataStructures {
             // Rebuilds a node equal to the popped one and queues its two children, so each comes
             // out of the queue later by distance.
             var newTree = BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.NewNode(
-              node, new Tuple<VectorNd, int, NDimensionalCuboid>(nodePoint, i, bound), pair);
+              left, new Tuple<VectorNd, int, NDimensionalCuboid>(nodePoint, axis, bound), right);
             new TreeQueueDescent(boxdist, treeQueue, point).Invoke(newTree);
           }
         }
@@ -301,7 +301,7 @@ namespace PointsLib.DataStructures {
         // The subtree itself is queued at its box distance. The leaf search offers the point of
         // each node it pops and queues that node's children, so every node on the way down to
         // the query is offered, the root and the leaf reached included.
-        if ((object)tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node root) {
+        if (tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node root) {
           treeQueue.Push(tree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(box, root.Item2.Item3, pointAsVectorNd));
         }
         return null;
@@ -347,7 +347,7 @@ namespace PointsLib.DataStructures {
         this.tree = tree;
       }
 
-      public override FSharpAsync<Unit> Invoke(Unit unitVar) {
+      public override FSharpAsync<Unit> Invoke(Unit unit) {
         new PointTreeQueueDescent(box, treeQueue, pointAsVectorNd).Invoke(tree);
         return AsyncPrimitives.MakeAsync<Unit>(AsyncSuccessContinuation.SuccessContinuation);
       }
@@ -418,28 +418,28 @@ namespace PointsLib.DataStructures {
       }
 
       public override Unit Invoke(BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>> tree) {
-        while ((object)tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
-          var patternInput = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)(object)tree;
-          var bound = patternInput.Item3;
-          var p1 = patternInput.Item2.Item1;
-          var tree1 = patternInput.Item1;
-          var i = patternInput.Item2.Item2;
-          Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>> patternInput1 = (
-            (point[i] < p1[i])
-              ? new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(tree1, bound)
-              : new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(bound, tree1)
+        while (tree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
+          var node = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)tree;
+          var right = node.Item3;
+          var splitPoint = node.Item2.Item1;
+          var left = node.Item1;
+          var axis = node.Item2.Item2;
+          Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>> nearAndFar = (
+            (point[axis] < splitPoint[axis])
+              ? new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(left, right)
+              : new Tuple<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>, BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>(right, left)
           );
-          var newCycle = patternInput1.Item1;
-          var parentTree = patternInput1.Item2;
-          if ((object)parentTree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
-            var pn = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)(object)parentTree;
-            var parentBound = pn.Item2.Item3;
-            treeQueue.Push(parentTree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(box, parentBound, point));
+          var nearTree = nearAndFar.Item1;
+          var farTree = nearAndFar.Item2;
+          if (farTree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node) {
+            var farNode = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)farTree;
+            var farBound = farNode.Item2.Item3;
+            treeQueue.Push(farTree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(box, farBound, point));
           }
           // The near child is queued too, at its own box distance, rather than walked into, so
           // its point is offered when it is popped.
-          if ((object)newCycle is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node near) {
-            treeQueue.Push(newCycle, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(box, near.Item2.Item3, point));
+          if (nearTree is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node nearNode) {
+            treeQueue.Push(nearTree, -FSharpFunc<NDimensionalCuboid, VectorNd>.InvokeFast<double>(box, nearNode.Item2.Item3, point));
           }
           break;
         }
@@ -479,42 +479,42 @@ namespace PointsLib.DataStructures {
         while (true) {
           // Pop before the budget check: once the budget reaches zero, one more entry is taken off
           // the queue and dropped.
-          var outMatch = treeQueue.Pop();
+          var top = treeQueue.Pop();
           if (remainingLeaves < 1) {
             return null;
           }
-          if (outMatch == null) {
+          if (top == null) {
             return null;
           }
           // Only Node values are ever pushed, so an empty entry here throws rather than being
           // skipped.
-          if (!((object)outMatch.Value is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)) {
+          if (!(top.Value is BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)) {
             return ReflectionUtils.raiseReflectiveArgumentException<Unit>(
               FSharpExpr.Cast<SharedPQImperative<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>>(
                 FSharpExpr.ValueWithName<SharedPQImperative<BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>>>(treeQueue, "treeQueue")),
               "There should not be empty nodes in the priority queue");
           }
-          var popped = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)(object)outMatch.Value;
+          var popped = (BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Node)top.Value;
 
-          // pair is the right subtree (Item3) and node the left one (Item1). A leaf has both
+          // right is the right subtree (Item3) and left the left one (Item1). A leaf has both
           // Empty.
-          var pair = popped.Item3;
-          var node = popped.Item1;
-          var tuple = popped.Item2;
-          var nodePoint = tuple.Item1;
-          var i = tuple.Item2;
-          var bound = tuple.Item3;
+          var right = popped.Item3;
+          var left = popped.Item1;
+          var nodeValue = popped.Item2;
+          var nodePoint = nodeValue.Item1;
+          var axis = nodeValue.Item2;
+          var bound = nodeValue.Item3;
           BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>> empty = BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.Empty;
-          bool flag;
-          if (node.Equals((object)empty, LanguagePrimitives.GenericEqualityComparer)) {
-            flag = pair.Equals((object)empty, LanguagePrimitives.GenericEqualityComparer);
+          bool isLeaf;
+          if (left.Equals(empty, LanguagePrimitives.GenericEqualityComparer)) {
+            isLeaf = right.Equals(empty, LanguagePrimitives.GenericEqualityComparer);
           }
           else {
-            flag = false;
+            isLeaf = false;
           }
           // Only true leaves reduce the budget. Inner nodes cost nothing but are still offered as
           // candidates.
-          if (flag) {
+          if (isLeaf) {
             // set stops a point found in several trees from being offered twice.
             if (!set.Contains(nodePoint)) {
               SmallestNImperative<VectorNd>.ConditionalAdd(neighbourQ, nodePoint);
@@ -530,7 +530,7 @@ namespace PointsLib.DataStructures {
             // Queuing from this rebuilt copy of the popped node puts both children in the queue at
             // their box distances.
             var newTree = BinaryTree<Tuple<VectorNd, int, NDimensionalCuboid>>.NewNode(
-              node, new Tuple<VectorNd, int, NDimensionalCuboid>(nodePoint, i, bound), pair);
+              left, new Tuple<VectorNd, int, NDimensionalCuboid>(nodePoint, axis, bound), right);
             new PointQueueDescent(box, treeQueue, point).Invoke(newTree);
           }
         }
@@ -550,8 +550,8 @@ namespace PointsLib.DataStructures {
         this.searchForest = searchForest;
       }
 
-      public override a Invoke(VectorNd arg00) {
-        return searchForest.Item(arg00);
+      public override a Invoke(VectorNd embedded) {
+        return searchForest.Item(embedded);
       }
     }
   }

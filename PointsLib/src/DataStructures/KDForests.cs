@@ -320,7 +320,7 @@ namespace PointsLib.DataStructures {
       }
 
       public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt) {
-        return ctxt.OnSuccess((Unit)null);
+        return ctxt.OnSuccess(null);
       }
 
       internal static readonly AsyncSuccessContinuation SuccessContinuation = new AsyncSuccessContinuation();

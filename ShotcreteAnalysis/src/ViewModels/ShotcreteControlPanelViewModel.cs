@@ -64,9 +64,7 @@ namespace Shotcrete_Analysis.ViewModels
         {
             get
             {
-                // Every member assumes DataProvider is a ShotcreteDataProvider. The cast returns
-                // null otherwise, and the access would then throw NullReferenceException.
-                return (DataProvider as ShotcreteDataProvider).RawDataScans;
+                return DataProvider.RawDataScans;
             }
         }
 
@@ -74,12 +72,11 @@ namespace Shotcrete_Analysis.ViewModels
         {
             get
             {
-                ShotcreteDataProvider shotDataProvider = DataProvider as ShotcreteDataProvider;
-                return shotDataProvider.SelectedRawData;
+                return DataProvider.SelectedRawData;
             }
             set
             {
-                (DataProvider as ShotcreteDataProvider).SelectedRawData = value;
+                DataProvider.SelectedRawData = value;
                 if (value != null)
                 {
                     Logger.Log("Raw data selected: " + value.DisplayName, s_LogSource);
@@ -96,7 +93,7 @@ namespace Shotcrete_Analysis.ViewModels
         {
             get
             {
-                return (DataProvider as ShotcreteDataProvider).ChangeData;
+                return DataProvider.ChangeData;
             }
         }
 
@@ -104,12 +101,11 @@ namespace Shotcrete_Analysis.ViewModels
         {
             get
             {
-                ShotcreteDataProvider shotDataProvider = DataProvider as ShotcreteDataProvider;
-                return shotDataProvider.SelectedChangeData;
+                return DataProvider.SelectedChangeData;
             }
             set
             {
-                (DataProvider as ShotcreteDataProvider).SelectedChangeData = value;
+                DataProvider.SelectedChangeData = value;
                 if (value != null)
                 {
                     Logger.Log("Change data selected: " + value.DisplayName, s_LogSource);
@@ -155,7 +151,7 @@ namespace Shotcrete_Analysis.ViewModels
                     IDisplacedPointSet<IDisplacedPoint> changeData;
                     string errorMessage;
                     bool success;
-                    success = (DataProvider as ShotcreteDataProvider).LoadChangeData(scan, out changeData, out errorMessage);
+                    success = DataProvider.LoadChangeData(scan, out changeData, out errorMessage);
                     // Unlike the georeferenced exports, the load error message is passed on
                     // without the export-failure wrapper.
                     return new ExporterDTO<IDisplacedPoint>(changeData, success, errorMessage);
@@ -174,7 +170,7 @@ namespace Shotcrete_Analysis.ViewModels
                     IDisplacedPointSet<IDisplacedPoint> changeData;
                     string errorMessage;
                     bool success;
-                    success = (DataProvider as ShotcreteDataProvider).ApplyLatestGeoreferenceMatrix(scan, out changeData, out errorMessage);
+                    success = DataProvider.ApplyLatestGeoreferenceMatrix(scan, out changeData, out errorMessage);
                     // The georeferencing result and message go through WarnIfGeoreferencingFailed
                     // before use. Its returned flag replaces the raw success value.
                     success = WarnIfGeoreferencingFailed(success, ref errorMessage);
@@ -196,7 +192,7 @@ namespace Shotcrete_Analysis.ViewModels
                     I3DPointSet<IMonitorable> georeferencedScan;
                     string errorMessage;
                     bool success;
-                    success = (DataProvider as ShotcreteDataProvider).ApplyLatestGeoreferenceMatrix(scan, out georeferencedScan, out errorMessage);
+                    success = DataProvider.ApplyLatestGeoreferenceMatrix(scan, out georeferencedScan, out errorMessage);
                     success = WarnIfGeoreferencingFailed(success, ref errorMessage);
                     return new ExporterDTO<IMonitorable>(georeferencedScan, success, string.Format(ErrorStrings.COULD_NOT_EXPORT_FILE_REASON, errorMessage));
                 },
@@ -217,7 +213,7 @@ namespace Shotcrete_Analysis.ViewModels
             }
 
             string errorMessage;
-            if (!(DataProvider as ShotcreteDataProvider).Project.RemoveRawData(scan, out errorMessage))
+            if (!DataProvider.Project.RemoveRawData(scan, out errorMessage))
             {
                 Logger.Log("Deletion failed. Translated error: " + errorMessage, s_LogSource);
                 InformationDialogBox.Show(string.Format(ErrorStrings.FAILED_TO_DELETE_SCAN_REASON, errorMessage), ErrorStrings.ERROR, MessageType.ERROR);
@@ -233,7 +229,7 @@ namespace Shotcrete_Analysis.ViewModels
             if (SelectedRawData == scan)
             {
                 Logger.Log($"Deleted scan was loaded into the viewer, so the viewer is being cleared.", s_LogSource);
-                (DataProvider as ShotcreteDataProvider).ClearSelectedRawScan();
+                DataProvider.ClearSelectedRawScan();
             }
         }
 
@@ -247,10 +243,10 @@ namespace Shotcrete_Analysis.ViewModels
         /// </summary>
         internal ShotcreteControlPanelViewModel(ShotcreteDataProvider dataProvider) : base(dataProvider)
         {
-            (DataProvider as ShotcreteDataProvider).RawScanListChanged += UpdateRawScanList;
-            (DataProvider as ShotcreteDataProvider).ChangeDataListChanged += UpdateChangeDataList;
-            (DataProvider as ShotcreteDataProvider).RawDataSelectionChanged += UpdateSelectedRawScan;
-            (DataProvider as ShotcreteDataProvider).ChangeDataSelectionChanged += UpdateSelectedChangeData;
+            DataProvider.RawScanListChanged += UpdateRawScanList;
+            DataProvider.ChangeDataListChanged += UpdateChangeDataList;
+            DataProvider.RawDataSelectionChanged += UpdateSelectedRawScan;
+            DataProvider.ChangeDataSelectionChanged += UpdateSelectedChangeData;
 
             // The view is created after the handlers are attached, and the change is raised
             // explicitly because ControlPanelView is set outside a notifying setter.
@@ -264,10 +260,10 @@ namespace Shotcrete_Analysis.ViewModels
         /// </summary>
         ~ShotcreteControlPanelViewModel()
         {
-            (DataProvider as ShotcreteDataProvider).RawScanListChanged -= UpdateRawScanList;
-            (DataProvider as ShotcreteDataProvider).ChangeDataListChanged -= UpdateChangeDataList;
-            (DataProvider as ShotcreteDataProvider).RawDataSelectionChanged -= UpdateSelectedRawScan;
-            (DataProvider as ShotcreteDataProvider).ChangeDataSelectionChanged -= UpdateSelectedChangeData;
+            DataProvider.RawScanListChanged -= UpdateRawScanList;
+            DataProvider.ChangeDataListChanged -= UpdateChangeDataList;
+            DataProvider.RawDataSelectionChanged -= UpdateSelectedRawScan;
+            DataProvider.ChangeDataSelectionChanged -= UpdateSelectedChangeData;
         }
 
         #endregion

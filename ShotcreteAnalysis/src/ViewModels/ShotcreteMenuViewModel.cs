@@ -389,8 +389,8 @@ namespace Shotcrete_Analysis.ViewModels
 			IsHomeTabSelected = true;
 			IsAlignTabSelected = false;
 
-			((INotifyPropertyChanged)CastDataProvider.PrimaryPointProvider).PropertyChanged += OnPrimaryPointProviderChanged;
-			((INotifyPropertyChanged)CastDataProvider.AlignScanPointProvider).PropertyChanged += OnAlignPointProviderChanged;
+			CastDataProvider.PrimaryPointProvider.PropertyChanged += OnPrimaryPointProviderChanged;
+			CastDataProvider.AlignScanPointProvider.PropertyChanged += OnAlignPointProviderChanged;
 		}
 
 		private void MakeReport()
@@ -589,9 +589,9 @@ namespace Shotcrete_Analysis.ViewModels
 			{
 				CastDataProvider.Project.Save();
 			}
-			catch (IOException IOException)
+			catch (IOException ioException)
 			{
-				Logger.Log(IOException.Message, s_LogSource, ApplicationLogType.Error);
+				Logger.Log(ioException.Message, s_LogSource, ApplicationLogType.Error);
 				InformationDialogBox.Show(string.Format(ErrorStrings.PROJECT_COULD_NOT_BE_FOUND,
 						CastDataProvider.Project.Name,
 						CastDataProvider.Project.ProjectPath,
@@ -690,8 +690,8 @@ namespace Shotcrete_Analysis.ViewModels
 		{
 			Logger.Log("Showing align results screen.", s_LogSource);
 			var window = new GeneralWindowService(new AlignResultsScreenView()) { ShowTitleBar = true };
-			var view = new AlignResultsViewModel(CastDataProvider.Project, window);
-			window.ShowWindow(view, UIStrings.ALIGN_RESULTS, true);
+			var viewModel = new AlignResultsViewModel(CastDataProvider.Project, window);
+			window.ShowWindow(viewModel, UIStrings.ALIGN_RESULTS, true);
 			Logger.Log("Align results screen closed.", s_LogSource);
 		}
 

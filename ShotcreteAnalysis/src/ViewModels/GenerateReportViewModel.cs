@@ -299,10 +299,10 @@ namespace Shotcrete_Analysis.ViewModels
             m_ReportGenerator.GenerateReport();
         }
 
-        private void Close(Window Window)
+        private void Close(Window window)
         {
             Logger.Log("Closing Generate report window.", s_LogSource);
-            Window.Close();
+            window.Close();
         }
     }
 }

@@ -151,7 +151,7 @@ namespace Shotcrete_Analysis.ViewModels
          ScanEnvironments = m_ScanEnvironments.Select(x => x.Description).ToObservableCollection();
 
          // Throws if the project's stored environment is not a member of ScanEnvironmentTypes.
-         m_SelectedScanEnvironment = this.m_ScanEnvironments.First(x => x.EnumerationEquals((Enum)m_ClonedProjectSettings.Project.ScanEnvironmentType));
+         m_SelectedScanEnvironment = this.m_ScanEnvironments.First(x => x.EnumerationEquals(m_ClonedProjectSettings.Project.ScanEnvironmentType));
          UpdateSettingsBasedOnEnvironment(m_ClonedProjectSettings.Project.ScanEnvironmentType);
       }
 

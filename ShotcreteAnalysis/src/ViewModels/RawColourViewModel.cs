@@ -147,11 +147,11 @@ namespace Shotcrete_Analysis.ViewModels
          window.Close();
       }
 
-      void cancel(System.Windows.Window Window)
+      void cancel(System.Windows.Window window)
       {
          Logger.Log($"Closing window without saving.", source: s_LogSource);
 
-         Window.Close();
+         window.Close();
       }
       #endregion Methods
    }

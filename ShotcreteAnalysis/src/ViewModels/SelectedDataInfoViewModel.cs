@@ -156,7 +156,7 @@ namespace Shotcrete_Analysis.ViewModels
                 ShowRange = true;
                 ShowThickness = false;
                 Range = provider.SelectedPoints.Average(p => p.R);
-                X = provider.SelectedPoints.Average(P => P.X);
+                X = provider.SelectedPoints.Average(p => p.X);
                 Y = provider.SelectedPoints.Average(p => p.Y);
                 Z = provider.SelectedPoints.Average(p => p.Z);
 

@@ -19,7 +19,7 @@ namespace PointsLib.Triangulations
 {
     internal static partial class DelauneyGrapher
     {
-        internal static FSharpOption<Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>> ProcessEdgeCollections<b, a>(FSharpOption<TwoDEdge> maybeUntilEdge, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> tree, RectilinearRectangle firstbox, InTriangles triangles, PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, b> edgeCollectionsPassFail, Unit unitVar)
+        internal static FSharpOption<Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>> ProcessEdgeCollections<b, a>(FSharpOption<TwoDEdge> maybeUntilEdge, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> tree, RectilinearRectangle firstbox, InTriangles triangles, PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, b> edgeCollectionsPassFail, Unit unit)
         {
             // This cast throws if the input is a Fail. Only wallTriangleGenerator calls this
             // method, and it does so only after checking for Pass.
@@ -31,11 +31,10 @@ namespace PointsLib.Triangulations
             // here when the wall set is empty, so at least one edge is always present. Taking the
             // minimum makes the order in which edges are handled deterministic.
             TriangulationEdge minedge = SetModule.MinElement(wallEdges);
-            SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> tree1 = tree;
             TwoDEdge minTwoDEdge = asEdge(minedge);
             // The edge is looked up with its endpoints swapped, so the search uses the reversed
             // orientation of the wall edge rather than the edge as stored.
-            FSharpOption<Triangle2DRecord> maybeTriangle = tryMakeTriangle<a>(tree1, new TwoDEdge(minTwoDEdge.end, minTwoDEdge.start));
+            FSharpOption<Triangle2DRecord> maybeTriangle = tryMakeTriangle<a>(tree, new TwoDEdge(minTwoDEdge.end, minTwoDEdge.start));
             if (maybeTriangle == null)
             {
                 // No triangle was found on this edge. The edge is dropped from the wall set and
@@ -53,23 +52,23 @@ namespace PointsLib.Triangulations
             }
             if (maybeTriangle != null)
             {
-                Triangle2DRecord item = maybeTriangle.Value;
+                Triangle2DRecord triangle = maybeTriangle.Value;
                 // The wall set is passed in with minedge still in it. Removing or replacing that
                 // edge is left to processTriangle.
-                Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>> t = processTriangle(firstbox, item, PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewPass(new
+                Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>> processed = processTriangle(firstbox, triangle, PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewPass(new
                 Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>(edgeSet, wallEdges, outerEdges)), triangles);
-                FSharpSet<Triangle2DRecord> triangles2 = t.Item2;
-                PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge> result = t.Item1;
+                FSharpSet<Triangle2DRecord> newTriangles = processed.Item2;
+                PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge> result = processed.Item1;
                 if (result as PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<
                     TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Fail != null)
                 {
                     PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Fail failed = (PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Fail)result;
-                    TwoDEdge item2 = failed.item;
+                    TwoDEdge failedEdge = failed.item;
                     // When processTriangle fails, its edge is reported in both halves. The
                     // triangle set it returned is still passed on, even though the edge sets are
                     // discarded.
                     return FSharpOption<Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>>.Some(new Tuple<PassFail<Tuple<FSharpSet<
-                        TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>(PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewFail(item2), new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>(PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewFail(item2), triangles2)));
+                        TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>(PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewFail(failedEdge), new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>(PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewFail(failedEdge), newTriangles)));
                 }
                 PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Pass passedResult = (PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Pass)result;
                 FSharpSet<TriangulationEdge> resultOuterEdges = passedResult.item.Item3;
@@ -78,8 +77,8 @@ namespace PointsLib.Triangulations
                 // first element is the value produced by this step, which holds the edge set, the
                 // triangles and the outer edges. The second element is the state for the next
                 // call: the new edge collections paired with the updated triangles.
-                return FSharpOption<Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>>.Some(new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>(PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewPass(new Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>(resultEdgeSet, triangles2, resultOuterEdges)), new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<
-                    TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>(result, triangles2)));
+                return FSharpOption<Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>>.Some(new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>, Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>>(PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewPass(new Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>(resultEdgeSet, newTriangles, resultOuterEdges)), new Tuple<PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<
+                    TriangulationEdge>, FSharpSet<TriangulationEdge>>, TwoDEdge>, FSharpSet<Triangle2DRecord>>(result, newTriangles)));
             }
             throw new MatchFailureException("D:\\Analysis\\Source\\FSharpLibraries\\PointsFSharp\\DelauneyGrapher.fs", 372, 18);
         }
@@ -89,25 +88,22 @@ namespace PointsLib.Triangulations
             // when the matcher returns Some(true) for the found triangle.
             return GenericEqualityIntrinsic(Bind(new TriangleEdgeMatcher<c>(maybetri), maybeUntilEdge), FSharpOption<bool>.Some(true));
         }
-        internal static bool ContainsItem<a>(a e, FSharpList<a> xs1)
+        internal static bool ContainsItem<a>(a e, FSharpList<a> xs)
         {
             // The list is walked until the empty node is reached. Comparison uses F# structural
             // equality, so the cost grows linearly with the list length, and an empty list returns
             // false.
-            while (xs1.TailOrNull != null)
+            while (xs.TailOrNull != null)
             {
-                FSharpList<a> def = xs1;
-                FSharpList<a> tail = def.TailOrNull;
-                a defaultArg = def.HeadOrDefault;
+                FSharpList<a> tail = xs.TailOrNull;
+                a head = xs.HeadOrDefault;
                 // Returns at the first match, so duplicates later in the list do not change the
                 // result.
-                if (GenericEqualityIntrinsic(e, defaultArg))
+                if (GenericEqualityIntrinsic(e, head))
                 {
                     return true;
                 }
-                a current = e;
-                xs1 = tail;
-                e = current;
+                xs = tail;
             }
             return false;
         }

@@ -100,7 +100,7 @@ namespace PointsLib.Triangulations
       return new EdgeBoxChooser<TSplit, TPoint>(edge);
     }
 
-    internal static FSharpOption<Bare2DPoint> SelectCircumcirclePoint(TwoDEdge edge, Bare2DPoint mid, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unitVar)
+    internal static FSharpOption<Bare2DPoint> SelectCircumcirclePoint(TwoDEdge edge, Bare2DPoint mid, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unit)
     {
       // Reading current.Value assumes a candidate already exists; this must only be called once
       // the search holds a point.
@@ -226,7 +226,7 @@ namespace PointsLib.Triangulations
       return new CandidateWithinPoint<TSplit>(point);
     }
 
-    internal static FSharpOption<Bare2DPoint> ClosestDownwardPoint(Bare2DPoint point, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unitVar)
+    internal static FSharpOption<Bare2DPoint> ClosestDownwardPoint(Bare2DPoint point, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unit)
     {
       if (current != null)
       {

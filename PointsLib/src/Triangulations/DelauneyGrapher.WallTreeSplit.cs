@@ -11,8 +11,6 @@ using PointsLib.Expressions;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 
-using U = Microsoft.FSharp.Core.Unit;
-
 
 namespace PointsLib.Triangulations
 {
@@ -23,12 +21,10 @@ namespace PointsLib.Triangulations
         /// the triangles for that rectangle are built, and the node's two subtrees become the left
         /// and right children. Each child receives its own edge set and depth + 1.
         /// </summary>
-        internal static HowToSplit<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>> SplitWallTree<a>(FSharpOption<TwoDEdge> maybeUntilEdge, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> tree, FSharpSet<TriangulationEdge> incomingEdges, int depth, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> leftchild, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> rightchild, FSharpOption<Tuple<RectilinearRectangle, a, RectilinearRectangle>> matchValue_1, U unitVar)
+        internal static HowToSplit<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>> SplitWallTree<a>(FSharpOption<TwoDEdge> maybeUntilEdge, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> tree, FSharpSet<TriangulationEdge> incomingEdges, int depth, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> leftchild, SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> rightchild, FSharpOption<Tuple<RectilinearRectangle, a, RectilinearRectangle>> maybeSignpost, Unit unit)
         {
-            FSharpOption<Tuple<RectilinearRectangle, a, RectilinearRectangle>> value_4 = matchValue_1;
-
-            // matchValue_1 must be Some; reading Value on None throws.
-            RectilinearRectangle partitionRectangle = value_4.Value.Item1;
+            // maybeSignpost must be Some; reading Value on None throws.
+            RectilinearRectangle partitionRectangle = maybeSignpost.Value.Item1;
 
             // The triple is read in the order (incoming, outgoing, residual); the assignments
             // below depend on that order.
@@ -41,15 +37,13 @@ namespace PointsLib.Triangulations
             FSharpSet<TriangulationEdge> incomingTriangulationEdges = partitioned.Item1;
               
             PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge> stepResult;
-            FSharpSet<Triangle2DRecord> width_2Triangles;
 
             // With no outgoing edges there is nothing to triangulate here. The node passes with an
             // empty triangle set, the incoming edges go to the left child and the residual edges
             // to the right child.
             if (outgoingTriangulationEdges.Equals(SetModule.Empty<TriangulationEdge>()))
             {
-                width_2Triangles = SetModule.Empty<Triangle2DRecord>();
-                stepResult = PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewPass(new Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>(incomingTriangulationEdges, width_2Triangles, residualEdges));
+                stepResult = PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.NewPass(new Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>(incomingTriangulationEdges, SetModule.Empty<Triangle2DRecord>(), residualEdges));
             }
             else
             {
@@ -60,16 +54,16 @@ namespace PointsLib.Triangulations
             }
 
             
-            Tuple<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>, Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>> stepResult_1;
+            Tuple<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>, Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>> split;
             // A failure anywhere in the unfold makes the whole node a Fail that carries the edge
             // where triangulation stopped.
             if (stepResult is PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Fail)
             {
-                var failTuple = (PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Fail)stepResult;
-                TwoDEdge untilEdge = failTuple.item;
+                var failure = (PassFail<Tuple<FSharpSet<TriangulationEdge>, FSharpSet<Triangle2DRecord>, FSharpSet<TriangulationEdge>>, TwoDEdge>.Fail)stepResult;
+                TwoDEdge untilEdge = failure.item;
                 // On failure both children start with empty edge sets, so no edges flow past the
                 // failed region. The children still take part in the split.
-                stepResult_1 = new Tuple<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>, Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>>(new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(leftchild, SetModule.Empty<TriangulationEdge>(), depth + 1), PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.NewFail(untilEdge), new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(rightchild, SetModule.Empty<TriangulationEdge>(), depth + 1));
+                split = new Tuple<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>, Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>>(new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(leftchild, SetModule.Empty<TriangulationEdge>(), depth + 1), PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.NewFail(untilEdge), new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(rightchild, SetModule.Empty<TriangulationEdge>(), depth + 1));
             }
             else
             {
@@ -77,23 +71,22 @@ namespace PointsLib.Triangulations
                 // The Pass triple is (left edges, triangles, right edges). Item1 feeds the left
                 // child and Item3 the right child, matching the empty-outgoing branch above.
                 var triangleSet = passTriple.item.Item2;
-                var outgoingEdges = passTriple.item.Item3;
-                var residualTriangulationEdges = passTriple.item.Item1;
+                var rightEdges = passTriple.item.Item3;
+                var leftEdges = passTriple.item.Item1;
 
-                stepResult_1 = new Tuple<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>, Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>>(new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(leftchild, residualTriangulationEdges, depth + 1), PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.NewPass(triangleSet), new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(rightchild, outgoingEdges, depth + 1));
+                split = new Tuple<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>, Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>>(new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(leftchild, leftEdges, depth + 1), PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.NewPass(triangleSet), new Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>(rightchild, rightEdges, depth + 1));
             }
                                                                                     
-            Tuple<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>, Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>> matchValue = stepResult_1;
 
             // Only a negative depth chooses Parallel. Children always get depth + 1, so a tree
             // started at depth 0 splits serially at every node.
             if (!(depth < 0))
             {
-                return HowToSplit<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>>.NewSerial(matchValue.Item1, matchValue.Item2, matchValue.Item3);
+                return HowToSplit<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>>.NewSerial(split.Item1, split.Item2, split.Item3);
             }
             else
             {
-                return HowToSplit<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>>.NewParallel(matchValue.Item1, matchValue.Item2, matchValue.Item3);
+                return HowToSplit<Tuple<SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint>, FSharpSet<TriangulationEdge>, int>, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>>.NewParallel(split.Item1, split.Item2, split.Item3);
             }
 
         }
@@ -186,13 +179,13 @@ namespace PointsLib.Triangulations
             {
                 PassFail<FSharpSet<a>, b>.Pass second = (PassFail<FSharpSet<a>, b>.Pass)pfSet2;
 
-                FSharpSet<a> set21 = second.item;
+                FSharpSet<a> set2 = second.item;
                 PassFail<FSharpSet<a>, b>.Pass first = (PassFail<FSharpSet<a>, b>.Pass)pfSet1;
 
-                FSharpSet<a> set11 = first.item;
+                FSharpSet<a> set1 = first.item;
 
                 // Set union drops duplicates, so a triangle found by both sides appears once.
-                return PassFail<FSharpSet<a>, b>.NewPass(set11 + set21);
+                return PassFail<FSharpSet<a>, b>.NewPass(set1 + set2);
 
 
             }

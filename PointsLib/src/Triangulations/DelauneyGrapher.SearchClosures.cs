@@ -30,11 +30,9 @@ namespace PointsLib.Triangulations
                     // Some(false), so the box is searched. It is skipped only when the test
                     // explicitly returns Some(false).
                     FSharpOption<bool> outcomeofseekinganyfailingpoint = OptionModule.Bind<c, bool>(new EdgeCircumcircleBoxTest<c>(edge, thenextone), current);
-                    FSharpOption<bool> anotheroutcome = FSharpOption<bool>.Some(false);
-                    bool foroldtimessake = !LanguagePrimitives.
+                    return !LanguagePrimitives.
                       HashCompare.
-                      GenericEqualityIntrinsic<FSharpOption<bool>>(outcomeofseekinganyfailingpoint, anotheroutcome);
-                    return foroldtimessake;
+                      GenericEqualityIntrinsic<FSharpOption<bool>>(outcomeofseekinganyfailingpoint, FSharpOption<bool>.Some(false));
                 }
                 return false;
             }
@@ -66,20 +64,20 @@ namespace PointsLib.Triangulations
             {
             }
 
-            public override DirectionChoice Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> tupledArg)
+            public override DirectionChoice Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> signpost)
             {
-                RectilinearRectangle item1 = tupledArg.Item1;
-                RectilinearOrientation item2 = tupledArg.Item2;
-                RectilinearRectangle item3 = tupledArg.Item3;
-                double lowery = item1.XMinimum;
-                double lowerytwo = item3.XMinimum;
+                RectilinearRectangle leftbox = signpost.Item1;
+                RectilinearOrientation orientation = signpost.Item2;
+                RectilinearRectangle rightbox = signpost.Item3;
+                double firstXMinimum = leftbox.XMinimum;
+                double secondXMinimum = rightbox.XMinimum;
                 // The XMinimum values are read before the orientation test, but they affect the
                 // choice only when the split is Right. Every other orientation goes Left.
-                if (item2.IsRight)
+                if (orientation.IsRight)
                 {
                     // Math.Sign(a - b) - 1 is 0 only when the left box's XMinimum is strictly
                     // greater. Equal minima, a smaller one, or a NaN difference all choose Left.
-                    switch (Math.Sign(lowery - lowerytwo) - 1)
+                    switch (Math.Sign(firstXMinimum - secondXMinimum) - 1)
                     {
                         case 0:
                             return DirectionChoice.Right;
@@ -104,7 +102,7 @@ namespace PointsLib.Triangulations
             {
             }
 
-            public override Bare2DPoint Invoke(Bare2DPoint _arg1, Bare2DPoint leaf)
+            public override Bare2DPoint Invoke(Bare2DPoint previous, Bare2DPoint leaf)
             {
                 // The first argument is ignored and the leaf is always returned.
                 return leaf;
@@ -121,7 +119,7 @@ namespace PointsLib.Triangulations
             {
             }
 
-            public override bool Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> _arg4, DirectionChoice _arg3, Bare2DPoint _arg2)
+            public override bool Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> signpost, DirectionChoice direction, Bare2DPoint current)
             {
                 // Always false, so the search never cuts off a branch early because of this
                 // filter.
@@ -139,14 +137,14 @@ namespace PointsLib.Triangulations
             {
             }
 
-            public override DirectionChoice Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> tupledArg)
+            public override DirectionChoice Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> signpost)
             {
-                RectilinearRectangle item1 = tupledArg.Item1;
-                RectilinearOrientation item2 = tupledArg.Item2;
-                RectilinearRectangle item3 = tupledArg.Item3;
-                double firstYMinimum = item1.YMinimum;
-                double secondYMinimum = item3.YMinimum;
-                if (item2.IsDown)
+                RectilinearRectangle leftbox = signpost.Item1;
+                RectilinearOrientation orientation = signpost.Item2;
+                RectilinearRectangle rightbox = signpost.Item3;
+                double firstYMinimum = leftbox.YMinimum;
+                double secondYMinimum = rightbox.YMinimum;
+                if (orientation.IsDown)
                 {
                     // Gives Right only when the left box's YMinimum is strictly greater than the
                     // right's. A tie goes Left, so in that case the first box wins.
@@ -175,7 +173,7 @@ namespace PointsLib.Triangulations
             {
             }
 
-            public override Bare2DPoint Invoke(Bare2DPoint _arg1, Bare2DPoint leaf)
+            public override Bare2DPoint Invoke(Bare2DPoint previous, Bare2DPoint leaf)
             {
                 return leaf;
             }
@@ -191,7 +189,7 @@ namespace PointsLib.Triangulations
             {
             }
 
-            public override bool Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> _arg4, DirectionChoice _arg3, Bare2DPoint _arg2)
+            public override bool Invoke(Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle> signpost, DirectionChoice direction, Bare2DPoint current)
             {
                 // Always false, whatever signpost, direction or point is passed.
                 return false;
@@ -214,12 +212,11 @@ namespace PointsLib.Triangulations
             {
                 if (current != null)
                 {
-                    FSharpOption<Bare2DPoint> fSharpOption = current;
-                    Bare2DPoint value = fSharpOption.Value;
+                    Bare2DPoint currentPoint = current.Value;
                     // A more downward leaf, points in line with the side test's answer going by
                     // nearness, replaces the current one outright. Otherwise ClosestDownwardPoint
                     // settles it.
-                    if (DelauneyGrapher.moreDownward(point, leafpoint, value))
+                    if (DelauneyGrapher.moreDownward(point, leafpoint, currentPoint))
                     {
                         return FSharpOption<Bare2DPoint>.Some(leafpoint);
                     }
@@ -243,10 +240,10 @@ namespace PointsLib.Triangulations
                 this.point = point;
             }
 
-            public override Tuple<double, double> Invoke(Bare2DPoint a)
+            public override Tuple<double, double> Invoke(Bare2DPoint corner)
             {
                 // Gives the same key as DownwardnessKey, measured from the captured point.
-                return downwardsnessFrom(point, a);
+                return downwardsnessFrom(point, corner);
             }
         }
 
@@ -263,13 +260,13 @@ namespace PointsLib.Triangulations
                 this.point = point;
             }
 
-            public override DirectionChoice Invoke(Tuple<RectilinearRectangle, b, RectilinearRectangle> tupledArg)
+            public override DirectionChoice Invoke(Tuple<RectilinearRectangle, b, RectilinearRectangle> signpost)
             {
-                RectilinearRectangle item1 = tupledArg.Item1;
-                RectilinearRectangle item2 = tupledArg.Item3;
+                RectilinearRectangle leftbox = signpost.Item1;
+                RectilinearRectangle rightbox = signpost.Item3;
                 // The key is the largest downwardsness over the box corners. Ties go Right, so
                 // Left is taken only when the left box is strictly greater.
-                if (LanguagePrimitives.HashCompare.GenericGreaterThanIntrinsic<Tuple<double, double>>(MaxCornerOffset(point, item1), MaxCornerOffset(point, item2)))
+                if (LanguagePrimitives.HashCompare.GenericGreaterThanIntrinsic<Tuple<double, double>>(MaxCornerOffset(point, leftbox), MaxCornerOffset(point, rightbox)))
                 {
                     return DirectionChoice.Left;
                 }
@@ -290,10 +287,10 @@ namespace PointsLib.Triangulations
                 this.point = point;
             }
 
-            public override Tuple<double, double> Invoke(Bare2DPoint a)
+            public override Tuple<double, double> Invoke(Bare2DPoint corner)
             {
                 
-                return downwardsnessFrom(point, a);
+                return downwardsnessFrom(point, corner);
                 
             }
         }
@@ -338,15 +335,14 @@ namespace PointsLib.Triangulations
                
                 if (current != null)
                 {
-                    FSharpOption<Bare2DPoint> fSharpOption = current;
-                    Bare2DPoint candidate = fSharpOption.Value;
-                    RectilinearRectangle item3 = direction.IsRight ? signpost.Item3 : signpost.Item1;
-                    FSharpList<Tuple<double, double>> source = ListModule.Map<Bare2DPoint, Tuple<double, double>>(new DownwardnessKey(point), PointsLib.Circumcircles.corners(item3));
-                    Tuple<double, double> item = DelauneyGrapher.downwardsnessFrom(point, candidate);
+                    Bare2DPoint candidate = current.Value;
+                    RectilinearRectangle box = direction.IsRight ? signpost.Item3 : signpost.Item1;
+                    FSharpList<Tuple<double, double>> cornerKeys = ListModule.Map<Bare2DPoint, Tuple<double, double>>(new DownwardnessKey(point), PointsLib.Circumcircles.corners(box));
+                    Tuple<double, double> candidateKey = DelauneyGrapher.downwardsnessFrom(point, candidate);
                     // The box is worth visiting if at least one corner's key is greater than the
                     // candidate's key or could tie with it, since only then could the box hold a
                     // better point.
-                    return ListModule.Exists<Tuple<double, double>>(new CutoffComparer(item), source);
+                    return ListModule.Exists<Tuple<double, double>>(new CutoffComparer(candidateKey), cornerKeys);
                 }
                 // With no candidate yet, every box has to be searched.
                 return true;
@@ -443,71 +439,65 @@ namespace PointsLib.Triangulations
                     if (obj != null)
                     {
                         int thisTag;
-                        BeginOrConsecutive<a> beginOrConsecutive = this;
-                        int num;
-                        if (beginOrConsecutive is Consecutive)
+                        if (this is Consecutive)
                         {
-                            num = 1;
+                            thisTag = 1;
                         }
                         else
                         {
-                            num = 0;
+                            thisTag = 0;
                         }
-                        thisTag = num;
-                        int num2;
-                        BeginOrConsecutive<a> beginOrConsecutive2 = obj;
-                        int num3;
-                        if (beginOrConsecutive2 is Consecutive)
+                        int otherTag;
+                        if (obj is Consecutive)
                         {
-                            num3 = 1;
+                            otherTag = 1;
                         }
                         else
                         {
-                            num3 = 0;
+                            otherTag = 0;
                         }
-                        num2 = num3;
-                        if (thisTag == num2)
+                        if (thisTag == otherTag)
                         {
                             Begin begin;
-                            Begin begin2;
+                            Begin otherBegin;
                             IComparer comparer;
                             a thisItem;
                             a otherItem;
                             if (this is Begin)
                             {
                                 begin = (Begin)this;
-                                begin2 = (Begin)obj;
+                                otherBegin = (Begin)obj;
                                 comparer = LanguagePrimitives.GenericComparer;
                                 thisItem = begin.item;
-                                otherItem = begin2.item;
+                                otherItem = otherBegin.item;
                                 return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comparer, thisItem, otherItem);
                             }
                             Consecutive consecutive = (Consecutive)this;
-                            Consecutive consecutive2 = (Consecutive)obj;
+                            Consecutive otherConsecutive = (Consecutive)obj;
                             comparer = LanguagePrimitives.GenericComparer;
                             thisItem = consecutive.item1;
-                            otherItem = consecutive2.item1;
+                            otherItem = otherConsecutive.item1;
                             // Pairs are ordered lexicographically. item1 decides first, and item2
                             // is compared only when the item1 values tie.
-                            int num4 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comparer, thisItem, otherItem);
-                            if (num4 < 0)
+                            int itemComparison = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comparer, thisItem, otherItem);
+                            if (itemComparison < 0)
                             {
-                                return num4;
+                                return itemComparison;
                             }
-                            if (num4 > 0)
+                            if (itemComparison > 0)
                             {
-                                return num4;
+                                return itemComparison;
                             }
                             comparer = LanguagePrimitives.GenericComparer;
                             thisItem = consecutive.item2;
-                            otherItem = consecutive2.item2;
+                            otherItem = otherConsecutive.item2;
                             return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comparer, thisItem, otherItem);
                         }
                         else
                         {
                             // When the cases differ, the tag difference decides: every Begin sorts
                             // before every Consecutive (0 - 1 = -1), whatever the items are.
-                            result = thisTag - num2;
+                            result = thisTag - otherTag;
                         }
                         return result;
                     }
@@ -541,74 +531,68 @@ namespace PointsLib.Triangulations
             /// </summary>
             public int CompareTo(object obj, IComparer comp)
             {
-                BeginOrConsecutive<a> beginOrConsecutive = (BeginOrConsecutive<a>)obj;
+                BeginOrConsecutive<a> other = (BeginOrConsecutive<a>)obj;
                 if (this != null)
                 {
-                    if (beginOrConsecutive != null)
+                    if (other != null)
                     {
                         int thisTag;
-                        BeginOrConsecutive<a> beginOrConsecutive2 = this;
-                        int num;
-                        if (beginOrConsecutive2 is Consecutive)
+                        if (this is Consecutive)
                         {
-                            num = 1;
+                            thisTag = 1;
                         }
                         else
                         {
-                            num = 0;
+                            thisTag = 0;
                         }
-                        thisTag = num;
-                        int num2;
-                        BeginOrConsecutive<a> beginOrConsecutive3 = beginOrConsecutive;
-                        int num3;
-                        if (beginOrConsecutive3 is Consecutive)
+                        int otherTag;
+                        if (other is Consecutive)
                         {
-                            num3 = 1;
+                            otherTag = 1;
                         }
                         else
                         {
-                            num3 = 0;
+                            otherTag = 0;
                         }
-                        num2 = num3;
-                        if (thisTag == num2)
+                        if (thisTag == otherTag)
                         {
                             Begin begin;
-                            Begin begin2;
+                            Begin otherBegin;
                             a thisItem;
                             a otherItem;
                             if (this is Begin)
                             {
                                 begin = (Begin)this;
-                                begin2 = (Begin)beginOrConsecutive;
+                                otherBegin = (Begin)other;
                                 thisItem = begin.item;
-                                otherItem = begin2.item;
+                                otherItem = otherBegin.item;
                                 return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comp, thisItem, otherItem);
                             }
                             Consecutive consecutive = (Consecutive)this;
-                            Consecutive consecutive2 = (Consecutive)beginOrConsecutive;
+                            Consecutive otherConsecutive = (Consecutive)other;
                             thisItem = consecutive.item1;
-                            otherItem = consecutive2.item1;
-                            int num4 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comp, thisItem, otherItem);
-                            if (num4 < 0)
+                            otherItem = otherConsecutive.item1;
+                            int itemComparison = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comp, thisItem, otherItem);
+                            if (itemComparison < 0)
                             {
-                                return num4;
+                                return itemComparison;
                             }
-                            if (num4 > 0)
+                            if (itemComparison > 0)
                             {
-                                return num4;
+                                return itemComparison;
                             }
                             thisItem = consecutive.item2;
-                            otherItem = consecutive2.item2;
+                            otherItem = otherConsecutive.item2;
                             return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<a>(comp, thisItem, otherItem);
                         }
                         else
                         {
-                            return thisTag - num2;
+                            return thisTag - otherTag;
                         }
                     }
                     return 1;
                 }
-                if (beginOrConsecutive != null)
+                if (other != null)
                 {
                     return -1;
                 }
@@ -629,22 +613,19 @@ namespace PointsLib.Triangulations
                         // folded in as hash = k + (fieldHash + (hash << 6) + (hash >> 2)). Begin
                         // starts from 0 and Consecutive from 1, so the two cases seed differently
                         // even when their items hash alike.
-                        int num = -1640531527;
                         item = begin.item;
-                        hash = num + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, item) + ((hash << 6) + (hash >> 2)));
+                        hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, item) + ((hash << 6) + (hash >> 2)));
                         return hash;
                     }
                     Consecutive consecutive = (Consecutive)this;
                     hash = 1;
-                    int num2 = -1640531527;
                     // Consecutive mixes item2 first and item1 second, so the result depends on
                     // order: (p, q) and (q, p) usually hash differently, which agrees with Equals
                     // and CompareTo treating them as different pairs.
                     item = consecutive.item2;
-                    hash = num2 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, item) + ((hash << 6) + (hash >> 2)));
-                    int num3 = -1640531527;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, item) + ((hash << 6) + (hash >> 2)));
                     item = consecutive.item1;
-                    hash = num3 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, item) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<a>(comp, item) + ((hash << 6) + (hash >> 2)));
                     return hash;
                     
                 }

@@ -33,7 +33,7 @@ namespace PointsLib.Triangulations
     {
       // Points are partitioned starting on the X axis; nodes carry only the split orientation,
       // with no bounding boxes.
-      return SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionSplitter.PartitionSplitterSingleton, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X));
+      return SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionSplitter.Instance, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X));
     }
 
     internal static SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> makeSignpostTree(FSharpList<Bare2DPoint> points)
@@ -41,7 +41,7 @@ namespace PointsLib.Triangulations
       // The raw tree splits first on X and then has each leaf mapped to a box and each split
       // combined from its child boxes, so every split carries the bounding box of each side for
       // pruning.
-      return SignPostTrees.reannotate<Bare2DPoint, RectilinearRectangle, RectilinearOrientation, Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>>(PointToBoxAnnotation.PointToBoxSingleton, CombineBoxAnnotations.SignpostBuilderSingleton, 3, SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionLeafSplitter.PartitionLeafSingleton, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X)));
+      return SignPostTrees.reannotate<Bare2DPoint, RectilinearRectangle, RectilinearOrientation, Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>>(PointToBoxAnnotation.Instance, CombineBoxAnnotations.Instance, 3, SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionLeafSplitter.Instance, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X)));
     }
 
     [CompilationArgumentCounts(new int[]

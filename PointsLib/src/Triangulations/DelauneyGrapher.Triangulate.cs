@@ -1,7 +1,13 @@
 using System;
+using System.Diagnostics;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
+using MathsLib.DataStructures;
+using PointsLib.Expressions;
+using static MathsLib.DataStructures.SignPostTrees;
+using static PointsLib.Circumcircles;
+using static PointsLib.PlanarGeometry;
 
 namespace PointsLib
 {
@@ -14,17 +20,17 @@ namespace PointsLib
       /// onto badedges and becomes the next seed, so the bad-edge list grows by one per pass. The
       /// loop ends only on a pass, or when the failing edge equals the clockwise starting edge.
       /// </summary>
-      internal static global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.TwoDEdge>> CollectCavityEdges(global::MathsLib.DataStructures.SignPostTrees.SignPostTree<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.Circumcircles.RectilinearRectangle>, global::PointsLib.PlanarGeometry.Bare2DPoint> signpostTree, global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.TwoDEdge> badedges, global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.TwoDEdge> maybeedge)
+      internal static PassFail<FSharpSet<Triangle2DRecord>, FSharpList<TwoDEdge>> CollectCavityEdges(SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> signpostTree, FSharpList<TwoDEdge> badedges, FSharpOption<TwoDEdge> maybeedge)
       {
         while (true)
         {
           var tree = tryMakeTreeOfWalls(maybeedge, signpostTree);
           // The fold starts from Pass of an empty set, so a tree that contributes no triangles
           // still yields a pass with an empty set.
-          var foldResult = global::MathsLib.DataStructures.BinaryTrees.foldBinary<global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::PointsLib.TwoDEdge>>(DelauneyGrapher.PassFailTreeFolder.PassFailTreeFolderSingleton, global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::PointsLib.TwoDEdge>.NewPass(global::Microsoft.FSharp.Collections.SetModule.Empty<global::PointsLib.Triangle2DRecord>()), 0).Invoke(tree);
-          if (foldResult is global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::PointsLib.TwoDEdge>.Fail)
+          var foldResult = BinaryTrees.foldBinary<PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>>(DelauneyGrapher.PassFailTreeFolder.Instance, PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.NewPass(SetModule.Empty<Triangle2DRecord>()), 0).Invoke(tree);
+          if (foldResult is PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.Fail)
           {
-            var failure = (global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::PointsLib.TwoDEdge>.Fail)foldResult;
+            var failure = (PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.Fail)foldResult;
             var failingEdge = failure.item;
             var startingEdge = makeClockwiseStartingEdge(signpostTree);
             // A failure on the clockwise starting edge ends the search, because reseeding from it
@@ -32,15 +38,15 @@ namespace PointsLib
             // returned list, so the caller sees every edge that failed, including the last one.
             if ((failingEdge).Equals(startingEdge, LanguagePrimitives.GenericEqualityComparer))
             {
-              return global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.TwoDEdge>>.NewFail(global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.TwoDEdge>.Cons(failingEdge, badedges));
+              return PassFail<FSharpSet<Triangle2DRecord>, FSharpList<TwoDEdge>>.NewFail(FSharpList<TwoDEdge>.Cons(failingEdge, badedges));
             }
             else
             {
               // Edges are consed at the head, so the returned list holds the failures newest
               // first. For failures e1, then e2, then the starting edge, the list reads [start;
               // e2; e1].
-              badedges = global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.TwoDEdge>.Cons(failingEdge, badedges);
-              maybeedge = global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.TwoDEdge>.Some(failingEdge);
+              badedges = FSharpList<TwoDEdge>.Cons(failingEdge, badedges);
+              maybeedge = FSharpOption<TwoDEdge>.Some(failingEdge);
               continue;
             }
           }
@@ -48,9 +54,9 @@ namespace PointsLib
           {
             // On a pass, any bad edges collected in earlier passes are dropped, and only the
             // triangle set is returned.
-            var success = (global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::PointsLib.TwoDEdge>.Pass)foldResult;
-            var triangleList = success.item;
-            return global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.TwoDEdge>>.NewPass(triangleList);
+            var success = (PassFail<FSharpSet<Triangle2DRecord>, TwoDEdge>.Pass)foldResult;
+            var triangles = success.item;
+            return PassFail<FSharpSet<Triangle2DRecord>, FSharpList<TwoDEdge>>.NewPass(triangles);
           }
         }
       }
@@ -60,15 +66,15 @@ namespace PointsLib
       /// length is checked, so a two-point set that contains a NaN reports the NaN error, not the
       /// size error.
       /// </summary>
-      internal static global::PointsLib.Expressions.PassFail<global::Microsoft.FSharp.Collections.FSharpSet<global::PointsLib.Triangle2DRecord>, global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.TwoDEdge>> triangulate(global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint> points)
+      internal static PassFail<FSharpSet<Triangle2DRecord>, FSharpList<TwoDEdge>> triangulate(FSharpList<Bare2DPoint> points)
       {
-        if (ListModule.Exists(DelauneyGrapher.NaNPointTest.NaNPointTestSingleton, points))
+        if (ListModule.Exists(DelauneyGrapher.NaNPointTest.Instance, points))
         {
-          throw new global::System.ArgumentException("the pointset contained NaNs");
+          throw new ArgumentException("the pointset contained NaNs");
         }
         else if ((points.Length) < (3))
         {
-          throw new global::System.ArgumentException("the pointset contained fewer than 3 points");
+          throw new ArgumentException("the pointset contained fewer than 3 points");
         }
         else
         {
@@ -78,93 +84,93 @@ namespace PointsLib
           return tryTriangulateFromTree(pointsTree);
         }
       }
-      [global::System.Serializable]
-      internal sealed partial class MidpointSideTest : global::Microsoft.FSharp.Core.FSharpFunc<global::PointsLib.PlanarGeometry.Bare2DPoint, bool>
+      [Serializable]
+      internal sealed partial class MidpointSideTest : FSharpFunc<Bare2DPoint, bool>
       {
-        [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        public global::PointsLib.Circumcircles.RectilinearOrientation direction;
-        public global::PointsLib.PlanarGeometry.Bare2DPoint midvalue;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal MidpointSideTest(global::PointsLib.Circumcircles.RectilinearOrientation direction, global::PointsLib.PlanarGeometry.Bare2DPoint midvalue)
+        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
+        public RectilinearOrientation direction;
+        public Bare2DPoint midvalue;
+        [DebuggerNonUserCodeAttribute]
+        internal MidpointSideTest(RectilinearOrientation direction, Bare2DPoint midvalue)
         {
           this.direction = direction;
           this.midvalue = midvalue;
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class PartitionSplitter : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation>, global::MathsLib.DataStructures.SignPostTrees.SplitOrLeafValue<global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation>, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.PlanarGeometry.Bare2DPoint>>
+      [Serializable]
+      internal sealed class PartitionSplitter : FSharpFunc<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, SplitOrLeafValue<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>>
       {
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [DebuggerNonUserCodeAttribute]
         internal PartitionSplitter() { }
-        public override global::MathsLib.DataStructures.SignPostTrees.SplitOrLeafValue<global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation>, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.PlanarGeometry.Bare2DPoint> Invoke(global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation> tupledArg)
+        public override SplitOrLeafValue<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint> Invoke(Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation> seed)
         {
           // This is the same splitting rule as PartitionLeafSplitter. Both just forward to
           // splitOrLeaf.
-          var pointlist = tupledArg.Item1;
-          var direction = tupledArg.Item2;
+          var pointlist = seed.Item1;
+          var direction = seed.Item2;
           return DelauneyGrapher.splitOrLeaf(pointlist, direction);
         }
-        internal static readonly global::PointsLib.Triangulations.DelauneyGrapher.PartitionSplitter PartitionSplitterSingleton = new global::PointsLib.Triangulations.DelauneyGrapher.PartitionSplitter();
+        internal static readonly PartitionSplitter Instance = new PartitionSplitter();
       }
 
-      [global::System.Serializable]
-      internal sealed class PointToBoxAnnotation : global::Microsoft.FSharp.Core.FSharpFunc<global::PointsLib.PlanarGeometry.Bare2DPoint, global::PointsLib.Circumcircles.RectilinearRectangle>
+      [Serializable]
+      internal sealed class PointToBoxAnnotation : FSharpFunc<Bare2DPoint, RectilinearRectangle>
       {
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [DebuggerNonUserCodeAttribute]
         internal PointToBoxAnnotation() { }
-        public override global::PointsLib.Circumcircles.RectilinearRectangle Invoke(global::PointsLib.PlanarGeometry.Bare2DPoint a)
+        public override RectilinearRectangle Invoke(Bare2DPoint point)
         {
           // A leaf point becomes a zero-size box, so the unions at the nodes above it bound
           // exactly the stored points.
-          return global::PointsLib.Circumcircles.singleton(a);
+          return Circumcircles.singleton(point);
         }
-        internal static readonly global::PointsLib.Triangulations.DelauneyGrapher.PointToBoxAnnotation PointToBoxSingleton = new global::PointsLib.Triangulations.DelauneyGrapher.PointToBoxAnnotation();
+        internal static readonly PointToBoxAnnotation Instance = new PointToBoxAnnotation();
       }
 
-      [global::System.Serializable]
-      internal sealed class CombineBoxAnnotations : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.Circumcircles.RectilinearRectangle, global::PointsLib.Circumcircles.RectilinearRectangle, global::System.Tuple<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.Circumcircles.RectilinearRectangle>, global::PointsLib.Circumcircles.RectilinearRectangle>>
+      [Serializable]
+      internal sealed class CombineBoxAnnotations : OptimizedClosures.FSharpFunc<RectilinearOrientation, RectilinearRectangle, RectilinearRectangle, Tuple<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, RectilinearRectangle>>
       {
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [DebuggerNonUserCodeAttribute]
         internal CombineBoxAnnotations() { }
-        public override global::System.Tuple<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.Circumcircles.RectilinearRectangle>, global::PointsLib.Circumcircles.RectilinearRectangle> Invoke(global::PointsLib.Circumcircles.RectilinearOrientation direction, global::PointsLib.Circumcircles.RectilinearRectangle leftbox, global::PointsLib.Circumcircles.RectilinearRectangle rightbox)
+        public override Tuple<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, RectilinearRectangle> Invoke(RectilinearOrientation direction, RectilinearRectangle leftbox, RectilinearRectangle rightbox)
         {
           // Each internal node stores left box, direction and right box as its signpost. The
           // parent's box is the union of both boxes, so every node's box bounds all the points
           // beneath it.
-          return new global::System.Tuple<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.Circumcircles.RectilinearRectangle>, global::PointsLib.Circumcircles.RectilinearRectangle>(new global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.Circumcircles.RectilinearRectangle>(leftbox, direction, rightbox), global::PointsLib.Circumcircles.unionBound(leftbox, rightbox));
+          return new Tuple<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, RectilinearRectangle>(new Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>(leftbox, direction, rightbox), Circumcircles.unionBound(leftbox, rightbox));
         }
-        internal static readonly global::PointsLib.Triangulations.DelauneyGrapher.CombineBoxAnnotations SignpostBuilderSingleton = new global::PointsLib.Triangulations.DelauneyGrapher.CombineBoxAnnotations();
+        internal static readonly CombineBoxAnnotations Instance = new CombineBoxAnnotations();
       }
 
-      [global::System.Serializable]
-      internal sealed class PartitionLeafSplitter : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation>, global::MathsLib.DataStructures.SignPostTrees.SplitOrLeafValue<global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation>, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.PlanarGeometry.Bare2DPoint>>
+      [Serializable]
+      internal sealed class PartitionLeafSplitter : FSharpFunc<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, SplitOrLeafValue<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>>
       {
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [DebuggerNonUserCodeAttribute]
         internal PartitionLeafSplitter() { }
-        public override global::MathsLib.DataStructures.SignPostTrees.SplitOrLeafValue<global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation>, global::PointsLib.Circumcircles.RectilinearOrientation, global::PointsLib.PlanarGeometry.Bare2DPoint> Invoke(global::System.Tuple<global::Microsoft.FSharp.Collections.FSharpList<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.Circumcircles.RectilinearOrientation> tupledArg)
+        public override SplitOrLeafValue<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint> Invoke(Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation> seed)
         {
-          var pointlist = tupledArg.Item1;
-          var direction = tupledArg.Item2;
+          var pointlist = seed.Item1;
+          var direction = seed.Item2;
           return DelauneyGrapher.splitOrLeaf(pointlist, direction);
         }
-        internal static readonly global::PointsLib.Triangulations.DelauneyGrapher.PartitionLeafSplitter PartitionLeafSingleton = new global::PointsLib.Triangulations.DelauneyGrapher.PartitionLeafSplitter();
+        internal static readonly PartitionLeafSplitter Instance = new PartitionLeafSplitter();
       }
 
-      [global::System.Serializable]
-      internal sealed class ClosestCandidate<b> : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Microsoft.FSharp.Core.FSharpOption<b>, b, global::Microsoft.FSharp.Core.FSharpOption<b>> where b : global::PointsLib.I2DCoordinate
+      [Serializable]
+      internal sealed class ClosestCandidate<b> : OptimizedClosures.FSharpFunc<FSharpOption<b>, b, FSharpOption<b>> where b : I2DCoordinate
       {
         public b point;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [DebuggerNonUserCodeAttribute]
         internal ClosestCandidate(b point)
         {
           this.point = point;
         }
-        public override global::Microsoft.FSharp.Core.FSharpOption<b> Invoke(global::Microsoft.FSharp.Core.FSharpOption<b> maybepoint, b leafpoint)
+        public override FSharpOption<b> Invoke(FSharpOption<b> maybepoint, b leafpoint)
         {
           // The query point is never its own neighbour, so a leaf equal to it leaves the running
           // best unchanged. With several equal copies of the query point, all of them are skipped.
-          if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<b>(leafpoint, point))
+          if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<b>(leafpoint, point))
           {
             return maybepoint;
           }
@@ -173,48 +179,48 @@ namespace PointsLib
             var closest = maybepoint.Value;
             // The comparison is strict, so on a tie in squared distance the later leaf replaces
             // the earlier best. Squared distances keep the ordering without taking square roots.
-            if (global::PointsLib.PlanarGeometry.sqDist<b, b>(leafpoint, point) > global::PointsLib.PlanarGeometry.sqDist<b, b>(closest, point))
+            if (PlanarGeometry.sqDist<b, b>(leafpoint, point) > PlanarGeometry.sqDist<b, b>(closest, point))
             {
               return maybepoint;
             }
             else
             {
-              return global::Microsoft.FSharp.Core.FSharpOption<b>.Some(leafpoint);
+              return FSharpOption<b>.Some(leafpoint);
             }
           }
           else
           {
-            return global::Microsoft.FSharp.Core.FSharpOption<b>.Some(leafpoint);
+            return FSharpOption<b>.Some(leafpoint);
           }
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class DirectionToPoint<a, b> : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, a, global::PointsLib.Circumcircles.RectilinearRectangle>, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice> where b : global::PointsLib.I2DCoordinate
+      [Serializable]
+      internal sealed class DirectionToPoint<a, b> : FSharpFunc<Tuple<RectilinearRectangle, a, RectilinearRectangle>, DirectionChoice> where b : I2DCoordinate
       {
         public b point;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [DebuggerNonUserCodeAttribute]
         internal DirectionToPoint(b point)
         {
           this.point = point;
         }
-        public override global::MathsLib.DataStructures.SignPostTrees.DirectionChoice Invoke(global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, a, global::PointsLib.Circumcircles.RectilinearRectangle> tupledArg)
+        public override DirectionChoice Invoke(Tuple<RectilinearRectangle, a, RectilinearRectangle> signpost)
         {
-          var _leftbox_ = tupledArg.Item1;
-          var _midvalue_ = tupledArg.Item2;
-          var _rightbox_ = tupledArg.Item3;
+          var leftbox = signpost.Item1;
+          var midvalue = signpost.Item2;
+          var rightbox = signpost.Item3;
           // Descends toward the side nearest the query point. The signpost's midvalue is passed
           // along to downruleToNear, which makes the choice.
-          return DelauneyGrapher.downruleToNear<a>(point, _leftbox_, _midvalue_, _rightbox_);
+          return DelauneyGrapher.downruleToNear<a>(point, leftbox, midvalue, rightbox);
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class BoxPruneTest<b, c, d> : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, c, global::PointsLib.Circumcircles.RectilinearRectangle>, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice, global::Microsoft.FSharp.Core.FSharpOption<d>, bool> where b : global::PointsLib.I2DCoordinate where d : global::PointsLib.I2DCoordinate
+      [Serializable]
+      internal sealed class BoxPruneTest<b, c, d> : OptimizedClosures.FSharpFunc<Tuple<RectilinearRectangle, c, RectilinearRectangle>, DirectionChoice, FSharpOption<d>, bool> where b : I2DCoordinate where d : I2DCoordinate
       {
-        [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public b point;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [DebuggerNonUserCodeAttribute]
         internal BoxPruneTest(b point)
         {
           this.point = point;
@@ -225,23 +231,22 @@ namespace PointsLib
         /// box lies strictly closer than that candidate. For example, a box at squared distance 4
         /// is skipped when the best so far is at squared distance 4.
         /// </summary>
-        public override bool Invoke(global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, c, global::PointsLib.Circumcircles.RectilinearRectangle> signpost, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice direction, global::Microsoft.FSharp.Core.FSharpOption<d> current)
+        public override bool Invoke(Tuple<RectilinearRectangle, c, RectilinearRectangle> signpost, DirectionChoice direction, FSharpOption<d> current)
         {
           if (current != null)
           {
-            var x = current;
-            var thepoint = x.Value;
+            var thepoint = current.Value;
             // Tag 1 picks the right box (Item3); every other tag picks the left box (Item1). The
             // same convention is used in EdgeBoxChooser.
             if (direction.Tag != 1)
             {
               var thebox = signpost.Item1;
-              return global::PointsLib.Circumcircles.squareDistancePointToBox(point, thebox) < global::PointsLib.PlanarGeometry.sqDist<b, d>(point, thepoint);
+              return Circumcircles.squareDistancePointToBox(point, thebox) < PlanarGeometry.sqDist<b, d>(point, thepoint);
             }
             else
             {
               var thebox = signpost.Item3;
-              return global::PointsLib.Circumcircles.squareDistancePointToBox(point, thebox) < global::PointsLib.PlanarGeometry.sqDist<b, d>(point, thepoint);
+              return Circumcircles.squareDistancePointToBox(point, thebox) < PlanarGeometry.sqDist<b, d>(point, thepoint);
             }
           }
           else
@@ -251,47 +256,47 @@ namespace PointsLib
         }
       }
 
-      [global::System.Serializable]
-      internal sealed partial class CirclePointTest : global::Microsoft.FSharp.Core.FSharpFunc<global::PointsLib.PlanarGeometry.Bare2DPoint, bool>
+      [Serializable]
+      internal sealed partial class CirclePointTest : FSharpFunc<Bare2DPoint, bool>
       {
-        public global::PointsLib.I2DCircle circle;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal CirclePointTest(global::PointsLib.I2DCircle circle)
+        public I2DCircle circle;
+        [DebuggerNonUserCodeAttribute]
+        internal CirclePointTest(I2DCircle circle)
         {
           this.circle = circle;
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class DirectionToTarget<a> : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, a, global::PointsLib.Circumcircles.RectilinearRectangle>, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice>
+      [Serializable]
+      internal sealed class DirectionToTarget<a> : FSharpFunc<Tuple<RectilinearRectangle, a, RectilinearRectangle>, DirectionChoice>
       {
-        public global::PointsLib.PlanarGeometry.Bare2DPoint anOptimalPoint;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal DirectionToTarget(global::PointsLib.PlanarGeometry.Bare2DPoint anOptimalPoint)
+        public Bare2DPoint anOptimalPoint;
+        [DebuggerNonUserCodeAttribute]
+        internal DirectionToTarget(Bare2DPoint anOptimalPoint)
         {
           this.anOptimalPoint = anOptimalPoint;
         }
-        public override global::MathsLib.DataStructures.SignPostTrees.DirectionChoice Invoke(global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, a, global::PointsLib.Circumcircles.RectilinearRectangle> tupledArg)
+        public override DirectionChoice Invoke(Tuple<RectilinearRectangle, a, RectilinearRectangle> signpost)
         {
-          var _leftbox_ = tupledArg.Item1;
-          var _midvalue_ = tupledArg.Item2;
-          var _rightbox_ = tupledArg.Item3;
-          return DelauneyGrapher.downruleToNear<a>(anOptimalPoint, _leftbox_, _midvalue_, _rightbox_);
+          var leftbox = signpost.Item1;
+          var midvalue = signpost.Item2;
+          var rightbox = signpost.Item3;
+          return DelauneyGrapher.downruleToNear<a>(anOptimalPoint, leftbox, midvalue, rightbox);
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class EdgeCandidateSelector : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.PlanarGeometry.Bare2DPoint, global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint>>
+      [Serializable]
+      internal sealed class EdgeCandidateSelector : OptimizedClosures.FSharpFunc<FSharpOption<Bare2DPoint>, Bare2DPoint, FSharpOption<Bare2DPoint>>
       {
-        public global::PointsLib.TwoDEdge edge;
-        public global::PointsLib.PlanarGeometry.Bare2DPoint mid;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal EdgeCandidateSelector(global::PointsLib.TwoDEdge edge, global::PointsLib.PlanarGeometry.Bare2DPoint mid)
+        public TwoDEdge edge;
+        public Bare2DPoint mid;
+        [DebuggerNonUserCodeAttribute]
+        internal EdgeCandidateSelector(TwoDEdge edge, Bare2DPoint mid)
         {
           this.edge = edge;
           this.mid = mid;
         }
-        public override global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint> Invoke(global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint> current, global::PointsLib.PlanarGeometry.Bare2DPoint leafpoint)
+        public override FSharpOption<Bare2DPoint> Invoke(FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint)
         {
           // The edge's own endpoints can never be the third vertex of a triangle on that edge, so
           // they are skipped. The first other point becomes the seed candidate, and later points
@@ -307,17 +312,17 @@ namespace PointsLib
           else if (current != null)
             return DelauneyGrapher.SelectCircumcirclePoint(edge, mid, current, leafpoint, null);
           else
-            return global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint>.Some(leafpoint);
+            return FSharpOption<Bare2DPoint>.Some(leafpoint);
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class EdgeBoxChooser<b, c> : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, b, global::PointsLib.Circumcircles.RectilinearRectangle>, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice, global::Microsoft.FSharp.Core.FSharpOption<c>, bool> where c : global::PointsLib.I2DCoordinate
+      [Serializable]
+      internal sealed class EdgeBoxChooser<b, c> : OptimizedClosures.FSharpFunc<Tuple<RectilinearRectangle, b, RectilinearRectangle>, DirectionChoice, FSharpOption<c>, bool> where c : I2DCoordinate
       {
-        [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        public global::PointsLib.TwoDEdge edge;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal EdgeBoxChooser(global::PointsLib.TwoDEdge edge)
+        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
+        public TwoDEdge edge;
+        [DebuggerNonUserCodeAttribute]
+        internal EdgeBoxChooser(TwoDEdge edge)
         {
           this.edge = edge;
         }
@@ -329,16 +334,15 @@ namespace PointsLib
         /// the circle reflected across the edge, unless circleContainsBox reports that the circle
         /// holds the box. Touching uses &lt;=, so tangency counts.
         /// </summary>
-        public override bool Invoke(global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, b, global::PointsLib.Circumcircles.RectilinearRectangle> signpost, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice direction, global::Microsoft.FSharp.Core.FSharpOption<c> current)
+        public override bool Invoke(Tuple<RectilinearRectangle, b, RectilinearRectangle> signpost, DirectionChoice direction, FSharpOption<c> current)
         {
           if (current != null)
           {
-            var x = current;
-            var leafpoint = x.Value;
+            var leafpoint = current.Value;
             if (direction.Tag != 1)
             {
               var thebox = signpost.Item1;
-              FSharpOption<global::PointsLib.I2DCircle> maybeCircle = global::PointsLib.PlanarGeometry.tryCircumcircle((edge).StartPoint, (edge).EndPoint, leafpoint);
+              FSharpOption<I2DCircle> maybeCircle = PlanarGeometry.tryCircumcircle((edge).StartPoint, (edge).EndPoint, leafpoint);
               if (maybeCircle == null)
               {
                 return true;
@@ -347,19 +351,17 @@ namespace PointsLib
               {
                 var thecircle = maybeCircle.Value;
                 var reflectedcircle = DelauneyGrapher.reflectCircle(edge, thecircle);
-                if (global::PointsLib.Circumcircles.squareDistancePointToBox(thecircle.Centre, thebox) <= thecircle.SquareRadius)
+                if (Circumcircles.squareDistancePointToBox(thecircle.Centre, thebox) <= thecircle.SquareRadius)
                 {
                   return true;
                 }
                 else
                 {
-                  global::PointsLib.I2DCircle reflected = reflectedcircle;
-                  if (global::PointsLib.Circumcircles.squareDistancePointToBox(reflected.Centre, thebox) <= reflected.SquareRadius)
+                  if (Circumcircles.squareDistancePointToBox(reflectedcircle.Centre, thebox) <= reflectedcircle.SquareRadius)
                   {
                     // The conditional reduces to circleContainsBox(thecircle, thebox), so the box
                     // is pruned when the circle contains it.
-                    var p = (DelauneyGrapher.circleContainsBox(thecircle, thebox) ? DelauneyGrapher.circleContainsBox(thecircle, thebox) : false);
-                    return !p;
+                    return !(DelauneyGrapher.circleContainsBox(thecircle, thebox) ? DelauneyGrapher.circleContainsBox(thecircle, thebox) : false);
                   }
                   else
                   {
@@ -371,7 +373,7 @@ namespace PointsLib
             else
             {
               var thebox = signpost.Item3;
-              FSharpOption<global::PointsLib.I2DCircle> maybeCircle = global::PointsLib.PlanarGeometry.tryCircumcircle((edge).StartPoint, (edge).EndPoint, leafpoint);
+              FSharpOption<I2DCircle> maybeCircle = PlanarGeometry.tryCircumcircle((edge).StartPoint, (edge).EndPoint, leafpoint);
               if (maybeCircle == null)
               {
                 return true;
@@ -380,17 +382,15 @@ namespace PointsLib
               {
                 var thecircle = maybeCircle.Value;
                 var reflectedcircle = DelauneyGrapher.reflectCircle(edge, thecircle);
-                if (global::PointsLib.Circumcircles.squareDistancePointToBox(thecircle.Centre, thebox) <= thecircle.SquareRadius)
+                if (Circumcircles.squareDistancePointToBox(thecircle.Centre, thebox) <= thecircle.SquareRadius)
                 {
                   return true;
                 }
                 else
                 {
-                  global::PointsLib.I2DCircle reflected = reflectedcircle;
-                  if (global::PointsLib.Circumcircles.squareDistancePointToBox(reflected.Centre, thebox) <= reflected.SquareRadius)
+                  if (Circumcircles.squareDistancePointToBox(reflectedcircle.Centre, thebox) <= reflectedcircle.SquareRadius)
                   {
-                    var p = (DelauneyGrapher.circleContainsBox(thecircle, thebox) ? DelauneyGrapher.circleContainsBox(thecircle, thebox) : false);
-                    return !p;
+                    return !(DelauneyGrapher.circleContainsBox(thecircle, thebox) ? DelauneyGrapher.circleContainsBox(thecircle, thebox) : false);
                   }
                   else
                   {
@@ -412,16 +412,16 @@ namespace PointsLib
       /// the left of the edge, or collinear points that project onto the edge. Both endpoints are
       /// always skipped.
       /// </summary>
-      [global::System.Serializable]
-      internal sealed class EdgeAngleFolder : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint>, global::PointsLib.PlanarGeometry.Bare2DPoint, global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint>>
+      [Serializable]
+      internal sealed class EdgeAngleFolder : OptimizedClosures.FSharpFunc<FSharpOption<Bare2DPoint>, Bare2DPoint, FSharpOption<Bare2DPoint>>
       {
-        public global::PointsLib.TwoDEdge edge;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal EdgeAngleFolder(global::PointsLib.TwoDEdge edge)
+        public TwoDEdge edge;
+        [DebuggerNonUserCodeAttribute]
+        internal EdgeAngleFolder(TwoDEdge edge)
         {
           this.edge = edge;
         }
-        public override global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint> Invoke(global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint> current, global::PointsLib.PlanarGeometry.Bare2DPoint leafpoint)
+        public override FSharpOption<Bare2DPoint> Invoke(FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint)
         {
           if ((leafpoint).Equals((edge).StartPoint, LanguagePrimitives.GenericEqualityComparer))
           {
@@ -441,19 +441,18 @@ namespace PointsLib
           }
           else if (current != null)
           {
-            var x = current;
-            var current1 = x.Value;
+            var currentPoint = current.Value;
             // The candidate is replaced only when the new angle is larger. Angles equal within
             // rounding (four nearly cocircular points) go by the incircle determinant, the same
             // whichever edge of the four asks; an exact tie by the largest of the four in (x, y)
             // order: the diagonal kept is the one not touching it.
-            var a = DelauneyGrapher.subtendedAngle(edge, current1).InRadians - DelauneyGrapher.subtendedAngle(edge, leafpoint).InRadians;
-            bool keep = a > 0.0;
-            if (Math.Abs(a) <= 1e-9)
+            var angleDifference = DelauneyGrapher.subtendedAngle(edge, currentPoint).InRadians - DelauneyGrapher.subtendedAngle(edge, leafpoint).InRadians;
+            bool keep = angleDifference > 0.0;
+            if (Math.Abs(angleDifference) <= 1e-9)
             {
-              var inside = DelauneyGrapher.inCircle(edge.StartPoint, edge.EndPoint, current1, leafpoint);
-              var top = inside == 0.0 ? SeqModule.Max(new[] { edge.StartPoint, edge.EndPoint, current1, leafpoint }) : null;
-              keep = inside < 0.0 || inside == 0.0 && (top.Equals(leafpoint) || top.Equals(DelauneyGrapher.unnormalisedSignedDistanceToLeft(new global::PointsLib.TwoDEdge(edge.EndPoint, current1), leafpoint) > 0.0 ? edge.EndPoint : edge.StartPoint));
+              var inside = DelauneyGrapher.inCircle(edge.StartPoint, edge.EndPoint, currentPoint, leafpoint);
+              var top = inside == 0.0 ? SeqModule.Max(new[] { edge.StartPoint, edge.EndPoint, currentPoint, leafpoint }) : null;
+              keep = inside < 0.0 || inside == 0.0 && (top.Equals(leafpoint) || top.Equals(DelauneyGrapher.unnormalisedSignedDistanceToLeft(new TwoDEdge(edge.EndPoint, currentPoint), leafpoint) > 0.0 ? edge.EndPoint : edge.StartPoint));
             }
             if (keep)
             {
@@ -461,41 +460,41 @@ namespace PointsLib
             }
             else
             {
-              return global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint>.Some(leafpoint);
+              return FSharpOption<Bare2DPoint>.Some(leafpoint);
             }
           }
           else
           {
-            return global::Microsoft.FSharp.Core.FSharpOption<global::PointsLib.PlanarGeometry.Bare2DPoint>.Some(leafpoint);
+            return FSharpOption<Bare2DPoint>.Some(leafpoint);
           }
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class DirectionFromMidpoint<a> : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, a, global::PointsLib.Circumcircles.RectilinearRectangle>, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice>
+      [Serializable]
+      internal sealed class DirectionFromMidpoint<a> : FSharpFunc<Tuple<RectilinearRectangle, a, RectilinearRectangle>, DirectionChoice>
       {
-        [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        public global::PointsLib.PlanarGeometry.Bare2DPoint point;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal DirectionFromMidpoint(global::PointsLib.PlanarGeometry.Bare2DPoint point)
+        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
+        public Bare2DPoint point;
+        [DebuggerNonUserCodeAttribute]
+        internal DirectionFromMidpoint(Bare2DPoint point)
         {
           this.point = point;
         }
-        public override global::MathsLib.DataStructures.SignPostTrees.DirectionChoice Invoke(global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, a, global::PointsLib.Circumcircles.RectilinearRectangle> tupledArg)
+        public override DirectionChoice Invoke(Tuple<RectilinearRectangle, a, RectilinearRectangle> signpost)
         {
-          var _leftbox_ = tupledArg.Item1;
-          var _midvalue_ = tupledArg.Item2;
-          var _rightbox_ = tupledArg.Item3;
-          return DelauneyGrapher.downruleToNear<a>(point, _leftbox_, _midvalue_, _rightbox_);
+          var leftbox = signpost.Item1;
+          var midvalue = signpost.Item2;
+          var rightbox = signpost.Item3;
+          return DelauneyGrapher.downruleToNear<a>(point, leftbox, midvalue, rightbox);
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class CircleBoxOverlap : global::Microsoft.FSharp.Core.FSharpFunc<global::PointsLib.I2DCircle, global::Microsoft.FSharp.Core.FSharpOption<bool>>
+      [Serializable]
+      internal sealed class CircleBoxOverlap : FSharpFunc<I2DCircle, FSharpOption<bool>>
       {
-        public global::PointsLib.Circumcircles.RectilinearRectangle box;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal CircleBoxOverlap(global::PointsLib.Circumcircles.RectilinearRectangle box)
+        public RectilinearRectangle box;
+        [DebuggerNonUserCodeAttribute]
+        internal CircleBoxOverlap(RectilinearRectangle box)
         {
           this.box = box;
         }
@@ -504,20 +503,20 @@ namespace PointsLib
         /// more than its squared radius, with a margin for rounding so that a point on the circle is
         /// still met. A circle tangent to the box counts as overlapping. The result is always Some.
         /// </summary>
-        public override global::Microsoft.FSharp.Core.FSharpOption<bool> Invoke(global::PointsLib.I2DCircle _arg2)
+        public override FSharpOption<bool> Invoke(I2DCircle circle)
         {
-          return global::Microsoft.FSharp.Core.FSharpOption<bool>.Some((global::PointsLib.Circumcircles.squareDistancePointToBox(_arg2.Centre, box) <= _arg2.SquareRadius * (1.0 + 1e-6)));
+          return FSharpOption<bool>.Some((Circumcircles.squareDistancePointToBox(circle.Centre, box) <= circle.SquareRadius * (1.0 + 1e-6)));
         }
       }
 
-      [global::System.Serializable]
-      internal sealed class EdgeCircumcircleBoxTest<c> : global::Microsoft.FSharp.Core.FSharpFunc<c, global::Microsoft.FSharp.Core.FSharpOption<bool>> where c : global::PointsLib.I2DCoordinate
+      [Serializable]
+      internal sealed class EdgeCircumcircleBoxTest<c> : FSharpFunc<c, FSharpOption<bool>> where c : I2DCoordinate
       {
-        [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        public global::PointsLib.TwoDEdge edge;
-        public global::PointsLib.Circumcircles.RectilinearRectangle box;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal EdgeCircumcircleBoxTest(global::PointsLib.TwoDEdge edge, global::PointsLib.Circumcircles.RectilinearRectangle box)
+        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
+        public TwoDEdge edge;
+        public RectilinearRectangle box;
+        [DebuggerNonUserCodeAttribute]
+        internal EdgeCircumcircleBoxTest(TwoDEdge edge, RectilinearRectangle box)
         {
           this.edge = edge;
           this.box = box;
@@ -527,19 +526,19 @@ namespace PointsLib
         /// whether that circle reaches the box. Callers must handle None separately from Some
         /// false.
         /// </summary>
-        public override global::Microsoft.FSharp.Core.FSharpOption<bool> Invoke(c _arg1)
+        public override FSharpOption<bool> Invoke(c candidate)
         {
-          return global::Microsoft.FSharp.Core.OptionModule.Bind<global::PointsLib.I2DCircle, bool>(new DelauneyGrapher.CircleBoxOverlap(box), global::PointsLib.PlanarGeometry.tryCircumcircle((edge).StartPoint, (edge).EndPoint, _arg1));
+          return OptionModule.Bind<I2DCircle, bool>(new DelauneyGrapher.CircleBoxOverlap(box), PlanarGeometry.tryCircumcircle((edge).StartPoint, (edge).EndPoint, candidate));
         }
       }
 
-      [global::System.Serializable]
-      internal sealed partial class EdgeSideChooser<b, c> : global::Microsoft.FSharp.Core.OptimizedClosures.FSharpFunc<global::System.Tuple<global::PointsLib.Circumcircles.RectilinearRectangle, b, global::PointsLib.Circumcircles.RectilinearRectangle>, global::MathsLib.DataStructures.SignPostTrees.DirectionChoice, global::Microsoft.FSharp.Core.FSharpOption<c>, bool> where c : global::PointsLib.I2DCoordinate
+      [Serializable]
+      internal sealed partial class EdgeSideChooser<b, c> : OptimizedClosures.FSharpFunc<Tuple<RectilinearRectangle, b, RectilinearRectangle>, DirectionChoice, FSharpOption<c>, bool> where c : I2DCoordinate
       {
-        [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-        public global::PointsLib.TwoDEdge edge;
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-        internal EdgeSideChooser(global::PointsLib.TwoDEdge edge)
+        [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
+        public TwoDEdge edge;
+        [DebuggerNonUserCodeAttribute]
+        internal EdgeSideChooser(TwoDEdge edge)
         {
           this.edge = edge;
         }

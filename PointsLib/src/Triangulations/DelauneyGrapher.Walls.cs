@@ -271,7 +271,7 @@ namespace PointsLib.Triangulations
         [Serializable]
         internal sealed class NaNPointTest : FSharpFunc<Bare2DPoint, bool>
         {
-            internal static readonly NaNPointTest NaNPointTestSingleton = new NaNPointTest();
+            internal static readonly NaNPointTest Instance = new NaNPointTest();
 
             /// <summary>
             /// True when either coordinate is NaN.
@@ -282,7 +282,7 @@ namespace PointsLib.Triangulations
         [Serializable]
         internal sealed class PassFailTreeFolder : OptimizedClosures.FSharpFunc<PassFailTriangles, PassFailTriangles, PassFailTriangles, PassFailTriangles>
         {
-            internal static readonly PassFailTreeFolder PassFailTreeFolderSingleton = new PassFailTreeFolder();
+            internal static readonly PassFailTreeFolder Instance = new PassFailTreeFolder();
 
             /// <summary>
             /// Joins a wall's triangles with those of the walls on either side; any Fail fails.

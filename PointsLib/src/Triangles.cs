@@ -13,34 +13,34 @@ namespace PointsLib
         /// <para>triangle *** The triangle of interest for the centrepoint. </para>
         /// <para>Returns the coordinate indicating the centrepoint of the triangle (The three corners averaged). </para>
         /// </summary>
-        internal static I3DCoordinate centrepoint(Triangle _arg1)
+        internal static I3DCoordinate centrepoint(Triangle triangle)
         {
-            I3DCoordinate i3DCoordinate = _arg1.v1;
-            I3DCoordinate i3DCoordinate1 = _arg1.v2; 
-            I3DCoordinate i3DCoordinate2 = _arg1.v3;
+            I3DCoordinate vertex1 = triangle.v1;
+            I3DCoordinate vertex2 = triangle.v2; 
+            I3DCoordinate vertex3 = triangle.v3;
             // Cons builds the list in reverse, so corners holds v3, v2, v1. Order does not affect
             // the average.
-            FSharpList<I3DCoordinate> corners = FSharpList<I3DCoordinate>.Cons(i3DCoordinate2, FSharpList<I3DCoordinate>.Cons(i3DCoordinate1, FSharpList<I3DCoordinate>.Cons(i3DCoordinate, FSharpList<I3DCoordinate>.Empty)));
-            Vector3d vector3d = Vector3d.Zero;
+            FSharpList<I3DCoordinate> corners = FSharpList<I3DCoordinate>.Cons(vertex3, FSharpList<I3DCoordinate>.Cons(vertex2, FSharpList<I3DCoordinate>.Cons(vertex1, FSharpList<I3DCoordinate>.Empty)));
+            Vector3d sum = Vector3d.Zero;
             int length = 0;
             foreach (I3DCoordinate corner in corners)
             {
-                vector3d = vector3d + corner.AsVector3d();
+                sum = sum + corner.AsVector3d();
                 length = length + 1;
             }
             // The count is always 3 here, so the result is the mean of the corners. For example,
             // (0,0,0), (3,0,0) and (0,3,0) give (1,1,0).
-            return new Point3D(Vector3d.DivideByInt(vector3d, length));
+            return new Point3D(Vector3d.DivideByInt(sum, length));
         }
         /// <summary>
         /// <para>triangle *** The triangle of interest. </para>
         /// <para>Returns the smallest interior angle of the triangle. </para>
         /// </summary>
-        internal static Angle minimumAngle(Triangle _arg1)
+        internal static Angle minimumAngle(Triangle triangle)
         {
-            I3DCoordinate vertex1 = _arg1.v1;
-            I3DCoordinate vertex2 = _arg1.v2;
-            I3DCoordinate vertex3 = _arg1.v3;
+            I3DCoordinate vertex1 = triangle.v1;
+            I3DCoordinate vertex2 = triangle.v2;
+            I3DCoordinate vertex3 = triangle.v3;
 
             // Each triple is measured at its middle vertex, so the three triples cover the angles
             // at v3, v1 and v2.
@@ -58,9 +58,7 @@ namespace PointsLib
             );
 
             // Min over absolute radian values; the smallest of these becomes the result.
-            var result = new Angle(ListModule.Min(items));
-
-            return result;
+            return new Angle(ListModule.Min(items));
         }
         internal static Triangle fromITriangle<a>(a triangle) where a : ITriangle
         {
@@ -71,13 +69,13 @@ namespace PointsLib
         internal sealed class AngleMeasure : FSharpFunc<Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate>, double>
         {
             internal AngleMeasure() { }
-            public override double Invoke(Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate> tupledArg)
+            public override double Invoke(Tuple<I3DCoordinate, I3DCoordinate, I3DCoordinate> triple)
             {
-                var start = tupledArg.Item1;
-                var end = tupledArg.Item2;
-                var item3 = tupledArg.Item3;
+                var first = triple.Item1;
+                var middle = triple.Item2;
+                var last = triple.Item3;
                 // The interior angle at the middle point, between the two sides leaving it.
-                Angle angle = CoordinateExtensionsFSharp.DisplacementToPoint(end, start).AngleBetween(CoordinateExtensionsFSharp.DisplacementToPoint(end, item3));
+                Angle angle = CoordinateExtensionsFSharp.DisplacementToPoint(middle, first).AngleBetween(CoordinateExtensionsFSharp.DisplacementToPoint(middle, last));
                 return Math.Abs(angle.InRadians);
             }
             /// <summary>

@@ -35,14 +35,14 @@ namespace PointsLib
 
             // Each sign tells which side of one edge's line the point lies on, with 0 meaning on
             // that line.
-            int int32 = Math.Sign(signedDistancePerp(v3, v2, point));
-            int num2 = Math.Sign(signedDistancePerp(v2, v1, point));
-            int num3 = Math.Sign(signedDistancePerp(v1, v3, point));
+            int t1 = Math.Sign(signedDistancePerp(v3, v2, point));
+            int t2 = Math.Sign(signedDistancePerp(v2, v1, point));
+            int t3 = Math.Sign(signedDistancePerp(v1, v3, point));
             
             // Strictly inside means all three signs agree and none is zero, so the test holds for
             // either winding order of the vertices. Any zero sign, from a point on an edge or a
             // vertex, gives false.
-            if ((((int32 == -1) && (num2 == -1)) && (num3 == -1)) || (((int32 == 1) && (num2 == 1)) && (num3 == 1)))
+            if ((((t1 == -1) && (t2 == -1)) && (t3 == -1)) || (((t1 == 1) && (t2 == 1)) && (t3 == 1)))
             {
                 return true;
             }
@@ -84,30 +84,29 @@ namespace PointsLib
         /// None gives the empty option, one point gives a segment of zero length, two give those
         /// two points, and three give the furthest-apart pair.
         /// </summary>
-        internal static FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>> SegmentFromEdges(PlanarGeometry.Line line, FSharpList<TwoDEdge> matchValue, Unit unitVar0)
+        internal static FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>> SegmentFromEdges(PlanarGeometry.Line line, FSharpList<TwoDEdge> triangleEdges, Unit unit)
         {
             // Distinct removes the repeated point produced when the line passes through a vertex
             // shared by two edges.
-            FSharpList<I2DCoordinate> li = ListModule.Distinct(ListModule.Choose(new LineIntersectionFunc(line), matchValue));
-            if (li.TailOrNull!=null)
+            FSharpList<I2DCoordinate> crossings = ListModule.Distinct(ListModule.Choose(new LineIntersectionFunc(line), triangleEdges));
+            if (crossings.TailOrNull!=null)
             {
-                FSharpList<I2DCoordinate> li2 =li;
-                FSharpList<I2DCoordinate> li3;
-                FSharpList<I2DCoordinate> li4;
+                FSharpList<I2DCoordinate> fromSecond;
+                FSharpList<I2DCoordinate> fromThird;
                 // There are at least 2 points in the list.
-                if (li2.TailOrNull.TailOrNull != null)
+                if (crossings.TailOrNull.TailOrNull != null)
                 {
-                    li3 = li2.TailOrNull;
+                    fromSecond = crossings.TailOrNull;
                     // There are at least 3 points in the list.
-                    if (li3.TailOrNull.TailOrNull != null)
+                    if (fromSecond.TailOrNull.TailOrNull != null)
                     {
-                        li4= li3.TailOrNull;
+                        fromThird= fromSecond.TailOrNull;
                         // Exactly 3 points: the two furthest apart bound the segment.
-                        if (li4.TailOrNull.TailOrNull == null)
+                        if (fromThird.TailOrNull.TailOrNull == null)
                         {
-                            I2DCoordinate a = li2.HeadOrDefault;
-                            I2DCoordinate b = li3.HeadOrDefault;
-                            I2DCoordinate c = li4.HeadOrDefault;
+                            I2DCoordinate a = crossings.HeadOrDefault;
+                            I2DCoordinate b = fromSecond.HeadOrDefault;
+                            I2DCoordinate c = fromThird.HeadOrDefault;
                             // The ties use >=, so when two distances are equal the earlier pair in
                             // this order wins. One of the three pairs always holds the greatest
                             // distance, so one branch always returns.
@@ -133,13 +132,13 @@ namespace PointsLib
                     // There are 2 points in the list.
                     else
                     {
-                        return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(li2.HeadOrDefault, li3.HeadOrDefault));
+                        return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(crossings.HeadOrDefault, fromSecond.HeadOrDefault));
                     }
                 }
                 else {
                     // The line touches the triangle at a single point, reported as a segment whose
                     // ends coincide.
-                    I2DCoordinate e = li2.HeadOrDefault;
+                    I2DCoordinate e = crossings.HeadOrDefault;
                     return new FSharpOption<Tuple<I2DCoordinate, I2DCoordinate>>(new Tuple<I2DCoordinate, I2DCoordinate>(e, e));
                 }
             }
@@ -160,32 +159,32 @@ namespace PointsLib
         {
             // Any edge list whose length is not exactly three skips the collinear-edge checks and
             // goes straight to SegmentFromEdges.
-            FSharpList<TwoDEdge> li = edges(triangle);
-            if (li.TailOrNull != null) {
-                if (li.TailOrNull.TailOrNull != null)
+            FSharpList<TwoDEdge> triangleEdges = edges(triangle);
+            if (triangleEdges.TailOrNull != null) {
+                if (triangleEdges.TailOrNull.TailOrNull != null)
                 {
-                    FSharpList<TwoDEdge> li2 = li.TailOrNull;
-                    if (li2.TailOrNull.TailOrNull != null)
+                    FSharpList<TwoDEdge> fromSecond = triangleEdges.TailOrNull;
+                    if (fromSecond.TailOrNull.TailOrNull != null)
                     {
-                        FSharpList<TwoDEdge> li3 = li2.TailOrNull;
-                        if (li3.TailOrNull.TailOrNull == null)
+                        FSharpList<TwoDEdge> fromThird = fromSecond.TailOrNull;
+                        if (fromThird.TailOrNull.TailOrNull == null)
                         {
-                            TwoDEdge edge = li.HeadOrDefault;
+                            TwoDEdge edge = triangleEdges.HeadOrDefault;
                             // A line lying along an edge is checked first, and that edge is
                             // returned whole as the segment. The crossing points of such a line
                             // with its own edge cannot bound the segment.
                             if (!PlanarGeometry.lineThrough(edge.StartPoint, edge.EndPoint).Equals(line, LanguagePrimitives.GenericEqualityComparer))
                             {
-                                edge = li2.HeadOrDefault;
+                                edge = fromSecond.HeadOrDefault;
                                 if (!PlanarGeometry.lineThrough(edge.StartPoint, edge.EndPoint).Equals(line, LanguagePrimitives.GenericEqualityComparer))
                                 {
-                                    edge = li3.HeadOrDefault;
+                                    edge = fromThird.HeadOrDefault;
                                     if (!PlanarGeometry.lineThrough(edge.StartPoint, edge.EndPoint).Equals(line, LanguagePrimitives.GenericEqualityComparer))
                                     {
                                         // The line lies along none of the three edges, so the
                                         // segment comes only from the points where it crosses
                                         // them.
-                                        return SegmentFromEdges(line, li, null);
+                                        return SegmentFromEdges(line, triangleEdges, null);
                                     }
                                     else
                                     {
@@ -206,7 +205,7 @@ namespace PointsLib
                     }
                 }
             }
-            return SegmentFromEdges(line, li, null);
+            return SegmentFromEdges(line, triangleEdges, null);
         }
 
         [System.Serializable]
@@ -226,10 +225,10 @@ namespace PointsLib
         [System.Serializable]
         internal sealed partial class EdgeListHolder : FSharpFunc<TwoDEdge, bool>
         {
-            public FSharpList<TwoDEdge> edges2;
-            internal EdgeListHolder(FSharpList<TwoDEdge> edges2)
+            public FSharpList<TwoDEdge> edges;
+            internal EdgeListHolder(FSharpList<TwoDEdge> edges)
             {
-                this.edges2 = edges2;
+                this.edges = edges;
             }
         }
 

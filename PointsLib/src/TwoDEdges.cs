@@ -161,7 +161,7 @@ namespace PointsLib
             /// <summary>
             /// True when the edge joins the same two points as one of the held edges.
             /// </summary>
-            public override bool Invoke(TwoDEdge edge) => ListModule.Exists(new SameEdgeTest(edge), this.edges2);
+            public override bool Invoke(TwoDEdge edge) => ListModule.Exists(new SameEdgeTest(edge), this.edges);
         }
     }
 }

@@ -15,9 +15,9 @@ namespace PointsLib.Closures
             {
             }
 
-            public override Lexigraphic2D Invoke(T arg00)
+            public override Lexigraphic2D Invoke(T point)
             {
-                return new Lexigraphic2D((I2DCoordinate) arg00);
+                return new Lexigraphic2D(point);
             }
 
             /// <summary>

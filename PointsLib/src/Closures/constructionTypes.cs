@@ -100,17 +100,15 @@ return new StringFunctionWrapper(inner);
 internal sealed class PlaneCrossingMapper: FSharpFunc<I3DCoordinate,Tuple<I3DCoordinate,I3DCoordinate,Vector3d>>{
 [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
 public TrianglesToPlaneVolume volume;
-public override Tuple<I3DCoordinate,I3DCoordinate,Vector3d> Invoke(I3DCoordinate x) {
-I3DCoordinate mappedpointc=x;
-I3DCoordinate pointore=x;
+public override Tuple<I3DCoordinate,I3DCoordinate,Vector3d> Invoke(I3DCoordinate point) {
 // The plane is read on each call, so changes to volume.plane show up in later calls.
 Maths.Plane plane=volume.plane;
 Vector3d normal=plane.normalisedNormal;
 // Finds where the line from the point along the plane's unit normal crosses the plane.
-I3DCoordinate mappedpointe=plane.crossingPoint1<I3DCoordinate>(pointore,normal);
+I3DCoordinate crossing=plane.crossingPoint1<I3DCoordinate>(point,normal);
 // The input point and its crossing point go to pointCrossingAndDisplacement, which returns the triple that
 // PointAssocoBuilder unpacks.
-return pointCrossingAndDisplacement(mappedpointc,mappedpointe);
+return pointCrossingAndDisplacement(point,crossing);
 }}
 
 [Serializable()]
@@ -119,11 +117,10 @@ internal sealed class PointAssocoBuilder: FSharpFunc<I3DCoordinate,PointAssco>{
 public FSharpFunc<I3DCoordinate,Tuple<I3DCoordinate,I3DCoordinate,Vector3d>> pointMapper;
 [System.Diagnostics.DebuggerNonUserCode()]
 internal PointAssocoBuilder(FSharpFunc<I3DCoordinate,Tuple<I3DCoordinate,I3DCoordinate,Vector3d>> pointMapper){ this.pointMapper=pointMapper; }
-public override PointAssco Invoke(I3DCoordinate x) {
-FSharpFunc<I3DCoordinate,Tuple<I3DCoordinate,I3DCoordinate,Vector3d>> lifter=pointMapper;
+public override PointAssco Invoke(I3DCoordinate point) {
 // The tuple order is mapped point, closest point, then distance vector, and PointAssco receives
 // them in that order.
-Tuple<I3DCoordinate,I3DCoordinate,Vector3d> mapping=lifter.Invoke(x);
+Tuple<I3DCoordinate,I3DCoordinate,Vector3d> mapping=pointMapper.Invoke(point);
 I3DCoordinate mappedpoint=mapping.Item1;
 I3DCoordinate closestPoint=mapping.Item2;
 Vector3d closestPointvec=mapping.Item3;

@@ -16,10 +16,10 @@ internal sealed class BarePointPairing: FSharpFunc<I2DCoordinate,Tuple<PointsLib
 [System.Diagnostics.DebuggerNonUserCode()]
 internal BarePointPairing() { }
 public override Tuple<PlanarGeometry.Bare2DPoint,I2DCoordinate> Invoke(I2DCoordinate co) {
-PlanarGeometry.Bare2DPoint forpointx=PlanarGeometry.toBare<I2DCoordinate>(co);
+PlanarGeometry.Bare2DPoint barePoint=PlanarGeometry.toBare<I2DCoordinate>(co);
 // Keeps the original coordinate beside its bare key, so it can be used to build the bare-to-point
 // lookup.
-return new Tuple<PlanarGeometry.Bare2DPoint,I2DCoordinate>(forpointx,co);
+return new Tuple<PlanarGeometry.Bare2DPoint,I2DCoordinate>(barePoint,co);
 }
 internal static readonly BarePointPairing Instance=new BarePointPairing();
 }
@@ -41,11 +41,11 @@ internal sealed class BarePointProjector: FSharpFunc<PlanarGeometry.Bare2DPoint,
 public DelauneyTriangulation triangulation;
 [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
 public FSharpFunc<I2DCoordinate,I3DCoordinate> projection;
-public override I3DCoordinate Invoke(PlanarGeometry.Bare2DPoint x) {
+public override I3DCoordinate Invoke(PlanarGeometry.Bare2DPoint point) {
 // A bare point with no entry in barePoints makes the indexer throw KeyNotFoundException, so every
 // triangle vertex must be registered there.
 Dictionary<PlanarGeometry.Bare2DPoint,I2DCoordinate> barePoints=triangulation.barePoints;
-return projection.Invoke(barePoints[x]);
+return projection.Invoke(barePoints[point]);
 }}
 
 [Serializable()]
@@ -55,7 +55,6 @@ public FSharpFunc<PlanarGeometry.Bare2DPoint,I3DCoordinate> bareToPointFunction;
 [System.Diagnostics.DebuggerNonUserCode()]
 internal MappedTriangleFactory(FSharpFunc<PlanarGeometry.Bare2DPoint,I3DCoordinate> bareToPointFunction){ this.bareToPointFunction=bareToPointFunction; }
 public override ITriangle Invoke(Triangle2DRecord triangle) {
-FSharpFunc<PlanarGeometry.Bare2DPoint,I3DCoordinate> bareToPointFunction=this.bareToPointFunction;
 // Each 2D vertex is replaced with its 3D point, keeping the vertex order of the 2D triangle.
 return Triangle3D.mappedFrom2D<I3DCoordinate> (bareToPointFunction,triangle);
 }

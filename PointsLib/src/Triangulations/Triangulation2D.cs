@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.FSharp.Core;
-using Unit = Microsoft.FSharp.Core.Unit;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using PointsLib;

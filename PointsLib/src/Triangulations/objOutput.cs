@@ -121,7 +121,7 @@ namespace PointsLib.Triangulations
                 colours,
                 colouredTriangles.GroupBy(tup => tup.Item2)
                     .Select(group => new Tuple<int, IEnumerable<IndexTriangle>>(
-                        group.Key, group.Select(tup2 => tup2.Item1))));
+                        group.Key, group.Select(tup => tup.Item1))));
         }
 
         /// <summary>

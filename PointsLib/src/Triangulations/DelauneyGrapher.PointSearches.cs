@@ -163,11 +163,11 @@ namespace PointsLib.Triangulations
     })]
     internal static FSharpOption<Bare2DPoint> pointOnLeftSubtendingBiggestAngle<TSplit>(SignPostTree<Tuple<RectilinearRectangle, TSplit, RectilinearRectangle>, Bare2DPoint> tree, TwoDEdge edge)
     {
-      FSharpFunc<FSharpOption<Bare2DPoint>, FSharpFunc<Bare2DPoint, FSharpOption<Bare2DPoint>>> f = new EdgeAngleFolder(edge);
+      FSharpFunc<FSharpOption<Bare2DPoint>, FSharpFunc<Bare2DPoint, FSharpOption<Bare2DPoint>>> folder = new EdgeAngleFolder(edge);
       Bare2DPoint mid = PointsLib.TwoDEdges.midpoint(edge);
       // Descent is steered from the edge midpoint, and subtrees whose boxes fail the edge-side
       // test are skipped.
-      return SignPostTrees.firstAttemptThenPrune<Tuple<RectilinearRectangle, TSplit, RectilinearRectangle>, FSharpOption<Bare2DPoint>, Bare2DPoint>(new DirectionFromMidpoint<TSplit>(mid), f, EdgeSideSelector<TSplit, Bare2DPoint>(edge), null, tree);
+      return SignPostTrees.firstAttemptThenPrune<Tuple<RectilinearRectangle, TSplit, RectilinearRectangle>, FSharpOption<Bare2DPoint>, Bare2DPoint>(new DirectionFromMidpoint<TSplit>(mid), folder, EdgeSideSelector<TSplit, Bare2DPoint>(edge), null, tree);
     }
 
     internal static Bare2DPoint leftmost(SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> tree)

@@ -46,13 +46,13 @@ namespace PointsLib.Triangulations {
       // Only a branch whose root split is y-up is handled. A leaf, an empty tree or any other
       // split falls through to the exception below.
       if (branch != null && branch.Item.Item2.Item2.IsyUp) {
-        SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> suitableTreePoint2 = branch.Item.Item3;
-        SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> subtree2 = branch.Item.Item1;
+        SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> rightSubtree = branch.Item.Item3;
+        SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> leftSubtree = branch.Item.Item1;
         // The first search runs in the Item1 subtree from the start of the current edge. The
         // second then runs in the Item3 subtree from the point just found, so the order of these
         // two calls matters.
-        Bare2DPoint pointDirectlyLeftish = pointMostSteeplyDownFrom(subtree2, it.StartPoint);
-        Bare2DPoint suitableTreePoint = pointMostSteeplyDownFrom(suitableTreePoint2, pointDirectlyLeftish);
+        Bare2DPoint pointDirectlyLeftish = pointMostSteeplyDownFrom(leftSubtree, it.StartPoint);
+        Bare2DPoint suitableTreePoint = pointMostSteeplyDownFrom(rightSubtree, pointDirectlyLeftish);
         // The edge runs from the Item3 point to the Item1 point, not the other way round.
         TwoDEdge edge = new TwoDEdge(suitableTreePoint, pointDirectlyLeftish);
         // The state keeps the edge just used as the previous one, so the next call can detect a
@@ -68,13 +68,13 @@ namespace PointsLib.Triangulations {
     /// third holds whatever is left.
     /// </summary>
     internal static Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>> partition(RectilinearRectangle firstbox, FSharpSet<TriangulationEdge> edgesToHandle) {
-      FSharpFunc<TriangulationEdge, bool> predicate = new EdgeInFirstBoxTest(firstbox);
-      Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>> tuple = SetModule.Partition(predicate, edgesToHandle);
-      FSharpSet<TriangulationEdge> allEdgesNotStartOnFirstBoxAndNotEndOnOneEither = tuple.Item2;
-      FSharpSet<TriangulationEdge> firstBoxEdgesUnfiltered = tuple.Item1;
-      FSharpFunc<TriangulationEdge, bool> predicate2 = new EdgeInSecondBoxTest(firstbox);
-      Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>> tuple2 = SetModule.Partition(predicate2, allEdgesNotStartOnFirstBoxAndNotEndOnOneEither);
-      return new Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>(firstBoxEdgesUnfiltered, tuple2.Item1, tuple2.Item2);
+      FSharpFunc<TriangulationEdge, bool> inFirstBox = new EdgeInFirstBoxTest(firstbox);
+      Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>> firstBoxSplit = SetModule.Partition(inFirstBox, edgesToHandle);
+      FSharpSet<TriangulationEdge> allEdgesNotStartOnFirstBoxAndNotEndOnOneEither = firstBoxSplit.Item2;
+      FSharpSet<TriangulationEdge> firstBoxEdgesUnfiltered = firstBoxSplit.Item1;
+      FSharpFunc<TriangulationEdge, bool> inSecondBox = new EdgeInSecondBoxTest(firstbox);
+      Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>> restSplit = SetModule.Partition(inSecondBox, allEdgesNotStartOnFirstBoxAndNotEndOnOneEither);
+      return new Tuple<FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>, FSharpSet<TriangulationEdge>>(firstBoxEdgesUnfiltered, restSplit.Item1, restSplit.Item2);
     }
     internal static FSharpOption<Triangle2DRecord> tryMakeTriangle<a>(SignPostTree<Tuple<RectilinearRectangle, a, RectilinearRectangle>, Bare2DPoint> tree, TwoDEdge edge) {
       // Gives None when no point is found on the left of the edge, or when the finder rejects the

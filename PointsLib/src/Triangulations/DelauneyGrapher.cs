@@ -18,9 +18,9 @@ namespace PointsLib.Triangulations {
       FSharpFunc<FSharpOption<Bare2DPoint>, FSharpFunc<Bare2DPoint, FSharpOption<Bare2DPoint>>> accumulator = new ExtremePointAccumulator(point);
       // The accumulator keeps the extreme candidate so far, and the filter and direction function
       // both take their bearings from the same point.
-      FSharpOption<Bare2DPoint> found = firstAttemptThenPrune<Tuple<RectilinearRectangle, a, RectilinearRectangle>, FSharpOption<Bare2DPoint>, Bare2DPoint>(PointDirectionFunction<a>(point), accumulator, CandidateFilter<a>(point), (FSharpOption<Bare2DPoint>)null, tree);
+      FSharpOption<Bare2DPoint> found = firstAttemptThenPrune<Tuple<RectilinearRectangle, a, RectilinearRectangle>, FSharpOption<Bare2DPoint>, Bare2DPoint>(PointDirectionFunction<a>(point), accumulator, CandidateFilter<a>(point), null, tree);
       // F# represents None as null, so a null result means no candidate survived the search.
-      if ((object)found != null) {
+      if (found != null) {
         return found.Value;
       }
       throw new InvalidOperationException("Search process has failed to find any point. This should never happen ");

@@ -33,7 +33,7 @@ namespace PointsLib.Triangulations
     {
       // Points are partitioned starting on the X axis; nodes carry only the split orientation,
       // with no bounding boxes.
-      return SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionSplitter.PartitionSplitterSingleton, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X));
+      return SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionSplitter.Instance, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X));
     }
 
     internal static SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> makeSignpostTree(FSharpList<Bare2DPoint> points)
@@ -41,7 +41,7 @@ namespace PointsLib.Triangulations
       // The raw tree splits first on X and then has each leaf mapped to a box and each split
       // combined from its child boxes, so every split carries the bounding box of each side for
       // pruning.
-      return SignPostTrees.reannotate<Bare2DPoint, RectilinearRectangle, RectilinearOrientation, Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>>(PointToBoxAnnotation.PointToBoxSingleton, CombineBoxAnnotations.SignpostBuilderSingleton, 3, SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionLeafSplitter.PartitionLeafSingleton, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X)));
+      return SignPostTrees.reannotate<Bare2DPoint, RectilinearRectangle, RectilinearOrientation, Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>>(PointToBoxAnnotation.Instance, CombineBoxAnnotations.Instance, 3, SignPostTrees.unfold<Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>, RectilinearOrientation, Bare2DPoint>(PartitionLeafSplitter.Instance, new Tuple<FSharpList<Bare2DPoint>, RectilinearOrientation>(points, RectilinearOrientation.X)));
     }
 
     [CompilationArgumentCounts(new int[]
@@ -100,7 +100,7 @@ namespace PointsLib.Triangulations
       return new EdgeBoxChooser<TSplit, TPoint>(edge);
     }
 
-    internal static FSharpOption<Bare2DPoint> SelectCircumcirclePoint(TwoDEdge edge, Bare2DPoint mid, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unitVar)
+    internal static FSharpOption<Bare2DPoint> SelectCircumcirclePoint(TwoDEdge edge, Bare2DPoint mid, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unit)
     {
       // Reading current.Value assumes a candidate already exists; this must only be called once
       // the search holds a point.
@@ -163,11 +163,11 @@ namespace PointsLib.Triangulations
     })]
     internal static FSharpOption<Bare2DPoint> pointOnLeftSubtendingBiggestAngle<TSplit>(SignPostTree<Tuple<RectilinearRectangle, TSplit, RectilinearRectangle>, Bare2DPoint> tree, TwoDEdge edge)
     {
-      FSharpFunc<FSharpOption<Bare2DPoint>, FSharpFunc<Bare2DPoint, FSharpOption<Bare2DPoint>>> f = new EdgeAngleFolder(edge);
+      FSharpFunc<FSharpOption<Bare2DPoint>, FSharpFunc<Bare2DPoint, FSharpOption<Bare2DPoint>>> folder = new EdgeAngleFolder(edge);
       Bare2DPoint mid = PointsLib.TwoDEdges.midpoint(edge);
       // Descent is steered from the edge midpoint, and subtrees whose boxes fail the edge-side
       // test are skipped.
-      return SignPostTrees.firstAttemptThenPrune<Tuple<RectilinearRectangle, TSplit, RectilinearRectangle>, FSharpOption<Bare2DPoint>, Bare2DPoint>(new DirectionFromMidpoint<TSplit>(mid), f, EdgeSideSelector<TSplit, Bare2DPoint>(edge), null, tree);
+      return SignPostTrees.firstAttemptThenPrune<Tuple<RectilinearRectangle, TSplit, RectilinearRectangle>, FSharpOption<Bare2DPoint>, Bare2DPoint>(new DirectionFromMidpoint<TSplit>(mid), folder, EdgeSideSelector<TSplit, Bare2DPoint>(edge), null, tree);
     }
 
     internal static Bare2DPoint leftmost(SignPostTree<Tuple<RectilinearRectangle, RectilinearOrientation, RectilinearRectangle>, Bare2DPoint> tree)
@@ -226,7 +226,7 @@ namespace PointsLib.Triangulations
       return new CandidateWithinPoint<TSplit>(point);
     }
 
-    internal static FSharpOption<Bare2DPoint> ClosestDownwardPoint(Bare2DPoint point, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unitVar)
+    internal static FSharpOption<Bare2DPoint> ClosestDownwardPoint(Bare2DPoint point, FSharpOption<Bare2DPoint> current, Bare2DPoint leafpoint, Unit unit)
     {
       if (current != null)
       {

@@ -48,13 +48,13 @@ namespace PointsLib.Closures
         /// Lexicographic comparison: a later axis is looked at only when all earlier axes compare
         /// equal. Example: (1, 5, 0) sorts before (2, 0, 0) because x decides.
         /// </summary>
-        internal static int CompareSizesWithComparer(IComparer comp, Size @this, Size objTemp, Unit unitVar)
+        internal static int CompareSizesWithComparer(IComparer comp, Size @this, Size obj, Unit unitVar)
         {
-            int result = CompareDoubles(comp, @this.x, objTemp.x);
+            int result = CompareDoubles(comp, @this.x, obj.x);
             if (result != 0) return result;
-            result = CompareDoubles(comp, @this.y, objTemp.y);
+            result = CompareDoubles(comp, @this.y, obj.y);
             if (result != 0) return result;
-            return CompareDoubles(comp, @this.z, objTemp.z);
+            return CompareDoubles(comp, @this.z, obj.z);
         }
 
         /// <summary>
@@ -78,29 +78,29 @@ namespace PointsLib.Closures
         /// n is the result of the xMin comparison: a non-zero n is returned as it is, before any
         /// field is read. Zero falls through to the field comparison.
         /// </summary>
-        internal static int CompareMinMaxWithComparer(IComparer comp, MinMax @this, MinMax objTemp, int n, Unit unitVar)
+        internal static int CompareMinMaxWithComparer(IComparer comp, MinMax @this, MinMax obj, int n, Unit unitVar)
         {
             if (n != 0) return n;
             // Field order after this point is xMax, yMin, then the yMax, zMin, zMax tail. The
             // first non-zero result wins.
-            int result = CompareDoubles(comp, @this.xMax, objTemp.xMax);
+            int result = CompareDoubles(comp, @this.xMax, obj.xMax);
             if (result != 0) return result;
-            result = CompareDoubles(comp, @this.yMin, objTemp.yMin);
+            result = CompareDoubles(comp, @this.yMin, obj.yMin);
             if (result != 0) return result;
-            return CompareMinMaxRangeWithComparer(comp, @this, objTemp, null);
+            return CompareMinMaxRangeWithComparer(comp, @this, obj, null);
         }
 
         /// <summary>
         /// Shared tail of the bounds ordering. Any change to the field order here changes the
         /// ordering of both comparison methods above.
         /// </summary>
-        internal static int CompareMinMaxRangeWithComparer(IComparer comp, MinMax @this, MinMax objTemp, Unit unitVar)
+        internal static int CompareMinMaxRangeWithComparer(IComparer comp, MinMax @this, MinMax obj, Unit unitVar)
         {
-            int result = CompareDoubles(comp, @this.yMax, objTemp.yMax);
+            int result = CompareDoubles(comp, @this.yMax, obj.yMax);
             if (result != 0) return result;
-            result = CompareDoubles(comp, @this.zMin, objTemp.zMin);
+            result = CompareDoubles(comp, @this.zMin, obj.zMin);
             if (result != 0) return result;
-            return CompareDoubles(comp, @this.zMax, objTemp.zMax);
+            return CompareDoubles(comp, @this.zMax, obj.zMax);
         }
 
         /// <summary>
@@ -171,15 +171,15 @@ namespace PointsLib.Closures
         }
 
         /// <summary>
-        /// tNode is an F# option, so null stands for None. In that case the search stops at oNode.
+        /// child is an F# option, so null stands for None. In that case the search stops at oNode.
         /// </summary>
-        internal static OctreeNode<TPoint> FindContainingNodeOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> tNode) where TPoint : I3DCoordinate
+        internal static OctreeNode<TPoint> FindContainingNodeOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> child) where TPoint : I3DCoordinate
         {
-            if (tNode == null)
+            if (child == null)
             {
                 return oNode;
             }
-            return FindContainingNode(pos, tNode.Value);
+            return FindContainingNode(pos, child.Value);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace PointsLib.Closures
         /// </summary>
         internal static FSharpList<OctreeNode<TPoint>> CollectNodesInTree<TPoint>(FSharpFunc<OctreeNode<TPoint>, bool> func, FSharpList<OctreeNode<TPoint>> results, TreeNode<TPoint> tNode) where TPoint : I3DCoordinate
         {
-            OctreeNode<TPoint>[] children = ArrayModule.Choose(IdentityOptionFunc<TPoint>.Instance4, tNode.daughterNodes);
+            OctreeNode<TPoint>[] children = ArrayModule.Choose(IdentityOptionFunc<TPoint>.Instance, tNode.daughterNodes);
             return ArrayModule.Fold(new CollectMatchingNodes<TPoint>(func), results, children);
         }
 
@@ -209,13 +209,13 @@ namespace PointsLib.Closures
         /// <summary>
         /// A None (null) option returns oNode unchanged.
         /// </summary>
-        internal static OctreeNode<TPoint> FindContainingNodeAltOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> tNode) where TPoint : I3DCoordinate
+        internal static OctreeNode<TPoint> FindContainingNodeAltOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> child) where TPoint : I3DCoordinate
         {
-            if (tNode == null)
+            if (child == null)
             {
                 return oNode;
             }
-            return FindContainingNodeAlt(pos, tNode.Value);
+            return FindContainingNodeAlt(pos, child.Value);
         }
 
         /// <summary>
@@ -234,13 +234,13 @@ namespace PointsLib.Closures
         /// <summary>
         /// A None (null) option returns oNode unchanged.
         /// </summary>
-        internal static OctreeNode<TPoint> FindContainingNodeBOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> tNode) where TPoint : I3DCoordinate
+        internal static OctreeNode<TPoint> FindContainingNodeBOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> child) where TPoint : I3DCoordinate
         {
-            if (tNode == null)
+            if (child == null)
             {
                 return oNode;
             }
-            return FindContainingNodeB(pos, tNode.Value);
+            return FindContainingNodeB(pos, child.Value);
         }
 
         /// <summary>
@@ -294,13 +294,13 @@ namespace PointsLib.Closures
         /// <summary>
         /// A None (null) option returns oNode unchanged.
         /// </summary>
-        internal static OctreeNode<TPoint> FindContainingNodeCOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> tNode) where TPoint : I3DCoordinate
+        internal static OctreeNode<TPoint> FindContainingNodeCOption<TPoint>(I3DCoordinate pos, OctreeNode<TPoint> oNode, FSharpOption<OctreeNode<TPoint>> child) where TPoint : I3DCoordinate
         {
-            if (tNode == null)
+            if (child == null)
             {
                 return oNode;
             }
-            return FindContainingNodeC(pos, tNode.Value);
+            return FindContainingNodeC(pos, child.Value);
         }
 
         /// <summary>
@@ -308,7 +308,7 @@ namespace PointsLib.Closures
         /// </summary>
         internal static FSharpList<OctreeNode<TPoint>> CollectNodesInTreeAlt<TPoint>(FSharpFunc<OctreeNode<TPoint>, bool> func, FSharpList<OctreeNode<TPoint>> results, TreeNode<TPoint> tNode) where TPoint : I3DCoordinate
         {
-            OctreeNode<TPoint>[] children = ArrayModule.Choose(IdentityOptionFunc2<TPoint>.Instance12, tNode.daughterNodes);
+            OctreeNode<TPoint>[] children = ArrayModule.Choose(IdentityOptionFuncAlt<TPoint>.Instance, tNode.daughterNodes);
             return ArrayModule.Fold(new CollectMatchingNodesAlt<TPoint>(func), results, children);
         }
 
@@ -351,7 +351,7 @@ namespace PointsLib.Closures
         /// </summary>
         internal static FSharpList<OctreeNode<TPoint>> CollectNodesInTreeB<TPoint>(FSharpFunc<OctreeNode<TPoint>, bool> func, FSharpList<OctreeNode<TPoint>> results, TreeNode<TPoint> tNode) where TPoint : I3DCoordinate
         {
-            OctreeNode<TPoint>[] children = ArrayModule.Choose(IdentityOptionFunc3<TPoint>.Instance14, tNode.daughterNodes);
+            OctreeNode<TPoint>[] children = ArrayModule.Choose(IdentityOptionFuncB<TPoint>.Instance, tNode.daughterNodes);
             return ArrayModule.Fold(new CollectMatchingNodesB<TPoint>(func), results, children);
         }
 
@@ -377,7 +377,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainingNodeFactory
         {
-            internal static readonly ContainingNodeFactory Instance2 = new ContainingNodeFactory();
+            internal static readonly ContainingNodeFactory Instance = new ContainingNodeFactory();
 
             public ContainingNodeFactory()
             {
@@ -405,9 +405,9 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> arg10)
+            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
             {
-                return Inner.Invoke(arg10);
+                return Inner.Invoke(node);
             }
         }
 
@@ -425,11 +425,11 @@ namespace PointsLib.Closures
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
-            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate arg00)
+            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
             {
                 // Applies only the position here. The node argument is supplied later through the
                 // wrapper.
-                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(arg00);
+                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
                 return new ContainingNodeWrapper<TPoint>(inner);
             }
         }
@@ -448,9 +448,9 @@ namespace PointsLib.Closures
                 this.pt = pt;
             }
 
-            public override double Invoke(TPoint arg00)
+            public override double Invoke(TPoint point)
             {
-                return CoordinateExtensionsFSharp.SqDistanceToPoint(pt, arg00);
+                return CoordinateExtensionsFSharp.SqDistanceToPoint(pt, point);
             }
         }
 
@@ -538,7 +538,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainedPointsSelector<TPoint> : FSharpFunc<OctreeNode<TPoint>, IEnumerable<TPoint>> where TPoint : I3DCoordinate
         {
-            internal static readonly ContainedPointsSelector<TPoint> Instance3 = new ContainedPointsSelector<TPoint>();
+            internal static readonly ContainedPointsSelector<TPoint> Instance = new ContainedPointsSelector<TPoint>();
 
             internal ContainedPointsSelector()
             {
@@ -577,7 +577,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class IdentityOptionFunc<TPoint> : FSharpFunc<FSharpOption<OctreeNode<TPoint>>, FSharpOption<OctreeNode<TPoint>>> where TPoint : I3DCoordinate
         {
-            internal static readonly IdentityOptionFunc<TPoint> Instance4 = new IdentityOptionFunc<TPoint>();
+            internal static readonly IdentityOptionFunc<TPoint> Instance = new IdentityOptionFunc<TPoint>();
 
             internal IdentityOptionFunc()
             {
@@ -595,7 +595,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainingNodeOptFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
         {
-            internal static readonly ContainingNodeOptFunc<TPoint> Instance5 = new ContainingNodeOptFunc<TPoint>();
+            internal static readonly ContainingNodeOptFunc<TPoint> Instance = new ContainingNodeOptFunc<TPoint>();
 
             internal ContainingNodeOptFunc()
             {
@@ -613,7 +613,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainingNodeOptFactory
         {
-            internal static readonly ContainingNodeOptFactory Instance6 = new ContainingNodeOptFactory();
+            internal static readonly ContainingNodeOptFactory Instance = new ContainingNodeOptFactory();
 
             public ContainingNodeOptFactory()
             {
@@ -621,7 +621,7 @@ namespace PointsLib.Closures
 
             internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> DirectInvoke<TPoint>() where TPoint : I3DCoordinate
             {
-                return ContainingNodeOptFunc<TPoint>.Instance5;
+                return ContainingNodeOptFunc<TPoint>.Instance;
             }
         }
 
@@ -638,9 +638,9 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> arg10)
+            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
             {
-                return Inner.Invoke(arg10);
+                return Inner.Invoke(node);
             }
         }
 
@@ -657,9 +657,9 @@ namespace PointsLib.Closures
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
-            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate arg00)
+            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
             {
-                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeOptFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(arg00);
+                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeOptFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
                 return new ContainingNodeOptWrapper<TPoint>(inner);
             }
         }
@@ -677,9 +677,9 @@ namespace PointsLib.Closures
                 this.pt = pt;
             }
 
-            public override double Invoke(TPoint arg00)
+            public override double Invoke(TPoint point)
             {
-                return CoordinateExtensionsFSharp.SqDistanceToPoint(pt, arg00);
+                return CoordinateExtensionsFSharp.SqDistanceToPoint(pt, point);
             }
         }
 
@@ -710,7 +710,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainingNodeTreeFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
         {
-            internal static readonly ContainingNodeTreeFunc<TPoint> Instance7 = new ContainingNodeTreeFunc<TPoint>();
+            internal static readonly ContainingNodeTreeFunc<TPoint> Instance = new ContainingNodeTreeFunc<TPoint>();
 
             internal ContainingNodeTreeFunc()
             {
@@ -728,7 +728,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainingNodeTreeFactory
         {
-            internal static readonly ContainingNodeTreeFactory Instance8 = new ContainingNodeTreeFactory();
+            internal static readonly ContainingNodeTreeFactory Instance = new ContainingNodeTreeFactory();
 
             public ContainingNodeTreeFactory()
             {
@@ -736,7 +736,7 @@ namespace PointsLib.Closures
 
             internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> DirectInvoke<TPoint>() where TPoint : I3DCoordinate
             {
-                return ContainingNodeTreeFunc<TPoint>.Instance7;
+                return ContainingNodeTreeFunc<TPoint>.Instance;
             }
         }
 
@@ -753,9 +753,9 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> arg10)
+            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
             {
-                return Inner.Invoke(arg10);
+                return Inner.Invoke(node);
             }
         }
 
@@ -772,9 +772,9 @@ namespace PointsLib.Closures
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
-            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate arg00)
+            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
             {
-                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeTreeFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(arg00);
+                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeTreeFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
                 return new ContainingNodeTreeWrapper<TPoint>(inner);
             }
         }
@@ -806,7 +806,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainingNodeAltFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
         {
-            internal static readonly ContainingNodeAltFunc<TPoint> Instance9 = new ContainingNodeAltFunc<TPoint>();
+            internal static readonly ContainingNodeAltFunc<TPoint> Instance = new ContainingNodeAltFunc<TPoint>();
 
             internal ContainingNodeAltFunc()
             {
@@ -824,7 +824,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainingNodeAltFactory
         {
-            internal static readonly ContainingNodeAltFactory Instance10 = new ContainingNodeAltFactory();
+            internal static readonly ContainingNodeAltFactory Instance = new ContainingNodeAltFactory();
 
             public ContainingNodeAltFactory()
             {
@@ -832,7 +832,7 @@ namespace PointsLib.Closures
 
             internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> DirectInvoke<TPoint>() where TPoint : I3DCoordinate
             {
-                return ContainingNodeAltFunc<TPoint>.Instance9;
+                return ContainingNodeAltFunc<TPoint>.Instance;
             }
         }
 
@@ -849,9 +849,9 @@ namespace PointsLib.Closures
                 this.Inner = inner;
             }
 
-            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> arg10)
+            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
             {
-                return Inner.Invoke(arg10);
+                return Inner.Invoke(node);
             }
         }
 
@@ -868,9 +868,9 @@ namespace PointsLib.Closures
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
-            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate arg00)
+            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
             {
-                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeAltFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(arg00);
+                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeAltFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
                 return new ContainingNodeAltWrapper<TPoint>(inner);
             }
         }
@@ -955,7 +955,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainedPointsFunc<TPoint> : FSharpFunc<OctreeNode<TPoint>, IEnumerable<TPoint>> where TPoint : I3DCoordinate
         {
-            internal static readonly ContainedPointsFunc<TPoint> Instance11 = new ContainedPointsFunc<TPoint>();
+            internal static readonly ContainedPointsFunc<TPoint> Instance = new ContainedPointsFunc<TPoint>();
 
             internal ContainedPointsFunc()
             {
@@ -990,11 +990,11 @@ namespace PointsLib.Closures
         /// Identity over an option, used to drop the None children.
         /// </summary>
         [Serializable]
-        internal sealed class IdentityOptionFunc2<TPoint> : FSharpFunc<FSharpOption<OctreeNode<TPoint>>, FSharpOption<OctreeNode<TPoint>>> where TPoint : I3DCoordinate
+        internal sealed class IdentityOptionFuncAlt<TPoint> : FSharpFunc<FSharpOption<OctreeNode<TPoint>>, FSharpOption<OctreeNode<TPoint>>> where TPoint : I3DCoordinate
         {
-            internal static readonly IdentityOptionFunc2<TPoint> Instance12 = new IdentityOptionFunc2<TPoint>();
+            internal static readonly IdentityOptionFuncAlt<TPoint> Instance = new IdentityOptionFuncAlt<TPoint>();
 
-            internal IdentityOptionFunc2()
+            internal IdentityOptionFuncAlt()
             {
             }
 
@@ -1062,7 +1062,7 @@ namespace PointsLib.Closures
         [Serializable]
         internal sealed class ContainedPointsSelectorAlt<TPoint> : FSharpFunc<OctreeNode<TPoint>, IEnumerable<TPoint>> where TPoint : I3DCoordinate
         {
-            internal static readonly ContainedPointsSelectorAlt<TPoint> Instance13 = new ContainedPointsSelectorAlt<TPoint>();
+            internal static readonly ContainedPointsSelectorAlt<TPoint> Instance = new ContainedPointsSelectorAlt<TPoint>();
 
             internal ContainedPointsSelectorAlt()
             {
@@ -1097,11 +1097,11 @@ namespace PointsLib.Closures
         /// Identity over an option, used to drop the None children.
         /// </summary>
         [Serializable]
-        internal sealed class IdentityOptionFunc3<TPoint> : FSharpFunc<FSharpOption<OctreeNode<TPoint>>, FSharpOption<OctreeNode<TPoint>>> where TPoint : I3DCoordinate
+        internal sealed class IdentityOptionFuncB<TPoint> : FSharpFunc<FSharpOption<OctreeNode<TPoint>>, FSharpOption<OctreeNode<TPoint>>> where TPoint : I3DCoordinate
         {
-            internal static readonly IdentityOptionFunc3<TPoint> Instance14 = new IdentityOptionFunc3<TPoint>();
+            internal static readonly IdentityOptionFuncB<TPoint> Instance = new IdentityOptionFuncB<TPoint>();
 
-            internal IdentityOptionFunc3()
+            internal IdentityOptionFuncB()
             {
             }
 

@@ -593,11 +593,11 @@ namespace PointsLib.Closures
         /// Two-argument closure over FindContainingNodeAlt, shared as one static instance.
         /// </summary>
         [Serializable]
-        internal sealed class ContainingNodeOptFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
+        internal sealed class ContainingNodeAltFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
         {
-            internal static readonly ContainingNodeOptFunc<TPoint> Instance = new ContainingNodeOptFunc<TPoint>();
+            internal static readonly ContainingNodeAltFunc<TPoint> Instance = new ContainingNodeAltFunc<TPoint>();
 
-            internal ContainingNodeOptFunc()
+            internal ContainingNodeAltFunc()
             {
             }
 
@@ -609,217 +609,6 @@ namespace PointsLib.Closures
 
         /// <summary>
         /// Always hands back the shared Alt closure.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeOptFactory
-        {
-            internal static readonly ContainingNodeOptFactory Instance = new ContainingNodeOptFactory();
-
-            public ContainingNodeOptFactory()
-            {
-            }
-
-            internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> DirectInvoke<TPoint>() where TPoint : I3DCoordinate
-            {
-                return ContainingNodeOptFunc<TPoint>.Instance;
-            }
-        }
-
-        /// <summary>
-        /// Forwards each call to Inner unchanged.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeOptWrapper<TPoint> : FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
-        {
-            public FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Inner;
-
-            internal ContainingNodeOptWrapper(FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner)
-            {
-                this.Inner = inner;
-            }
-
-            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
-            {
-                return Inner.Invoke(node);
-            }
-        }
-
-        /// <summary>
-        /// The stored object must be a ContainingNodeOptFactory, or the cast below throws.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeOptCurry<TPoint> : FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> where TPoint : I3DCoordinate
-        {
-            public object internalFindNodeContaining;
-
-            internal ContainingNodeOptCurry(object internalFindNodeContaining)
-            {
-                this.internalFindNodeContaining = internalFindNodeContaining;
-            }
-
-            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
-            {
-                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeOptFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
-                return new ContainingNodeOptWrapper<TPoint>(inner);
-            }
-        }
-
-        /// <summary>
-        /// Gives the squared distance from pt to a point, with no square root.
-        /// </summary>
-        [Serializable]
-        internal sealed class SquaredDistanceFunc2<TPoint> : FSharpFunc<TPoint, double> where TPoint : I3DCoordinate
-        {
-            public I3DCoordinate pt;
-
-            internal SquaredDistanceFunc2(I3DCoordinate pt)
-            {
-                this.pt = pt;
-            }
-
-            public override double Invoke(TPoint point)
-            {
-                return CoordinateExtensionsFSharp.SqDistanceToPoint(pt, point);
-            }
-        }
-
-        /// <summary>
-        /// Strict test against Radius squared. A point at exactly Radius is excluded.
-        /// </summary>
-        [Serializable]
-        internal sealed class WithinDistanceTestAlt<TPoint> : FSharpFunc<TPoint, bool> where TPoint : I3DCoordinate
-        {
-            public I3DCoordinate Center;
-            public double Radius;
-
-            internal WithinDistanceTestAlt(I3DCoordinate center, double radius)
-            {
-                this.Center = center;
-                this.Radius = radius;
-            }
-
-            public override bool Invoke(TPoint pn)
-            {
-                return CoordinateExtensionsFSharp.SqDistanceToPoint(Center, pn) < Radius * Radius;
-            }
-        }
-
-        /// <summary>
-        /// Two-argument closure over FindContainingNodeB, shared as one static instance.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeTreeFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
-        {
-            internal static readonly ContainingNodeTreeFunc<TPoint> Instance = new ContainingNodeTreeFunc<TPoint>();
-
-            internal ContainingNodeTreeFunc()
-            {
-            }
-
-            public override OctreeNode<TPoint> Invoke(I3DCoordinate pos, OctreeNode<TPoint> oNode)
-            {
-                return FindContainingNodeB(pos, oNode);
-            }
-        }
-
-        /// <summary>
-        /// Always hands back the shared B closure.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeTreeFactory
-        {
-            internal static readonly ContainingNodeTreeFactory Instance = new ContainingNodeTreeFactory();
-
-            public ContainingNodeTreeFactory()
-            {
-            }
-
-            internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> DirectInvoke<TPoint>() where TPoint : I3DCoordinate
-            {
-                return ContainingNodeTreeFunc<TPoint>.Instance;
-            }
-        }
-
-        /// <summary>
-        /// Forwards each call to Inner unchanged.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeTreeWrapper<TPoint> : FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
-        {
-            public FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Inner;
-
-            internal ContainingNodeTreeWrapper(FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner)
-            {
-                this.Inner = inner;
-            }
-
-            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
-            {
-                return Inner.Invoke(node);
-            }
-        }
-
-        /// <summary>
-        /// The stored object must be a ContainingNodeTreeFactory, or the cast below throws.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeTreeCurry<TPoint> : FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> where TPoint : I3DCoordinate
-        {
-            public object internalFindNodeContaining;
-
-            internal ContainingNodeTreeCurry(object internalFindNodeContaining)
-            {
-                this.internalFindNodeContaining = internalFindNodeContaining;
-            }
-
-            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
-            {
-                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeTreeFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
-                return new ContainingNodeTreeWrapper<TPoint>(inner);
-            }
-        }
-
-        /// <summary>
-        /// Strict test against Radius squared, the same rule as WithinDistanceTestAlt.
-        /// </summary>
-        [Serializable]
-        internal sealed class WithinDistanceTestB<TPoint> : FSharpFunc<TPoint, bool> where TPoint : I3DCoordinate
-        {
-            public I3DCoordinate Center;
-            public double Radius;
-
-            internal WithinDistanceTestB(I3DCoordinate center, double radius)
-            {
-                this.Center = center;
-                this.Radius = radius;
-            }
-
-            public override bool Invoke(TPoint pn)
-            {
-                return CoordinateExtensionsFSharp.SqDistanceToPoint(Center, pn) < Radius * Radius;
-            }
-        }
-
-        /// <summary>
-        /// Two-argument closure over FindContainingNodeC, shared as one static instance.
-        /// </summary>
-        [Serializable]
-        internal sealed class ContainingNodeAltFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
-        {
-            internal static readonly ContainingNodeAltFunc<TPoint> Instance = new ContainingNodeAltFunc<TPoint>();
-
-            internal ContainingNodeAltFunc()
-            {
-            }
-
-            public override OctreeNode<TPoint> Invoke(I3DCoordinate pos, OctreeNode<TPoint> oNode)
-            {
-                return FindContainingNodeC(pos, oNode);
-            }
-        }
-
-        /// <summary>
-        /// Always hands back the shared C closure.
         /// </summary>
         [Serializable]
         internal sealed class ContainingNodeAltFactory
@@ -872,6 +661,217 @@ namespace PointsLib.Closures
             {
                 FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeAltFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
                 return new ContainingNodeAltWrapper<TPoint>(inner);
+            }
+        }
+
+        /// <summary>
+        /// Gives the squared distance from pt to a point, with no square root.
+        /// </summary>
+        [Serializable]
+        internal sealed class SquaredDistanceFunc2<TPoint> : FSharpFunc<TPoint, double> where TPoint : I3DCoordinate
+        {
+            public I3DCoordinate pt;
+
+            internal SquaredDistanceFunc2(I3DCoordinate pt)
+            {
+                this.pt = pt;
+            }
+
+            public override double Invoke(TPoint point)
+            {
+                return CoordinateExtensionsFSharp.SqDistanceToPoint(pt, point);
+            }
+        }
+
+        /// <summary>
+        /// Strict test against Radius squared. A point at exactly Radius is excluded.
+        /// </summary>
+        [Serializable]
+        internal sealed class WithinDistanceTestAlt<TPoint> : FSharpFunc<TPoint, bool> where TPoint : I3DCoordinate
+        {
+            public I3DCoordinate Center;
+            public double Radius;
+
+            internal WithinDistanceTestAlt(I3DCoordinate center, double radius)
+            {
+                this.Center = center;
+                this.Radius = radius;
+            }
+
+            public override bool Invoke(TPoint pn)
+            {
+                return CoordinateExtensionsFSharp.SqDistanceToPoint(Center, pn) < Radius * Radius;
+            }
+        }
+
+        /// <summary>
+        /// Two-argument closure over FindContainingNodeB, shared as one static instance.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeBFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
+        {
+            internal static readonly ContainingNodeBFunc<TPoint> Instance = new ContainingNodeBFunc<TPoint>();
+
+            internal ContainingNodeBFunc()
+            {
+            }
+
+            public override OctreeNode<TPoint> Invoke(I3DCoordinate pos, OctreeNode<TPoint> oNode)
+            {
+                return FindContainingNodeB(pos, oNode);
+            }
+        }
+
+        /// <summary>
+        /// Always hands back the shared B closure.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeBFactory
+        {
+            internal static readonly ContainingNodeBFactory Instance = new ContainingNodeBFactory();
+
+            public ContainingNodeBFactory()
+            {
+            }
+
+            internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> DirectInvoke<TPoint>() where TPoint : I3DCoordinate
+            {
+                return ContainingNodeBFunc<TPoint>.Instance;
+            }
+        }
+
+        /// <summary>
+        /// Forwards each call to Inner unchanged.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeBWrapper<TPoint> : FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
+        {
+            public FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Inner;
+
+            internal ContainingNodeBWrapper(FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner)
+            {
+                this.Inner = inner;
+            }
+
+            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
+            {
+                return Inner.Invoke(node);
+            }
+        }
+
+        /// <summary>
+        /// The stored object must be a ContainingNodeBFactory, or the cast below throws.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeBCurry<TPoint> : FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> where TPoint : I3DCoordinate
+        {
+            public object internalFindNodeContaining;
+
+            internal ContainingNodeBCurry(object internalFindNodeContaining)
+            {
+                this.internalFindNodeContaining = internalFindNodeContaining;
+            }
+
+            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
+            {
+                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeBFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
+                return new ContainingNodeBWrapper<TPoint>(inner);
+            }
+        }
+
+        /// <summary>
+        /// Strict test against Radius squared, the same rule as WithinDistanceTestAlt.
+        /// </summary>
+        [Serializable]
+        internal sealed class WithinDistanceTestB<TPoint> : FSharpFunc<TPoint, bool> where TPoint : I3DCoordinate
+        {
+            public I3DCoordinate Center;
+            public double Radius;
+
+            internal WithinDistanceTestB(I3DCoordinate center, double radius)
+            {
+                this.Center = center;
+                this.Radius = radius;
+            }
+
+            public override bool Invoke(TPoint pn)
+            {
+                return CoordinateExtensionsFSharp.SqDistanceToPoint(Center, pn) < Radius * Radius;
+            }
+        }
+
+        /// <summary>
+        /// Two-argument closure over FindContainingNodeC, shared as one static instance.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeCFunc<TPoint> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
+        {
+            internal static readonly ContainingNodeCFunc<TPoint> Instance = new ContainingNodeCFunc<TPoint>();
+
+            internal ContainingNodeCFunc()
+            {
+            }
+
+            public override OctreeNode<TPoint> Invoke(I3DCoordinate pos, OctreeNode<TPoint> oNode)
+            {
+                return FindContainingNodeC(pos, oNode);
+            }
+        }
+
+        /// <summary>
+        /// Always hands back the shared C closure.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeCFactory
+        {
+            internal static readonly ContainingNodeCFactory Instance = new ContainingNodeCFactory();
+
+            public ContainingNodeCFactory()
+            {
+            }
+
+            internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> DirectInvoke<TPoint>() where TPoint : I3DCoordinate
+            {
+                return ContainingNodeCFunc<TPoint>.Instance;
+            }
+        }
+
+        /// <summary>
+        /// Forwards each call to Inner unchanged.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeCWrapper<TPoint> : FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> where TPoint : I3DCoordinate
+        {
+            public FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Inner;
+
+            internal ContainingNodeCWrapper(FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner)
+            {
+                this.Inner = inner;
+            }
+
+            public override OctreeNode<TPoint> Invoke(OctreeNode<TPoint> node)
+            {
+                return Inner.Invoke(node);
+            }
+        }
+
+        /// <summary>
+        /// The stored object must be a ContainingNodeCFactory, or the cast below throws.
+        /// </summary>
+        [Serializable]
+        internal sealed class ContainingNodeCCurry<TPoint> : FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>>> where TPoint : I3DCoordinate
+        {
+            public object internalFindNodeContaining;
+
+            internal ContainingNodeCCurry(object internalFindNodeContaining)
+            {
+                this.internalFindNodeContaining = internalFindNodeContaining;
+            }
+
+            public override FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> Invoke(I3DCoordinate pos)
+            {
+                FSharpFunc<OctreeNode<TPoint>, OctreeNode<TPoint>> inner = ((ContainingNodeCFactory)internalFindNodeContaining).DirectInvoke<TPoint>().Invoke(pos);
+                return new ContainingNodeCWrapper<TPoint>(inner);
             }
         }
 

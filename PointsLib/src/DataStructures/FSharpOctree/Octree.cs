@@ -413,7 +413,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             double maxY = element.Y + range;
             double minZ = element.Z - range;
             double maxZ = element.Z + range;
-            FSharpFunc<OctreeNode<b>, IEnumerable<b>> containedPointsFunc = ContainedPointsFunc3<b>.Instance;
+            FSharpFunc<OctreeNode<b>, IEnumerable<b>> containedPointsFunc = RangeElementsContainedPointsFunc<b>.Instance;
             FSharpFunc<OctreeNode<b>, bool> overlapsNode = MakeBoundsPredicate<b>(minX, maxX, minY, maxY, minZ, maxZ);
             // CollectOverlappingNodes yields leaf nodes only, so containedPoints here always reads
             // a leaf's own list.
@@ -443,7 +443,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         {
             // Empty slots are dropped by Choose before the fold, so only existing children are
             // visited, in slot order 0 to 7.
-            return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new NodeAccumulator<b>(func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionPassThroughFunc2<b>.Instance, tNode.daughterNodes));
+            return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new NodeAccumulator<b>(func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OverlappingOptionPassThroughFunc<b>.Instance, tNode.daughterNodes));
         }
 
         /// <summary>
@@ -490,12 +490,12 @@ namespace PointsLib.DataStructures.FSharpOctree
             // createOctree passes. For k = 15, this is half the size of the leaf holding element;
             // for k = 120, it is about 1.0 times that size.
             double num = Math.Pow((double)k / 15.0, 0.3333) / 2.0;
-            var internalFindNodeContaining = new FindNodeHolder3(null);
+            var internalFindNodeContaining = new KNearestFindNodeHolder(null);
             internalFindNodeContaining.internalFindNodeContaining = internalFindNodeContaining;
             FSharpOption<OctreeNode<b>> fsharpOption;
             if (element.X > tree.MinX && element.X < tree.MaxX && element.Y > tree.MinY && element.Y < tree.MaxY && element.Z > tree.MinZ && element.Z < tree.MaxZ)
             {
-                fsharpOption = FSharpOption<OctreeNode<b>>.Some(FSharpFunc<a, OctreeNode<b>>.InvokeFast<OctreeNode<b>>(new FindNodeCurriedOuter3<a, b>(internalFindNodeContaining), element, tree));
+                fsharpOption = FSharpOption<OctreeNode<b>>.Some(FSharpFunc<a, OctreeNode<b>>.InvokeFast<OctreeNode<b>>(new KNearestFindNodeCurriedOuter<a, b>(internalFindNodeContaining), element, tree));
             }
             else
             {
@@ -535,7 +535,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             Size sz = new Size(value, value, value);
             // The root starts as a tree with eight empty slots, so the first insert goes through
             // InsertIntoTreeOctant and creates a leaf in an octant.
-            NodeType<b> node = NodeType<b>.NewTree(new TreeNode<b>(ArrayModule.Initialize<FSharpOption<OctreeNode<b>>>(8, EmptySubnodeFunc2<b>.Instance)));
+            NodeType<b> node = NodeType<b>.NewTree(new TreeNode<b>(ArrayModule.Initialize<FSharpOption<OctreeNode<b>>>(8, EmptyRootSubnodeFunc<b>.Instance)));
             OctreeNode<b> tree = new OctreeNode<b>(center, sz, null, node, null);
             // Every point is inserted in the point set's enumeration order with capacity 15. A
             // point that lies outside the cube throws, leaving the tree partly filled.
@@ -1488,13 +1488,13 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class LeafNodeCollector2<b> : FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchLeafNodeCollector<b> : FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
             public FSharpList<OctreeNode<b>> results;
 
             public OctreeNode<b> node;
 
-            internal LeafNodeCollector2(FSharpList<OctreeNode<b>> results, OctreeNode<b> node)
+            internal RangeSearchLeafNodeCollector(FSharpList<OctreeNode<b>> results, OctreeNode<b> node)
             {
                 this.results = results;
                 this.node = node;
@@ -1507,13 +1507,13 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class RecursiveSubnodeFilter2<b> : OptimizedClosures.FSharpFunc<FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchRecursiveSubnodeFilter<b> : OptimizedClosures.FSharpFunc<FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
             public FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes;
 
             public FSharpFunc<OctreeNode<b>, bool> func;
 
-            internal RecursiveSubnodeFilter2(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func)
+            internal RangeSearchRecursiveSubnodeFilter(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func)
             {
                 this.recursivefilterSubnodes = recursivefilterSubnodes;
                 this.func = func;
@@ -1526,11 +1526,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class OptionIdentityFunc2<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchOptionIdentityFunc<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly OptionIdentityFunc2<b> Instance = new OptionIdentityFunc2<b>();
+            internal static readonly RangeSearchOptionIdentityFunc<b> Instance = new RangeSearchOptionIdentityFunc<b>();
 
-            internal OptionIdentityFunc2()
+            internal RangeSearchOptionIdentityFunc()
             {
             }
 
@@ -1541,7 +1541,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class TreeNodeFilterFunc2<b> : FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchTreeNodeFilterFunc<b> : FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
             public FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes;
 
@@ -1549,7 +1549,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public FSharpList<OctreeNode<b>> results;
 
-            internal TreeNodeFilterFunc2(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func, FSharpList<OctreeNode<b>> results)
+            internal RangeSearchTreeNodeFilterFunc(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func, FSharpList<OctreeNode<b>> results)
             {
                 this.recursivefilterSubnodes = recursivefilterSubnodes;
                 this.func = func;
@@ -1558,16 +1558,16 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override FSharpList<OctreeNode<b>> Invoke(TreeNode<b> tNode)
             {
-                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter2<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc2<b>.Instance, tNode.daughterNodes));
+                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RangeSearchRecursiveSubnodeFilter<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(RangeSearchOptionIdentityFunc<b>.Instance, tNode.daughterNodes));
             }
         }
 
         [Serializable]
-        internal sealed class SubnodeFilterFunc2<b> : OptimizedClosures.FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchSubnodeFilterFunc<b> : OptimizedClosures.FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly SubnodeFilterFunc2<b> Instance = new SubnodeFilterFunc2<b>();
+            internal static readonly RangeSearchSubnodeFilterFunc<b> Instance = new RangeSearchSubnodeFilterFunc<b>();
 
-            internal SubnodeFilterFunc2()
+            internal RangeSearchSubnodeFilterFunc()
             {
             }
 
@@ -1577,8 +1577,8 @@ namespace PointsLib.DataStructures.FSharpOctree
                 {
                     return results;
                 }
-                FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> leafFunc = new LeafNodeCollector2<b>(results, node);
-                FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> treeFunc = new TreeNodeFilterFunc2<b>(this, func, results);
+                FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> leafFunc = new RangeSearchLeafNodeCollector<b>(results, node);
+                FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> treeFunc = new RangeSearchTreeNodeFilterFunc<b>(this, func, results);
                 NodeType<b> nodeType = node.nodeType;
                 NodeType<b>.Tree tree = nodeType as NodeType<b>.Tree;
                 if (tree == null)
@@ -1590,11 +1590,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class ContainedPointsFunc2<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
+        internal sealed class RangeSearchContainedPointsFunc<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
         {
-            internal static readonly ContainedPointsFunc2<b> Instance = new ContainedPointsFunc2<b>();
+            internal static readonly RangeSearchContainedPointsFunc<b> Instance = new RangeSearchContainedPointsFunc<b>();
 
-            internal ContainedPointsFunc2()
+            internal RangeSearchContainedPointsFunc()
             {
             }
 
@@ -1638,11 +1638,11 @@ namespace PointsLib.DataStructures.FSharpOctree
                 double maxZ = element.Z + range;
                 FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<OctreeNode<b>, bool>>>>>>> factory = ((BoundsPredicateHolder)overlapsNode).DirectInvoke<b>();
                 FSharpFunc<OctreeNode<b>, bool> func = FSharpFunc<double, double>.InvokeFast<double, double, double, FSharpFunc<double, FSharpFunc<OctreeNode<b>, bool>>>(factory, minX, maxX, minY, maxY, minZ).Invoke(maxZ);
-                FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes = SubnodeFilterFunc2<b>.Instance;
+                FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes = RangeSearchSubnodeFilterFunc<b>.Instance;
                 // The filter starts from oNode, the node given to containedPointsWithinRange, not
                 // from the tree item passed in.
                 FSharpList<OctreeNode<b>> nodes = FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpList<OctreeNode<b>>>.InvokeFast<OctreeNode<b>, FSharpList<OctreeNode<b>>>(recursivefilterSubnodes, func, FSharpList<OctreeNode<b>>.Empty, oNode);
-                return SeqModule.Collect<OctreeNode<b>, IEnumerable<b>, b>(ContainedPointsFunc2<b>.Instance, nodes);
+                return SeqModule.Collect<OctreeNode<b>, IEnumerable<b>, b>(RangeSearchContainedPointsFunc<b>.Instance, nodes);
             }
         }
 
@@ -1826,11 +1826,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class ContainedPointsFunc3<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
+        internal sealed class RangeElementsContainedPointsFunc<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
         {
-            internal static readonly ContainedPointsFunc3<b> Instance = new ContainedPointsFunc3<b>();
+            internal static readonly RangeElementsContainedPointsFunc<b> Instance = new RangeElementsContainedPointsFunc<b>();
 
-            internal ContainedPointsFunc3()
+            internal RangeElementsContainedPointsFunc()
             {
             }
 
@@ -1861,11 +1861,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class OptionPassThroughFunc2<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class OverlappingOptionPassThroughFunc<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly OptionPassThroughFunc2<b> Instance = new OptionPassThroughFunc2<b>();
+            internal static readonly OverlappingOptionPassThroughFunc<b> Instance = new OverlappingOptionPassThroughFunc<b>();
 
-            internal OptionPassThroughFunc2()
+            internal OverlappingOptionPassThroughFunc()
             {
             }
 
@@ -1876,11 +1876,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class ConstantLeafNodeFunc3<c> : FSharpFunc<LeafNode<c>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed class KNearestConstantLeafNodeFunc<c> : FSharpFunc<LeafNode<c>, OctreeNode<c>> where c : I3DCoordinate
         {
             public OctreeNode<c> oNode;
 
-            internal ConstantLeafNodeFunc3(OctreeNode<c> oNode)
+            internal KNearestConstantLeafNodeFunc(OctreeNode<c> oNode)
             {
                 this.oNode = oNode;
             }
@@ -1892,7 +1892,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeOptionInvoker3<c> : FSharpFunc<FSharpOption<OctreeNode<c>>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed class KNearestFindNodeOptionInvoker<c> : FSharpFunc<FSharpOption<OctreeNode<c>>, OctreeNode<c>> where c : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
@@ -1900,7 +1900,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public OctreeNode<c> oNode;
 
-            internal FindNodeOptionInvoker3(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
+            internal KNearestFindNodeOptionInvoker(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
                 this.pos = pos;
@@ -1913,12 +1913,12 @@ namespace PointsLib.DataStructures.FSharpOctree
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder3)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((KNearestFindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
             }
         }
 
         [Serializable]
-        internal sealed partial class FindNodeTreeInvoker3<c> : FSharpFunc<TreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed partial class KNearestFindNodeTreeInvoker<c> : FSharpFunc<TreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
@@ -1926,7 +1926,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public OctreeNode<c> oNode;
 
-            internal FindNodeTreeInvoker3(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
+            internal KNearestFindNodeTreeInvoker(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
                 this.pos = pos;
@@ -1935,19 +1935,19 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeCurriedFunc3<c> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed class KNearestFindNodeCurriedFunc<c> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
-            internal FindNodeCurriedFunc3(object internalFindNodeContaining)
+            internal KNearestFindNodeCurriedFunc(object internalFindNodeContaining)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
             public override OctreeNode<c> Invoke(I3DCoordinate pos, OctreeNode<c> oNode)
             {
-                FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc3<c>(oNode);
-                FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker3<c>(internalFindNodeContaining, pos, oNode);
+                FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new KNearestConstantLeafNodeFunc<c>(oNode);
+                FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new KNearestFindNodeTreeInvoker<c>(internalFindNodeContaining, pos, oNode);
                 NodeType<c> nodeType = oNode.nodeType;
                 NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
@@ -1959,27 +1959,27 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeHolder3
+        internal sealed class KNearestFindNodeHolder
         {
             public object internalFindNodeContaining;
 
-            public FindNodeHolder3(object internalFindNodeContaining)
+            public KNearestFindNodeHolder(object internalFindNodeContaining)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
             internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<c>, OctreeNode<c>>> DirectInvoke<c>() where c : I3DCoordinate
             {
-                return new FindNodeCurriedFunc3<c>(internalFindNodeContaining);
+                return new KNearestFindNodeCurriedFunc<c>(internalFindNodeContaining);
             }
         }
 
         [Serializable]
-        internal sealed class ComposedNodeFunc3<b> : FSharpFunc<OctreeNode<b>, OctreeNode<b>> where b : I3DCoordinate
+        internal sealed class KNearestComposedNodeFunc<b> : FSharpFunc<OctreeNode<b>, OctreeNode<b>> where b : I3DCoordinate
         {
             public FSharpFunc<OctreeNode<b>, OctreeNode<b>> Inner;
 
-            internal ComposedNodeFunc3(FSharpFunc<OctreeNode<b>, OctreeNode<b>> inner)
+            internal KNearestComposedNodeFunc(FSharpFunc<OctreeNode<b>, OctreeNode<b>> inner)
             {
                 this.Inner = inner;
             }
@@ -1991,19 +1991,19 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeCurriedOuter3<a, b> : FSharpFunc<a, FSharpFunc<OctreeNode<b>, OctreeNode<b>>> where a : I3DCoordinate where b : I3DCoordinate
+        internal sealed class KNearestFindNodeCurriedOuter<a, b> : FSharpFunc<a, FSharpFunc<OctreeNode<b>, OctreeNode<b>>> where a : I3DCoordinate where b : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
-            internal FindNodeCurriedOuter3(object internalFindNodeContaining)
+            internal KNearestFindNodeCurriedOuter(object internalFindNodeContaining)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
             public override FSharpFunc<OctreeNode<b>, OctreeNode<b>> Invoke(a pos)
             {
-                FSharpFunc<OctreeNode<b>, OctreeNode<b>> func = ((FindNodeHolder3)internalFindNodeContaining).DirectInvoke<b>().Invoke(pos);
-                return new ComposedNodeFunc3<b>(func);
+                FSharpFunc<OctreeNode<b>, OctreeNode<b>> func = ((KNearestFindNodeHolder)internalFindNodeContaining).DirectInvoke<b>().Invoke(pos);
+                return new KNearestComposedNodeFunc<b>(func);
             }
         }
 
@@ -3060,11 +3060,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class EmptySubnodeFunc2<b> : FSharpFunc<int, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class EmptyRootSubnodeFunc<b> : FSharpFunc<int, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly EmptySubnodeFunc2<b> Instance = new EmptySubnodeFunc2<b>();
+            internal static readonly EmptyRootSubnodeFunc<b> Instance = new EmptyRootSubnodeFunc<b>();
 
-            internal EmptySubnodeFunc2()
+            internal EmptyRootSubnodeFunc()
             {
             }
 

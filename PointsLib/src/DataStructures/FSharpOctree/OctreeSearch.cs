@@ -49,10 +49,10 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
 
-        internal sealed partial class FindNodeTreeInvoker3<c>
+        internal sealed partial class KNearestFindNodeTreeInvoker<c>
         {
             public override OctreeNode<c> Invoke(TreeNode<c> tNode) =>
-                applyToSubnode(pos, oNode, tNode, new FindNodeOptionInvoker3<c>(internalFindNodeContaining, pos, oNode));
+                applyToSubnode(pos, oNode, tNode, new KNearestFindNodeOptionInvoker<c>(internalFindNodeContaining, pos, oNode));
         }
 
 

@@ -12,7 +12,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// Returns the matching coordinate of node.centre for the axis; any tag other than Y or Z
         /// falls through to X.
         /// </summary>
-        internal static double positionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : PointsLib.I3DCoordinate
+        internal static double positionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : I3DCoordinate
         {
             switch (axis.Tag)
             {
@@ -29,7 +29,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// Same axis dispatch as positionOfNodeAlongAxis, reading node.size: Y gives y, Z gives
         /// z, anything else gives x.
         /// </summary>
-        internal static double dimensionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : PointsLib.I3DCoordinate
+        internal static double dimensionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : I3DCoordinate
         {
             switch (axis.Tag)
             {
@@ -150,22 +150,22 @@ namespace PointsLib.DataStructures.FSharpOctree
             double z = FSharpFunc<double, double>.InvokeFast<double>(zaxis ? (FSharpFunc<double, FSharpFunc<double, double>>)AddAxisZCenter.Instance : SubtractAxisZCenter.Instance, pZ, width);
             I3DCoordinate pos = CoordinateFactory3D.createCartesian(x, y, z);
             Size sz = new Size(node.size.x / 2.0, node.size.y / 2.0, node.size.z / 2.0);
-            NodeType<a> node2;
+            NodeType<a> childType;
             // The child becomes a leaf only when all three half sizes are at most scale; if any is
             // larger, it is a tree with eight empty slots. So scale is the largest leaf size per
             // axis.
             if (!Operators.op_GreaterThan(sz.x, scale) && !Operators.op_GreaterThan(sz.y, scale) && !Operators.op_GreaterThan(sz.z, scale))
             {
-                node2 = NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
+                childType = NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
             }
             else
             {
-                node2 = NodeType<a>.NewTree(new TreeNode<a>(ArrayModule.Initialize<FSharpOption<OctreeNode<a>>>(8, EmptySubnodeFunc<a>.Instance)));
+                childType = NodeType<a>.NewTree(new TreeNode<a>(ArrayModule.Initialize<FSharpOption<OctreeNode<a>>>(8, EmptySubnodeFunc<a>.Instance)));
             }
 
             // The new child keeps node as its parent option; searchUpwardForN relies on that link
             // to climb.
-            return new OctreeNode<a>(pos, sz, FSharpOption<OctreeNode<a>>.Some(node), node2, null);
+            return new OctreeNode<a>(pos, sz, FSharpOption<OctreeNode<a>>.Some(node), childType, null);
         }
 
         /// <summary>
@@ -209,22 +209,21 @@ namespace PointsLib.DataStructures.FSharpOctree
             // octant, and the loop continues from that child.
             while (true)
             {
-                object holder = InsertElementHolder.Instance;
-                FSharpOption<OctreeNode<a>> fsharpOption;
+                FSharpOption<OctreeNode<a>> found;
                 if (element.X >= tree.getBounds().xMin && element.X < tree.getBounds().xMax && element.Y >= tree.getBounds().yMin && element.Y < tree.getBounds().yMax && element.Z >= tree.getBounds().zMin && element.Z < tree.getBounds().zMax)
                 {
-                    fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertCurriedFunc<a>(holder), element, tree));
+                    found = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertCurriedFunc<a>(InsertElementHolder.Instance), element, tree));
                 }
                 else
                 {
-                    fsharpOption = null;
+                    found = null;
                 }
-                if (fsharpOption == null)
+                if (found == null)
                 {
                     throw new Exception("Outside bounds of root");
                 }
-                OctreeNode<a> value = fsharpOption.Value;
-                NodeType<a> nodeType = value.nodeType;
+                OctreeNode<a> deepest = found.Value;
+                NodeType<a> nodeType = deepest.nodeType;
                 NodeType<a>.Leaf leaf = nodeType as NodeType<a>.Leaf;
                 // Leaf elements form an F# list, and the new element is put in front, so the
                 // newest point comes first.
@@ -233,31 +232,31 @@ namespace PointsLib.DataStructures.FSharpOctree
                     leaf.item.contents = FSharpList<a>.Cons(element, leaf.item.contents);
                     return;
                 }
-                TreeNode<a> item = ((NodeType<a>.Tree)nodeType).item;
+                TreeNode<a> treeNode = ((NodeType<a>.Tree)nodeType).item;
                 // The child's coordinates use the same >= test as the octant index below, so a
                 // point on the split plane goes to the upper child on both counts.
-                double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= value.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertX.Instance : SubtractInsertX.Instance, value.centre.X, value.size.x / 4.0);
-                double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= value.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertY.Instance : SubtractInsertY.Instance, value.centre.Y, value.size.y / 4.0);
-                double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= value.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertZ.Instance : SubtractInsertZ.Instance, value.centre.Z, value.size.z / 4.0);
-                Size sz = new Size(value.size.x / 2.0, value.size.y / 2.0, value.size.z / 2.0);
+                double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= deepest.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertX.Instance : SubtractInsertX.Instance, deepest.centre.X, deepest.size.x / 4.0);
+                double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= deepest.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertY.Instance : SubtractInsertY.Instance, deepest.centre.Y, deepest.size.y / 4.0);
+                double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= deepest.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertZ.Instance : SubtractInsertZ.Instance, deepest.centre.Z, deepest.size.z / 4.0);
+                Size sz = new Size(deepest.size.x / 2.0, deepest.size.y / 2.0, deepest.size.z / 2.0);
                 // A child whose half sizes still exceed scale on any axis is made a tree with
                 // eight empty slots (the default null options), so descent can carry on.
                 NodeType<a> childType = sz.x > scale || sz.y > scale || sz.z > scale
                     ? NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]))
                     : NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
-                OctreeNode<a> value2 = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), sz, FSharpOption<OctreeNode<a>>.Some(value), childType, null);
+                OctreeNode<a> child = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), sz, FSharpOption<OctreeNode<a>>.Some(deepest), childType, null);
                 // The created child is stored in the slot given by the X bit 2, Y bit 1, Z bit 0
                 // layout.
-                item.daughterNodes[Convert.ToInt32(element.X >= value.centre.X) << 2 | Convert.ToInt32(element.Y >= value.centre.Y) << 1 | Convert.ToInt32(element.Z >= value.centre.Z)] = FSharpOption<OctreeNode<a>>.Some(value2);
-                NodeType<a>.Leaf leaf2 = value2.nodeType as NodeType<a>.Leaf;
-                if (leaf2 != null)
+                treeNode.daughterNodes[Convert.ToInt32(element.X >= deepest.centre.X) << 2 | Convert.ToInt32(element.Y >= deepest.centre.Y) << 1 | Convert.ToInt32(element.Z >= deepest.centre.Z)] = FSharpOption<OctreeNode<a>>.Some(child);
+                NodeType<a>.Leaf childLeaf = child.nodeType as NodeType<a>.Leaf;
+                if (childLeaf != null)
                 {
-                    leaf2.item.contents = FSharpList<a>.Cons(element, leaf2.item.contents);
+                    childLeaf.item.contents = FSharpList<a>.Cons(element, childLeaf.item.contents);
                     return;
                 }
                 // The new child is a tree, so the loop restarts from it; the bounds check is
                 // repeated at that smaller node.
-                tree = value2;
+                tree = child;
             }
         }
 
@@ -277,73 +276,72 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         /// <summary>
-        /// matchValue must be a Tree case, since the cast throws otherwise. It sets the octant slot
+        /// nodeType must be a Tree case, since the cast throws otherwise. It sets the octant slot
         /// for element to a new one-element leaf of half the parent's size, offset by a quarter
         /// size, and the slot is overwritten with that leaf.
         /// </summary>
-        internal static void InsertIntoTreeOctant<a>(a element, OctreeNode<a> parentNode, NodeType<a> matchValue, Unit unitVar) where a : I3DCoordinate
+        internal static void InsertIntoTreeOctant<a>(a element, OctreeNode<a> parentNode, NodeType<a> nodeType, Unit unitVar) where a : I3DCoordinate
         {
-            TreeNode<a> item = ((NodeType<a>.Tree)matchValue).item;
+            TreeNode<a> treeNode = ((NodeType<a>.Tree)nodeType).item;
             double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= parentNode.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushX.Instance : SubtractPushX.Instance, parentNode.centre.X, parentNode.size.x / 4.0);
             double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= parentNode.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushY.Instance : SubtractPushY.Instance, parentNode.centre.Y, parentNode.size.y / 4.0);
             double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= parentNode.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushZ.Instance : SubtractPushZ.Instance, parentNode.centre.Z, parentNode.size.z / 4.0);
-            OctreeNode<a> value = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), new Size(parentNode.size.x / 2.0, parentNode.size.y / 2.0, parentNode.size.z / 2.0), FSharpOption<OctreeNode<a>>.Some(parentNode), NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Cons(element, FSharpList<a>.Empty))), null);
-            FSharpOption<OctreeNode<a>> fsharpOption = FSharpOption<OctreeNode<a>>.Some(value);
-            item.daughterNodes[Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.X, parentNode.centre.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Y, parentNode.centre.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Z, parentNode.centre.Z))] = fsharpOption;
+            OctreeNode<a> leaf = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), new Size(parentNode.size.x / 2.0, parentNode.size.y / 2.0, parentNode.size.z / 2.0), FSharpOption<OctreeNode<a>>.Some(parentNode), NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Cons(element, FSharpList<a>.Empty))), null);
+            FSharpOption<OctreeNode<a>> someLeaf = FSharpOption<OctreeNode<a>>.Some(leaf);
+            treeNode.daughterNodes[Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.X, parentNode.centre.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Y, parentNode.centre.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Z, parentNode.centre.Z))] = someLeaf;
         }
 
         /// <summary>
-        /// Inserts with a leaf capacity. A leaf takes new elements while it holds num or fewer, so
-        /// it can grow to num + 1. The next insert turns the node into a tree and reinserts
-        /// everything. With num = 15, as createOctree uses, the 17th point in one leaf triggers the
-        /// split.
+        /// Inserts with a leaf capacity. A leaf takes new elements while it holds capacity or
+        /// fewer, so it can grow to capacity + 1. The next insert turns the node into a tree and
+        /// reinserts everything. With capacity = 15, as createOctree uses, the 17th point in one
+        /// leaf triggers the split.
         /// </summary>
-        internal static void insertElementAlt<a>(a element, int num, OctreeNode<a> oNode) where a : I3DCoordinate
+        internal static void insertElementAlt<a>(a element, int capacity, OctreeNode<a> oNode) where a : I3DCoordinate
         {
-            object holder = ContainingLeafDescenderHolder.Instance;
-            FSharpOption<OctreeNode<a>> fsharpOption;
+            FSharpOption<OctreeNode<a>> found;
             // Points on the lower faces of oNode are taken, as the octant rule puts a point on a
             // split plane in the upper child; points on its upper faces are rejected with an
             // exception.
             if (element.X >= oNode.getBounds().xMin && element.X < oNode.getBounds().xMax && element.Y >= oNode.getBounds().yMin && element.Y < oNode.getBounds().yMax && element.Z >= oNode.getBounds().zMin && element.Z < oNode.getBounds().zMax)
             {
-                fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertAltCurriedFunc<a>(holder), element, oNode));
+                found = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertAltCurriedFunc<a>(ContainingLeafDescenderHolder.Instance), element, oNode));
             }
             else
             {
-                fsharpOption = null;
+                found = null;
             }
-            if (fsharpOption == null)
+            if (found == null)
             {
                 throw new Exception("Cannot insert element which is outside the bounds of root");
             }
-            OctreeNode<a> value = fsharpOption.Value;
-            NodeType<a> nodeType = value.nodeType;
+            OctreeNode<a> deepest = found.Value;
+            NodeType<a> nodeType = deepest.nodeType;
             NodeType<a>.Leaf leaf = nodeType as NodeType<a>.Leaf;
             if (leaf != null)
             {
                 // Note the <=. The comparison is against the count before the new element is
                 // added. A leaf holding only copies of element takes it too, as no split could
                 // part them.
-                if (leaf.item.contents.Length <= num || ListModule.ForAll(FSharpFunc<a, bool>.FromConverter(p => p.X == element.X && p.Y == element.Y && p.Z == element.Z), leaf.item.contents))
+                if (leaf.item.contents.Length <= capacity || ListModule.ForAll(FSharpFunc<a, bool>.FromConverter(p => p.X == element.X && p.Y == element.Y && p.Z == element.Z), leaf.item.contents))
                 {
                     leaf.item.contents = FSharpList<a>.Cons(element, leaf.item.contents);
                     return;
                 }
                 // The old elements are read before nodeType is replaced. After the replacement,
-                // value no longer exposes them.
+                // deepest no longer exposes them.
                 FSharpList<a> contents = leaf.item.contents;
-                value.nodeType = NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]));
+                deepest.nodeType = NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]));
                 // The new element is reinserted first, then the old ones in list order. Each goes
                 // through insertElementAlt again, starting at the node that has just become a
                 // tree.
-                ListModule.Iterate<a>(new InsertAltElementFunc<a>(num, value), FSharpList<a>.Cons(element, contents));
+                ListModule.Iterate<a>(new InsertAltElementFunc<a>(capacity, deepest), FSharpList<a>.Cons(element, contents));
             }
             else
             {
                 // When descent ends on a tree node, the element is placed directly into a new leaf
                 // in its octant.
-                InsertIntoTreeOctant<a>(element, value, nodeType, null);
+                InsertIntoTreeOctant<a>(element, deepest, nodeType, null);
             }
         }
 
@@ -1272,19 +1270,19 @@ namespace PointsLib.DataStructures.FSharpOctree
         [Serializable]
         internal sealed class InsertAltElementFunc<a> : FSharpFunc<a, Unit> where a : I3DCoordinate
         {
-            public int num;
+            public int capacity;
 
             public OctreeNode<a> parentNode;
 
-            internal InsertAltElementFunc(int num, OctreeNode<a> parentNode)
+            internal InsertAltElementFunc(int capacity, OctreeNode<a> parentNode)
             {
-                this.num = num;
+                this.capacity = capacity;
                 this.parentNode = parentNode;
             }
 
             public override Unit Invoke(a elem)
             {
-                Octree.insertElementAlt<a>(elem, num, parentNode);
+                Octree.insertElementAlt<a>(elem, capacity, parentNode);
                 return null;
             }
         }

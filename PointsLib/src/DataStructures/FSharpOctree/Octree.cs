@@ -354,17 +354,17 @@ namespace PointsLib.DataStructures.FSharpOctree
         {
             for (; ; )
             {
-                IEnumerable<a> enumerable = containedPoints<a>(oNode);
+                IEnumerable<a> points = containedPoints<a>(oNode);
                 // Truncate to n + 1 means at most n + 1 points are counted, so big nodes are not
                 // walked in full just to compare with n.
-                if (SeqModule.Length<a>(SeqModule.Truncate<a>(n + 1, enumerable)) > n)
+                if (SeqModule.Length<a>(SeqModule.Truncate<a>(n + 1, points)) > n)
                 {
-                    return enumerable;
+                    return points;
                 }
                 FSharpOption<OctreeNode<a>> parent = oNode.parent;
                 if (parent == null)
                 {
-                    return enumerable;
+                    return points;
                 }
                 oNode = parent.Value;
             }
@@ -456,24 +456,24 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 // The radius used is capped at maxRange, so the final pass searches exactly
                 // maxRange rather than going beyond it.
-                double min = Math.Min(range, maxRange);
+                double radius = Math.Min(range, maxRange);
                 NodeType<b> nodeType = tree.nodeType;
-                NodeType<b>.Tree tree2 = nodeType as NodeType<b>.Tree;
-                result = (tree2 != null) ? FindRangeElements<a, b>(element, tree, min, tree2.item) : LeafRangeElements<a, b>(element, min, ((NodeType<b>.Leaf)nodeType).item);
-                // Truncate to k stops the count at k, so num is at most k and the full result is
-                // not enumerated. Only candidates within the radius count.
-                int num = SeqModule.Length<b>(SeqModule.Truncate<b>(k, SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, min), result)));
-                // The loop stops once min is no longer below maxRange, so it always ends when
+                NodeType<b>.Tree treeCase = nodeType as NodeType<b>.Tree;
+                result = (treeCase != null) ? FindRangeElements<a, b>(element, tree, radius, treeCase.item) : LeafRangeElements<a, b>(element, radius, ((NodeType<b>.Leaf)nodeType).item);
+                // Truncate to k stops the count at k, so count is at most k and the full result
+                // is not enumerated. Only candidates within the radius count.
+                int count = SeqModule.Length<b>(SeqModule.Truncate<b>(k, SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, radius), result)));
+                // The loop stops once radius is no longer below maxRange, so it always ends when
                 // maxRange is finite.
-                if (num >= k || !Operators.op_LessThan(min, maxRange))
+                if (count >= k || !Operators.op_LessThan(radius, maxRange))
                 {
                     break;
                 }
                 // For k = 1, the radius doubles. Otherwise it grows by roughly the cube root of k
-                // / num, based on point count scaling with volume. Example: k = 8, num = 1 gives a
-                // factor of about 2. num = 0 is treated as 1, so an empty search grows by the cube
-                // root of k.
-                range = min * ((k == 1) ? 2.0 : Math.Pow((double)k / Math.Max((double)num, 1.0), 0.3333));
+                // / count, based on point count scaling with volume. Example: k = 8, count = 1
+                // gives a factor of about 2. count = 0 is treated as 1, so an empty search grows by
+                // the cube root of k.
+                range = radius * ((k == 1) ? 2.0 : Math.Pow(k / Math.Max(count, 1.0), 0.3333));
             }
             return result;
         }
@@ -487,28 +487,28 @@ namespace PointsLib.DataStructures.FSharpOctree
             // Initial radius factor (k/15)^(1/3) / 2, where 15 matches the leaf capacity
             // createOctree passes. For k = 15, this is half the size of the leaf holding element;
             // for k = 120, it is about 1.0 times that size.
-            double num = Math.Pow((double)k / 15.0, 0.3333) / 2.0;
+            double radiusFactor = Math.Pow(k / 15.0, 0.3333) / 2.0;
             var internalFindNodeContaining = new KNearestFindNodeHolder(null);
             internalFindNodeContaining.internalFindNodeContaining = internalFindNodeContaining;
-            FSharpOption<OctreeNode<b>> fsharpOption;
+            FSharpOption<OctreeNode<b>> containing;
             if (element.X > tree.MinX && element.X < tree.MaxX && element.Y > tree.MinY && element.Y < tree.MaxY && element.Z > tree.MinZ && element.Z < tree.MaxZ)
             {
-                fsharpOption = FSharpOption<OctreeNode<b>>.Some(FSharpFunc<a, OctreeNode<b>>.InvokeFast<OctreeNode<b>>(new KNearestFindNodeCurriedOuter<a, b>(internalFindNodeContaining), element, tree));
+                containing = FSharpOption<OctreeNode<b>>.Some(FSharpFunc<a, OctreeNode<b>>.InvokeFast<OctreeNode<b>>(new KNearestFindNodeCurriedOuter<a, b>(internalFindNodeContaining), element, tree));
             }
             else
             {
-                fsharpOption = null;
+                containing = null;
             }
             double range;
             // When element is outside the root box, there is no leaf to size from, so the search
             // starts directly at maxRange.
-            if (fsharpOption == null)
+            if (containing == null)
             {
                 range = maxRange;
             }
             else
             {
-                range = fsharpOption.Value.size.x * num;
+                range = containing.Value.size.x * radiusFactor;
             }
             // The exact maxRange filter runs before sorting, so box-only candidates beyond
             // maxRange never reach the sort. SortBy is stable, so equal distances keep candidate
@@ -526,18 +526,18 @@ namespace PointsLib.DataStructures.FSharpOctree
             // inside the cube on that axis. Insertion rejects points on the upper faces, and this
             // margin keeps them inside. Example: X from 0 to 10 gives side 10.1 and faces at -0.05
             // and 10.05. For a single point, or an empty extent, the side is 0.1.
-            double value = ListModule.Max<double>(FSharpList<double>.Cons(pointSet.MaxX - pointSet.MinX + 0.1, FSharpList<double>.Cons(pointSet.MaxY - pointSet.MinY + 0.1, FSharpList<double>.Cons(pointSet.MaxZ - pointSet.MinZ + 0.1, FSharpList<double>.Empty))));
+            double side = ListModule.Max<double>(FSharpList<double>.Cons(pointSet.MaxX - pointSet.MinX + 0.1, FSharpList<double>.Cons(pointSet.MaxY - pointSet.MinY + 0.1, FSharpList<double>.Cons(pointSet.MaxZ - pointSet.MinZ + 0.1, FSharpList<double>.Empty))));
             // The centre is the midpoint of the bounding box on each axis; the cube is equal in
             // all three dimensions even when the box is not.
             I3DCoordinate center = CoordinateFactory3D.createCartesian((pointSet.MaxX + pointSet.MinX) / 2.0, (pointSet.MaxY + pointSet.MinY) / 2.0, (pointSet.MaxZ + pointSet.MinZ) / 2.0);
-            Size sz = new Size(value, value, value);
+            Size sz = new Size(side, side, side);
             // The root starts as a tree with eight empty slots, so the first insert goes through
             // InsertIntoTreeOctant and creates a leaf in an octant.
-            NodeType<b> node = NodeType<b>.NewTree(new TreeNode<b>(ArrayModule.Initialize<FSharpOption<OctreeNode<b>>>(8, EmptyRootSubnodeFunc<b>.Instance)));
-            OctreeNode<b> tree = new OctreeNode<b>(center, sz, null, node, null);
+            NodeType<b> rootType = NodeType<b>.NewTree(new TreeNode<b>(ArrayModule.Initialize<FSharpOption<OctreeNode<b>>>(8, EmptyRootSubnodeFunc<b>.Instance)));
+            OctreeNode<b> tree = new OctreeNode<b>(center, sz, null, rootType, null);
             // Every point is inserted in the point set's enumeration order with capacity 15. A
             // point that lies outside the cube throws, leaving the tree partly filled.
-            SeqModule.Iterate<b>(new InsertAllPointsFunc<b>(tree), (IEnumerable<b>)pointSet);
+            SeqModule.Iterate<b>(new InsertAllPointsFunc<b>(tree), pointSet);
             return tree;
         }
 
@@ -1480,8 +1480,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> contents = lNode.contents;
-                return SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, range), contents);
+                return SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, range), lNode.contents);
             }
         }
 
@@ -2316,8 +2315,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> contents = lNode.contents;
-                return SeqModule.Filter<b>(new WithinDistanceFilter2<a, b>(element, dist), contents);
+                return SeqModule.Filter<b>(new WithinDistanceFilter2<a, b>(element, dist), lNode.contents);
             }
         }
 
@@ -2885,8 +2883,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> contents = lNode.contents;
-                return SeqModule.Filter<b>(new WithinDistanceFilter4<a, b>(element, dist), contents);
+                return SeqModule.Filter<b>(new WithinDistanceFilter4<a, b>(element, dist), lNode.contents);
             }
         }
 

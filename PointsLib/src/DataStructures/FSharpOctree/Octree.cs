@@ -697,13 +697,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -1675,13 +1675,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder2)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder2)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -1904,13 +1904,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((KNearestFindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((KNearestFindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -2073,13 +2073,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder4)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder4)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -2506,13 +2506,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder5)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder5)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -2673,13 +2673,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder6)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder6)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 

@@ -12,7 +12,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// Returns the matching coordinate of node.centre for the axis; any tag other than Y or Z
         /// falls through to X.
         /// </summary>
-        internal static double positionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : PointsLib.I3DCoordinate
+        internal static double positionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : I3DCoordinate
         {
             switch (axis.Tag)
             {
@@ -29,7 +29,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// Same axis dispatch as positionOfNodeAlongAxis, reading node.size: Y gives y, Z gives
         /// z, anything else gives x.
         /// </summary>
-        internal static double dimensionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : PointsLib.I3DCoordinate
+        internal static double dimensionOfNodeAlongAxis<a>(Axis axis, OctreeNode<a> node) where a : I3DCoordinate
         {
             switch (axis.Tag)
             {
@@ -150,22 +150,22 @@ namespace PointsLib.DataStructures.FSharpOctree
             double z = FSharpFunc<double, double>.InvokeFast<double>(zaxis ? (FSharpFunc<double, FSharpFunc<double, double>>)AddAxisZCenter.Instance : SubtractAxisZCenter.Instance, pZ, width);
             I3DCoordinate pos = CoordinateFactory3D.createCartesian(x, y, z);
             Size sz = new Size(node.size.x / 2.0, node.size.y / 2.0, node.size.z / 2.0);
-            NodeType<a> node2;
+            NodeType<a> childType;
             // The child becomes a leaf only when all three half sizes are at most scale; if any is
             // larger, it is a tree with eight empty slots. So scale is the largest leaf size per
             // axis.
             if (!Operators.op_GreaterThan(sz.x, scale) && !Operators.op_GreaterThan(sz.y, scale) && !Operators.op_GreaterThan(sz.z, scale))
             {
-                node2 = NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
+                childType = NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
             }
             else
             {
-                node2 = NodeType<a>.NewTree(new TreeNode<a>(ArrayModule.Initialize<FSharpOption<OctreeNode<a>>>(8, EmptySubnodeFunc<a>.Instance)));
+                childType = NodeType<a>.NewTree(new TreeNode<a>(ArrayModule.Initialize<FSharpOption<OctreeNode<a>>>(8, EmptySubnodeFunc<a>.Instance)));
             }
 
             // The new child keeps node as its parent option; searchUpwardForN relies on that link
             // to climb.
-            return new OctreeNode<a>(pos, sz, FSharpOption<OctreeNode<a>>.Some(node), node2, null);
+            return new OctreeNode<a>(pos, sz, FSharpOption<OctreeNode<a>>.Some(node), childType, null);
         }
 
         /// <summary>
@@ -209,22 +209,21 @@ namespace PointsLib.DataStructures.FSharpOctree
             // octant, and the loop continues from that child.
             while (true)
             {
-                object holder = InsertElementHolder.Instance;
-                FSharpOption<OctreeNode<a>> fsharpOption;
+                FSharpOption<OctreeNode<a>> found;
                 if (element.X >= tree.getBounds().xMin && element.X < tree.getBounds().xMax && element.Y >= tree.getBounds().yMin && element.Y < tree.getBounds().yMax && element.Z >= tree.getBounds().zMin && element.Z < tree.getBounds().zMax)
                 {
-                    fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertCurriedFunc<a>(holder), element, tree));
+                    found = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertCurriedFunc<a>(InsertElementHolder.Instance), element, tree));
                 }
                 else
                 {
-                    fsharpOption = null;
+                    found = null;
                 }
-                if (fsharpOption == null)
+                if (found == null)
                 {
                     throw new Exception("Outside bounds of root");
                 }
-                OctreeNode<a> value = fsharpOption.Value;
-                NodeType<a> nodeType = value.nodeType;
+                OctreeNode<a> deepest = found.Value;
+                NodeType<a> nodeType = deepest.nodeType;
                 NodeType<a>.Leaf leaf = nodeType as NodeType<a>.Leaf;
                 // Leaf elements form an F# list, and the new element is put in front, so the
                 // newest point comes first.
@@ -233,31 +232,31 @@ namespace PointsLib.DataStructures.FSharpOctree
                     leaf.item.contents = FSharpList<a>.Cons(element, leaf.item.contents);
                     return;
                 }
-                TreeNode<a> item = ((NodeType<a>.Tree)nodeType).item;
+                TreeNode<a> treeNode = ((NodeType<a>.Tree)nodeType).item;
                 // The child's coordinates use the same >= test as the octant index below, so a
                 // point on the split plane goes to the upper child on both counts.
-                double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= value.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertX.Instance : SubtractInsertX.Instance, value.centre.X, value.size.x / 4.0);
-                double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= value.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertY.Instance : SubtractInsertY.Instance, value.centre.Y, value.size.y / 4.0);
-                double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= value.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertZ.Instance : SubtractInsertZ.Instance, value.centre.Z, value.size.z / 4.0);
-                Size sz = new Size(value.size.x / 2.0, value.size.y / 2.0, value.size.z / 2.0);
+                double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= deepest.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertX.Instance : SubtractInsertX.Instance, deepest.centre.X, deepest.size.x / 4.0);
+                double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= deepest.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertY.Instance : SubtractInsertY.Instance, deepest.centre.Y, deepest.size.y / 4.0);
+                double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= deepest.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddInsertZ.Instance : SubtractInsertZ.Instance, deepest.centre.Z, deepest.size.z / 4.0);
+                Size sz = new Size(deepest.size.x / 2.0, deepest.size.y / 2.0, deepest.size.z / 2.0);
                 // A child whose half sizes still exceed scale on any axis is made a tree with
                 // eight empty slots (the default null options), so descent can carry on.
                 NodeType<a> childType = sz.x > scale || sz.y > scale || sz.z > scale
                     ? NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]))
                     : NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Empty));
-                OctreeNode<a> value2 = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), sz, FSharpOption<OctreeNode<a>>.Some(value), childType, null);
+                OctreeNode<a> child = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), sz, FSharpOption<OctreeNode<a>>.Some(deepest), childType, null);
                 // The created child is stored in the slot given by the X bit 2, Y bit 1, Z bit 0
                 // layout.
-                item.daughterNodes[Convert.ToInt32(element.X >= value.centre.X) << 2 | Convert.ToInt32(element.Y >= value.centre.Y) << 1 | Convert.ToInt32(element.Z >= value.centre.Z)] = FSharpOption<OctreeNode<a>>.Some(value2);
-                NodeType<a>.Leaf leaf2 = value2.nodeType as NodeType<a>.Leaf;
-                if (leaf2 != null)
+                treeNode.daughterNodes[Convert.ToInt32(element.X >= deepest.centre.X) << 2 | Convert.ToInt32(element.Y >= deepest.centre.Y) << 1 | Convert.ToInt32(element.Z >= deepest.centre.Z)] = FSharpOption<OctreeNode<a>>.Some(child);
+                NodeType<a>.Leaf childLeaf = child.nodeType as NodeType<a>.Leaf;
+                if (childLeaf != null)
                 {
-                    leaf2.item.contents = FSharpList<a>.Cons(element, leaf2.item.contents);
+                    childLeaf.item.contents = FSharpList<a>.Cons(element, childLeaf.item.contents);
                     return;
                 }
                 // The new child is a tree, so the loop restarts from it; the bounds check is
                 // repeated at that smaller node.
-                tree = value2;
+                tree = child;
             }
         }
 
@@ -277,73 +276,72 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         /// <summary>
-        /// matchValue must be a Tree case, since the cast throws otherwise. It sets the octant slot
+        /// nodeType must be a Tree case, since the cast throws otherwise. It sets the octant slot
         /// for element to a new one-element leaf of half the parent's size, offset by a quarter
         /// size, and the slot is overwritten with that leaf.
         /// </summary>
-        internal static void InsertIntoTreeOctant<a>(a element, OctreeNode<a> parentNode, NodeType<a> matchValue, Unit unitVar) where a : I3DCoordinate
+        internal static void InsertIntoTreeOctant<a>(a element, OctreeNode<a> parentNode, NodeType<a> nodeType, Unit unitVar) where a : I3DCoordinate
         {
-            TreeNode<a> item = ((NodeType<a>.Tree)matchValue).item;
+            TreeNode<a> treeNode = ((NodeType<a>.Tree)nodeType).item;
             double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= parentNode.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushX.Instance : SubtractPushX.Instance, parentNode.centre.X, parentNode.size.x / 4.0);
             double y = FSharpFunc<double, double>.InvokeFast<double>(element.Y >= parentNode.centre.Y ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushY.Instance : SubtractPushY.Instance, parentNode.centre.Y, parentNode.size.y / 4.0);
             double z = FSharpFunc<double, double>.InvokeFast<double>(element.Z >= parentNode.centre.Z ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushZ.Instance : SubtractPushZ.Instance, parentNode.centre.Z, parentNode.size.z / 4.0);
-            OctreeNode<a> value = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), new Size(parentNode.size.x / 2.0, parentNode.size.y / 2.0, parentNode.size.z / 2.0), FSharpOption<OctreeNode<a>>.Some(parentNode), NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Cons(element, FSharpList<a>.Empty))), null);
-            FSharpOption<OctreeNode<a>> fsharpOption = FSharpOption<OctreeNode<a>>.Some(value);
-            item.daughterNodes[Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.X, parentNode.centre.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Y, parentNode.centre.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Z, parentNode.centre.Z))] = fsharpOption;
+            OctreeNode<a> leaf = new OctreeNode<a>(new Point3D(new MathsLib.Vector3d(x, y, z)), new Size(parentNode.size.x / 2.0, parentNode.size.y / 2.0, parentNode.size.z / 2.0), FSharpOption<OctreeNode<a>>.Some(parentNode), NodeType<a>.NewLeaf(new LeafNode<a>(FSharpList<a>.Cons(element, FSharpList<a>.Empty))), null);
+            FSharpOption<OctreeNode<a>> someLeaf = FSharpOption<OctreeNode<a>>.Some(leaf);
+            treeNode.daughterNodes[Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.X, parentNode.centre.X)) << 2 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Y, parentNode.centre.Y)) << 1 | Convert.ToInt32(Operators.op_GreaterThanOrEqual(element.Z, parentNode.centre.Z))] = someLeaf;
         }
 
         /// <summary>
-        /// Inserts with a leaf capacity. A leaf takes new elements while it holds num or fewer, so
-        /// it can grow to num + 1. The next insert turns the node into a tree and reinserts
-        /// everything. With num = 15, as createOctree uses, the 17th point in one leaf triggers the
-        /// split.
+        /// Inserts with a leaf capacity. A leaf takes new elements while it holds capacity or
+        /// fewer, so it can grow to capacity + 1. The next insert turns the node into a tree and
+        /// reinserts everything. With capacity = 15, as createOctree uses, the 17th point in one
+        /// leaf triggers the split.
         /// </summary>
-        internal static void insertElementAlt<a>(a element, int num, OctreeNode<a> oNode) where a : I3DCoordinate
+        internal static void insertElementAlt<a>(a element, int capacity, OctreeNode<a> oNode) where a : I3DCoordinate
         {
-            object holder = ContainingLeafDescenderHolder.Instance;
-            FSharpOption<OctreeNode<a>> fsharpOption;
+            FSharpOption<OctreeNode<a>> found;
             // Points on the lower faces of oNode are taken, as the octant rule puts a point on a
             // split plane in the upper child; points on its upper faces are rejected with an
             // exception.
             if (element.X >= oNode.getBounds().xMin && element.X < oNode.getBounds().xMax && element.Y >= oNode.getBounds().yMin && element.Y < oNode.getBounds().yMax && element.Z >= oNode.getBounds().zMin && element.Z < oNode.getBounds().zMax)
             {
-                fsharpOption = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertAltCurriedFunc<a>(holder), element, oNode));
+                found = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertAltCurriedFunc<a>(ContainingLeafDescenderHolder.Instance), element, oNode));
             }
             else
             {
-                fsharpOption = null;
+                found = null;
             }
-            if (fsharpOption == null)
+            if (found == null)
             {
                 throw new Exception("Cannot insert element which is outside the bounds of root");
             }
-            OctreeNode<a> value = fsharpOption.Value;
-            NodeType<a> nodeType = value.nodeType;
+            OctreeNode<a> deepest = found.Value;
+            NodeType<a> nodeType = deepest.nodeType;
             NodeType<a>.Leaf leaf = nodeType as NodeType<a>.Leaf;
             if (leaf != null)
             {
                 // Note the <=. The comparison is against the count before the new element is
                 // added. A leaf holding only copies of element takes it too, as no split could
                 // part them.
-                if (leaf.item.contents.Length <= num || ListModule.ForAll(FSharpFunc<a, bool>.FromConverter(p => p.X == element.X && p.Y == element.Y && p.Z == element.Z), leaf.item.contents))
+                if (leaf.item.contents.Length <= capacity || ListModule.ForAll(FSharpFunc<a, bool>.FromConverter(p => p.X == element.X && p.Y == element.Y && p.Z == element.Z), leaf.item.contents))
                 {
                     leaf.item.contents = FSharpList<a>.Cons(element, leaf.item.contents);
                     return;
                 }
                 // The old elements are read before nodeType is replaced. After the replacement,
-                // value no longer exposes them.
+                // deepest no longer exposes them.
                 FSharpList<a> contents = leaf.item.contents;
-                value.nodeType = NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]));
+                deepest.nodeType = NodeType<a>.NewTree(new TreeNode<a>(new FSharpOption<OctreeNode<a>>[8]));
                 // The new element is reinserted first, then the old ones in list order. Each goes
                 // through insertElementAlt again, starting at the node that has just become a
                 // tree.
-                ListModule.Iterate<a>(new InsertAltElementFunc<a>(num, value), FSharpList<a>.Cons(element, contents));
+                ListModule.Iterate<a>(new InsertAltElementFunc<a>(capacity, deepest), FSharpList<a>.Cons(element, contents));
             }
             else
             {
                 // When descent ends on a tree node, the element is placed directly into a new leaf
                 // in its octant.
-                InsertIntoTreeOctant<a>(element, value, nodeType, null);
+                InsertIntoTreeOctant<a>(element, deepest, nodeType, null);
             }
         }
 
@@ -356,17 +354,17 @@ namespace PointsLib.DataStructures.FSharpOctree
         {
             for (; ; )
             {
-                IEnumerable<a> enumerable = containedPoints<a>(oNode);
+                IEnumerable<a> points = containedPoints<a>(oNode);
                 // Truncate to n + 1 means at most n + 1 points are counted, so big nodes are not
                 // walked in full just to compare with n.
-                if (SeqModule.Length<a>(SeqModule.Truncate<a>(n + 1, enumerable)) > n)
+                if (SeqModule.Length<a>(SeqModule.Truncate<a>(n + 1, points)) > n)
                 {
-                    return enumerable;
+                    return points;
                 }
                 FSharpOption<OctreeNode<a>> parent = oNode.parent;
                 if (parent == null)
                 {
-                    return enumerable;
+                    return points;
                 }
                 oNode = parent.Value;
             }
@@ -413,7 +411,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             double maxY = element.Y + range;
             double minZ = element.Z - range;
             double maxZ = element.Z + range;
-            FSharpFunc<OctreeNode<b>, IEnumerable<b>> containedPointsFunc = ContainedPointsFunc3<b>.Instance;
+            FSharpFunc<OctreeNode<b>, IEnumerable<b>> containedPointsFunc = RangeElementsContainedPointsFunc<b>.Instance;
             FSharpFunc<OctreeNode<b>, bool> overlapsNode = MakeBoundsPredicate<b>(minX, maxX, minY, maxY, minZ, maxZ);
             // CollectOverlappingNodes yields leaf nodes only, so containedPoints here always reads
             // a leaf's own list.
@@ -443,7 +441,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         {
             // Empty slots are dropped by Choose before the fold, so only existing children are
             // visited, in slot order 0 to 7.
-            return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new NodeAccumulator<b>(func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionPassThroughFunc2<b>.Instance, tNode.daughterNodes));
+            return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new NodeAccumulator<b>(func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OverlappingOptionPassThroughFunc<b>.Instance, tNode.daughterNodes));
         }
 
         /// <summary>
@@ -458,24 +456,24 @@ namespace PointsLib.DataStructures.FSharpOctree
             {
                 // The radius used is capped at maxRange, so the final pass searches exactly
                 // maxRange rather than going beyond it.
-                double min = Math.Min(range, maxRange);
+                double radius = Math.Min(range, maxRange);
                 NodeType<b> nodeType = tree.nodeType;
-                NodeType<b>.Tree tree2 = nodeType as NodeType<b>.Tree;
-                result = (tree2 != null) ? FindRangeElements<a, b>(element, tree, min, tree2.item) : LeafRangeElements<a, b>(element, min, ((NodeType<b>.Leaf)nodeType).item);
-                // Truncate to k stops the count at k, so num is at most k and the full result is
-                // not enumerated. Only candidates within the radius count.
-                int num = SeqModule.Length<b>(SeqModule.Truncate<b>(k, SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, min), result)));
-                // The loop stops once min is no longer below maxRange, so it always ends when
+                NodeType<b>.Tree treeCase = nodeType as NodeType<b>.Tree;
+                result = (treeCase != null) ? FindRangeElements<a, b>(element, tree, radius, treeCase.item) : LeafRangeElements<a, b>(element, radius, ((NodeType<b>.Leaf)nodeType).item);
+                // Truncate to k stops the count at k, so count is at most k and the full result
+                // is not enumerated. Only candidates within the radius count.
+                int count = SeqModule.Length<b>(SeqModule.Truncate<b>(k, SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, radius), result)));
+                // The loop stops once radius is no longer below maxRange, so it always ends when
                 // maxRange is finite.
-                if (num >= k || !Operators.op_LessThan(min, maxRange))
+                if (count >= k || !Operators.op_LessThan(radius, maxRange))
                 {
                     break;
                 }
                 // For k = 1, the radius doubles. Otherwise it grows by roughly the cube root of k
-                // / num, based on point count scaling with volume. Example: k = 8, num = 1 gives a
-                // factor of about 2. num = 0 is treated as 1, so an empty search grows by the cube
-                // root of k.
-                range = min * ((k == 1) ? 2.0 : Math.Pow((double)k / Math.Max((double)num, 1.0), 0.3333));
+                // / count, based on point count scaling with volume. Example: k = 8, count = 1
+                // gives a factor of about 2. count = 0 is treated as 1, so an empty search grows by
+                // the cube root of k.
+                range = radius * ((k == 1) ? 2.0 : Math.Pow(k / Math.Max(count, 1.0), 0.3333));
             }
             return result;
         }
@@ -489,28 +487,28 @@ namespace PointsLib.DataStructures.FSharpOctree
             // Initial radius factor (k/15)^(1/3) / 2, where 15 matches the leaf capacity
             // createOctree passes. For k = 15, this is half the size of the leaf holding element;
             // for k = 120, it is about 1.0 times that size.
-            double num = Math.Pow((double)k / 15.0, 0.3333) / 2.0;
-            var internalFindNodeContaining = new FindNodeHolder3(null);
+            double radiusFactor = Math.Pow(k / 15.0, 0.3333) / 2.0;
+            var internalFindNodeContaining = new KNearestFindNodeHolder(null);
             internalFindNodeContaining.internalFindNodeContaining = internalFindNodeContaining;
-            FSharpOption<OctreeNode<b>> fsharpOption;
+            FSharpOption<OctreeNode<b>> containing;
             if (element.X > tree.MinX && element.X < tree.MaxX && element.Y > tree.MinY && element.Y < tree.MaxY && element.Z > tree.MinZ && element.Z < tree.MaxZ)
             {
-                fsharpOption = FSharpOption<OctreeNode<b>>.Some(FSharpFunc<a, OctreeNode<b>>.InvokeFast<OctreeNode<b>>(new FindNodeCurriedOuter3<a, b>(internalFindNodeContaining), element, tree));
+                containing = FSharpOption<OctreeNode<b>>.Some(FSharpFunc<a, OctreeNode<b>>.InvokeFast<OctreeNode<b>>(new KNearestFindNodeCurriedOuter<a, b>(internalFindNodeContaining), element, tree));
             }
             else
             {
-                fsharpOption = null;
+                containing = null;
             }
             double range;
             // When element is outside the root box, there is no leaf to size from, so the search
             // starts directly at maxRange.
-            if (fsharpOption == null)
+            if (containing == null)
             {
                 range = maxRange;
             }
             else
             {
-                range = fsharpOption.Value.size.x * num;
+                range = containing.Value.size.x * radiusFactor;
             }
             // The exact maxRange filter runs before sorting, so box-only candidates beyond
             // maxRange never reach the sort. SortBy is stable, so equal distances keep candidate
@@ -528,18 +526,18 @@ namespace PointsLib.DataStructures.FSharpOctree
             // inside the cube on that axis. Insertion rejects points on the upper faces, and this
             // margin keeps them inside. Example: X from 0 to 10 gives side 10.1 and faces at -0.05
             // and 10.05. For a single point, or an empty extent, the side is 0.1.
-            double value = ListModule.Max<double>(FSharpList<double>.Cons(pointSet.MaxX - pointSet.MinX + 0.1, FSharpList<double>.Cons(pointSet.MaxY - pointSet.MinY + 0.1, FSharpList<double>.Cons(pointSet.MaxZ - pointSet.MinZ + 0.1, FSharpList<double>.Empty))));
+            double side = ListModule.Max<double>(FSharpList<double>.Cons(pointSet.MaxX - pointSet.MinX + 0.1, FSharpList<double>.Cons(pointSet.MaxY - pointSet.MinY + 0.1, FSharpList<double>.Cons(pointSet.MaxZ - pointSet.MinZ + 0.1, FSharpList<double>.Empty))));
             // The centre is the midpoint of the bounding box on each axis; the cube is equal in
             // all three dimensions even when the box is not.
             I3DCoordinate center = CoordinateFactory3D.createCartesian((pointSet.MaxX + pointSet.MinX) / 2.0, (pointSet.MaxY + pointSet.MinY) / 2.0, (pointSet.MaxZ + pointSet.MinZ) / 2.0);
-            Size sz = new Size(value, value, value);
+            Size sz = new Size(side, side, side);
             // The root starts as a tree with eight empty slots, so the first insert goes through
             // InsertIntoTreeOctant and creates a leaf in an octant.
-            NodeType<b> node = NodeType<b>.NewTree(new TreeNode<b>(ArrayModule.Initialize<FSharpOption<OctreeNode<b>>>(8, EmptySubnodeFunc2<b>.Instance)));
-            OctreeNode<b> tree = new OctreeNode<b>(center, sz, null, node, null);
+            NodeType<b> rootType = NodeType<b>.NewTree(new TreeNode<b>(ArrayModule.Initialize<FSharpOption<OctreeNode<b>>>(8, EmptyRootSubnodeFunc<b>.Instance)));
+            OctreeNode<b> tree = new OctreeNode<b>(center, sz, null, rootType, null);
             // Every point is inserted in the point set's enumeration order with capacity 15. A
             // point that lies outside the cube throws, leaving the tree partly filled.
-            SeqModule.Iterate<b>(new InsertAllPointsFunc<b>(tree), (IEnumerable<b>)pointSet);
+            SeqModule.Iterate<b>(new InsertAllPointsFunc<b>(tree), pointSet);
             return tree;
         }
 
@@ -699,13 +697,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -1272,19 +1270,19 @@ namespace PointsLib.DataStructures.FSharpOctree
         [Serializable]
         internal sealed class InsertAltElementFunc<a> : FSharpFunc<a, Unit> where a : I3DCoordinate
         {
-            public int num;
+            public int capacity;
 
             public OctreeNode<a> parentNode;
 
-            internal InsertAltElementFunc(int num, OctreeNode<a> parentNode)
+            internal InsertAltElementFunc(int capacity, OctreeNode<a> parentNode)
             {
-                this.num = num;
+                this.capacity = capacity;
                 this.parentNode = parentNode;
             }
 
             public override Unit Invoke(a elem)
             {
-                Octree.insertElementAlt<a>(elem, num, parentNode);
+                Octree.insertElementAlt<a>(elem, capacity, parentNode);
                 return null;
             }
         }
@@ -1482,19 +1480,18 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> contents = lNode.contents;
-                return SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, range), contents);
+                return SeqModule.Filter<b>(new WithinRangeFilter<a, b>(element, range), lNode.contents);
             }
         }
 
         [Serializable]
-        internal sealed class LeafNodeCollector2<b> : FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchLeafNodeCollector<b> : FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
             public FSharpList<OctreeNode<b>> results;
 
             public OctreeNode<b> node;
 
-            internal LeafNodeCollector2(FSharpList<OctreeNode<b>> results, OctreeNode<b> node)
+            internal RangeSearchLeafNodeCollector(FSharpList<OctreeNode<b>> results, OctreeNode<b> node)
             {
                 this.results = results;
                 this.node = node;
@@ -1507,13 +1504,13 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class RecursiveSubnodeFilter2<b> : OptimizedClosures.FSharpFunc<FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchRecursiveSubnodeFilter<b> : OptimizedClosures.FSharpFunc<FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
             public FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes;
 
             public FSharpFunc<OctreeNode<b>, bool> func;
 
-            internal RecursiveSubnodeFilter2(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func)
+            internal RangeSearchRecursiveSubnodeFilter(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func)
             {
                 this.recursivefilterSubnodes = recursivefilterSubnodes;
                 this.func = func;
@@ -1526,11 +1523,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class OptionIdentityFunc2<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchOptionIdentityFunc<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly OptionIdentityFunc2<b> Instance = new OptionIdentityFunc2<b>();
+            internal static readonly RangeSearchOptionIdentityFunc<b> Instance = new RangeSearchOptionIdentityFunc<b>();
 
-            internal OptionIdentityFunc2()
+            internal RangeSearchOptionIdentityFunc()
             {
             }
 
@@ -1541,7 +1538,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class TreeNodeFilterFunc2<b> : FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchTreeNodeFilterFunc<b> : FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
             public FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes;
 
@@ -1549,7 +1546,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public FSharpList<OctreeNode<b>> results;
 
-            internal TreeNodeFilterFunc2(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func, FSharpList<OctreeNode<b>> results)
+            internal RangeSearchTreeNodeFilterFunc(FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes, FSharpFunc<OctreeNode<b>, bool> func, FSharpList<OctreeNode<b>> results)
             {
                 this.recursivefilterSubnodes = recursivefilterSubnodes;
                 this.func = func;
@@ -1558,16 +1555,16 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override FSharpList<OctreeNode<b>> Invoke(TreeNode<b> tNode)
             {
-                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RecursiveSubnodeFilter2<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(OptionIdentityFunc2<b>.Instance, tNode.daughterNodes));
+                return ArrayModule.Fold<OctreeNode<b>, FSharpList<OctreeNode<b>>>(new RangeSearchRecursiveSubnodeFilter<b>(recursivefilterSubnodes, func), results, ArrayModule.Choose<FSharpOption<OctreeNode<b>>, OctreeNode<b>>(RangeSearchOptionIdentityFunc<b>.Instance, tNode.daughterNodes));
             }
         }
 
         [Serializable]
-        internal sealed class SubnodeFilterFunc2<b> : OptimizedClosures.FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class RangeSearchSubnodeFilterFunc<b> : OptimizedClosures.FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpList<OctreeNode<b>>, OctreeNode<b>, FSharpList<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly SubnodeFilterFunc2<b> Instance = new SubnodeFilterFunc2<b>();
+            internal static readonly RangeSearchSubnodeFilterFunc<b> Instance = new RangeSearchSubnodeFilterFunc<b>();
 
-            internal SubnodeFilterFunc2()
+            internal RangeSearchSubnodeFilterFunc()
             {
             }
 
@@ -1577,8 +1574,8 @@ namespace PointsLib.DataStructures.FSharpOctree
                 {
                     return results;
                 }
-                FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> leafFunc = new LeafNodeCollector2<b>(results, node);
-                FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> treeFunc = new TreeNodeFilterFunc2<b>(this, func, results);
+                FSharpFunc<LeafNode<b>, FSharpList<OctreeNode<b>>> leafFunc = new RangeSearchLeafNodeCollector<b>(results, node);
+                FSharpFunc<TreeNode<b>, FSharpList<OctreeNode<b>>> treeFunc = new RangeSearchTreeNodeFilterFunc<b>(this, func, results);
                 NodeType<b> nodeType = node.nodeType;
                 NodeType<b>.Tree tree = nodeType as NodeType<b>.Tree;
                 if (tree == null)
@@ -1590,11 +1587,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class ContainedPointsFunc2<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
+        internal sealed class RangeSearchContainedPointsFunc<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
         {
-            internal static readonly ContainedPointsFunc2<b> Instance = new ContainedPointsFunc2<b>();
+            internal static readonly RangeSearchContainedPointsFunc<b> Instance = new RangeSearchContainedPointsFunc<b>();
 
-            internal ContainedPointsFunc2()
+            internal RangeSearchContainedPointsFunc()
             {
             }
 
@@ -1638,11 +1635,11 @@ namespace PointsLib.DataStructures.FSharpOctree
                 double maxZ = element.Z + range;
                 FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<double, FSharpFunc<OctreeNode<b>, bool>>>>>>> factory = ((BoundsPredicateHolder)overlapsNode).DirectInvoke<b>();
                 FSharpFunc<OctreeNode<b>, bool> func = FSharpFunc<double, double>.InvokeFast<double, double, double, FSharpFunc<double, FSharpFunc<OctreeNode<b>, bool>>>(factory, minX, maxX, minY, maxY, minZ).Invoke(maxZ);
-                FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes = SubnodeFilterFunc2<b>.Instance;
+                FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpFunc<FSharpList<OctreeNode<b>>, FSharpFunc<OctreeNode<b>, FSharpList<OctreeNode<b>>>>> recursivefilterSubnodes = RangeSearchSubnodeFilterFunc<b>.Instance;
                 // The filter starts from oNode, the node given to containedPointsWithinRange, not
                 // from the tree item passed in.
                 FSharpList<OctreeNode<b>> nodes = FSharpFunc<FSharpFunc<OctreeNode<b>, bool>, FSharpList<OctreeNode<b>>>.InvokeFast<OctreeNode<b>, FSharpList<OctreeNode<b>>>(recursivefilterSubnodes, func, FSharpList<OctreeNode<b>>.Empty, oNode);
-                return SeqModule.Collect<OctreeNode<b>, IEnumerable<b>, b>(ContainedPointsFunc2<b>.Instance, nodes);
+                return SeqModule.Collect<OctreeNode<b>, IEnumerable<b>, b>(RangeSearchContainedPointsFunc<b>.Instance, nodes);
             }
         }
 
@@ -1678,13 +1675,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder2)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder2)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -1826,11 +1823,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class ContainedPointsFunc3<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
+        internal sealed class RangeElementsContainedPointsFunc<b> : FSharpFunc<OctreeNode<b>, IEnumerable<b>> where b : I3DCoordinate
         {
-            internal static readonly ContainedPointsFunc3<b> Instance = new ContainedPointsFunc3<b>();
+            internal static readonly RangeElementsContainedPointsFunc<b> Instance = new RangeElementsContainedPointsFunc<b>();
 
-            internal ContainedPointsFunc3()
+            internal RangeElementsContainedPointsFunc()
             {
             }
 
@@ -1861,11 +1858,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class OptionPassThroughFunc2<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class OverlappingOptionPassThroughFunc<b> : FSharpFunc<FSharpOption<OctreeNode<b>>, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly OptionPassThroughFunc2<b> Instance = new OptionPassThroughFunc2<b>();
+            internal static readonly OverlappingOptionPassThroughFunc<b> Instance = new OverlappingOptionPassThroughFunc<b>();
 
-            internal OptionPassThroughFunc2()
+            internal OverlappingOptionPassThroughFunc()
             {
             }
 
@@ -1876,11 +1873,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class ConstantLeafNodeFunc3<c> : FSharpFunc<LeafNode<c>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed class KNearestConstantLeafNodeFunc<c> : FSharpFunc<LeafNode<c>, OctreeNode<c>> where c : I3DCoordinate
         {
             public OctreeNode<c> oNode;
 
-            internal ConstantLeafNodeFunc3(OctreeNode<c> oNode)
+            internal KNearestConstantLeafNodeFunc(OctreeNode<c> oNode)
             {
                 this.oNode = oNode;
             }
@@ -1892,7 +1889,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeOptionInvoker3<c> : FSharpFunc<FSharpOption<OctreeNode<c>>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed class KNearestFindNodeOptionInvoker<c> : FSharpFunc<FSharpOption<OctreeNode<c>>, OctreeNode<c>> where c : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
@@ -1900,25 +1897,25 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public OctreeNode<c> oNode;
 
-            internal FindNodeOptionInvoker3(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
+            internal KNearestFindNodeOptionInvoker(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
                 this.pos = pos;
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder3)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((KNearestFindNodeHolder)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
         [Serializable]
-        internal sealed partial class FindNodeTreeInvoker3<c> : FSharpFunc<TreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed partial class KNearestFindNodeTreeInvoker<c> : FSharpFunc<TreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
@@ -1926,7 +1923,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public OctreeNode<c> oNode;
 
-            internal FindNodeTreeInvoker3(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
+            internal KNearestFindNodeTreeInvoker(object internalFindNodeContaining, I3DCoordinate pos, OctreeNode<c> oNode)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
                 this.pos = pos;
@@ -1935,19 +1932,19 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeCurriedFunc3<c> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
+        internal sealed class KNearestFindNodeCurriedFunc<c> : OptimizedClosures.FSharpFunc<I3DCoordinate, OctreeNode<c>, OctreeNode<c>> where c : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
-            internal FindNodeCurriedFunc3(object internalFindNodeContaining)
+            internal KNearestFindNodeCurriedFunc(object internalFindNodeContaining)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
             public override OctreeNode<c> Invoke(I3DCoordinate pos, OctreeNode<c> oNode)
             {
-                FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new ConstantLeafNodeFunc3<c>(oNode);
-                FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new FindNodeTreeInvoker3<c>(internalFindNodeContaining, pos, oNode);
+                FSharpFunc<LeafNode<c>, OctreeNode<c>> leafFunc = new KNearestConstantLeafNodeFunc<c>(oNode);
+                FSharpFunc<TreeNode<c>, OctreeNode<c>> treeFunc = new KNearestFindNodeTreeInvoker<c>(internalFindNodeContaining, pos, oNode);
                 NodeType<c> nodeType = oNode.nodeType;
                 NodeType<c>.Tree tree = nodeType as NodeType<c>.Tree;
                 if (tree == null)
@@ -1959,27 +1956,27 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeHolder3
+        internal sealed class KNearestFindNodeHolder
         {
             public object internalFindNodeContaining;
 
-            public FindNodeHolder3(object internalFindNodeContaining)
+            public KNearestFindNodeHolder(object internalFindNodeContaining)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
             internal FSharpFunc<I3DCoordinate, FSharpFunc<OctreeNode<c>, OctreeNode<c>>> DirectInvoke<c>() where c : I3DCoordinate
             {
-                return new FindNodeCurriedFunc3<c>(internalFindNodeContaining);
+                return new KNearestFindNodeCurriedFunc<c>(internalFindNodeContaining);
             }
         }
 
         [Serializable]
-        internal sealed class ComposedNodeFunc3<b> : FSharpFunc<OctreeNode<b>, OctreeNode<b>> where b : I3DCoordinate
+        internal sealed class KNearestComposedNodeFunc<b> : FSharpFunc<OctreeNode<b>, OctreeNode<b>> where b : I3DCoordinate
         {
             public FSharpFunc<OctreeNode<b>, OctreeNode<b>> Inner;
 
-            internal ComposedNodeFunc3(FSharpFunc<OctreeNode<b>, OctreeNode<b>> inner)
+            internal KNearestComposedNodeFunc(FSharpFunc<OctreeNode<b>, OctreeNode<b>> inner)
             {
                 this.Inner = inner;
             }
@@ -1991,19 +1988,19 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class FindNodeCurriedOuter3<a, b> : FSharpFunc<a, FSharpFunc<OctreeNode<b>, OctreeNode<b>>> where a : I3DCoordinate where b : I3DCoordinate
+        internal sealed class KNearestFindNodeCurriedOuter<a, b> : FSharpFunc<a, FSharpFunc<OctreeNode<b>, OctreeNode<b>>> where a : I3DCoordinate where b : I3DCoordinate
         {
             public object internalFindNodeContaining;
 
-            internal FindNodeCurriedOuter3(object internalFindNodeContaining)
+            internal KNearestFindNodeCurriedOuter(object internalFindNodeContaining)
             {
                 this.internalFindNodeContaining = internalFindNodeContaining;
             }
 
             public override FSharpFunc<OctreeNode<b>, OctreeNode<b>> Invoke(a pos)
             {
-                FSharpFunc<OctreeNode<b>, OctreeNode<b>> func = ((FindNodeHolder3)internalFindNodeContaining).DirectInvoke<b>().Invoke(pos);
-                return new ComposedNodeFunc3<b>(func);
+                FSharpFunc<OctreeNode<b>, OctreeNode<b>> func = ((KNearestFindNodeHolder)internalFindNodeContaining).DirectInvoke<b>().Invoke(pos);
+                return new KNearestComposedNodeFunc<b>(func);
             }
         }
 
@@ -2076,13 +2073,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder4)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder4)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -2318,8 +2315,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> contents = lNode.contents;
-                return SeqModule.Filter<b>(new WithinDistanceFilter2<a, b>(element, dist), contents);
+                return SeqModule.Filter<b>(new WithinDistanceFilter2<a, b>(element, dist), lNode.contents);
             }
         }
 
@@ -2510,13 +2506,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder5)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder5)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -2677,13 +2673,13 @@ namespace PointsLib.DataStructures.FSharpOctree
                 this.oNode = oNode;
             }
 
-            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> tNode)
+            public override OctreeNode<c> Invoke(FSharpOption<OctreeNode<c>> child)
             {
-                if (tNode == null)
+                if (child == null)
                 {
                     return oNode;
                 }
-                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder6)internalFindNodeContaining).DirectInvoke<c>(), pos, tNode.Value);
+                return FSharpFunc<I3DCoordinate, OctreeNode<c>>.InvokeFast<OctreeNode<c>>(((FindNodeHolder6)internalFindNodeContaining).DirectInvoke<c>(), pos, child.Value);
             }
         }
 
@@ -2887,8 +2883,7 @@ namespace PointsLib.DataStructures.FSharpOctree
 
             public override IEnumerable<b> Invoke(LeafNode<b> lNode)
             {
-                FSharpList<b> contents = lNode.contents;
-                return SeqModule.Filter<b>(new WithinDistanceFilter4<a, b>(element, dist), contents);
+                return SeqModule.Filter<b>(new WithinDistanceFilter4<a, b>(element, dist), lNode.contents);
             }
         }
 
@@ -3060,11 +3055,11 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         [Serializable]
-        internal sealed class EmptySubnodeFunc2<b> : FSharpFunc<int, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
+        internal sealed class EmptyRootSubnodeFunc<b> : FSharpFunc<int, FSharpOption<OctreeNode<b>>> where b : I3DCoordinate
         {
-            internal static readonly EmptySubnodeFunc2<b> Instance = new EmptySubnodeFunc2<b>();
+            internal static readonly EmptyRootSubnodeFunc<b> Instance = new EmptyRootSubnodeFunc<b>();
 
-            internal EmptySubnodeFunc2()
+            internal EmptyRootSubnodeFunc()
             {
             }
 

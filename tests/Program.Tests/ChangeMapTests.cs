@@ -89,6 +89,8 @@ namespace Program.Tests
         public void ACropOfEitherScanKeepsTheCapturesCompared(int cropped)
         {
             var project = ProjectWith(2);
+            // All points are registered, not a random share of them, so the result is the same each run.
+            project.Settings.GetGeneralisedICPSettings(project.Settings.Project.ScanEnvironmentType).EnableDownsampling = false;
             Assert.True(project.LoadScan(project.RawData[cropped], out var points, out string message), message);
             Assert.True(project.AddCroppedScan(project.RawData[cropped], points.Where(p => p.Z > -0.95), out _, out message), message);
 

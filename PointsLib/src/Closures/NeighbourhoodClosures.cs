@@ -480,7 +480,7 @@ namespace PointsLib.Closures
                 // normal gives the displacement vector. The result is crossing point minus reference
                 // point, so the vector leads from the reference point to the other surface.
                 PointsLib.Maths.Plane plane = new PointsLib.Maths.Plane(this.nearest, normal);
-                PointsLib.I3DCoordinate crossingPoint = plane.crossingPoint1<TPoint>(refPt, normal);
+                PointsLib.I3DCoordinate crossingPoint = plane.crossingPointAlong<TPoint>(refPt, normal);
                 MathsLib.Vector3d displacement = crossingPoint.AsVector3d() - refPt.AsVector3d();
 
                 // The displaced-point creator owned by the change-detection instance decides how

@@ -39,7 +39,7 @@ namespace PointsLib.Closures
         /// <summary>
         /// Orders sizes by x, then y, then z, using the generic comparer for any NaN cases.
         /// </summary>
-        internal static int CompareSizes(Size @this, Size obj, Unit unitVar)
+        internal static int CompareSizes(Size @this, Size obj, Unit unit)
         {
             return CompareSizesWithComparer(LanguagePrimitives.GenericComparer, @this, obj, null);
         }
@@ -48,7 +48,7 @@ namespace PointsLib.Closures
         /// Lexicographic comparison: a later axis is looked at only when all earlier axes compare
         /// equal. Example: (1, 5, 0) sorts before (2, 0, 0) because x decides.
         /// </summary>
-        internal static int CompareSizesWithComparer(IComparer comp, Size @this, Size obj, Unit unitVar)
+        internal static int CompareSizesWithComparer(IComparer comp, Size @this, Size obj, Unit unit)
         {
             int result = CompareDoubles(comp, @this.x, obj.x);
             if (result != 0) return result;
@@ -61,7 +61,7 @@ namespace PointsLib.Closures
         /// Compares two bounds records with the generic comparer. The value n is passed through to
         /// the comparer form.
         /// </summary>
-        internal static int CompareMinMax(MinMax @this, MinMax obj, int n, Unit unitVar)
+        internal static int CompareMinMax(MinMax @this, MinMax obj, int n, Unit unit)
         {
             return CompareMinMaxWithComparer(LanguagePrimitives.GenericComparer, @this, obj, n, null);
         }
@@ -69,7 +69,7 @@ namespace PointsLib.Closures
         /// <summary>
         /// Compares only yMax, zMin and zMax of two bounds records, in that order.
         /// </summary>
-        internal static int CompareMinMaxRange(MinMax @this, MinMax obj, Unit unitVar)
+        internal static int CompareMinMaxRange(MinMax @this, MinMax obj, Unit unit)
         {
             return CompareMinMaxRangeWithComparer(LanguagePrimitives.GenericComparer, @this, obj, null);
         }
@@ -78,7 +78,7 @@ namespace PointsLib.Closures
         /// n is the result of the xMin comparison: a non-zero n is returned as it is, before any
         /// field is read. Zero falls through to the field comparison.
         /// </summary>
-        internal static int CompareMinMaxWithComparer(IComparer comp, MinMax @this, MinMax obj, int n, Unit unitVar)
+        internal static int CompareMinMaxWithComparer(IComparer comp, MinMax @this, MinMax obj, int n, Unit unit)
         {
             if (n != 0) return n;
             // Field order after this point is xMax, yMin, then the yMax, zMin, zMax tail. The
@@ -94,7 +94,7 @@ namespace PointsLib.Closures
         /// Shared tail of the bounds ordering. Any change to the field order here changes the
         /// ordering of both comparison methods above.
         /// </summary>
-        internal static int CompareMinMaxRangeWithComparer(IComparer comp, MinMax @this, MinMax obj, Unit unitVar)
+        internal static int CompareMinMaxRangeWithComparer(IComparer comp, MinMax @this, MinMax obj, Unit unit)
         {
             int result = CompareDoubles(comp, @this.yMax, obj.yMax);
             if (result != 0) return result;
@@ -107,7 +107,7 @@ namespace PointsLib.Closures
         /// Compares with NaN-equal semantics, so two records holding NaN in the same field still
         /// count as equal. The &amp;&amp; chain stops at the first field that differs.
         /// </summary>
-        internal static bool MinMaxEquals(MinMax @this, MinMax obj, Unit unitVar)
+        internal static bool MinMaxEquals(MinMax @this, MinMax obj, Unit unit)
         {
             return EqualDoubles(@this.xMin, obj.xMin)
                 && EqualDoubles(@this.xMax, obj.xMax)

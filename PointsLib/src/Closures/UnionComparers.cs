@@ -9,10 +9,10 @@ namespace PointsLib.Closures
     /// </summary>
     internal static class UnionComparers
     {
-        internal static int CompareDistance(Distance @this, Distance other, Unit _unit) =>
+        internal static int CompareDistance(Distance @this, Distance other, Unit unit) =>
             other == null ? 1 : @this.Tag != other.Tag ? @this.Tag.CompareTo(other.Tag) : @this.UnitValue.CompareTo(other.UnitValue);
 
-        internal static int CompareDistanceWith(IComparer comp, Distance @this, object obj, Distance other, Unit _unit) =>
+        internal static int CompareDistanceWith(IComparer comp, Distance @this, object obj, Distance other, Unit unit) =>
             other == null ? 1 : @this.Tag != other.Tag ? @this.Tag.CompareTo(other.Tag) : comp.Compare(@this.UnitValue, other.UnitValue);
     }
 }

@@ -105,7 +105,7 @@ public override Tuple<I3DCoordinate,I3DCoordinate,Vector3d> Invoke(I3DCoordinate
 Maths.Plane plane=volume.plane;
 Vector3d normal=plane.normalisedNormal;
 // Finds where the line from the point along the plane's unit normal crosses the plane.
-I3DCoordinate crossing=plane.crossingPoint1<I3DCoordinate>(point,normal);
+I3DCoordinate crossing=plane.crossingPointAlong<I3DCoordinate>(point,normal);
 // The input point and its crossing point go to pointCrossingAndDisplacement, which returns the triple that
 // PointAssocoBuilder unpacks.
 return pointCrossingAndDisplacement(point,crossing);

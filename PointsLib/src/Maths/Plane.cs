@@ -24,17 +24,17 @@ namespace PointsLib.Maths
 
         public I3DCoordinate CrossingPoint<T>(T point, Vector3d direction) where T: I3DCoordinate
         {
-            return this.crossingPoint1<T>(point, direction);
+            return this.crossingPointAlong<T>(point, direction);
         }
 
         public I3DCoordinate CrossingPoint(Line line) => 
-            this.crossingPoint1<I3DCoordinate>(line.anchorPoint, line.directionVector);
+            this.crossingPointAlong<I3DCoordinate>(line.anchorPoint, line.directionVector);
 
         public I3DCoordinate NearestPointOnPlaneTo(I3DCoordinate point)
         {
             // Moving along the normal gives the foot of the perpendicular, which relies on the
             // normal being of unit length or at least non-zero.
-            return this.crossingPoint1<I3DCoordinate>(point, this.normalisedNormal);
+            return this.crossingPointAlong<I3DCoordinate>(point, this.normalisedNormal);
         }
 
         public static Plane CreateFlippedPlane(Plane plane)
@@ -46,7 +46,7 @@ namespace PointsLib.Maths
         internal double signedDistanceInDirectionTo<T>(T point, Vector3d direction) where T: I3DCoordinate =>
             this.normalisedNormal.Dot(this.planePoint.AsVector3d() - point.AsVector3d()) / this.normalisedNormal.Dot(direction);
 
-        internal I3DCoordinate crossingPoint1<T>(T point, Vector3d direction) where T: I3DCoordinate
+        internal I3DCoordinate crossingPointAlong<T>(T point, Vector3d direction) where T: I3DCoordinate
         {
             double distance = this.signedDistanceInDirectionTo<T>(point, direction);
             // point + direction * t lands on the plane. For a plane z=0 with normal (0,0,1), point

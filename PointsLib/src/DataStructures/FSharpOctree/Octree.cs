@@ -280,7 +280,7 @@ namespace PointsLib.DataStructures.FSharpOctree
         /// for element to a new one-element leaf of half the parent's size, offset by a quarter
         /// size, and the slot is overwritten with that leaf.
         /// </summary>
-        internal static void InsertIntoTreeOctant<a>(a element, OctreeNode<a> parentNode, NodeType<a> nodeType, Unit unitVar) where a : I3DCoordinate
+        internal static void InsertIntoTreeOctant<a>(a element, OctreeNode<a> parentNode, NodeType<a> nodeType, Unit unit) where a : I3DCoordinate
         {
             TreeNode<a> treeNode = ((NodeType<a>.Tree)nodeType).item;
             double x = FSharpFunc<double, double>.InvokeFast<double>(element.X >= parentNode.centre.X ? (FSharpFunc<double, FSharpFunc<double, double>>)AddPushX.Instance : SubtractPushX.Instance, parentNode.centre.X, parentNode.size.x / 4.0);

@@ -83,8 +83,8 @@ namespace PointsLib.Closures
                 }
                 else if (choose.Length > stillToChoose)
                 {
-                    // The loop plays the part of a tail call: these reassignments set the
-                    // arguments for the next pass.
+                    // The loop plays the part of a tail call: this reassignment sets the
+                    // argument for the next pass.
                     possible = choose;
                 }
                 else

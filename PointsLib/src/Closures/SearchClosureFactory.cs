@@ -199,9 +199,9 @@ namespace PointsLib.Closures
             /// branch is never visited. Before any best is found, every non-empty branch is
             /// visited.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> keyAndDirection, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
             {
-                CoordinateDirection direction = key.Item2;
+                CoordinateDirection direction = keyAndDirection.Item2;
 
                 if (branch is BinaryTree<Tuple<TPoint, TData>>.Node)
                 {
@@ -214,7 +214,7 @@ namespace PointsLib.Closures
                         // splitting plane. It is squared so it can be compared with a squared
                         // distance without taking a root. For example, an offset of 3 gives 9, so
                         // the branch is visited only if the best squared distance is above 9.
-                        double offset = direction.Coord((I3DCoordinate)(object)key.Item1);
+                        double offset = direction.Coord((I3DCoordinate)(object)keyAndDirection.Item1);
 
                         // The comparison is strict. A branch whose squared offset equals the best
                         // squared distance is skipped, because it cannot hold a strictly closer
@@ -331,11 +331,11 @@ namespace PointsLib.Closures
             /// the key is the displacement from the query to the splitting node. The search state
             /// is not consulted. Empty branches are never entered.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TPoint, TData>> branch, TState state)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> keyAndDirection, BinaryTree<Tuple<TPoint, TData>> branch, TState state)
             {
                 if (branch is BinaryTree<Tuple<TPoint, TData>>.Node)
                 {
-                    double offset = key.Item2.Coord((I3DCoordinate)(object)key.Item1);
+                    double offset = keyAndDirection.Item2.Coord((I3DCoordinate)(object)keyAndDirection.Item1);
 
                     return offset * offset < sqRadius;
                 }
@@ -453,9 +453,9 @@ namespace PointsLib.Closures
             /// Before that, it compares against the squared radius. In both cases the squared axis
             /// offset is tested with a strict less-than.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> keyAndDirection, BinaryTree<Tuple<TPoint, TData>> branch, FSharpOption<Tuple<TResult, double>> current)
             {
-                CoordinateDirection direction = key.Item2;
+                CoordinateDirection direction = keyAndDirection.Item2;
 
                 double offset;
 
@@ -465,13 +465,13 @@ namespace PointsLib.Closures
                     {
                         double bestSqDistance = current.Value.Item2;
 
-                        double bestOffset = direction.Coord((I3DCoordinate)(object)key.Item1);
+                        double bestOffset = direction.Coord((I3DCoordinate)(object)keyAndDirection.Item1);
 
                         return bestOffset * bestOffset < bestSqDistance;
                     }
                     else
                     {
-                        offset = direction.Coord((I3DCoordinate)(object)key.Item1);
+                        offset = direction.Coord((I3DCoordinate)(object)keyAndDirection.Item1);
 
                         return offset * offset < sqRadius;
                     }
@@ -586,13 +586,13 @@ namespace PointsLib.Closures
             /// squared axis offset. Because the container is shared and changes as points are
             /// added, the same branch can pass this test early in a search and fail it later.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TNode, TData>> branch, TState state)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> keyAndDirection, BinaryTree<Tuple<TNode, TData>> branch, TState state)
             {
-                CoordinateDirection direction = key.Item2;
+                CoordinateDirection direction = keyAndDirection.Item2;
 
                 if (branch is BinaryTree<Tuple<TNode, TData>>.Node)
                 {
-                    double offset = direction.Coord((I3DCoordinate)(object)key.Item1);
+                    double offset = direction.Coord((I3DCoordinate)(object)keyAndDirection.Item1);
 
                     return this.containerForNeighbours.EntryCutoff() > offset * offset;
                 }
@@ -720,13 +720,13 @@ namespace PointsLib.Closures
             /// A plain radius is compared with the unsquared offset here. The squared offset is
             /// compared with the container cutoff. The branch must pass both tests.
             /// </summary>
-            public override bool Invoke(Tuple<TKey, CoordinateDirection> key, BinaryTree<Tuple<TNode, TData>> branch, TState state)
+            public override bool Invoke(Tuple<TKey, CoordinateDirection> keyAndDirection, BinaryTree<Tuple<TNode, TData>> branch, TState state)
             {
-                CoordinateDirection direction = key.Item2;
+                CoordinateDirection direction = keyAndDirection.Item2;
 
                 if (branch is BinaryTree<Tuple<TNode, TData>>.Node)
                 {
-                    double offset = direction.Coord((I3DCoordinate)(object)key.Item1);
+                    double offset = direction.Coord((I3DCoordinate)(object)keyAndDirection.Item1);
 
                     // An offset equal to the radius already prunes the branch. An offset below the
                     // radius then has to pass the cutoff test as well.

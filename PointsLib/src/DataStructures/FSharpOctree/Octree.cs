@@ -198,9 +198,15 @@ namespace PointsLib.DataStructures.FSharpOctree
         }
 
         /// <summary>
+        /// Whether a node with these bounds takes the point: on or above its lower faces and below
+        /// its upper ones, as the octant rule puts a point on a split plane in the upper child.
+        /// </summary>
+        internal static bool takesPoint(MinMax bounds, I3DCoordinate element) =>
+            element.X >= bounds.xMin && element.X < bounds.xMax && element.Y >= bounds.yMin && element.Y < bounds.yMax && element.Z >= bounds.zMin && element.Z < bounds.zMax;
+
+        /// <summary>
         /// Inserts by depth, creating children down to leaf size set by scale. The element must lie
-        /// inside the root box, on or above its lower faces and below its upper ones, as the octant
-        /// rule puts a point on a split plane in the upper child; otherwise an exception is thrown.
+        /// inside the root box, as takesPoint reads it; otherwise an exception is thrown.
         /// </summary>
         internal static void insertElement<a>(a element, double scale, OctreeNode<a> tree) where a : I3DCoordinate
         {
@@ -210,7 +216,7 @@ namespace PointsLib.DataStructures.FSharpOctree
             while (true)
             {
                 FSharpOption<OctreeNode<a>> found;
-                if (element.X >= tree.getBounds().xMin && element.X < tree.getBounds().xMax && element.Y >= tree.getBounds().yMin && element.Y < tree.getBounds().yMax && element.Z >= tree.getBounds().zMin && element.Z < tree.getBounds().zMax)
+                if (takesPoint(tree.getBounds(), element))
                 {
                     found = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertCurriedFunc<a>(InsertElementHolder.Instance), element, tree));
                 }
@@ -300,10 +306,8 @@ namespace PointsLib.DataStructures.FSharpOctree
         internal static void insertElementAlt<a>(a element, int capacity, OctreeNode<a> oNode) where a : I3DCoordinate
         {
             FSharpOption<OctreeNode<a>> found;
-            // Points on the lower faces of oNode are taken, as the octant rule puts a point on a
-            // split plane in the upper child; points on its upper faces are rejected with an
-            // exception.
-            if (element.X >= oNode.getBounds().xMin && element.X < oNode.getBounds().xMax && element.Y >= oNode.getBounds().yMin && element.Y < oNode.getBounds().yMax && element.Z >= oNode.getBounds().zMin && element.Z < oNode.getBounds().zMax)
+            // A point outside oNode, as takesPoint reads its bounds, is rejected with an exception.
+            if (takesPoint(oNode.getBounds(), element))
             {
                 found = FSharpOption<OctreeNode<a>>.Some(FSharpFunc<a, OctreeNode<a>>.InvokeFast<OctreeNode<a>>(new InsertAltCurriedFunc<a>(ContainingLeafDescenderHolder.Instance), element, oNode));
             }

@@ -187,8 +187,7 @@ namespace Shotcrete_Analysis.ViewModels
         /// <returns>Project name.</returns>
         private string GetProjectName(string path)
         {
-            // Paths are compared without regard to case, matching Windows path rules.
-            var pInfo = ProjectInfo.LoadAll().FirstOrDefault(x => x.ProjectPath.ToLower() == path.ToLower());
+            var pInfo = FindByPath(ProjectInfo.LoadAll(), path);
             if (pInfo== null)
             {
                 return System.IO.Path.GetFileNameWithoutExtension(path);
@@ -197,6 +196,15 @@ namespace Shotcrete_Analysis.ViewModels
             {
                 return pInfo.ProjectName;
             }
+        }
+
+        /// <summary>
+        /// The record of the project at path, or null. Paths are compared without regard to case,
+        /// matching Windows path rules.
+        /// </summary>
+        private static ProjectInfo FindByPath(IEnumerable<ProjectInfo> records, string path)
+        {
+            return records.FirstOrDefault(x => x.ProjectPath.ToLower() == path.ToLower());
         }
 
         /// <summary>
@@ -213,9 +221,8 @@ namespace Shotcrete_Analysis.ViewModels
 
             ProjectInfo projectInfo;
 
-            // The list holds every record, and paths are compared without regard to case, as in
-            // GetProjectName, so a project keeps one record.
-            var existing = m_RecentProjects.FirstOrDefault(x => x.ProjectPath.ToLower() == path.ToLower());
+            // The list holds every record, so a project keeps one record.
+            var existing = FindByPath(m_RecentProjects, path);
             if (existing != null)
             {
                 existing.LastAccessed = System.DateTime.Now;
